@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using IxbeLia.Core;
+using Newtonsoft.Json;
+
+namespace IxbeLia.Sharing
+{
+    /// <summary>
+    /// The styles this client has been shown, kept rather than lost when the next one lands.
+    /// Like owned characters, these are already in the local player's hands the moment they
+    /// arrive, so keeping them is recall of something they have seen, not a grant of anything new.
+    /// </summary>
+    public static class StyleLibrary
+    {
+        public static int Version;
+
+        public static List<StyleLook> Styles { get { Load(); return _styles.ToList(); } }
+
+        static List<StyleLook> _styles;
+        static string FilePath { get { return Path.Combine(ClientSettings.IxbeLiaFolder, "Styles.json"); } }
+
+        static void Load()
+        {
+            if (_styles != null) { return; }
+            _styles = new List<StyleLook>();
+            try
+            {
+                if (File.Exists(FilePath))
+                {
+                    foreach (Saved s in JsonConvert.DeserializeObject<List<Saved>>(File.ReadAllText(FilePath)) ?? new List<Saved>())
+                    {
+                        StyleLook look = StyleLook.FromHex(s.Look);
+                        if (look != null) { look.Name = s.Name ?? ""; _styles.Add(look); }
+                    }
+                }
+            }
+            catch (Exception ex) { ClientLog.LogException(ex); }
+        }
+
+        static void Save()
+        {
+            try
+            {
+                Directory.CreateDirectory(ClientSettings.IxbeLiaFolder);
+                File.WriteAllText(FilePath, JsonConvert.SerializeObject(_styles.Select(s => new Saved { Name = s.Name, Look = s.Hex() }).ToList(), Formatting.Indented));
+            }
+            catch (Exception ex) { ClientLog.LogException(ex); }
+            Version++;
+        }
+
+        public static bool Has(StyleLook look) { Load(); string hex = look.Hex(); return _styles.Any(s => s.Hex() == hex); }
+
+        public static void Add(StyleLook look)
+        {
+            Load();
+            if (look == null || Has(look)) { return; }
+            _styles.Insert(0, look);
+            Save();
+        }
+
+        public static void Remove(StyleLook look)
+        {
+            Load();
+            string hex = look.Hex();
+            _styles.RemoveAll(s => s.Hex() == hex && s.Name == look.Name);
+            Save();
+        }
+
+        sealed class Saved { public string Name = ""; public string Look = ""; }
+    }
+}

@@ -1,0 +1,5 @@
+namespace Terraria.STW
+{
+	public delegate bool TriggerConditions();
+	public delegate bool RewardConditions();
+}

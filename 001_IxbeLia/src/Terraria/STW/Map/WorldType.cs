@@ -1,0 +1,13 @@
+namespace Terraria.STW.Map
+{
+	public enum WorldType
+	{
+		Default,
+		PlayerHouse,
+		Forest,
+		Desert,
+		Crimson,
+		Tundra,
+		Count
+	}
+}

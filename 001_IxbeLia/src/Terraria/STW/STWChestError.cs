@@ -1,0 +1,10 @@
+namespace Terraria.STW
+{
+	public enum STWChestError
+	{
+		CANNOT_PLACE,
+		IN_INVENTORY,
+		IN_TRASH,
+		EQUIPPED
+	}
+}

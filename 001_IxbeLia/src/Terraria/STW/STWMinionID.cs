@@ -1,0 +1,9 @@
+namespace Terraria.STW
+{
+	public enum STWMinionID
+	{
+		None,
+		BabySlime,
+		Golem
+	}
+}

@@ -1,0 +1,431 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using System.IO;
+using System.Net;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using Newtonsoft.Json.Linq;
+using System.Reflection;
+using System.Threading;
+using Steamworks;
+
+namespace Terraria.STW
+{
+  public static class STWUtils
+  {
+    public static Random Random = new Random();
+    public static STWNPC GetNPCById(int id)
+    {
+      STWNPC newNPC = new STWNPC();
+      newNPC.netDefaults(id);
+      return newNPC;
+    }
+
+    public static void GetRandomClearTileWithInRange(
+      int startTileX,
+      int startTileY,
+      int tileXRange,
+      int tileYRange,
+      out int tileX,
+      out int tileY)
+    {
+      int num = 0;
+      while (true)
+      {
+        if (num == 100)
+        {
+          tileX = startTileX;
+          tileY = startTileY;
+          break;
+        }
+        tileX = startTileX + STWUtils.Random.Next(tileXRange * -1, tileXRange);
+        tileY = startTileY + STWUtils.Random.Next(tileYRange * -1, tileYRange);
+        ++num;
+        if (!TilePlacementValid(tileX, tileY) || !TileSolid(tileX, tileY))
+          break;
+      }
+    }
+
+    public static bool TilePlacementValid(int tileX, int tileY)
+    {
+      return tileX >= 0 && tileX < Main.maxTilesX && tileY >= 0 && tileY < Main.maxTilesY;
+    }
+
+    public static bool TileSolid(int tileX, int tileY)
+    {
+      if (STWUtils.TilePlacementValid(tileX, tileY) && Main.tile[tileX, tileY] != null && (Main.tile[tileX, tileY].active() && Main.tileSolid[(int) Main.tile[tileX, tileY].type]) && (!Main.tile[tileX, tileY].inActive() && !Main.tile[tileX, tileY].halfBrick()))
+        return (int) Main.tile[tileX, tileY].slope() == 0;
+      return false;
+    }
+
+    public static int modifyDamage1(int damage, Skill skill)
+    {
+      float num1 = (float) damage;
+      float num2 = num1 * 2f / 5f;
+      float num3 = num1 * 4f / 5f;
+      int num4 = 0;
+      int lvl = Main.player[Main.myPlayer].inventory[Main.player[Main.myPlayer].selectedItem].craftingLvl;
+      if (lvl < 1)
+        lvl = damage;
+      switch (skill)
+      {
+        case Skill.Melee:
+          num4 = (int) Main.player[Main.myPlayer].meleeLvl;
+          break;
+        case Skill.Range:
+          num4 = (int) Main.player[Main.myPlayer].rangeLvl;
+          break;
+        case Skill.Magic:
+          num4 = (int) Main.player[Main.myPlayer].magicLvl;
+          break;
+      }
+      float num5 = (float) Math.Log((double) lvl) + 0.4f;
+      float num6 = (float) -1 * num5 / (float) lvl * (float) num4;
+      float num7 = (float) -1 * (float) lvl * (float) Math.Exp((double) num6);
+      float num8 = num2 * (float) Math.Exp((double) num7) + num3;
+      return (int) num8;
+    }
+
+    public static int modifyDamage2(Item item)
+    {
+      int num1 = 0;
+      int num2 = (int) item.craftingLvl;
+      int num3 = (int) item.damage;
+      Skill skillType = STWItem.getSkillType(item);
+      switch (skillType)
+      {
+        case Skill.Melee:
+          num1 = (int) Main.player[Main.myPlayer].meleeLvl;
+          break;
+        case Skill.Range:
+          num1 = (int) Main.player[Main.myPlayer].rangeLvl;
+          break;
+        case Skill.Magic:
+          num1 = (int) Main.player[Main.myPlayer].magicLvl;
+          break;
+      }
+      int num4 = num1 - num2;
+      if (num4 < -10)
+        num4 = -10;
+      else if (num4 > 20)
+        num4 = 20;
+      float num5 = 1f + (float) num4 * 1.5f / 100f;
+      float num6 = (float) num3 * num5 + 0.25f;
+      return (int) num6;
+    }
+
+    public static float getDamageMod(Item item)
+    {
+      int num1 = 0;
+      int num2 = (int) item.craftingLvl;
+      Skill skillType = STWItem.getSkillType(item);
+      switch (skillType)
+      {
+        case Skill.Melee:
+          num1 = (int) Main.player[Main.myPlayer].meleeLvl;
+          break;
+        case Skill.Range:
+          num1 = (int) Main.player[Main.myPlayer].rangeLvl;
+          break;
+        case Skill.Magic:
+          num1 = (int) Main.player[Main.myPlayer].magicLvl;
+          break;
+      }
+      int num3 = num1 - num2;
+      if (num3 < -10)
+        num3 = -10;
+      else if (num3 > 20)
+        num3 = 20;
+      float num4 = 1.5f * (float) num3;
+      return num4;
+    }
+
+    public static bool CollidingEllipse(Microsoft.Xna.Framework.Rectangle myRect, Microsoft.Xna.Framework.Rectangle targetEllipse)
+    {
+      if (STWProjectile.isPointInEllipse(new Vector2((float) myRect.Center.X, (float) myRect.Center.Y), targetEllipse) || STWProjectile.isPointInEllipse(new Vector2((float) myRect.X, (float) myRect.Y), targetEllipse) || (STWProjectile.isPointInEllipse(new Vector2((float) (myRect.X + myRect.Width), (float) myRect.Y), targetEllipse) || STWProjectile.isPointInEllipse(new Vector2((float) myRect.X, (float) (myRect.Y + myRect.Height)), targetEllipse)) || STWProjectile.isPointInEllipse(new Vector2((float) (myRect.X + myRect.Width), (float) (myRect.Y + myRect.Height)), targetEllipse))
+        return true;
+      if (myRect.Top > targetEllipse.Top && myRect.Top < targetEllipse.Bottom)
+      {
+        Vector2 point = new Vector2((float) myRect.X, (float) myRect.Y);
+        point.X = point.X + (float) (myRect.Width / 2);
+        if (STWProjectile.isPointInEllipse(point, targetEllipse))
+          return true;
+      }
+      if (myRect.Bottom > targetEllipse.Top && myRect.Bottom < targetEllipse.Bottom)
+      {
+        Vector2 point = new Vector2((float) myRect.X, (float) (myRect.Y + myRect.Height));
+        point.X = point.X + (float) (myRect.Width / 2);
+        if (STWProjectile.isPointInEllipse(point, targetEllipse))
+          return true;
+      }
+      if (myRect.Left > targetEllipse.Left && myRect.Left < targetEllipse.Right)
+      {
+        Vector2 point = new Vector2((float) myRect.X, (float) myRect.Y);
+        point.Y = point.Y + (float) (myRect.Height / 2);
+        if (STWProjectile.isPointInEllipse(point, targetEllipse))
+          return true;
+      }
+      if (myRect.Right > targetEllipse.Left && myRect.Right < targetEllipse.Right)
+      {
+        Vector2 point = new Vector2((float) (myRect.X + myRect.Width), (float) myRect.Y);
+        point.Y = point.Y + (float) (myRect.Height / 2);
+        if (STWProjectile.isPointInEllipse(point, targetEllipse))
+          return true;
+      }
+      return false;
+    }
+
+    public static float DistanceBetweenEntities(Entity entity1, Entity entity2)
+    {
+      Vector2 vector2 = new Vector2(entity1.position.X + (float) entity1.width * 0.5f, entity1.position.Y + (float) entity1.height * 0.5f);
+      float num1 = (float) (entity2.position.X + (float) (entity2.width / 2)) - vector2.X;
+      float num2 = (float) (entity2.position.Y + (float) (entity2.height / 2)) - vector2.Y;
+      return (float) Math.Sqrt((double) (num1 * num1 + num2 * num2));
+    }
+
+    public static int DirectionToEntity(Entity baseEntity, Entity target)
+    {
+      if ((double) target.Center.X < (double) baseEntity.Center.X)
+        return -1;
+      return (double) target.Center.X > (double) baseEntity.Center.X ? 1 : 0;
+    }
+
+    public static Microsoft.Xna.Framework.Rectangle adjustHelmet(
+      Microsoft.Xna.Framework.Rectangle source,
+      int helmHeight)
+    {
+      source.Height += helmHeight - 56;
+      source.Y = source.Y / 56;
+      source.Y = source.Y * helmHeight;
+      return source;
+    }
+
+    public static void WriteToLog(string logText)
+    {
+      using (StreamWriter streamWriter = new StreamWriter("E:\\Documents\\stwlog.txt", true))
+        streamWriter.WriteLine(logText);
+    }
+
+    public static int RandomNormalDistribution(int[] choices)
+    {
+      int length = choices.Length;
+      int max = (int) Math.Pow(2.0, (double) length) - 1;
+      int num1 = (int) Math.Pow(2.0, (double) (length - 1));
+      int num2;
+      for (num2 = 0; Main.rand.Next(max) >= num1; ++num2)
+      {
+        --length;
+        max = (int) Math.Pow(2.0, (double) length) - 1;
+        num1 = (int) Math.Pow(2.0, (double) (length - 1));
+      }
+      return choices[num2];
+    }
+
+    public static bool SavePlayerJSON(STWPlayer player, string path)
+    {
+      JsonSerializerSettings settings = new JsonSerializerSettings();
+      settings.Error = (EventHandler<Newtonsoft.Json.Serialization.ErrorEventArgs>) ((sender, args) => { });
+      settings.NullValueHandling = NullValueHandling.Ignore;
+      settings.ContractResolver = (IContractResolver) new CustomResolver();
+      settings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
+      settings.Converters.Add((JsonConverter) new PlayerJsonConverter());
+      string s = JsonConvert.SerializeObject((object) player, Formatting.Indented, settings);
+      using (Stream output = (Stream) new FileStream(path + ".json", FileMode.Create))
+      {
+        using (BinaryWriter binaryWriter = new BinaryWriter(output))
+        {
+          binaryWriter.Write(s);
+          binaryWriter.Flush();
+          output.Flush();
+        }
+      }
+      return true;
+    }
+  }
+
+  internal class CustomResolver : DefaultContractResolver
+  {
+    protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+    {
+      JsonProperty property = base.CreateProperty(member, memberSerialization);
+      if (property.DeclaringType == typeof(Mount) || property.DeclaringType == (Type) null)
+        property.ShouldSerialize = (Predicate<object>) (instanceOfMinion => false);
+
+      return property;
+    }
+  }
+
+  internal class PlayerJsonConverter : JsonConverter
+  {
+    public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+    {
+      Type type = value.GetType();
+      if (type == (Type)null) Console.WriteLine("NULL!");
+      JObject jobject = (JObject)JToken.FromObject(value, serializer);
+
+      if (value.GetType() == typeof(STWPlayer))
+      {
+        Console.WriteLine("Player being written!");
+        jobject.WriteTo(writer);
+      }
+      else if(value.GetType() == typeof(STWItem)) 
+      {
+        Console.WriteLine("Item being written!");
+        jobject.AddFirst(new JProperty("Item", value));
+        jobject.WriteTo(writer);
+      }
+      else if(value.GetType() == typeof(Mount))
+      {
+        Console.WriteLine("Mount being written");
+      }
+      else
+      {
+        jobject.WriteTo(writer);
+      }
+    }
+    public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+    {
+      throw new NotSupportedException();
+    }
+
+
+    public override bool CanConvert(Type objectType)
+    {
+      if (objectType == typeof(STWItem) || objectType == typeof(STWPlayer))
+      {
+        return true;
+      }
+      return false;
+    }
+
+  }
+
+  public class Patron
+  {
+    public static List<ulong> patronSteamIds = new List<ulong>();
+    public static Dictionary<ulong, PatronTier> patronMap = new Dictionary<ulong, PatronTier>();
+
+    private ulong steamID = 0;
+    private string steamName = null;
+    private PatronTier tier = PatronTier.None;
+
+    public Patron()
+    {
+      try
+      {
+        ulong my_uint64 = SteamUser.GetSteamID().m_SteamID;
+        AccountID_t my_uint32 = SteamUser.GetSteamID().GetAccountID();
+        string name = SteamFriends.GetPersonaName();
+
+        this.steamID = my_uint64;
+        this.steamName = name;
+
+        if (Patron.patronMap.ContainsKey(this.steamID) && this.tier == PatronTier.None)
+          this.tier = Patron.patronMap[this.steamID];
+      }
+      catch { }
+    }
+
+    public bool isPatron()
+    {
+      return Patron.patronSteamIds.Contains(this.steamID);
+    }
+
+    public ulong getSteamID()
+    {
+      return this.steamID;
+    }
+
+    public string getSteamName()
+    {
+      return this.steamName;
+    }
+
+    public string getTierString()
+    {
+      switch (this.tier)
+      {
+        case PatronTier.Patron:
+          return "STW Patron";
+        case PatronTier.Triple:
+          return "Triple STW Patron";
+        case PatronTier.Bronze:
+          return "Bronze Patron";
+        case PatronTier.Silver:
+          return "Silver Patron";
+        case PatronTier.Gold:
+          return "Gold Patron";
+        case PatronTier.Amethyst:
+          return "Amethyst Patron";
+        case PatronTier.Ruby:
+          return "Ruby Patron";
+        case PatronTier.Diamond:
+          return "Diamond Patron";
+        default:
+          return "";
+      }
+    }
+
+    public PatronTier getTier()
+    {
+      return this.tier;
+    }
+
+    public void setTier(PatronTier tier)
+    {
+      this.tier = tier;
+    }
+
+    public static void LoadPatrons()
+    {
+      ThreadPool.QueueUserWorkItem(new WaitCallback(Patron.LoadPatronsThread));
+    }
+
+    private static void LoadPatronsThread(object ThreadContext)
+    {
+      WebClient webClient = new WebClient();
+      Stream stream = (Stream) null;
+      StreamReader streamReader = (StreamReader) null;
+      string str = (string) null;
+
+      try
+      {
+        stream = webClient.OpenRead("http://patrons.example/stw/patrons.txt");
+        streamReader = new StreamReader(stream);
+        str = streamReader.ReadToEnd();
+      }
+      catch { }
+      if (str != null && str.Length > 0)
+      {
+        foreach (string line in str.Split(new string[2]
+        {
+          "\r\n",
+          "\n"
+        }, StringSplitOptions.RemoveEmptyEntries))
+        {
+          string[] strArray2 = line.Split(new char[1]
+          {
+            '|'
+          });
+          if (strArray2.Length < 2)
+            continue;
+
+          ulong id = Convert.ToUInt64(strArray2[0]);
+          PatronTier tier = (PatronTier)Convert.ToInt32(strArray2[1]);
+
+          Patron.patronSteamIds.Add(id);
+          Patron.patronMap.Add(id, tier);
+        }
+      }
+      if (Main.playerPatron != null)
+      {
+        ulong id = Main.playerPatron.getSteamID();
+        PatronTier tier = Main.playerPatron.getTier();
+
+        if (Patron.patronMap.ContainsKey(id) && tier == PatronTier.None)
+          Main.playerPatron.setTier(Patron.patronMap[id]);
+      }
+    }
+  }
+}

@@ -1,0 +1,9 @@
+namespace Terraria.STWID
+{
+	public enum STWChestID
+	{
+		None,
+		GoldenArk,
+		MikisChest
+	}
+}

@@ -1,0 +1,11 @@
+namespace Terraria.STWID
+{
+	public enum STWShopID
+	{
+		Viking = 21,
+		Merchant,
+		Osono,
+		Angler,
+		Demolitionist
+	}
+}

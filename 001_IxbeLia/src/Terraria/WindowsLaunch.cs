@@ -1,0 +1,205 @@
+using System;
+using System.Runtime.InteropServices;
+using IxbeLia.Core;
+
+namespace Terraria
+{
+	public static class WindowsLaunch
+	{
+		public delegate bool HandlerRoutine(CtrlTypes ctrlType);
+
+		public enum CtrlTypes
+		{
+			CTRL_C_EVENT = 0,
+			CTRL_BREAK_EVENT = 1,
+			CTRL_CLOSE_EVENT = 2,
+			CTRL_LOGOFF_EVENT = 5,
+			CTRL_SHUTDOWN_EVENT = 6
+		}
+
+		private static HandlerRoutine _handleRoutine;
+
+		private const uint LOAD_WITH_ALTERED_SEARCH_PATH = 8u;
+
+		[DllImport("Kernel32")]
+		public static extern bool SetConsoleCtrlHandler(HandlerRoutine handler, bool add);
+
+		private static bool ConsoleCtrlCheck(CtrlTypes ctrlType)
+		{
+			bool flag = false;
+			switch (ctrlType)
+			{
+			case CtrlTypes.CTRL_C_EVENT:
+				flag = true;
+				break;
+			case CtrlTypes.CTRL_BREAK_EVENT:
+				flag = true;
+				break;
+			case CtrlTypes.CTRL_CLOSE_EVENT:
+				flag = true;
+				break;
+			case CtrlTypes.CTRL_LOGOFF_EVENT:
+			case CtrlTypes.CTRL_SHUTDOWN_EVENT:
+				flag = true;
+				break;
+			}
+			if (flag)
+			{
+				Terraria.Social.SocialAPI.Shutdown();
+			}
+			// Every event, including unlisted ones, is reported as handled.
+			return true;
+		}
+
+		[STAThread]
+		private static void Main(string[] args)
+		{
+			Engine.Decide(args);
+			System.Collections.Generic.Dictionary<string, System.Reflection.Assembly> dictionary = new System.Collections.Generic.Dictionary<string, System.Reflection.Assembly>(System.StringComparer.OrdinalIgnoreCase);
+			// The resolver is hooked before Start or RunPspHost runs, because those methods pull
+			// in types from embedded assemblies, and that can only happen once resolution is in
+			// place.
+			System.AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, System.ResolveEventArgs sargs)
+			{
+				System.Reflection.AssemblyName assemblyName = new System.Reflection.AssemblyName(sargs.Name);
+				string name = assemblyName.Name;
+				if (string.Equals(name, "Terraria", System.StringComparison.OrdinalIgnoreCase))
+				{
+					return typeof(Program).Assembly;
+				}
+				if (Engine.IsXna && name.StartsWith("Microsoft.Xna.Framework", System.StringComparison.OrdinalIgnoreCase) && !name.EndsWith(".resources", System.StringComparison.OrdinalIgnoreCase))
+				{
+					byte[] publicKeyToken = assemblyName.GetPublicKeyToken();
+					// Only token-less references are redirected to the strong-named build. A
+					// reference that already carries a token returns null, so a failed load cannot
+					// re-enter here forever.
+					if (publicKeyToken == null || publicKeyToken.Length == 0)
+					{
+						return System.Reflection.Assembly.Load(name + ", Version=4.0.0.0, Culture=neutral, PublicKeyToken=842cf8be1de50553");
+					}
+					return null;
+				}
+				// Outside XNA mode, XNA framework references are served by FNA. Satellite resource
+				// requests are left alone.
+				if (name.StartsWith("Microsoft.Xna.Framework", System.StringComparison.OrdinalIgnoreCase) && !name.EndsWith(".resources", System.StringComparison.OrdinalIgnoreCase))
+				{
+					name = "FNA";
+					assemblyName = new System.Reflection.AssemblyName("FNA");
+				}
+				// Each byte load creates a new assembly, so the cache keeps one instance per name
+				// across threads.
+				lock (dictionary)
+				{
+					if (dictionary.TryGetValue(name, out var value))
+					{
+						// A cached copy older than the requested version fails the request rather
+						// than binding a lower version.
+						if (assemblyName.Version != null && value.GetName().Version < assemblyName.Version)
+						{
+							return null;
+						}
+						return value;
+					}
+					// In XNA mode, FNA and ReLogic load their Xna variant. For example, "ReLogic"
+					// becomes "ReLogicXna.dll".
+					string text = FindLibrary(name + ((Engine.IsXna && (string.Equals(name, "FNA", System.StringComparison.OrdinalIgnoreCase) || string.Equals(name, "ReLogic", System.StringComparison.OrdinalIgnoreCase))) ? "Xna.dll" : ".dll"));
+					if (text == null)
+					{
+						return null;
+					}
+					System.Reflection.Assembly assembly = System.Reflection.Assembly.Load(Embedded.Bytes(text));
+					dictionary[name] = assembly;
+					return assembly;
+				}
+			};
+			if (args.Length >= 3 && args[0] == "--ixbelia-psp-host")
+			{
+				RunPspHost(args);
+			}
+			else
+			{
+				Start(args);
+			}
+		}
+
+		private static void RunPspHost(string[] args)
+		{
+			IxbeLia.Psp.PspHost.Run(args);
+			if (HostOS.IsUnix && HostOS.IsMono)
+			{
+				UnixExit(0);
+			}
+		}
+
+		private static void Start(string[] args)
+		{
+			if (Engine.IsXna)
+			{
+				Program.IsXna = true;
+				Program.IsFna = false;
+				NativeLibs.Load("SDL3", "SDL3.dll");
+				NativeLibs.Load("FNA3D", "FNA3D.dll");
+				Program.LaunchGame(args, false);
+				return;
+			}
+			ClientPlatform.Install();
+			if (HostOS.IsWindows)
+			{
+				NativeLibs.Load("SDL3", "SDL3.dll");
+				NativeLibs.Load("FNA3D", "FNA3D.dll");
+				NativeLibs.Load("FAudio", "FAudio.dll");
+			}
+			else
+			{
+				System.Environment.SetEnvironmentVariable("FNA_WORKAROUND_WINDOW_RESIZABLE", "1");
+				MonoTls.Setup();
+			}
+			Program.LaunchGame(args, HostOS.IsUnix);
+			if (HostOS.IsUnix && HostOS.IsMono)
+			{
+				// _exit skips runtime shutdown, so buffered output is flushed first.
+				System.Console.Out.Flush();
+				UnixExit(0);
+			}
+		}
+
+		[DllImport("libc", EntryPoint = "_exit")]
+		private static extern void UnixExit(int status);
+
+		/// <summary>
+		/// A resource with this OS's segment wins. Otherwise the first one without any OS segment
+		/// is used, and null if none matches.
+		/// </summary>
+		private static string FindLibrary(string resourceName)
+		{
+			string[] names = Embedded.Names;
+			string osSegment;
+			switch (HostOS.Kind)
+			{
+			case HostKind.Linux: osSegment = "Linux"; break;
+			case HostKind.Mac: osSegment = "OSX"; break;
+			default: osSegment = "Windows"; break;
+			}
+
+			string platformSuffix = "." + osSegment + ".";
+			string bare = null;
+			foreach (string name in names)
+			{
+				if (!name.EndsWith(resourceName))
+					continue;
+				if (name.StartsWith("IxbeLia.", System.StringComparison.Ordinal))
+					continue;
+				if (name.Contains(platformSuffix))
+					return name;
+				if (bare == null
+					&& !name.Contains(".Windows.")
+					&& !name.Contains(".Linux.")
+					&& !name.Contains(".OSX."))
+				{
+					bare = name;
+				}
+			}
+			return bare;
+		}
+	}
+}
