@@ -1,0 +1,191 @@
+// Stand-in for the game's Main: the frame of the headless game. It reads the input the driver
+// feeds, handles the chat line, keeps the menu/world state, and calls the client's hooks
+// (Main.Hooks.cs) at the places where the shipped game was patched. It draws no world.
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+namespace Terraria
+{
+	public partial class Main : Game
+	{
+		public static Main instance;
+		public static string SavePath;
+		public static SpriteBatch spriteBatch;
+		public GraphicsDeviceManager graphics;
+
+		public static int screenWidth = 1920;
+		public static int screenHeight = 1080;
+		public static bool gameMenu = true;
+		public static int menuMode;
+		public static int netMode;
+		public static bool dedServ;
+		public static bool hasFocus = true;
+		public static uint GameUpdateCount;
+
+		public static KeyboardState keyState;
+		public static KeyboardState oldKeyState;
+		public static int mouseX;
+		public static int mouseY;
+		public static bool mouseLeft;
+		public static bool mouseLeftRelease;
+		public static bool mouseRight;
+		public static bool mouseRightRelease;
+
+		public static bool drawingPlayerChat;
+		public static string chatText = "";
+		public static bool chatRelease;
+		public static bool inputTextEnter;
+
+		public static int myPlayer;
+		public static Player[] player = new Player[256];
+		public static Player LocalPlayer => player[myPlayer];
+
+		public static int maxTilesX;
+		public static int maxTilesY;
+		public static Tile[,] tile;
+		public static double worldSurface;
+		public static double rockLayer;
+		public static int spawnTileX;
+		public static int spawnTileY;
+		public static string worldName = "";
+
+		public static readonly List<string> MenuItems = new List<string> { "Single Player", "Multiplayer", "Achievements", "Workshop", "Settings", "Credits", "Exit" };
+
+		public Main()
+		{
+			instance = this;
+			graphics = new GraphicsDeviceManager(this);
+			for (int i = 0; i < player.Length; i++)
+				player[i] = new Player { whoAmI = i };
+		}
+
+		protected override void Initialize()
+		{
+			base.Initialize();
+			OnClientStart();
+		}
+
+		protected override void LoadContent()
+		{
+			spriteBatch = new SpriteBatch(GraphicsDevice);
+		}
+
+		protected override void Update(GameTime gameTime)
+		{
+			HeadlessDriver.Tick(this);
+			oldKeyState = keyState;
+			keyState = Keyboard.GetState();
+			MouseState mouse = Mouse.GetState();
+			mouseX = mouse.X;
+			mouseY = mouse.Y;
+			mouseLeftRelease = !mouseLeft;
+			mouseLeft = mouse.LeftButton == ButtonState.Pressed;
+			mouseRightRelease = !mouseRight;
+			mouseRight = mouse.RightButton == ButtonState.Pressed;
+			DoUpdate_HandleChat();
+			OnClientUpdate();
+			GameUpdateCount++;
+		}
+
+		/// <summary>Enter opens the chat; Enter again submits the typed line.</summary>
+		private static void DoUpdate_HandleChat()
+		{
+			bool enter = keyState.IsKeyDown(Keys.Enter) && !oldKeyState.IsKeyDown(Keys.Enter);
+			inputTextEnter = enter && drawingPlayerChat;
+			chatRelease = !keyState.IsKeyDown(Keys.Enter);
+			if (!enter)
+				return;
+			if (!drawingPlayerChat)
+			{
+				OpenPlayerChat();
+				return;
+			}
+			string text = chatText;
+			ClosePlayerChat();
+			bool handled = false;
+			OnChatSubmit(text, ref handled);
+			if (!handled && text.Trim().Length > 0)
+				SendChatFromClient(text);
+		}
+
+		/// <summary>What the game does with a chat line that nobody took: alone it is shown with the
+		/// player's name; on a server it is sent as the player's chat message.</summary>
+		public static void SendChatFromClient(string text)
+		{
+			if (netMode == 0)
+				NewText("<" + LocalPlayer.name + "> " + text);
+		}
+
+		public static void OpenPlayerChat()
+		{
+			drawingPlayerChat = true;
+			chatText = "";
+		}
+
+		public static void ClosePlayerChat()
+		{
+			drawingPlayerChat = false;
+			chatText = "";
+		}
+
+		/// <summary>Chat text shown to the player is printed to standard output.</summary>
+		public static void NewText(string newText, byte R = 255, byte G = 255, byte B = 255)
+		{
+			Console.WriteLine(newText);
+		}
+
+		public static void NewText(object o, Color? color = null)
+		{
+			Color c = color ?? Color.White;
+			NewText(o?.ToString() ?? "", c.R, c.G, c.B);
+		}
+
+		protected override void Draw(GameTime gameTime)
+		{
+			spriteBatch.Begin();
+			if (gameMenu)
+			{
+				if (menuMode == 0)
+					for (int i = 0; i < MenuItems.Count; i++)
+						DrawTrace.Text(MenuItems[i], new Vector2(screenWidth / 2 - MenuItems[i].Length * 7, 220 + i * 50));
+				OnClientDrawMenu();
+			}
+			else
+			{
+				OnClientDrawInGame();
+			}
+			if (drawingPlayerChat)
+				DrawTrace.Text(chatText + "|", new Vector2(88, screenHeight - 36));
+			spriteBatch.End();
+		}
+
+		/// <summary>Stand-in only: enters a small blank single-player world with the default player.</summary>
+		public static void EnterBlankWorld()
+		{
+			maxTilesX = 400;
+			maxTilesY = 300;
+			worldSurface = 100;
+			rockLayer = 150;
+			worldName = "Blank World";
+			tile = new Tile[maxTilesX, maxTilesY];
+			for (int x = 0; x < maxTilesX; x++)
+				for (int y = 0; y < maxTilesY; y++)
+					tile[x, y] = new Tile();
+			spawnTileX = maxTilesX / 2;
+			spawnTileY = (int)worldSurface;
+			netMode = 0;
+			myPlayer = 0;
+			Player me = player[myPlayer];
+			me.active = true;
+			if (string.IsNullOrEmpty(me.name))
+				me.name = "Player";
+			me.position = new Vector2(spawnTileX * 16, spawnTileY * 16 - me.height);
+			gameMenu = false;
+			menuMode = 0;
+			OnEnterWorld();
+		}
+	}
+}
