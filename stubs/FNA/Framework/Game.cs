@@ -27,6 +27,13 @@ namespace Microsoft.Xna.Framework
 		internal void OnClientSizeChanged() => ClientSizeChanged?.Invoke(this, EventArgs.Empty);
 	}
 
+	public class GameServiceContainer : IServiceProvider
+	{
+		private readonly System.Collections.Generic.Dictionary<Type, object> services = new System.Collections.Generic.Dictionary<Type, object>();
+		public void AddService(Type type, object provider) => services.Add(type, provider);
+		public object GetService(Type type) => services.TryGetValue(type, out object provider) ? provider : null;
+	}
+
 	public class GraphicsDeviceManager
 	{
 		private readonly Game game;
@@ -61,6 +68,7 @@ namespace Microsoft.Xna.Framework
 
 		public GraphicsDevice GraphicsDevice => graphicsDevice ?? (graphicsDevice = new GraphicsDevice());
 		public GameWindow Window { get; } = new GameWindow();
+		public GameServiceContainer Services { get; } = new GameServiceContainer();
 		public bool IsActive { get; set; } = true;
 		public bool IsMouseVisible { get; set; }
 		public bool IsFixedTimeStep { get; set; } = true;

@@ -59,12 +59,37 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public enum CullMode { None, CullClockwiseFace, CullCounterClockwiseFace }
 
+	public enum FillMode { Solid, WireFrame }
+
+	public enum GraphicsDeviceStatus { Normal, Lost, NotReset }
+
+	public class SamplerStateCollection
+	{
+		private readonly SamplerState[] states = new SamplerState[16];
+		public SamplerState this[int index] { get => states[index]; set => states[index] = value; }
+	}
+
+	public sealed class GraphicsAdapter
+	{
+		public static GraphicsAdapter DefaultAdapter { get; } = new GraphicsAdapter();
+		public string Description => "Headless stand-in";
+	}
+
+	/// <summary>A render target as bound to the device.</summary>
+	public struct RenderTargetBinding
+	{
+		public RenderTargetBinding(RenderTarget2D renderTarget) { RenderTarget = renderTarget; }
+		public Texture RenderTarget { get; }
+		public static implicit operator RenderTargetBinding(RenderTarget2D renderTarget) => new RenderTargetBinding(renderTarget);
+	}
+
 	public class RasterizerState
 	{
 		public static readonly RasterizerState CullNone = new RasterizerState();
 		public static readonly RasterizerState CullClockwise = new RasterizerState();
 		public static readonly RasterizerState CullCounterClockwise = new RasterizerState();
 		public CullMode CullMode { get; set; }
+		public FillMode FillMode { get; set; }
 		public bool ScissorTestEnable { get; set; }
 	}
 
@@ -81,14 +106,26 @@ namespace Microsoft.Xna.Framework.Graphics
 		public Rectangle ScissorRectangle { get; set; }
 		public PresentationParameters PresentationParameters { get; }
 		public TextureCollection Textures { get; } = new TextureCollection();
+		public SamplerStateCollection SamplerStates { get; } = new SamplerStateCollection();
+		public IndexBuffer Indices { get; set; }
+		public bool IsDisposed { get; private set; }
+		public GraphicsDeviceStatus GraphicsDeviceStatus => GraphicsDeviceStatus.Normal;
 		public RasterizerState RasterizerState { get; set; } = RasterizerState.CullCounterClockwise;
 		public BlendState BlendState { get; set; } = BlendState.Opaque;
 		public DepthStencilState DepthStencilState { get; set; } = DepthStencilState.Default;
 
-		private RenderTarget2D[] targets = new RenderTarget2D[0];
-		public void SetRenderTarget(RenderTarget2D target) => targets = target == null ? new RenderTarget2D[0] : new[] { target };
-		public RenderTarget2D[] GetRenderTargets() => targets;
-		public void Clear(Color color) { }
-		public void Dispose() { }
+		private RenderTargetBinding[] targets = new RenderTargetBinding[0];
+		public void SetRenderTarget(RenderTarget2D target) => targets = target == null ? new RenderTargetBinding[0] : new RenderTargetBinding[] { target };
+		public void SetRenderTargets(params RenderTargetBinding[] renderTargets) => targets = renderTargets == null ? new RenderTargetBinding[0] : (RenderTargetBinding[])renderTargets.Clone();
+		public RenderTargetBinding[] GetRenderTargets() => (RenderTargetBinding[])targets.Clone();
+		/// <summary>Nothing is drawn, but clearing a bound render target sets its pixels.</summary>
+		public void Clear(Color color)
+		{
+			foreach (RenderTargetBinding binding in targets)
+				if (binding.RenderTarget is Texture2D target) target.Fill(color);
+		}
+		public void SetVertexBuffer(VertexBuffer vertexBuffer) { }
+		public void DrawIndexedPrimitives(PrimitiveType primitiveType, int baseVertex, int minVertexIndex, int numVertices, int startIndex, int primitiveCount) { }
+		public void Dispose() => IsDisposed = true;
 	}
 }

@@ -16,6 +16,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public class Effect : GraphicsResource
 	{
+		public EffectTechnique CurrentTechnique { get; set; } = new EffectTechnique();
 	}
 
 	/// <summary>Stand-in only: the text drawn during the current frame.</summary>

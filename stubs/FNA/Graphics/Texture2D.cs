@@ -1,5 +1,5 @@
 // Stand-in for FNA's textures: a texture keeps its size and its pixels (SetData/GetData), and
-// FromStream decodes a picture through System.Drawing. Nothing is uploaded to a device.
+// FromStream decodes a picture through the FNA3D stand-in (System.Drawing). Nothing is uploaded to a device.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -45,6 +45,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public Texture2D(GraphicsDevice graphicsDevice, int width, int height, bool mipMap, SurfaceFormat format)
 			: this(graphicsDevice, width, height) { }
+
+		internal void Fill(Color color) { for (int i = 0; i < pixels.Length; i++) pixels[i] = color; }
 
 		public int Width { get; }
 		public int Height { get; }
@@ -109,43 +111,46 @@ namespace Microsoft.Xna.Framework.Graphics
 			finally { h.Free(); }
 		}
 
+		/// <summary>Decodes a picture through the FNA3D stand-in's image routine.</summary>
 		public static Texture2D FromStream(GraphicsDevice graphicsDevice, Stream stream)
 		{
-			using (var bitmap = new System.Drawing.Bitmap(stream))
+			IntPtr memory = FNA3D.ReadImageStream(stream, out int width, out int height, out int length);
+			if (memory == IntPtr.Zero) throw new ArgumentException("The stream holds no picture.", nameof(stream));
+			try
 			{
-				var texture = new Texture2D(graphicsDevice, bitmap.Width, bitmap.Height);
-				var rect = new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height);
-				var bits = bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-				try
-				{
-					byte[] bgra = new byte[bitmap.Width * bitmap.Height * 4];
-					for (int y = 0; y < bitmap.Height; y++)
-						Marshal.Copy(bits.Scan0 + y * bits.Stride, bgra, y * bitmap.Width * 4, bitmap.Width * 4);
-					for (int i = 0; i < texture.pixels.Length; i++)
-						texture.pixels[i] = new Color(bgra[i * 4 + 2], bgra[i * 4 + 1], bgra[i * 4], bgra[i * 4 + 3]);
-				}
-				finally { bitmap.UnlockBits(bits); }
+				var texture = new Texture2D(graphicsDevice, width, height);
+				byte[] rgba = new byte[length];
+				Marshal.Copy(memory, rgba, 0, length);
+				for (int i = 0; i < texture.pixels.Length; i++)
+					texture.pixels[i] = new Color(rgba[i * 4], rgba[i * 4 + 1], rgba[i * 4 + 2], rgba[i * 4 + 3]);
 				return texture;
 			}
+			finally { FNA3D.FNA3D_Image_Free(memory); }
 		}
 
 		public void SaveAsPng(Stream stream, int width, int height)
 		{
-			using (var bitmap = new System.Drawing.Bitmap(Width, Height))
+			byte[] rgba = new byte[pixels.Length * 4];
+			for (int i = 0; i < pixels.Length; i++)
 			{
-				for (int y = 0; y < Height; y++)
-					for (int x = 0; x < Width; x++)
-					{
-						Color c = pixels[y * Width + x];
-						bitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B));
-					}
-				bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+				rgba[i * 4] = pixels[i].R; rgba[i * 4 + 1] = pixels[i].G; rgba[i * 4 + 2] = pixels[i].B; rgba[i * 4 + 3] = pixels[i].A;
 			}
+			GCHandle h = GCHandle.Alloc(rgba, GCHandleType.Pinned);
+			try { FNA3D.WritePNGStream(stream, Width, Height, width, height, h.AddrOfPinnedObject()); }
+			finally { h.Free(); }
 		}
 	}
+
+	public enum DepthFormat { None, Depth16, Depth24, Depth24Stencil8 }
+
+	public enum RenderTargetUsage { DiscardContents, PreserveContents, PlatformContents }
 
 	public class RenderTarget2D : Texture2D
 	{
 		public RenderTarget2D(GraphicsDevice graphicsDevice, int width, int height) : base(graphicsDevice, width, height) { }
+		public RenderTarget2D(GraphicsDevice graphicsDevice, int width, int height, bool mipMap, SurfaceFormat preferredFormat, DepthFormat preferredDepthFormat)
+			: base(graphicsDevice, width, height) { }
+		public RenderTarget2D(GraphicsDevice graphicsDevice, int width, int height, bool mipMap, SurfaceFormat preferredFormat, DepthFormat preferredDepthFormat, int preferredMultiSampleCount, RenderTargetUsage usage)
+			: base(graphicsDevice, width, height) { }
 	}
 }

@@ -22,7 +22,19 @@ namespace ReLogic.Graphics
 		public char DefaultCharacter { get; set; }
 
 		public Vector2 MeasureString(string text) => measure.MeasureString(text);
+
+		/// <summary>The fixed-advance font has a glyph for every character but the lone halves of surrogate pairs.</summary>
+		public bool IsCharacterSupported(char character) => !char.IsSurrogate(character);
+
+		public void DrawString(SpriteBatch spriteBatch, string text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth) =>
+			DrawTrace.Text(text, position - origin * scale);
 	}
+}
+
+// The extension is declared beside SpriteBatch, so drawing a DynamicSpriteFont needs no further using.
+namespace Microsoft.Xna.Framework.Graphics
+{
+	using ReLogic.Graphics;
 
 	public static class DynamicSpriteFontExtensionMethods
 	{
