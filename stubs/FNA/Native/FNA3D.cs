@@ -15,28 +15,33 @@ namespace Microsoft.Xna.Framework.Graphics
 		public static IntPtr ReadImageStream(Stream stream, out int width, out int height, out int len)
 		{
 			width = height = len = 0;
-			Bitmap bitmap;
-			try { bitmap = new Bitmap(stream); }
-			catch (ArgumentException) { return IntPtr.Zero; }
-			using (bitmap)
+			byte[] rgba;
+			int w, h;
+			try
 			{
-				byte[] rgba = new byte[bitmap.Width * bitmap.Height * 4];
-				BitmapData bits = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-				try
+				using (var bitmap = new Bitmap(stream))
 				{
-					for (int y = 0; y < bitmap.Height; y++)
-						Marshal.Copy(bits.Scan0 + y * bits.Stride, rgba, y * bitmap.Width * 4, bitmap.Width * 4);
+					w = bitmap.Width;
+					h = bitmap.Height;
+					rgba = new byte[w * h * 4];
+					BitmapData bits = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+					try
+					{
+						for (int y = 0; y < h; y++)
+							Marshal.Copy(bits.Scan0 + y * bits.Stride, rgba, y * w * 4, w * 4);
+					}
+					finally { bitmap.UnlockBits(bits); }
 				}
-				finally { bitmap.UnlockBits(bits); }
-				// BGRA in memory becomes RGBA.
-				for (int i = 0; i < rgba.Length; i += 4) { byte b = rgba[i]; rgba[i] = rgba[i + 2]; rgba[i + 2] = b; }
-				IntPtr memory = Marshal.AllocHGlobal(rgba.Length);
-				Marshal.Copy(rgba, 0, memory, rgba.Length);
-				width = bitmap.Width;
-				height = bitmap.Height;
-				len = rgba.Length;
-				return memory;
 			}
+			catch (Exception e) when (e is ArgumentException || e is ExternalException) { return IntPtr.Zero; }
+			// BGRA in memory becomes RGBA.
+			for (int i = 0; i < rgba.Length; i += 4) { byte b = rgba[i]; rgba[i] = rgba[i + 2]; rgba[i + 2] = b; }
+			IntPtr memory = Marshal.AllocHGlobal(rgba.Length);
+			Marshal.Copy(rgba, 0, memory, rgba.Length);
+			width = w;
+			height = h;
+			len = rgba.Length;
+			return memory;
 		}
 
 		public static void FNA3D_Image_Free(IntPtr mem) { if (mem != IntPtr.Zero) Marshal.FreeHGlobal(mem); }
