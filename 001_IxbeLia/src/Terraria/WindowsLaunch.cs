@@ -133,13 +133,28 @@ namespace Terraria
 
 		private static void Start(string[] args)
 		{
+			// A copy outside the game folder starts the one it puts there, and ends.
+			if (StartupHelp.RelocateIfOutside(args))
+			{
+				return;
+			}
+			if (HostOS.IsWindows)
+			{
+				// Kept in a field so the collector leaves the delegate alive for the console.
+				_handleRoutine = ConsoleCtrlCheck;
+				SetConsoleCtrlHandler(_handleRoutine, true);
+			}
+			// Both must run before the window and the graphics device exist.
+			string savePath = Engine.SavePath(args);
+			DisplayScaling.ApplyAtStart(savePath);
+			GraphicsBackend.ApplyAtStart(savePath);
 			if (Engine.IsXna)
 			{
 				Program.IsXna = true;
 				Program.IsFna = false;
 				NativeLibs.Load("SDL3", "SDL3.dll");
 				NativeLibs.Load("FNA3D", "FNA3D.dll");
-				Program.LaunchGame(args, false);
+				LaunchGame(args, false);
 				return;
 			}
 			ClientPlatform.Install();
@@ -154,12 +169,28 @@ namespace Terraria
 				System.Environment.SetEnvironmentVariable("FNA_WORKAROUND_WINDOW_RESIZABLE", "1");
 				MonoTls.Setup();
 			}
-			Program.LaunchGame(args, HostOS.IsUnix);
+			LaunchGame(args, HostOS.IsUnix);
 			if (HostOS.IsUnix && HostOS.IsMono)
 			{
 				// _exit skips runtime shutdown, so buffered output is flushed first.
 				System.Console.Out.Flush();
 				UnixExit(0);
+			}
+		}
+
+		/// <summary>The game; a start that fails because Steam is missing is explained to the player instead of crashing.</summary>
+		private static void LaunchGame(string[] args, bool monoArgs)
+		{
+			try
+			{
+				Program.LaunchGame(args, monoArgs);
+			}
+			catch (Exception e)
+			{
+				if (!StartupHelp.TryExplain(e))
+				{
+					throw;
+				}
 			}
 		}
 

@@ -8,6 +8,7 @@ using IxbeLia.Assistant;
 using IxbeLia.Building;
 using IxbeLia.Gameplay;
 using IxbeLia.Menu;
+using IxbeLia.Misc;
 using IxbeLia.Movement;
 using IxbeLia.MultiClient;
 using IxbeLia.Music;
@@ -45,7 +46,10 @@ namespace IxbeLia.Core
 
         public static void Save()
         {
+            // The lobby's section order is stored by LobbySections itself, so it is kept across the clear.
+            List<string> lobbyOrder = Store.Get<List<string>>("LobbySectionOrder", null);
             Store.Clear();
+            if (lobbyOrder != null) Store.Put("LobbySectionOrder", lobbyOrder);
             SettingFields.Write(Store);
             Store.Put("NetworkProtocol", NetworkVersion.Name);
             Store.Put("CommandAbbreviations", ChatCommands.CommandAbbreviations);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace IxbeLia.Core
 {
-	public delegate bool CommandHandler(CommandContext command);
+	public delegate void CommandHandler(CommandContext command);
 
 	/// <summary>
 	/// Every command the client runs. Named commands are grouped into stages between parsers, and a

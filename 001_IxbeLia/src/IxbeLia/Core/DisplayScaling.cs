@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using IxbeLia.UI;
 using Newtonsoft.Json.Linq;
 
 namespace IxbeLia.Core
@@ -23,7 +22,7 @@ namespace IxbeLia.Core
         [DllImport("user32.dll")]
         private static extern bool SetProcessDPIAware();
 
-        /// <summary>Whether BellatroConfig already said true when the client started.</summary>
+        /// <summary>Whether the settings file already said true when the client started.</summary>
         public static bool AppliedAtStart { get; private set; }
 
         public static void ApplyAtStart(string savePath)
@@ -31,7 +30,7 @@ namespace IxbeLia.Core
             bool applied = false;
             try
             {
-                var path = Path.Combine(savePath, "IxbeLia", "BellatroConfig.json");
+                var path = Path.Combine(savePath, "IxbeLia", "QuameNex.json");
                 applied = HostOS.IsWindows && File.Exists(path) && (bool?)JObject.Parse(File.ReadAllText(path))["DpiAware"] == true;
             }
             catch { }

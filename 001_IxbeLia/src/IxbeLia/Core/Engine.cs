@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using IxbeLia.UI;
 
 namespace IxbeLia.Core
 {
@@ -38,7 +37,7 @@ namespace IxbeLia.Core
 
         /// <summary>
         /// Settings are not loaded yet at this point in startup, so this reads the flag
-        /// out of BellatroConfig.json itself. Case-insensitive, so -fna and -FNA both work.
+        /// out of QuameNex.json itself. Case-insensitive, so -fna and -FNA both work.
         /// </summary>
         public static void Decide(string[] args)
         {
@@ -92,20 +91,25 @@ namespace IxbeLia.Core
             }
         }
 
+        /// <summary>The save folder the game will use, read from the command line before the game runs.</summary>
+        public static string SavePath(string[] args)
+        {
+            string savePath = null;
+            for (var i = 0; i + 1 < args.Length; i++)
+            {
+                if (string.Equals(args[i], "-savedirectory", StringComparison.OrdinalIgnoreCase))
+                    savePath = args[i + 1];
+            }
+            if (savePath == null)
+                savePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "My Games", "Terraria");
+            return savePath;
+        }
+
         private static bool ConfigSaysFna(string[] args)
         {
             try
             {
-                string savePath = null;
-                for (var i = 0; i + 1 < args.Length; i++)
-                {
-                    if (string.Equals(args[i], "-savedirectory", StringComparison.OrdinalIgnoreCase))
-                        savePath = args[i + 1];
-                }
-                if (savePath == null)
-                    savePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "My Games", "Terraria");
-
-                var path = Path.Combine(savePath, "IxbeLia", "BellatroConfig.json");
+                var path = Path.Combine(SavePath(args), "IxbeLia", "QuameNex.json");
                 return File.Exists(path)
                     && Regex.IsMatch(File.ReadAllText(path), "\"UseFna\"\\s*:\\s*true", RegexOptions.IgnoreCase);
             }

@@ -16,6 +16,7 @@ using ReLogic.Graphics;
 using Terraria;
 using Terraria.Audio;
 using Terraria.GameContent;
+using Terraria.ID;
 using Terraria.UI.Chat;
 
 namespace IxbeLia.Core
@@ -28,7 +29,7 @@ namespace IxbeLia.Core
     /// </summary>
     public static class Updater
     {
-        public const string ServerUrl = "https://updates.example";
+        [Setting("UpdateServer")] public static string ServerUrl = "https://updates.example";
         private const string OldSuffix = ".isaold";
 
         private class ManifestFile

@@ -12,6 +12,7 @@ using IxbeLia.Music;
 using Terraria;
 using Terraria.Audio;
 using Terraria.GameContent;
+using Terraria.ID;
 
 namespace IxbeLia.Languages
 {

@@ -3,10 +3,12 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using IxbeLia.Core;
+using IxbeLia.Menu;
 using Terraria;
 using Terraria.Audio;
 using Terraria.GameContent;
 using Terraria.GameContent.UI;
+using Terraria.ID;
 using Terraria.Localization;
 using Terraria.UI;
 
