@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Terraria.Audio;
 using Terraria.DataStructures;
 using Terraria.Enums;
+using Terraria.GameContent.Items;
 using Terraria.ID;
 
 namespace Terraria
@@ -101,7 +102,6 @@ namespace Terraria
 
 		public string NameOverride => _nameOverride;
 		public string Name => _nameOverride ?? Lang.GetItemNameValue(type);
-		public string HoverName => stack > 1 ? AffixName() + " (" + stack + ")" : AffixName();
 		public Vector2 Center => new Vector2(position.X + width / 2f, position.Y + height / 2f);
 		public Rectangle Hitbox => new Rectangle((int)position.X, (int)position.Y, width, height);
 
@@ -109,7 +109,7 @@ namespace Terraria
 		public void SetNameOverride(string name) => _nameOverride = name;
 		public void ClearNameOverride() => _nameOverride = null;
 
-		public void SetDefaults(int Type)
+		public void SetDefaults(int Type, ItemVariant variant = null)
 		{
 			Item fresh = new Item();
 			fresh.active = active; fresh.position = position; fresh.velocity = velocity; fresh.whoAmI = whoAmI;
@@ -184,7 +184,7 @@ namespace Terraria
 		{
 			for (int i = 0; i < Main.maxItems; i++)
 			{
-				WorldItem item = Main.item[i];
+				WorldItem item = Main.item[i] ?? (Main.item[i] = new WorldItem());
 				if (item.active)
 					continue;
 				if (sourceItem != null)

@@ -96,7 +96,7 @@ namespace Terraria
 		{
 			for (int i = Start; i < Main.maxNPCs; i++)
 			{
-				NPC npc = Main.npc[i];
+				NPC npc = Main.npc[i] ?? (Main.npc[i] = new NPC());
 				if (npc.active)
 					continue;
 				npc.SetDefaults(Type);
@@ -132,7 +132,7 @@ namespace Terraria
 		public static int FindFirstNPC(int Type)
 		{
 			for (int i = 0; i < Main.maxNPCs; i++)
-				if (Main.npc[i].active && Main.npc[i].type == Type)
+				if (Main.npc[i] != null && Main.npc[i].active && Main.npc[i].type == Type)
 					return i;
 			return -1;
 		}

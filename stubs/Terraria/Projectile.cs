@@ -70,7 +70,7 @@ namespace Terraria
 				Owner = Main.myPlayer;
 			for (int i = 0; i < Main.maxProjectiles; i++)
 			{
-				Projectile projectile = Main.projectile[i];
+				Projectile projectile = Main.projectile[i] ?? (Main.projectile[i] = new Projectile());
 				if (projectile.active)
 					continue;
 				projectile.SetDefaults(Type);

@@ -21,7 +21,7 @@ namespace Terraria.Utilities.FileBrowser
 	{
 		public static string OpenFilePanel(string title, string extension) => OpenFilePanel(title, new[] { new ExtensionFilter("", extension) });
 
-		public static string OpenFilePanel(string title, ExtensionFilter[] extensions)
+		public static string OpenFilePanel(string title, params ExtensionFilter[] extensions)
 			=> Ask(() => nativefiledialog.NFD_OpenDialog(FilterList(extensions), null, out string path) == nativefiledialog.nfdresult_t.NFD_OKAY ? path : null);
 
 		public static string OpenFileSavePanel(string title, string extension)
