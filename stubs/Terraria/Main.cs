@@ -2,10 +2,15 @@
 // feeds, handles the chat line, keeps the menu/world state, and calls the client's hooks
 // (Main.Hooks.cs) at the places where the shipped game was patched. It draws no world.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Terraria.GameInput;
+using Terraria.IO;
 
 namespace Terraria
 {
@@ -14,7 +19,7 @@ namespace Terraria
 		public static Main instance;
 		public static string SavePath;
 		public static SpriteBatch spriteBatch;
-		public GraphicsDeviceManager graphics;
+		public static GraphicsDeviceManager graphics;
 
 		public static int screenWidth = 1920;
 		public static int screenHeight = 1080;
@@ -52,6 +57,11 @@ namespace Terraria
 		public static int spawnTileY;
 		public static string worldName = "";
 
+		public static Preferences Configuration;
+		public static GameTime gameTimeCache = new GameTime();
+		public static event Action<GameTime> OnPostDraw;
+		private static readonly ConcurrentQueue<Action> mainThreadActions = new ConcurrentQueue<Action>();
+
 		public static readonly List<string> MenuItems = new List<string> { "Single Player", "Multiplayer", "Achievements", "Workshop", "Settings", "Credits", "Exit" };
 
 		public Main()
@@ -60,22 +70,82 @@ namespace Terraria
 			graphics = new GraphicsDeviceManager(this);
 			for (int i = 0; i < player.Length; i++)
 				player[i] = new Player { whoAmI = i };
+			for (int i = 0; i < npc.Length; i++)
+				npc[i] = new NPC { whoAmI = i };
+			for (int i = 0; i < projectile.Length; i++)
+				projectile[i] = new Projectile { whoAmI = i };
+			for (int i = 0; i < item.Length; i++)
+				item[i] = new WorldItem();
+			for (int i = 0; i < dust.Length; i++)
+				dust[i] = new Dust();
+			for (int i = 0; i < gore.Length; i++)
+				gore[i] = new Gore();
 		}
 
 		protected override void Initialize()
 		{
 			base.Initialize();
+			LoadSettings();
+			LoadRecent();
+			PlayerInput.Load();
 			OnClientStart();
 		}
 
 		protected override void LoadContent()
 		{
 			spriteBatch = new SpriteBatch(GraphicsDevice);
+			_isAsyncLoadComplete = true;
+		}
+
+		/// <summary>The settings the game owns, kept in config.json under the save path.</summary>
+		public static void SaveSettings()
+		{
+			Configuration.Put("MusicVolume", musicVolume);
+			Configuration.Put("SoundVolume", soundVolume);
+			Configuration.Put("AmbientVolume", ambientVolume);
+			Configuration.Put("HidePassword", HidePassword);
+			Configuration.Save();
+		}
+
+		public static void LoadSettings()
+		{
+			Configuration = new Preferences(Path.Combine(SavePath, "config.json"));
+			if (!Configuration.Load())
+				return;
+			musicVolume = Configuration.Get("MusicVolume", musicVolume);
+			soundVolume = Configuration.Get("SoundVolume", soundVolume);
+			ambientVolume = Configuration.Get("AmbientVolume", ambientVolume);
+			HidePassword = Configuration.Get("HidePassword", HidePassword);
+		}
+
+		/// <summary>Runs the action on the game's thread at the start of the next update.</summary>
+		public static void QueueMainThreadAction(Action action) => mainThreadActions.Enqueue(action);
+
+		public static Task RunOnMainThread(Action action)
+		{
+			var done = new TaskCompletionSource<object>();
+			QueueMainThreadAction(() =>
+			{
+				try
+				{
+					action();
+					done.SetResult(null);
+				}
+				catch (Exception e)
+				{
+					done.SetException(e);
+				}
+			});
+			return done.Task;
 		}
 
 		protected override void Update(GameTime gameTime)
 		{
+			gameTimeCache = gameTime;
+			while (mainThreadActions.TryDequeue(out Action action))
+				action();
 			HeadlessDriver.Tick(this);
+			PlayerInput.UpdateInput();
 			oldKeyState = keyState;
 			keyState = Keyboard.GetState();
 			MouseState mouse = Mouse.GetState();
@@ -88,6 +158,8 @@ namespace Terraria
 			DoUpdate_HandleChat();
 			OnClientUpdate();
 			GameUpdateCount++;
+			timeForVisualEffects += 1.0;
+			GlobalTimeWrappedHourly = (float)(gameTime.TotalGameTime.TotalSeconds % 3600.0);
 		}
 
 		/// <summary>Enter opens the chat; Enter again submits the typed line.</summary>
@@ -131,9 +203,10 @@ namespace Terraria
 			chatText = "";
 		}
 
-		/// <summary>Chat text shown to the player is printed to standard output.</summary>
+		/// <summary>Chat text shown to the player goes into the chat list and is printed to standard output.</summary>
 		public static void NewText(string newText, byte R = 255, byte G = 255, byte B = 255)
 		{
+			chatMonitor.NewText(newText, R, G, B);
 			Console.WriteLine(newText);
 		}
 
@@ -160,6 +233,7 @@ namespace Terraria
 			if (drawingPlayerChat)
 				DrawTrace.Text(chatText + "|", new Vector2(88, screenHeight - 36));
 			spriteBatch.End();
+			OnPostDraw?.Invoke(gameTime);
 		}
 
 		/// <summary>Stand-in only: enters a small blank single-player world with the default player.</summary>
@@ -170,6 +244,15 @@ namespace Terraria
 			worldSurface = 100;
 			rockLayer = 150;
 			worldName = "Blank World";
+			rightWorld = maxTilesX * 16f;
+			bottomWorld = maxTilesY * 16f;
+			maxSectionsX = maxTilesX / 200;
+			maxSectionsY = maxTilesY / 150;
+			sectionManager = new WorldSections(maxSectionsX, maxSectionsY);
+			for (int x = 0; x < maxSectionsX; x++)
+				for (int y = 0; y < maxSectionsY; y++)
+					sectionManager.SetSectionLoaded(x, y);
+			ActiveWorldFileData = new WorldFileData(GetWorldPathFromName(worldName, false), false) { Name = worldName, WorldSizeX = maxTilesX, WorldSizeY = maxTilesY };
 			tile = new Tile[maxTilesX, maxTilesY];
 			for (int x = 0; x < maxTilesX; x++)
 				for (int y = 0; y < maxTilesY; y++)
@@ -183,6 +266,8 @@ namespace Terraria
 			if (string.IsNullOrEmpty(me.name))
 				me.name = "Player";
 			me.position = new Vector2(spawnTileX * 16, spawnTileY * 16 - me.height);
+			if (ActivePlayerFileData.Player != me)
+				ActivePlayerFileData = new PlayerFileData(GetPlayerPathFromName(me.name, false), false) { Name = me.name, Player = me };
 			gameMenu = false;
 			menuMode = 0;
 			OnEnterWorld();
