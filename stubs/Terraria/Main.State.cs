@@ -25,7 +25,7 @@ namespace Terraria
 		public const int maxItems = 400;
 		public const int maxProjectiles = 1000;
 		public static int maxNetPlayers = 255;
-		public static string versionNumber = "v1.4.5";
+		public static string versionNumber = "v1.4.6.2";
 
 		public static IAssetRepository Assets = new AssetRepository(null);
 		public static AchievementManager Achievements = new AchievementManager();
