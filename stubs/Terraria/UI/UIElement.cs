@@ -11,16 +11,10 @@ namespace Terraria.UI
 	public partial class UIElement : IComparable
 	{
 		public delegate void MouseEvent(UIMouseEvent evt, UIElement listeningElement);
-		public delegate void ScrollWheelEvent(UIScrollWheelEvent evt, UIElement listeningElement);
 		public delegate void ElementEvent(UIElement affectedElement);
-		public delegate void UIElementAction(UIElement element);
 
-		private static int _idCounter;
-		public readonly int UniqueId = _idCounter++;
-		public string Id = "";
 		protected readonly List<UIElement> Elements = new List<UIElement>();
 		public UIElement Parent { get; private set; }
-		public IEnumerable<UIElement> Children => Elements;
 		public StyleDimension Top;
 		public StyleDimension Left;
 		public StyleDimension Width;
@@ -34,32 +28,24 @@ namespace Terraria.UI
 		public float PaddingRight;
 		public float PaddingBottom;
 		public float MarginTop;
-		public float MarginLeft;
-		public float MarginRight;
-		public float MarginBottom;
 		public float HAlign;
 		public float VAlign;
 		public bool OverflowHidden;
 		public bool IgnoresMouseInteraction;
-		public bool UseImmediateMode;
 		protected CalculatedStyle _outerDimensions;
 		protected CalculatedStyle _dimensions;
 		protected CalculatedStyle _innerDimensions;
 		private SnapPoint _snapPoint;
 
-		public bool IsInitialized { get; private set; }
+		private bool IsInitialized { get; set; }
 		public bool IsMouseHovering { get; private set; }
 
 		public event MouseEvent OnLeftMouseDown;
-		public event MouseEvent OnLeftMouseUp;
 		public event MouseEvent OnLeftClick;
 		public event MouseEvent OnLeftDoubleClick;
-		public event MouseEvent OnRightMouseDown;
-		public event MouseEvent OnRightMouseUp;
 		public event MouseEvent OnRightClick;
 		public event MouseEvent OnMouseOver;
 		public event MouseEvent OnMouseOut;
-		public event ScrollWheelEvent OnScrollWheel;
 		public event ElementEvent OnUpdate;
 
 		public void Append(UIElement element)
@@ -85,9 +71,7 @@ namespace Terraria.UI
 			Elements.Clear();
 		}
 
-		public bool HasChild(UIElement child) => Elements.Contains(child);
-
-		public void ExecuteRecursively(UIElementAction action)
+		private void ExecuteRecursively(Action<UIElement> action)
 		{
 			action(this);
 			foreach (UIElement element in Elements.ToArray())
@@ -136,12 +120,11 @@ namespace Terraria.UI
 			CalculatedStyle parent = GetParentBox();
 			float width = MathHelper.Clamp(Width.GetValue(parent.Width), MinWidth.GetValue(parent.Width), MaxWidth.GetValue(parent.Width));
 			float height = MathHelper.Clamp(Height.GetValue(parent.Height), MinHeight.GetValue(parent.Height), MaxHeight.GetValue(parent.Height));
-			width += MarginLeft + MarginRight;
-			height += MarginTop + MarginBottom;
+			height += MarginTop;
 			float x = parent.X + Left.GetValue(parent.Width) + (parent.Width - width) * HAlign;
 			float y = parent.Y + Top.GetValue(parent.Height) + (parent.Height - height) * VAlign;
 			_outerDimensions = new CalculatedStyle(x, y, width, height);
-			_dimensions = new CalculatedStyle(x + MarginLeft, y + MarginTop, width - MarginLeft - MarginRight, height - MarginTop - MarginBottom);
+			_dimensions = new CalculatedStyle(x, y + MarginTop, width, height - MarginTop);
 			_innerDimensions = new CalculatedStyle(_dimensions.X + PaddingLeft, _dimensions.Y + PaddingTop, _dimensions.Width - PaddingLeft - PaddingRight, _dimensions.Height - PaddingTop - PaddingBottom);
 			RecalculateChildren();
 		}
@@ -223,12 +206,6 @@ namespace Terraria.UI
 			Parent?.LeftMouseDown(evt);
 		}
 
-		public virtual void LeftMouseUp(UIMouseEvent evt)
-		{
-			OnLeftMouseUp?.Invoke(evt, this);
-			Parent?.LeftMouseUp(evt);
-		}
-
 		public virtual void LeftClick(UIMouseEvent evt)
 		{
 			OnLeftClick?.Invoke(evt, this);
@@ -239,18 +216,6 @@ namespace Terraria.UI
 		{
 			OnLeftDoubleClick?.Invoke(evt, this);
 			Parent?.LeftDoubleClick(evt);
-		}
-
-		public virtual void RightMouseDown(UIMouseEvent evt)
-		{
-			OnRightMouseDown?.Invoke(evt, this);
-			Parent?.RightMouseDown(evt);
-		}
-
-		public virtual void RightMouseUp(UIMouseEvent evt)
-		{
-			OnRightMouseUp?.Invoke(evt, this);
-			Parent?.RightMouseUp(evt);
 		}
 
 		public virtual void RightClick(UIMouseEvent evt)
@@ -275,7 +240,6 @@ namespace Terraria.UI
 
 		public virtual void ScrollWheel(UIScrollWheelEvent evt)
 		{
-			OnScrollWheel?.Invoke(evt, this);
 			Parent?.ScrollWheel(evt);
 		}
 

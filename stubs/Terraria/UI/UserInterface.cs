@@ -35,6 +35,9 @@ namespace Terraria.UI
 			Width = StyleDimension.Fill;
 			Height = StyleDimension.Fill;
 		}
+
+		/// <summary>Runs every update before the mouse is read.</summary>
+		public virtual void PreUpdate() { }
 	}
 
 	public partial class UserInterface
@@ -51,7 +54,6 @@ namespace Terraria.UI
 		private bool _wasRightDown;
 		private int _lastScrollWheel;
 		public Vector2 MousePosition;
-		public bool IsVisible = true;
 
 		public UIState CurrentState => _currentState;
 
@@ -70,7 +72,7 @@ namespace Terraria.UI
 			}
 		}
 
-		public void ResetLasts()
+		private void ResetLasts()
 		{
 			_lastElementHover?.MouseOut(new UIMouseEvent(_lastElementHover, MousePosition));
 			_lastElementHover = _lastElementLeftDown = _lastElementRightDown = _lastElementClicked = null;
@@ -84,6 +86,7 @@ namespace Terraria.UI
 			if (_currentState == null)
 				return;
 			ActiveInstance = this;
+			_currentState.PreUpdate();
 			float scale = Main.UIScale > 0f ? Main.UIScale : 1f;
 			MousePosition = new Vector2(Main.mouseX, Main.mouseY) / scale;
 			bool leftDown = Main.mouseLeft, rightDown = Main.mouseRight;
@@ -116,20 +119,15 @@ namespace Terraria.UI
 						_lastClickTime = Environment.TickCount;
 					}
 				}
-				down.LeftMouseUp(new UIMouseEvent(down, MousePosition));
 				_lastElementLeftDown = null;
 			}
 			if (rightDown && !_wasRightDown && target != null)
-			{
 				_lastElementRightDown = target;
-				target.RightMouseDown(new UIMouseEvent(target, MousePosition));
-			}
 			else if (!rightDown && _wasRightDown && _lastElementRightDown != null)
 			{
 				UIElement down = _lastElementRightDown;
 				if (down.ContainsPoint(MousePosition))
 					down.RightClick(new UIMouseEvent(down, MousePosition));
-				down.RightMouseUp(new UIMouseEvent(down, MousePosition));
 				_lastElementRightDown = null;
 			}
 			int wheel = PlayerInputScrollWheel();

@@ -20,16 +20,15 @@ namespace Terraria.UI.Chat
 	public partial class TextSnippet
 	{
 		public string Text;
-		public string TextOriginal;
 		public Color Color = Color.White;
 		public float Scale = 1f;
 		public bool CheckForHover;
 		public bool DeleteWhole;
+		public bool UseRawColor;
 
 		public TextSnippet(string text = "")
 		{
 			Text = text;
-			TextOriginal = text;
 		}
 
 		public TextSnippet(string text, Color color, float scale = 1f) : this(text)
@@ -96,8 +95,6 @@ namespace Terraria.UI.Chat
 				TextSnippet snippet = _handlers.TryGetValue(match.Groups["tag"].Value, out ITagHandler handler)
 					? handler.Parse(match.Groups["text"].Value, baseColor, match.Groups["options"].Success ? match.Groups["options"].Value : null)
 					: null;
-				if (snippet != null)
-					snippet.TextOriginal = match.Value;
 				snippets.Add(snippet ?? new TextSnippet(match.Value, baseColor));
 			}
 			if (at < text.Length)

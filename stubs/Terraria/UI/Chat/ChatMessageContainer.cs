@@ -21,7 +21,7 @@ namespace Terraria.UI.Chat
 		}
 
 		/// <summary>Parses the text again into its lines.</summary>
-		public void Refresh()
+		private void Refresh()
 		{
 			_parsedText.Clear();
 			foreach (string line in (OriginalText ?? "").Split('\n'))

@@ -30,11 +30,9 @@ namespace Terraria.GameContent.UI.Elements
 		private bool _isLarge;
 		private Vector2 _textSize;
 		public Color TextColor = Color.White;
-		public Color ShadowColor = Color.Black;
 		public float TextOriginX;
 		public float TextOriginY;
 		public bool IsWrapped;
-		public bool DynamicallyScaleDownToWidth;
 		public event Action OnInternalTextChange;
 
 		public UIText(string text, float textScale = 1f, bool large = false) { InternalSetText(text, textScale, large); }
@@ -87,14 +85,17 @@ namespace Terraria.GameContent.UI.Elements
 		protected Vector2 _textSize = Vector2.Zero;
 		protected bool _isLarge;
 		public Color TextColor = Color.White;
-		public float TextHAlign = 0.5f;
 		public bool DrawPanel = true;
 
 		public UITextPanel(T text, float textScale = 1f, bool large = false) { SetText(text, textScale, large); }
 
 		public string Text => _text?.ToString() ?? "";
-		public bool IsLarge => _isLarge;
-		public float TextScale => _textScale;
+
+		public float TextScale
+		{
+			get => _textScale;
+			set => SetText(_text, value, _isLarge);
+		}
 
 		public override void Recalculate()
 		{
@@ -121,7 +122,7 @@ namespace Terraria.GameContent.UI.Elements
 		{
 			base.DrawSelf(spriteBatch);
 			CalculatedStyle inner = GetInnerDimensions();
-			Vector2 position = inner.Position() + new Vector2((inner.Width - _textSize.X) * TextHAlign, (inner.Height - _textSize.Y) * 0.5f);
+			Vector2 position = inner.Position() + new Vector2((inner.Width - _textSize.X) * 0.5f, (inner.Height - _textSize.Y) * 0.5f);
 			spriteBatch.DrawString(Font, Text, position, TextColor, 0f, Vector2.Zero, _textScale, SpriteEffects.None, 0f);
 		}
 	}
