@@ -24,7 +24,7 @@ namespace Terraria
 		public int netID;
 		public int stack;
 		public int maxStack;
-		public int prefix;
+		public byte prefix;
 		public bool favorited;
 		public int value;
 		public int rare;
@@ -145,12 +145,12 @@ namespace Terraria
 
 		public bool IsTheSameAs(Item compareItem) => netID == compareItem.netID && type == compareItem.type;
 
-		/// <summary>Sets the prefix; the stand-in has no prefix table, so any id from 0 up is taken.</summary>
+		/// <summary>Sets the prefix; the stand-in has no table of which prefix fits which item, so any prefix id is taken.</summary>
 		public bool Prefix(int prefixWeWant)
 		{
-			if (prefixWeWant < 0 || IsAir)
+			if (prefixWeWant < 0 || prefixWeWant >= PrefixID.Count || IsAir)
 				return false;
-			prefix = prefixWeWant;
+			prefix = (byte)prefixWeWant;
 			return true;
 		}
 

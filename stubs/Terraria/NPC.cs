@@ -50,7 +50,7 @@ namespace Terraria
 		public bool despawnEncouraged;
 		public bool CanBeReplacedByOtherNPCs;
 		public float shimmerTransparency;
-		public int generation;
+		public byte generation;
 
 		public bool isLikeATownNPC;
 		public bool CountsAsACritter;
