@@ -101,7 +101,8 @@ namespace Terraria
 		public bool BellaTroCoin => type >= ItemID.CopperCoin && type <= ItemID.PlatinumCoin;
 
 		public string NameOverride => _nameOverride;
-		public string Name => _nameOverride ?? Lang.GetItemNameValue(type);
+		/// <summary>The override, else the id's name; an id the stand-in has no name for reads "Item" and its number.</summary>
+		public string Name => _nameOverride ?? (type <= 0 || Lang.GetItemNameValue(type).Length > 0 ? Lang.GetItemNameValue(type) : "Item " + type);
 		public Vector2 Center => new Vector2(position.X + width / 2f, position.Y + height / 2f);
 		public Rectangle Hitbox => new Rectangle((int)position.X, (int)position.Y, width, height);
 

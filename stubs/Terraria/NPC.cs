@@ -58,7 +58,8 @@ namespace Terraria
 		public bool HasNPCTarget => false;
 		public int TranslatedTargetIndex => target;
 
-		public string TypeName => Lang.GetNPCNameValue(netID);
+		/// <summary>The id's name; an id the stand-in has no name for reads "NPC" and its number.</summary>
+		public string TypeName => Lang.GetNPCNameValue(netID).Length > 0 ? Lang.GetNPCNameValue(netID) : "NPC " + netID;
 		public string FullName => TypeName;
 
 		public Vector2 Center

@@ -45,6 +45,7 @@ namespace Terraria
 		public static Vector2 ToVector2(this Point p) => new Vector2(p.X, p.Y);
 		public static Point ToTileCoordinates(this Vector2 vec) => new Point((int)vec.X >> 4, (int)vec.Y >> 4);
 		public static int ToDirectionInt(this bool value) => value ? 1 : -1;
+		public static bool Between(this Vector2 vec, Vector2 minimum, Vector2 maximum) => vec.X >= minimum.X && vec.X <= maximum.X && vec.Y >= minimum.Y && vec.Y <= maximum.Y;
 
 		public static Vector2 Size(this Texture2D tex) => new Vector2(tex.Width, tex.Height);
 		public static Vector2 Size(this Rectangle r) => new Vector2(r.Width, r.Height);
