@@ -194,10 +194,15 @@ namespace Terraria.UI
 
 		protected virtual void DrawSelf(SpriteBatch spriteBatch) { }
 
+		/// <summary>Draws the children; with OverflowHidden, only those that reach into the inner box.</summary>
 		protected virtual void DrawChildren(SpriteBatch spriteBatch)
 		{
 			foreach (UIElement element in Elements.ToArray())
-				element.Draw(spriteBatch);
+			{
+				CalculatedStyle box = element._dimensions;
+				if (!OverflowHidden || (box.Y + box.Height > _innerDimensions.Y && box.Y < _innerDimensions.Y + _innerDimensions.Height))
+					element.Draw(spriteBatch);
+			}
 		}
 
 		public virtual void LeftMouseDown(UIMouseEvent evt)
