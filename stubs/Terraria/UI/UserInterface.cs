@@ -130,7 +130,7 @@ namespace Terraria.UI
 					down.RightClick(new UIMouseEvent(down, MousePosition));
 				_lastElementRightDown = null;
 			}
-			int wheel = PlayerInputScrollWheel();
+			int wheel = ScrollWheelValue();
 			if (wheel != _lastScrollWheel && target != null)
 				target.ScrollWheel(new UIScrollWheelEvent(target, MousePosition, wheel - _lastScrollWheel));
 			_lastScrollWheel = wheel;
@@ -139,7 +139,7 @@ namespace Terraria.UI
 			_currentState?.Update(time);
 		}
 
-		private static int PlayerInputScrollWheel() => Microsoft.Xna.Framework.Input.Mouse.GetState().ScrollWheelValue;
+		private static int ScrollWheelValue() => Microsoft.Xna.Framework.Input.Mouse.GetState().ScrollWheelValue;
 
 		public void Draw(SpriteBatch spriteBatch, GameTime time)
 		{
