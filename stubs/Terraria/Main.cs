@@ -156,6 +156,8 @@ namespace Terraria
 			mouseRightRelease = !mouseRight;
 			mouseRight = mouse.RightButton == ButtonState.Pressed;
 			DoUpdate_HandleChat();
+			if (gameMenu && menuMode == 888)
+				MenuUI.Update(gameTime);
 			OnClientUpdate();
 			GameUpdateCount++;
 			timeForVisualEffects += 1.0;
@@ -224,6 +226,8 @@ namespace Terraria
 				if (menuMode == 0)
 					for (int i = 0; i < MenuItems.Count; i++)
 						DrawTrace.Text(MenuItems[i], new Vector2(screenWidth / 2 - MenuItems[i].Length * 7, 220 + i * 50));
+				if (menuMode == 888)
+					MenuUI.Draw(spriteBatch, gameTime);
 				OnClientDrawMenu();
 			}
 			else
