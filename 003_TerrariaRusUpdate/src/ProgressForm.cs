@@ -31,6 +31,7 @@ namespace TerrariaRusUpdate
 				{
 					Updater.CancelUpdate();
 					this.Hide();
+					e.Cancel = true;
 				}
 				else
 					e.Cancel = true;

@@ -12,7 +12,8 @@ namespace TerrariaRusUpdate
 {
     public static class Updater
     {
-        public static string baseURL = "http://updates.example/files/terraria/";
+        // The environment variable TERRARIARUS_UPDATE_URL, when set, points the updater at another server.
+        public static string baseURL = Environment.GetEnvironmentVariable("TERRARIARUS_UPDATE_URL") ?? "http://updates.example/files/terraria/";
         static WebClient client = new WebClient();
 
         static Thread thread;
@@ -55,6 +56,7 @@ namespace TerrariaRusUpdate
         }
         public static void InstallRus(string ver, string targetVer, string clientType, bool updateServer)
         {
+            cancel = false;
             UpdateForm.instance.Enabled = false;
             progressForm.Show();
             thread = new Thread(() => {
@@ -104,7 +106,8 @@ namespace TerrariaRusUpdate
                                 }
                         }
                     }
-                    
+                    while (client.IsBusy) // the last file is still downloading
+                        Thread.Sleep(50);
                     if (!cancel)
                         MessageBox.Show("Русификатор обновлён.");
                     else
@@ -172,16 +175,20 @@ namespace TerrariaRusUpdate
         {
             progressForm.Invoke(new MethodInvoker(() =>
             {
-                ProgressForm.instance.ProgressChanged(e.ProgressPercentage, currentFiles[0]);
+                // Progress events run on the thread pool and may come after the file's completion.
+                if (currentFiles.Count > 0)
+                    ProgressForm.instance.ProgressChanged(e.ProgressPercentage, currentFiles[0]);
             }));
         }
         public static void DownloadFileCallback(object sender, AsyncCompletedEventArgs e)
         {
             progressForm.Invoke(new MethodInvoker(() =>
             {
+                if (currentFiles.Count == 0)
+                    return; // cancelled: CancelUpdate has emptied the list
                 ProgressForm.instance.ProgressChanged(100, currentFiles[0]);
+                currentFiles.RemoveAt(0);
             }));
-            currentFiles.RemoveAt(0);
         }
 
         public static void CancelUpdate()

@@ -96,7 +96,9 @@ namespace TerrariaUpdater
 
             client.Proxy = new WebProxy();
 
-            string text = client.DownloadString(new Uri("https://updates.example/updater.txt?dl=1"));
+            // The environment variable TERRARIA_UPDATER_URL, when set, points the updater at another server.
+
+            string text = client.DownloadString(new Uri(Environment.GetEnvironmentVariable("TERRARIA_UPDATER_URL") ?? "https://updates.example/updater.txt?dl=1"));
 
             string version = Regex.Match(text, @"(?<=<VER>).*?(?=</VER>)").Value;
 
