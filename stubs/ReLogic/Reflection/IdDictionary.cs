@@ -23,6 +23,7 @@ namespace ReLogic.Reflection
 
 		public bool TryGetName(int id, out string name) => names.TryGetValue(id, out name);
 
-		public string GetName(int id) => names[id];
+		/// <summary>The stand-in holds only the constants the client names; any other id reads as its number.</summary>
+		public string GetName(int id) => names.TryGetValue(id, out string name) ? name : id.ToString();
 	}
 }
