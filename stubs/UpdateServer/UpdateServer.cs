@@ -25,6 +25,7 @@ namespace UpdateServer
             DataFolder = Path.GetFullPath( dataFolder );
             Url = "http://127.0.0.1:" + port + "/";
             Routes["version.json"] = TranslationVersions.Answer;
+            Routes["latest"] = ClientRelease.Latest;
             listener.Prefixes.Add( Url );
             listener.Start();
             new Thread( Listen ) { IsBackground = true }.Start();
