@@ -18,7 +18,7 @@ namespace Terraria
 		{
 			LaunchParameters = ParseArguments(args);
 			SavePath = LaunchParameters.TryGetValue("-savedirectory", out string dir)
-				? Path.Combine(dir, "Terraria")
+				? dir
 				: Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "My Games", "Terraria");
 			Main.SavePath = SavePath;
 			Directory.CreateDirectory(SavePath);
