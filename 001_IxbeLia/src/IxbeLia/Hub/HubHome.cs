@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using IxbeLia.Cheats.Checklist;
-using IxbeLia.Cheats.Pip;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Terraria;

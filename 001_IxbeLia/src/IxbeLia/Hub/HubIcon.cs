@@ -1,5 +1,4 @@
 using System;
-using IxbeLia.Cheats.Checklist;
 using IxbeLia.Games;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -52,6 +51,8 @@ namespace IxbeLia.Hub
         public bool IsEmpty => _item <= 0 && _texture == null && _sprite == null;
 
         public int ItemType => _item;
+
+        public void Draw(SpriteBatch sb, Rectangle area) => Draw(sb, area, Color.White);
 
         public void Draw(SpriteBatch sb, Rectangle area, Color color, float maxScale = 2f, float rotation = 0f)
         {

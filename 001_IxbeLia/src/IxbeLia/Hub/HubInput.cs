@@ -53,7 +53,7 @@ namespace IxbeLia.Hub
         private static readonly Dictionary<string, float> _anim = new Dictionary<string, float>();
         private static bool _drawingPopup;
 
-        public static void Begin(bool mouseAllowed)
+        public static void Begin(bool mouseAllowed = true)
         {
             Scale = HubPrefs.Scale * ClientHub.FitScale();
             Matrix = Matrix.CreateScale(Scale) * Main.UIScaleMatrix;
@@ -179,7 +179,7 @@ namespace IxbeLia.Hub
             return current;
         }
 
-        public static void Sound(int type)
+        public static void Sound(int type = 12)
         {
             if (HubPrefs.Sounds)
                 Terraria.Audio.SoundEngine.PlaySound(type, -1, -1, 1, 1f, 0f);

@@ -268,7 +268,7 @@ namespace IxbeLia.Hub
             // On the menu only the workbench can be edited.
             if (Main.gameMenu && _source != -2)
                 return ClientHub.EmptyNote(sb, x, y, width, HubIcon.Item(398), "Item Editor",
-                    "Join a world to change your items. Items from My Items can still be opened on the workbench.") - top;
+                    "Join a world to change your items. Items from My Items can still be opened on the workbench.") + y - top;
 
             Item item = Target;
             y = DrawHeader(sb, x, y, width, item) + 10;

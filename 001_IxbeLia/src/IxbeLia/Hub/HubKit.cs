@@ -178,6 +178,8 @@ namespace IxbeLia.Hub
             Utils.DrawBorderStringBig(sb, text, new Vector2(x, y), color, scale, 0f, 0f, -1);
         }
 
+        public static void Title(SpriteBatch sb, string text, float x, float y, float maxWidth, float font) => Title(sb, text, x, y, maxWidth, font, Color.White);
+
         public static void Highlighted(SpriteBatch sb, string text, string match, float x, float y, Color color, Color highlight, float scale, float maxWidth)
         {
             // The match is searched in the truncated text, so a match cut off by "..." is not
@@ -198,7 +200,7 @@ namespace IxbeLia.Hub
             ChatManager.DrawColorCodedStringWithShadow(sb, Font, snippets, new Vector2(x, y), 0f, Vector2.Zero, new Vector2(scale), out _, -1f, 1.2f);
         }
 
-        public static string[] Wrap(string text, float maxWidth, float scale, int maxLines)
+        public static string[] Wrap(string text, float maxWidth, float scale, int maxLines = int.MaxValue)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -379,6 +381,8 @@ namespace IxbeLia.Hub
             return hover;
         }
 
+        public static bool BareIcon(SpriteBatch sb, string id, Rectangle r, HubIcon icon, string tooltip) => BareIcon(sb, id, r, icon, tooltip, Color.White);
+
         public static bool Button(SpriteBatch sb, string id, Rectangle r, string label, Color color, string tooltip = null, bool enabled = true, HubIcon icon = default)
         {
             if (!HubInput.Visible(r))
@@ -493,7 +497,7 @@ namespace IxbeLia.Hub
         const string NoLineStart = "、。，．！？）」』】〕〉》：；ー・…ゃゅょっャュョッぁぃぅぇぉァィゥェォ,.!?):;";
         const string NoLineEnd = "（「『【〔〈《(";
 
-        public static string Field(SpriteBatch sb, string id, Rectangle r, string value, string placeholder, int maxLength, HubIcon icon = default, bool secret = false, bool clearButton = true)
+        public static string Field(SpriteBatch sb, string id, Rectangle r, string value, string placeholder, int maxLength, HubIcon icon = default, bool secret = false, bool clearButton = true, bool acceptsColors = false, bool fill = false)
         {
             bool focused = HubInput.Focus == id;
             if (HubInput.Visible(r))
@@ -570,6 +574,8 @@ namespace IxbeLia.Hub
             RawText(sb, text, r.X + (w - size.X) / 2f, r.Y + (h - size.Y) / 2f + 3f * scale, color, scale);
             return r;
         }
+
+        public static Rectangle Chip(SpriteBatch sb, string text, int x, int y, float font) => Chip(sb, text, x, y, Color.Lerp(Theme.Slot, Theme.Accent, 0.3f), Color.White, font);
 
         // Draws the list's own scrollbar and returns its offset. Grab the thumb or a track point; the
         // drag holds between frames.

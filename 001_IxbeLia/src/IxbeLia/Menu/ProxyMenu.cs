@@ -278,7 +278,7 @@ namespace IxbeLia.Menu
             HubIcon.Item(156).Draw(sb, new Rectangle(rectangle2.X, rectangle2.Y + 6, 36, 36));
             HubKit.Title(sb, "Proxy", rectangle2.X + 48, rectangle2.Y + 2, 300f, 0.62f, Color.White);
             HubKit.Text(sb, "Hide your IP from the servers you join: pick a country, like a VPN.", rectangle2.X + 50, rectangle2.Y + 30, Theme.Muted, 0.7f, rectangle2.Width - 100);
-            Texture2D texture = HubIcon.Texture("Images/UI/SearchCancel");
+            HubIcon texture = HubIcon.Texture("Images/UI/SearchCancel");
             if (HubKit.IconButton(sb, "px:close", new Rectangle(rectangle2.Right - 32, rectangle2.Y + 8, 32, 32), texture, "Close (Esc)"))
             {
                 Close();
