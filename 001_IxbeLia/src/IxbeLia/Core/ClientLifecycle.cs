@@ -54,7 +54,8 @@ namespace IxbeLia.Core
             BotsMenu.Update();
             ProxyMenu.Update();
             MusicPlayerWindow.Update();
-            if (InputState.TildeTerminal) MenuState.CustomUI2.Update(Main.gameTimeCache);
+            Hub.ClientHub.Update();
+            if (InputState.TildeTerminal && !Hub.ClientHub.TakesPanel) MenuState.CustomUI2.Update(Main.gameTimeCache);
             PlayerFileDropDialog.BeforeInterface();
             MusicPlayerWindow.BeforeInterface();
         }
@@ -84,7 +85,8 @@ namespace IxbeLia.Core
         {
             SpriteBatch sb = Main.spriteBatch;
             MusicPlayerWindow.DrawBehindPanel(sb);
-            if (InputState.TildeTerminal) MenuState.CustomUI2.Draw(sb, Main.gameTimeCache);
+            if (InputState.TildeTerminal && Hub.ClientHub.TakesPanel) Hub.ClientHub.Draw(sb);
+            else if (InputState.TildeTerminal) MenuState.CustomUI2.Draw(sb, Main.gameTimeCache);
             HudButtons.DrawInGame(sb);
             MusicPlayerWindow.Draw(sb);
             PlayerFileDropDialog.Draw(sb);
