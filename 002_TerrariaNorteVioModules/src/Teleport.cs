@@ -13,7 +13,7 @@ namespace Terraria_NorteVio.Modules
     {
         protected override string GetHelpText()
         {
-            return $"Teleport:\nC: Teleport to cursor.tp Name: Teleports to player";
+            return $"Teleport:\nC: Teleport to cursor\n.tp Name: Teleports to player";
         }
 
         public override bool OnCommand(string cmd, string[] args)

@@ -90,7 +90,7 @@ namespace Terraria_NorteVio.Modules
                     }
 
                 default:
-                    Utils.ChatMessage("Unknown argument for command .void! (" + args[0]);
+                    Utils.ChatMessage("Unknown argument for command .void! (" + args[0] + ")");
                     return true;
             }
             return true;
