@@ -316,6 +316,7 @@ namespace IxbeLia.Core
             s = CommandSection.Bots;
             Add(AskAssistant.AskCommand, s, "<question> | forget | sources", "Asks the AI; the answer is only for you.", "ask");
             Add(PluginAgent.Command, s, "[message]", "The Plugin Maker: tell it what plugin to make.", "pluginai", "pai");
+            Add(Hub.HubBots.BotsCommand, s, "", "Opens your bots: the ones running, new ones, sets and options.", "bots");
 
             s = CommandSection.Plugins;
             Add(PluginConsoleCommands.PluginsCommand, s, "[list | on <name> | off <name> | reload [name] | folder | forks | console | devtools | system on|off]", "Lists and manages plugins.", "plugins");

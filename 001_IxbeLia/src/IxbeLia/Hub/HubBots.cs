@@ -31,6 +31,13 @@ namespace IxbeLia.Hub
 
         private static HubTheme Theme => HubTheme.Current;
 
+        /// <summary>.bots: the Bots section in a world, the Bots page on the title screen.</summary>
+        public static void BotsCommand(CommandContext command)
+        {
+            if (!Menu.BotsMenu.OpenFromCommand())
+                ClientChat.Error("The Bots page can't open here now.");
+        }
+
         public static int DrawSessions(SpriteBatch sb, int x, int y, int width)
         {
             int top = y;

@@ -1,0 +1,188 @@
+using System.Linq;
+using IxbeLia.Core;
+using IxbeLia.Hub;
+using IxbeLia.Items;
+using IxbeLia.Menu;
+using IxbeLia.Tests.Core;
+using Microsoft.Xna.Framework.Input;
+using Terraria;
+using Xunit;
+
+namespace IxbeLia.Tests.Hub
+{
+    /// <summary>The panel, after the client's start, in the stand-in's blank world, driven as the game drives it.</summary>
+    public class HubTests
+    {
+        public HubTests()
+        {
+            HeadlessRun.Output.ToString();
+            if (Main.gameMenu) Main.EnterBlankWorld();
+            HubPrefs.UseClassic = false;
+            HubPrefs.HiddenSections.Clear();
+        }
+
+        /// <summary>The panel key, as a frame of the game sees it (pressed, then let go).</summary>
+        static void PressPanelKey()
+        {
+            Main.keyState = new KeyboardState(Keys.OemTilde);
+            ClientLifecycle.Update();
+            Main.keyState = new KeyboardState();
+            ClientLifecycle.Update();
+        }
+
+        static HubFeature Feature(string id) => HubCatalog.Find(id) ?? throw new Xunit.Sdk.XunitException("no feature " + id);
+
+        [Fact]
+        public void ThePanelKeyOpensHomeWithOneExploreTilePerSection()
+        {
+            HubPrefs.OpenOnHome = true;
+            InputState.TildeTerminal = false;
+            PressPanelKey();
+            Assert.True(InputState.TildeTerminal);
+            Assert.True(ClientHub.TakesPanel);
+            Assert.Equal("home", ClientHub.CurrentSection);
+            Assert.Equal(new[] { "items", "world", "visuals", "style", "multiplayer", "sharing", "bots", "games", "translate", "proxy", "music", "ai", "toolkit", "feedback", "experimental", "settings" },
+                HubCatalog.Sections.Where(s => !s.Special).Select(s => s.Id));
+            PressPanelKey();
+            Assert.False(InputState.TildeTerminal);
+        }
+
+        [Fact]
+        public void EveryPageOpensAndItsFirstSwitchWorks()
+        {
+            foreach (HubSection section in HubCatalog.Sections)
+            {
+                for (int page = 0; page < section.Pages.Count; page++)
+                {
+                    ClientHub.OpenSection(section.Id, page);
+                    Assert.Equal(section.Id, ClientHub.CurrentSection);
+                    Assert.Equal(page, ClientHub.CurrentPage);
+                    HubPage p = section.Pages[page];
+                    Assert.True(p.Custom != null || p.Groups.Count > 0, section.Id + "/" + p.Title + " is empty");
+                    HubFeature toggle = p.Groups.SelectMany(g => g.Features).FirstOrDefault(f => f.Kind == FeatureKind.Toggle && f.Id != "plugins" && f.Id != "use-fna");
+                    if (toggle == null) continue;
+                    bool was = toggle.IsOn;
+                    ClientHub.Activate(toggle);
+                    Assert.NotEqual(was, toggle.IsOn);
+                    ClientHub.Activate(toggle);
+                    Assert.Equal(was, toggle.IsOn);
+                }
+            }
+        }
+
+        [Fact]
+        public void SearchFindsFeaturesAndPagesAndOpensThem()
+        {
+            Assert.Contains(HubCatalog.Features, f => f.Id == "thor-rate" && f.Matches("lightning per second"));
+            HubFind songs = HubCatalog.Finds.Single(f => f.Matches("songs harp"));
+            ClientHub.OpenSection(songs.Section.Id, songs.PageIndex);
+            Assert.Equal("Songs", HubCatalog.Section(ClientHub.CurrentSection).Pages[ClientHub.CurrentPage].Title);
+            Assert.DoesNotContain(HubCatalog.Features, f => f.Matches("no such feature anywhere"));
+        }
+
+        [Fact]
+        public void AFavoriteIsKeptAndComesBackOnHome()
+        {
+            HubFeature thor = Feature("thor");
+            HubPrefs.Favorites.Remove(thor.Id);
+            HubPrefs.ToggleFavorite(thor);
+            HubPrefs.Save();
+            Assert.Contains(thor, HubPrefs.Favorites.Select(HubCatalog.Find));
+            Assert.Contains("\"thor\"", System.IO.File.ReadAllText(System.IO.Path.Combine(ClientSettings.IxbeLiaFolder, "IxneRio.json")));
+            HubPrefs.ToggleFavorite(thor);
+            Assert.DoesNotContain(thor.Id, HubPrefs.Favorites);
+        }
+
+        [Fact]
+        public void TurnAllOffAsksTwiceThenTurnsOffWhatIsOnButNotPreferences()
+        {
+            HubFeature thor = Feature("thor"), compact = Feature("compact");
+            thor.SetOn(true);
+            compact.SetOn(true);
+            Assert.Contains(thor, ClientHub.ActiveFeatures());
+            Assert.DoesNotContain(compact, ClientHub.ActiveFeatures());
+            var allOff = new HubFeature { Id = "hub:alloff", NativeKind = FeatureKind.Action, Confirm = true, Run = ClientHub.TurnAllOff };
+            ClientHub.Activate(allOff);
+            Assert.True(thor.IsOn);
+            Assert.True(ClientHub.Confirming(allOff));
+            ClientHub.Activate(allOff);
+            Assert.False(thor.IsOn);
+            Assert.True(compact.IsOn);
+            compact.SetOn(false);
+        }
+
+        [Fact]
+        public void TheCharacterEditorTakesThePanelUntilASectionOpens()
+        {
+            HubCharacterEditor.OpenNew(false);
+            Assert.True(HubCharacterEditor.IsOpen);
+            Assert.True(InputState.TildeTerminal);
+            Assert.Equal("New character", HubCharacterEditor.Title);
+            ClientHub.OpenSection("home");
+            Assert.False(HubCharacterEditor.IsOpen);
+        }
+
+        [Fact]
+        public void ShowPlayerOpensThePlayerViewOnThePlayersPage()
+        {
+            ClientHub.ShowPlayer(Main.myPlayer);
+            Assert.Equal("multiplayer", ClientHub.CurrentSection);
+            Assert.Equal("Players", HubCatalog.Section("multiplayer").Pages[ClientHub.CurrentPage].Title);
+            Assert.Equal(Main.myPlayer, HubPlayerView.Target);
+            HubPlayerView.Close();
+        }
+
+        [Fact]
+        public void MyItemsAndTheItemEditorOpenOnTheirItemsPages()
+        {
+            Item sword = new Item();
+            sword.SetDefaults(Terraria.ID.ItemID.CopperShortsword);
+            ItemDesign design = ItemDesign.Capture(sword);
+            HubMyItems.Show(design);
+            Assert.Equal("My Items", HubCatalog.Section("items").Pages[ClientHub.CurrentPage].Title);
+            HubItemEditor.EditDesign(design);
+            Assert.Equal("items", ClientHub.CurrentSection);
+            Assert.Equal("Item Editor", HubCatalog.Section("items").Pages[ClientHub.CurrentPage].Title);
+        }
+
+        [Fact]
+        public void TheChatLanguageButtonsOpenTheTranslatorPages()
+        {
+            ClientHub.Activate(Feature("translator-open"));
+            Assert.Equal("My Messages", HubCatalog.Section("translate").Pages[ClientHub.CurrentPage].Title);
+            ClientHub.Activate(Feature("translator-incoming"));
+            Assert.Equal("translate", ClientHub.CurrentSection);
+            Assert.Equal("Incoming", HubCatalog.Section("translate").Pages[ClientHub.CurrentPage].Title);
+        }
+
+        [Fact]
+        public void CommandsOpenTheirSections()
+        {
+            HeadlessRun.Chat(".report");
+            Assert.Equal("feedback", ClientHub.CurrentSection);
+            HeadlessRun.Chat(".songs");
+            Assert.Equal("Songs", HubCatalog.Section("experimental").Pages[ClientHub.CurrentPage].Title);
+            HeadlessRun.Chat(".bots");
+            Assert.Equal("bots", ClientHub.CurrentSection);
+            HeadlessRun.Chat(".proxy");
+            Assert.Equal("proxy", ClientHub.CurrentSection);
+            HeadlessRun.Chat(".pluginai open");
+            Assert.Equal("Plugin Maker", HubCatalog.Section("ai").Pages[ClientHub.CurrentPage].Title);
+            HeadlessRun.Chat(".menu classic");
+            Assert.True(ClientHub.ClassicNow);
+            HeadlessRun.Chat(".menu new");
+            Assert.True(ClientHub.TakesPanel);
+        }
+
+        [Fact]
+        public void ARowWorksThroughItsClassicEntry()
+        {
+            HubFeature crt = Feature("row:Use CRT Shader");
+            bool was = IxbeLia.Rendering.WorldView.UseCrt;
+            ClientHub.Activate(crt);
+            Assert.NotEqual(was, IxbeLia.Rendering.WorldView.UseCrt);
+            Assert.Equal(IxbeLia.Rendering.WorldView.UseCrt, crt.IsOn);
+            ClientHub.Activate(crt);
+        }
+    }
+}
