@@ -37,6 +37,7 @@ namespace IxbeLia.Tests.Hub
         {
             HubPrefs.OpenOnHome = true;
             InputState.TildeTerminal = false;
+            ClientLifecycle.Update();
             PressPanelKey();
             Assert.True(InputState.TildeTerminal);
             Assert.True(ClientHub.TakesPanel);
@@ -46,6 +47,9 @@ namespace IxbeLia.Tests.Hub
             PressPanelKey();
             Assert.False(InputState.TildeTerminal);
         }
+
+        /// <summary>Switches that unload plugins, change the engine, or need a server or a creature to go on.</summary>
+        static readonly string[] NeedsMore = { "plugins", "use-fna", "multipaste-on", "brain-on", "lucy-on" };
 
         [Fact]
         public void EveryPageOpensAndItsFirstSwitchWorks()
@@ -59,7 +63,7 @@ namespace IxbeLia.Tests.Hub
                     Assert.Equal(page, ClientHub.CurrentPage);
                     HubPage p = section.Pages[page];
                     Assert.True(p.Custom != null || p.Groups.Count > 0, section.Id + "/" + p.Title + " is empty");
-                    HubFeature toggle = p.Groups.SelectMany(g => g.Features).FirstOrDefault(f => f.Kind == FeatureKind.Toggle && f.Id != "plugins" && f.Id != "use-fna");
+                    HubFeature toggle = p.Groups.SelectMany(g => g.Features).FirstOrDefault(f => f.Kind == FeatureKind.Toggle && !NeedsMore.Contains(f.Id));
                     if (toggle == null) continue;
                     bool was = toggle.IsOn;
                     ClientHub.Activate(toggle);
