@@ -52,7 +52,7 @@ namespace TerrariaUpdater
 
                 Console.CursorVisible = false;
 
-                Console.WindowHeight = 20;
+                try { Console.WindowHeight = 20; } catch (NotSupportedException) { } // a terminal under Mono keeps its own height
 
 
 
