@@ -90,6 +90,9 @@ namespace Terraria
 
 		public void HitEffect(int hitDirection = 0, double dmg = 10.0) { }
 
+		/// <summary>The creature's own AI for one update: the stand-in runs none.</summary>
+		public void AI() { }
+
 		public static IEntitySource GetBossSpawnSource(int targetPlayerIndex) => new EntitySource_BossSpawn(Main.player[targetPlayerIndex]);
 
 		/// <summary>Fills the first free slot from start on with a new creature whose bottom centre is at (X, Y); returns its index, or Main.maxNPCs when all are taken.</summary>

@@ -52,6 +52,17 @@ namespace IxbeLia.Community
             }
         }
 
+        // Puts you where the player in slot index stands.
+        public static void TeleportToPlayer(int index)
+        {
+            if (index < 0 || index >= 255 || index == Main.myPlayer || !Main.player[index].active)
+            {
+                return;
+            }
+            TeleportTools.TeleportTo(Main.player[index].position);
+            Core.ClientChat.Info("Teleported to " + Main.player[index].name + ".");
+        }
+
         public static void ToggleSpectate(int index, bool withInventory)
         {
             // Choosing the current target, yourself or an invalid index stops spectating.

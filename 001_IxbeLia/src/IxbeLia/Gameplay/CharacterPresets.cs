@@ -12,7 +12,7 @@ namespace IxbeLia.Gameplay
 	/// Character tools: reading and importing .plr files, turning a player into
 	/// pixel art, and looking up online players.
 	/// </summary>
-	public static class CharacterPresets
+	public static partial class CharacterPresets
 	{
 		#region .plr files
 

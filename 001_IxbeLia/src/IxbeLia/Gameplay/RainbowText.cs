@@ -420,6 +420,20 @@ namespace IxbeLia.Gameplay
             Draw(command.Text.Substring(command.Parts[0].Length + 2).Trim().Trim('"'));
         }
 
+        /// <summary>Writes <paramref name="text"/> in rainbows with the letters of the font; false when nothing was started.</summary>
+        public static bool Draw(string text)
+        {
+            if (Main.gameMenu || string.IsNullOrEmpty(text))
+                return false;
+            // A new text is refused while one is still queued, so two texts never interleave.
+            if (_rainbowQueue.Count > 0)
+            {
+                ClientChat.Error("Wait until the current text finishes drawing.");
+                return false;
+            }
+            return Draw(text, GlyphFor);
+        }
+
         public static bool Draw(IList<RainbowGlyph> glyphs)
         {
             if (Main.gameMenu || glyphs == null || glyphs.Count == 0)

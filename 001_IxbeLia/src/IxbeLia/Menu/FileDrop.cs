@@ -9,6 +9,7 @@ using IxbeLia.Gba;
 using IxbeLia.Psp;
 using IxbeLia.Songs;
 using Terraria;
+using Terraria.ID;
 using Terraria.Audio;
 
 namespace IxbeLia.Menu;
@@ -186,8 +187,8 @@ public static class FileDrop
             return;
         }
 
-        PixelArt.DrawPhotoMode = false;
+        Building.PixelArt.DrawPhotoMode = false;
         SchematicFiles.ForcedDialogPath = path;
-        PixelArt.LoadPhotosFromFile();
+        Building.PixelArt.LoadPhotosFromFile();
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using IxbeLia.Core;
 using IxbeLia.Community;
+using IxbeLia.Misc;
 using IxbeLia.Music;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

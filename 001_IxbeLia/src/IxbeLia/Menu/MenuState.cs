@@ -1,7 +1,6 @@
 using Terraria.UI;
 using IxbeLia.Building;
 using IxbeLia.Core;
-using IxbeLia.Game;
 using IxbeLia.Gameplay;
 using IxbeLia.Hub;
 using IxbeLia.Movement;

@@ -5,6 +5,7 @@ using IxbeLia.Music;
 using IxbeLia.Video;
 using Microsoft.Xna.Framework;
 using Terraria.Audio;
+using Terraria.ID;
 using Terraria.Initializers;
 using Terraria.UI;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using IxbeLia.Core;
 using IxbeLia.Hub;
-using IxbeLia.Input;
 using IxbeLia.Languages;
 using IxbeLia.Menu;
 using IxbeLia.Networking;

@@ -114,7 +114,7 @@ namespace IxbeLia.Sharing
 			int innerW = (box.Width - 48 - 10) / 2;
 			int by = framen.Bottom + 18;
 			bool inStyles = StyleLibrary.Has(look);
-			if (UiKit.Button(sb, new Rectangle(box.X + 24, by, innerW, 38), "Try it on", UiKit.Green, enabled: !Main.gameMenu, hover: "Puts this hair, clothes and colors on you.\nRestore My Character (your Player List row, or .wear restore) brings yours back."))
+			if (UiKit.Button(sb, new Rectangle(box.X + 24, by, innerW, 38), "Try it on", UiKit.Green, enabled: !Main.gameMenu, tooltip: "Puts this hair, clothes and colors on you.\nRestore My Character (your Player List row, or .wear restore) brings yours back."))
 			{
 				CharacterPresets.Wear(_item.Mannequin, WearParts.Look, title);
 				Close();
@@ -122,7 +122,7 @@ namespace IxbeLia.Sharing
 				// frame it closed.
 				return;
 			}
-			if (UiKit.Button(sb, new Rectangle(box.X + 34 + innerW, by, innerW, 38), "Copy for creation", UiKit.Blue, enabled: true, hover: "Copies it as a player template: in character creation, the paste template button puts it on a new character."))
+			if (UiKit.Button(sb, new Rectangle(box.X + 34 + innerW, by, innerW, 38), "Copy for creation", UiKit.Blue, enabled: true, tooltip: "Copies it as a player template: in character creation, the paste template button puts it on a new character."))
 			{
 				// A clipboard failure is only logged, and the dialog stays open.
 				try { Platform.Get<IClipboard>().Value = look.ToTemplate(); ClientChat.Info("Style copied: paste it in character creation."); }
@@ -130,7 +130,7 @@ namespace IxbeLia.Sharing
 			}
 			by += 46;
 			// Once the look is in the library, the button becomes a disabled label.
-			if (UiKit.Button(sb, new Rectangle(box.X + 24, by, innerW, 38), inStyles ? "In my styles" : "Keep in my styles", UiKit.Purple, enabled: !inStyles, hover: "Saves it in IxbeLia > Sharing > Styles, to try on or send later."))
+			if (UiKit.Button(sb, new Rectangle(box.X + 24, by, innerW, 38), inStyles ? "In my styles" : "Keep in my styles", UiKit.Purple, enabled: !inStyles, tooltip: "Saves it in IxbeLia > Sharing > Styles, to try on or send later."))
 			{
 				StyleLibrary.Add(look);
 				SoundEngine.PlaySound(12);
@@ -161,7 +161,7 @@ namespace IxbeLia.Sharing
 				int dw = Math.Max(1, (int)(preview.Width * sc)), dh = Math.Max(1, (int)(preview.Height * sc));
 				sb.Draw(preview, new Rectangle(inner.Center.X - dw / 2, inner.Center.Y - dh / 2, dw, dh), Color.White);
 			}
-			else UiKit.Text(sb, "[c/9AA7BE:" + L10n.T(entry.Ready ? "Drawing..." : "Not here yet") + "]", inner.Center.X, inner.Center.Y, Color.White, 0.75f, inner.Width, center: true);
+			else UiKit.Text(sb, "[c/9AA7BE:" + L10n.T(entry.Ready ? "Drawing..." : "Not here yet") + "]", inner.Center.X, inner.Center.Y, Color.White, 0.75f, inner.Width, centered: true);
 			float tx = framen.Right + 16;
 			float tw = box.Right - 20 - tx;
 			UiKit.Text(sb, string.IsNullOrWhiteSpace(entry.Name) ? L10n.T("Schematic") : entry.Name, tx, framen.Y + 14, Color.White, 1f, tw);
@@ -191,17 +191,17 @@ namespace IxbeLia.Sharing
 			int by = framen.Bottom + 18;
 			// Pasting and sending need the entry ready and a world open; saving a copy needs only
 			// ready.
-			if (UiKit.Button(sb, new Rectangle(box.X + 24, by, innerW, 38), "Paste it", UiKit.Green, enabled: entry.Ready && !Main.gameMenu, hover: "Loads it to paste, like dropping the file on the game."))
+			if (UiKit.Button(sb, new Rectangle(box.X + 24, by, innerW, 38), "Paste it", UiKit.Green, enabled: entry.Ready && !Main.gameMenu, tooltip: "Loads it to paste, like dropping the file on the game."))
 			{
 				SchematicShare.Paste(entry);
 				Close();
 				return;
 			}
 			// Saving leaves the dialog open, so the entry can still be pasted or sent.
-			if (UiKit.Button(sb, new Rectangle(box.X + 34 + innerW, by, innerW, 38), "Save to my schematics", UiKit.Blue, enabled: entry.Ready, hover: "Copies it into your Schematics folder (never over another file)."))
+			if (UiKit.Button(sb, new Rectangle(box.X + 34 + innerW, by, innerW, 38), "Save to my schematics", UiKit.Blue, enabled: entry.Ready, tooltip: "Copies it into your Schematics folder (never over another file)."))
 				SchematicShare.SaveCopy(entry);
 			by += 46;
-			if (UiKit.Button(sb, new Rectangle(box.X + 24, by, innerW, 38), "Send in chat", UiKit.Purple, enabled: entry.Ready && !Main.gameMenu, hover: "Links it in the chat line again."))
+			if (UiKit.Button(sb, new Rectangle(box.X + 24, by, innerW, 38), "Send in chat", UiKit.Purple, enabled: entry.Ready && !Main.gameMenu, tooltip: "Links it in the chat line again."))
 			{
 				// The entry is a local, so its path is still there after Close clears the held
 				// item.

@@ -143,7 +143,7 @@ namespace IxbeLia.Songs
                 int x = item.Right - buttonsWidth + 8;
                 bool isPlaying = SongPlayer.IsCurrent(song);
                 if (UiKit.Button(sb, new Rectangle(x, item.Y + 14, 86, 36), isPlaying ? "Stop" : "Listen", isPlaying ? UiKit.Red : UiKit.Blue,
-                    tip: "Plays it only for you."))
+                    tooltip: "Plays it only for you."))
                 {
                     if (isPlaying) SongPlayer.Stop();
                     else SongPlayer.Play(song);
@@ -155,7 +155,7 @@ namespace IxbeLia.Songs
                     Keep(song);
 
                 x += 92;
-                if (UiKit.Button(sb, new Rectangle(x, item.Y + 14, 86, 36), "Edit", UiKit.Purple, tip: "Opens it in the Song Studio (it's kept in your songs)."))
+                if (UiKit.Button(sb, new Rectangle(x, item.Y + 14, 86, 36), "Edit", UiKit.Purple, tooltip: "Opens it in the Song Studio (it's kept in your songs)."))
                 {
                     // Kept before Close, because Close clears the kept set. The return is needed
                     // because the code after the loop reads _songs, which Close sets to null.
@@ -171,7 +171,7 @@ namespace IxbeLia.Songs
             if (_songs.Count > 1)
             {
                 if (UiKit.Button(sb, new Rectangle(rect.X + 24, bottomY, half, 38), L10n.F("Keep all ({0})", _songs.Count),
-                    UiKit.Green, _songs.Any(s => !Kept(s)), tip: null))
+                    UiKit.Green, _songs.Any(s => !Kept(s)), tooltip: null))
                     foreach (var song in _songs) Keep(song);
             }
             else if (UiKit.Button(sb, new Rectangle(rect.X + 24, bottomY, half, 38), "Send in chat", UiKit.Purple,
@@ -233,13 +233,13 @@ namespace IxbeLia.Songs
 
             int y = icon.Bottom + 16;
             int fullWidth = rect.Width - 48;
-            if (UiKit.Button(sb, new Rectangle(rect.X + 24, y, fullWidth, 34), L10n.T("Style") + ": " + L10n.T(ConvertOptions.StyleNames[(int)_options.Style]), UiKit.Blue, tip: ConvertOptions.StyleTips[(int)_options.Style]))
+            if (UiKit.Button(sb, new Rectangle(rect.X + 24, y, fullWidth, 34), L10n.T("Style") + ": " + L10n.T(ConvertOptions.StyleNames[(int)_options.Style]), UiKit.Blue, tooltip: ConvertOptions.StyleTips[(int)_options.Style]))
                 _options.Style = (ConvertStyle)((int)(_options.Style + 1) % ConvertOptions.StyleNames.Length);
             y += 40;
-            if (UiKit.Button(sb, new Rectangle(rect.X + 24, y, fullWidth, 34), L10n.T("Detail") + ": " + L10n.T(ConvertOptions.DetailNames[_options.Detail]), UiKit.Blue, tip: "How many of the softer notes it keeps."))
+            if (UiKit.Button(sb, new Rectangle(rect.X + 24, y, fullWidth, 34), L10n.T("Detail") + ": " + L10n.T(ConvertOptions.DetailNames[_options.Detail]), UiKit.Blue, tooltip: "How many of the softer notes it keeps."))
                 _options.Detail = (_options.Detail + 1) % 3;
             y += 40;
-            if (UiKit.Button(sb, new Rectangle(rect.X + 24, y, fullWidth, 34), L10n.T(ConvertOptions.DrumNames[_options.DrumMode]), UiKit.Blue, tip: "Drums are added when the song has a beat."))
+            if (UiKit.Button(sb, new Rectangle(rect.X + 24, y, fullWidth, 34), L10n.T(ConvertOptions.DrumNames[_options.DrumMode]), UiKit.Blue, tooltip: "Drums are added when the song has a beat."))
                 _options.DrumMode = (_options.DrumMode + 1) % 3;
 
             int bottomY = rect.Bottom - 54;
