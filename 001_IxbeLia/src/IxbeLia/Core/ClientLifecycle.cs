@@ -51,6 +51,7 @@ namespace IxbeLia.Core
             if (Engine.IsFna) FnaBridge.EveryFrame();
             if (Engine.IsXna) FileDrop.EnsureDropTarget();
             WindowMaximize.Update();
+            Net.Pipe.PipeNet.Update();
             BotsMenu.Update();
             ProxyMenu.Update();
             MusicPlayerWindow.Update();
