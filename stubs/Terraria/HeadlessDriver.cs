@@ -2,7 +2,7 @@
 // into the chat and submitted as a player would (Enter, text, Enter); a line beginning with "@"
 // is a device event: "@key NAME" (press and release; NAME may join keys with "+", e.g.
 // LeftControl+V), "@click X Y" (left click at screen X,Y),
-// "@wait N" (N frames), "@world" (enter a small blank single-player world), "@quit".
+// "@type TEXT" (TEXT typed into the text field that has focus), "@wait N" (N frames), "@world" (enter a small blank single-player world), "@quit".
 // The game quits when standard input ends.
 using System;
 using System.Collections.Concurrent;
@@ -20,6 +20,9 @@ namespace Terraria
 		private static readonly Queue<Action> steps = new Queue<Action>();
 		private static int waitFrames;
 		private static bool ended;
+
+		/// <summary>Text typed during this frame (read by Main.GetInputText).</summary>
+		public static string Typed { get; private set; } = "";
 
 		public static void Start(TextReader input)
 		{
@@ -79,6 +82,11 @@ namespace Terraria
 				int x = int.Parse(parts[1]), y = int.Parse(parts[2]);
 				steps.Enqueue(() => Mouse.Feed(new MouseState(x, y, Mouse.GetState().ScrollWheelValue, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released)));
 				steps.Enqueue(() => Mouse.Feed(new MouseState(x, y, Mouse.GetState().ScrollWheelValue, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released)));
+				break;
+			case "type":
+				string text = line.Substring(line.IndexOf("type", StringComparison.OrdinalIgnoreCase) + 4).TrimStart();
+				steps.Enqueue(() => Typed = text);
+				steps.Enqueue(() => Typed = "");
 				break;
 			case "wait":
 				waitFrames = parts.Length > 1 ? int.Parse(parts[1]) : 1;

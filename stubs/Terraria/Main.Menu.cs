@@ -169,7 +169,16 @@ namespace Terraria
 		}
 
 		/// <summary>Typed text goes into the chat line directly (see HeadlessDriver), so the text is kept.</summary>
-		public static string GetInputText(string oldString, bool allowMultiLine = false) => oldString;
+		/// <summary>The text field's text after this frame's typing: Back takes a character off, typed
+		/// text (the driver's "@type") is added, Enter sets inputTextEnter.</summary>
+		public static string GetInputText(string oldString, bool allowMultiLine = false)
+		{
+			oldString = oldString ?? "";
+			inputTextEnter = keyState.IsKeyDown(Keys.Enter) && !oldKeyState.IsKeyDown(Keys.Enter);
+			if (keyState.IsKeyDown(Keys.Back) && !oldKeyState.IsKeyDown(Keys.Back) && oldString.Length > 0)
+				oldString = oldString.Substring(0, oldString.Length - 1);
+			return oldString + HeadlessDriver.Typed;
+		}
 
 		public static void clrInput() => keyCount = 0;
 
