@@ -59,10 +59,7 @@ namespace Terraria
 		public int useAmmo;
 		public int ammo;
 		public bool notAmmo;
-		public ushort timesToShoot = 1;
-		public int itemShootBehavior;
 		public bool shootsEveryUse;
-		public bool hitsInvincibleNpc;
 
 		public int createTile = -1;
 		public int createWall = -1;
