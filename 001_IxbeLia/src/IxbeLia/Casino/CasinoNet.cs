@@ -226,7 +226,7 @@ namespace IxbeLia.Casino
 			// Settling happens only if the seat was dealt into the hand still being played
 			// (Preflop to River). Otherwise the showdown has already settled it, or nothing was at
 			// stake.
-			if (Poker != null && Poker.Phase > PokerPhase.Lobby && Poker.Phase <= PokerPhase.River
+			if (Poker != null && Poker.Phase > PokerPhase.Waiting && Poker.Phase <= PokerPhase.River
 				&& Poker.Seats[me].Dealt && Poker.HandNo == _startedHand)
 			{
 				int stack = Poker.Seats[me].Stack;
@@ -367,7 +367,7 @@ namespace IxbeLia.Casino
 						Poker.Stand(i);
 					// Broke bots are refilled to 100 big blinds, but only between games in the
 					// lobby.
-					if (s.Kind == SeatKind.Bot && s.Stack == 0 && Poker.Phase == PokerPhase.Lobby)
+					if (s.Kind == SeatKind.Bot && s.Stack == 0 && Poker.Phase == PokerPhase.Waiting)
 						s.Stack = Poker.BigBlind * 100;
 				}
 				Poker.Tick(dt, BotMove);
@@ -433,7 +433,7 @@ namespace IxbeLia.Casino
 					// read through the same bytes every other client gets, so the host's own screen can never disagree with theirs
 					var shown = PokerTable.Read(Poker.Write(), 0);
 					int me = Poker.SeatOf(Me);
-					if (me >= 0 && Poker.Seats[me].Dealt && Poker.Phase != PokerPhase.Lobby)
+					if (me >= 0 && Poker.Seats[me].Dealt && Poker.Phase != PokerPhase.Waiting)
 					{
 						MyHole[0] = Poker.Hole(me)[0];
 						MyHole[1] = Poker.Hole(me)[1];
@@ -452,7 +452,7 @@ namespace IxbeLia.Casino
 					foreach (int to in Members()) PipeNet.SendTo(to, Channel, state);
 					// Hole cards go out once per hand, once the deal is done, and only to other
 					// players dealt in. The host's own cards are read directly at 406.
-					if (_sentHoles != Poker.HandNo && Poker.Phase > PokerPhase.Lobby && Poker.Phase <= PokerPhase.River)
+					if (_sentHoles != Poker.HandNo && Poker.Phase > PokerPhase.Waiting && Poker.Phase <= PokerPhase.River)
 					{
 						_sentHoles = Poker.HandNo;
 						for (int i = 0; i < 6; i++)
@@ -735,7 +735,7 @@ namespace IxbeLia.Casino
 						int seat = Poker.SeatOf(from);
 						// At poker, chips can only be added in the lobby, at showdown, or to a
 						// seat not dealt into the current hand.
-						if (seat >= 0 && (Poker.Phase == PokerPhase.Lobby || Poker.Phase == PokerPhase.Showdown || !Poker.Seats[seat].Dealt)) Poker.AddChips(seat, amount);
+						if (seat >= 0 && (Poker.Phase == PokerPhase.Waiting || Poker.Phase == PokerPhase.Showdown || !Poker.Seats[seat].Dealt)) Poker.AddChips(seat, amount);
 					}
 					else if (Blackjack != null)
 					{

@@ -134,8 +134,8 @@ public static class CasinoWallet
     /// <param name="poker">Game: true Poker, false Blackjack</param>
     /// <param name="delta">Chips won (or lost, if negative)</param>
     /// <param name="stackNow">Chips the player still has on the table for real</param>
-    /// <param name="result">1 won, 0 even, -1 lost (the correspondent count)</param>
-    public static void Settle(bool poker, long delta, long stackNow, int result)
+    /// <param name="result">1 won, 0 even, -1 lost (the correspondent count); leaving in the middle of a hand counts as lost</param>
+    public static void Settle(bool poker, long delta, long stackNow, int result = -1)
     {
         Load();
         if (poker)

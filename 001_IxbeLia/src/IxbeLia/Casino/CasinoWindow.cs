@@ -1208,7 +1208,7 @@ public static class CasinoWindow
 
             // Two cards each: mine large in front of me, the others' by their seats; face up
             // once they are shown (or, for mine, once I have them).
-            if (seat.Dealt && t.Phase != PokerPhase.Idle)
+            if (seat.Dealt && t.Phase != PokerPhase.Waiting)
             {
                 Vector2 at = Hole(s);
                 float s2 = mine ? 1.55f : 0.8f;
@@ -1249,7 +1249,7 @@ public static class CasinoWindow
             if (seat.Bet > 0)
                 CasinoArt.Chips(sb, Bet(s), seat.Bet, 1.1f, 5);
 
-            if (s == t.Button && t.Phase != PokerPhase.Idle)
+            if (s == t.Button && t.Phase != PokerPhase.Waiting)
             {
                 Vector2 core = Bet(s);
                 CasinoArt.DealerButton(sb, core + new Vector2(mine ? 34f : -34f, -26f), 1.1f);
@@ -1497,7 +1497,7 @@ public static class CasinoWindow
         if (!toAct)
         {
             string text = "";
-            if (t.Phase == PokerPhase.Idle)
+            if (t.Phase == PokerPhase.Waiting)
             {
                 // The hand can start only with at least two seats present, not away, and holding
                 // chips.

@@ -92,6 +92,9 @@ namespace IxbeLia.Games
             sb.Draw(atlas, center, source, color, rotation, new Vector2(source.Width, source.Height) / 2f, size / source.Width, effects, 0f);
         }
 
+        /// <summary>The same sprite in its own colours.</summary>
+        public static void Sprite(SpriteBatch sb, Rectangle source, Vector2 center, float size) => Sprite(sb, source, center, size, Color.White);
+
         /// <summary>An atlas tile stretched across a rectangle.</summary>
         public static void Tile(SpriteBatch sb, Rectangle source, Rectangle area, Color color, SpriteEffects effects = SpriteEffects.None)
         {

@@ -238,7 +238,7 @@ namespace IxbeLia.Games
 		/// dragged to - clamped, so it is never left with its buttons off the edge of the screen.
 		/// </summary>
 		internal static Rectangle Place(Panel panel, int width, int height, int screenW, int screenH,
-			int centerOffsetY)
+			int centerOffsetY = 0)
 		{
 			// centerOffsetY only moves the default centre. A dragged Position ignores it. Both are
 			// clamped below.
@@ -299,7 +299,7 @@ namespace IxbeLia.Games
 		/// A window's own panel, with the part that is grabbed to move it a little stronger in colour
 		/// so it reads as one - the way a desktop window's title bar does.
 		/// </summary>
-		internal static void Window(SpriteBatch sb, Rectangle r, int band)
+		internal static void Window(SpriteBatch sb, Rectangle r, int band = 18)
 		{
 			MusicDrawing.Box(sb, r, MusicPlayerWindow.BackColor * 0.97f);
 			GameArt.Gradient(sb, new Rectangle(r.X + 6, r.Y + 5, r.Width - 12, band),

@@ -29,6 +29,9 @@ namespace IxbeLia.Games
 		/// above the visible field.
 		/// </summary>
 		public const int Cols = 10, Rows = 20, Hidden = 2;
+		/// <summary>A cell's kind by the colour it is drawn in: the pieces I, O, T, S, Z, J and L, then garbage.</summary>
+		public enum Kind { Cyan = 1, Yellow, Purple, Green, Red, Blue, Orange, Gray }
+
 		// Block tile per piece kind; 8 is garbage.
 		private static readonly ushort[] Tiles = { 0, 267, 263, 262, 265, 266, 264, 268, 38 };
 		// Per piece: trail glow and fallback colour.
