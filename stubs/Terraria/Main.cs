@@ -158,6 +158,8 @@ namespace Terraria
 			DoUpdate_HandleChat();
 			if (gameMenu && menuMode == 888)
 				MenuUI.Update(gameTime);
+			if (!gameMenu)
+				DoUpdateInWorld();
 			OnClientUpdate();
 			GameUpdateCount++;
 			timeForVisualEffects += 1.0;
@@ -232,6 +234,7 @@ namespace Terraria
 			}
 			else
 			{
+				DrawNPCs();
 				OnClientDrawInGame();
 			}
 			if (drawingPlayerChat)

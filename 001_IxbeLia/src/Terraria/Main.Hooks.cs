@@ -22,4 +22,42 @@ namespace Terraria
 	{
 		static partial void OnLeaveWorld() => ClientLifecycle.LeaveWorld();
 	}
+
+	// The world's update and draw: the zoom's lower bound, the NPCs left out of the draw.
+	public partial class Main
+	{
+		static partial void OnZoomClamp(ref float minimum) => minimum = IxbeLia.Rendering.Zoom.Min;
+
+		static partial void OnDrawNPC(NPC npc, ref bool hidden) => hidden |= IxbeLia.Rendering.WorldView.HideNPC(npc);
+	}
+
+	// The player's update: the auto clicker's controls, and the pixie's flight around the collision.
+	public partial class Player
+	{
+		static partial void OnUpdateControls(Player player) => IxbeLia.Gameplay.AutoClicker.Apply(player);
+
+		static partial void OnBeforeCollision(Player player) => IxbeLia.Movement.PixieMode.BeforeCollision(player);
+
+		static partial void OnAfterCollision(Player player) => IxbeLia.Movement.PixieMode.AfterCollision(player);
+	}
+
+	public partial class Projectile
+	{
+		// A box tested for hits that is not the projectile's own hitbox is one of its extra hitboxes.
+		static partial void OnDamageHitbox(Projectile projectile, Microsoft.Xna.Framework.Rectangle hitbox)
+		{
+			if (hitbox != projectile.Hitbox)
+				IxbeLia.Rendering.Hitboxes.RecordExtraProjectileHitbox(hitbox);
+		}
+	}
+
+	public partial class Dust
+	{
+		static partial void OnNewDust(ref bool blocked) => blocked |= IxbeLia.Rendering.AntiLag.SkipDust();
+	}
+
+	public static partial class Lighting
+	{
+		static partial void OnGetColor(int x, int y, ref Microsoft.Xna.Framework.Color color) => color = IxbeLia.Rendering.FullbrightLighting.Apply(color);
+	}
 }

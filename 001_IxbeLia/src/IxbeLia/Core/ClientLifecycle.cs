@@ -56,6 +56,22 @@ namespace IxbeLia.Core
             ProxyMenu.Update();
             MusicPlayerWindow.Update();
             Hub.ClientHub.Update();
+            CheatPanel.UpdateTerminal();
+            Gameplay.PlayerCheats.Update();
+            Gameplay.Combat.Update();
+            Gameplay.BuffTools.Update();
+            Gameplay.NpcControl.PossessNPC(true);
+            Gameplay.NpcControl.PossessNPC(false);
+            Gameplay.RainbowText.UpdateRainbow();
+            Gameplay.CharacterPresets.Update();
+            Movement.PixieMode.Update();
+            Movement.NpcBrain.Update();
+            Movement.Noclip.Update();
+            Movement.FreeCamera.Update();
+            Rendering.Cosmetics.Update();
+            Rendering.Thor.Update();
+            Rendering.LucyChorus.Update();
+            Rendering.AntiLag.Update();
             if (InputState.TildeTerminal && !Hub.ClientHub.TakesPanel) MenuState.CustomUI2.Update(Main.gameTimeCache);
             PlayerFileDropDialog.BeforeInterface();
             MusicPlayerWindow.BeforeInterface();
@@ -69,6 +85,7 @@ namespace IxbeLia.Core
             if (Main.menuMode == 0)
             {
                 HudButtons.DrawMusicNoteInMenu(sb, new Vector2(Main.screenWidth - 40, 40));
+                HudButtons.DrawMenuButtons(sb, new Vector2(Main.screenWidth - 40, 40));
                 CreditsScreen.DrawThanks(sb, new Vector2(Main.screenWidth - 110, Main.screenHeight - 40), mouse);
                 CreditsScreen.DrawOriginCredits(sb, new Vector2(Main.screenWidth - 75, Main.screenHeight - 40), mouse);
                 CreditsScreen.DrawTerraAngelCredits(sb, new Vector2(Main.screenWidth - 40, Main.screenHeight - 40), mouse);
@@ -85,6 +102,7 @@ namespace IxbeLia.Core
         public static void DrawInGame()
         {
             SpriteBatch sb = Main.spriteBatch;
+            Rendering.Hitboxes.DrawHitboxes(sb);
             MusicPlayerWindow.DrawBehindPanel(sb);
             if (InputState.TildeTerminal && Hub.ClientHub.TakesPanel) Hub.ClientHub.Draw(sb);
             else if (InputState.TildeTerminal) MenuState.CustomUI2.Draw(sb, Main.gameTimeCache);

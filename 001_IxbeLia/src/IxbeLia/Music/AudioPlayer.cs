@@ -210,7 +210,7 @@ namespace IxbeLia.Music
         }
 
         /// <summary>Playback of a synthesized tune rather than a file.</summary>
-        public AudioPlayer(IPcmSource source, float volume) : this(null, volume) { _source = source; }
+        public AudioPlayer(IPcmSource source, float volume) : this((string)null, volume) { _source = source; }
 
         public void Start() { _thread.Start(); }
         public void Pause() { _paused = true; }

@@ -161,8 +161,9 @@ namespace IxbeLia.Music
 
         // Just the icon with a click hitbox (no panel/fill); it swells ~15% on hover.
         internal static bool BareIcon(SpriteBatch sb, string id, Rectangle r, Texture2D tex,
-            Rectangle? src, string tooltip, Color color)
+            Rectangle? src, string tooltip, Color? tint = null)
         {
+            Color color = tint ?? Color.White;
             if (!Visible(r))
                 return false;
             bool hover = MouseIn(r);
@@ -197,7 +198,7 @@ namespace IxbeLia.Music
 
         // Text input: vanilla's CurrentInputTextTakerOverride routing (field per id).
         internal static string Field(SpriteBatch sb, string id, Rectangle r, string value,
-            string placeholder, int maxLength, bool searchIcon)
+            string placeholder, int maxLength = 100, bool searchIcon = false, bool clearButton = true, bool multiline = false)
         {
             bool focused = FocusedField == id;
             if (Visible(r))
@@ -263,7 +264,7 @@ namespace IxbeLia.Music
                 RawText(sb, shown, x, r.Y + (r.Height - 18) / 2f + 1f, color);
                 // The clear button only appears when there is text, and clicking it empties both
                 // the value and the input buffer.
-                if (!string.IsNullOrEmpty(value) && BareIcon(sb, "clear:" + id,
+                if (clearButton && !string.IsNullOrEmpty(value) && BareIcon(sb, "clear:" + id,
                     new Rectangle(r.Right - 24, r.Y + (r.Height - 18) / 2, 18, 18),
                     MusicDrawing.Tex("Images/UI/SearchCancel"), null,
                     "Clear", Color.White))

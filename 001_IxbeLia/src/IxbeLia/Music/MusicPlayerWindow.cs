@@ -645,7 +645,7 @@ public static class MusicPlayerWindow
             TogglePlay();
             if (wasPlaying) Toast(MusicPlayer.IsPaused ? "Paused" : "Playing");
         }
-        if (triggers.KeyStatusHandler("Stop Music") && MusicPlayer.HasSong) { MusicPlayer.Stop(); Toast("Stopped"); }
+        if (triggers.KeyStatusHandler("Stop Music") && MusicPlayer.HasSong) { MusicPlayer.Stop(true); Toast("Stopped"); }
         if (triggers.KeyStatusHandler("Next Song")) { MusicPlayer.Skip(1); Toast("Next song"); }
         if (triggers.KeyStatusHandler("Previous Song")) { MusicPlayer.Previous(); Toast("Previous song"); }
         if (triggers.KeyStatusHandler("Music Volume Up") || triggers.KeyStatusHandler("Music Volume Down"))
@@ -1524,7 +1524,7 @@ public static class MusicPlayerWindow
             }
             // A right click on the queue icon puts the song next in the queue, instead of at the
             // end.
-            if (context != "queue" && MouseIn(new Rectangle(x + 2, icony + 4, 18, 18)) && _rightClick) { MusicPlayer.Enqueue(TracksOf(new List<Entry> { entry }), front: true); _rightClick = false; handled = true; }
+            if (context != "queue" && MouseIn(new Rectangle(x + 2, icony + 4, 18, 18)) && _rightClick) { MusicPlayer.Enqueue(TracksOf(new List<Entry> { entry }), next: true); _rightClick = false; handled = true; }
             x -= 28;
             bool favorite = MusicLibrary.IsFavorite(entry.Key);
             if (entry.Key != null && MusicDrawing.BareIcon(sb, hid + "fav", new Rectangle(x, icony + 2, 20, 20), TextureAssets.Heart.Value, null,
@@ -1586,7 +1586,7 @@ public static class MusicPlayerWindow
         };
         if (context != "queue")
         {
-            menu.Add(new MenuEntry { Label = "Play next", Action = () => MusicPlayer.Enqueue(TracksOf(new List<Entry> { entry }), front: true) });
+            menu.Add(new MenuEntry { Label = "Play next", Action = () => MusicPlayer.Enqueue(TracksOf(new List<Entry> { entry }), next: true) });
             menu.Add(new MenuEntry { Label = "Add to queue", Action = () => MusicPlayer.Enqueue(TracksOf(new List<Entry> { entry })) });
         }
         if (entry.Key != null)

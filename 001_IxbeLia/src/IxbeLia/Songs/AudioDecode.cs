@@ -216,7 +216,7 @@ namespace IxbeLia.Songs
         // reading its whole output at once.
         static float[] DecodeFfmpeg(string path, int targetRate, double startSeconds, double durationSeconds, Func<bool> cancel, Action<float> progress)
         {
-            if(!FfmpegTool.EnsureNow()) throw new InvalidOperationException("ffmpeg is needed to read this file on "+HostOS.Name+": install it with your package manager");
+            if(!FfmpegTool.EnsureNow(null)) throw new InvalidOperationException("ffmpeg is needed to read this file on "+HostOS.Name+": install it with your package manager");
             double total=durationSeconds;
             if(total<=0) {
                 TimeSpan length=FfmpegTool.Probe(path).Duration;

@@ -67,8 +67,8 @@ namespace IxbeLia.Songs
                     new FileFilter("Audio", ".mp3", ".wav", ".ogg", ".m4a", ".flac", ".aac", ".wma"),
                     new FileFilter("All files", "*")
                 },
-                multiselect: true, folder: Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
-                onPicked: files => () => { foreach (var f in files) Open(f); });
+                multiple: true, folder: Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
+                read: files => () => { foreach (var f in files) Open(f); });
         }
 
         /// <summary>Saves one song (as .isasong, .json or .mid) or several (as .isasong or .json).</summary>

@@ -67,6 +67,59 @@ namespace IxbeLia.Songs
             }
         }
 
+        /// <summary>
+        /// A song in the current form: lengths count ticks, and melodic keys count from the
+        /// instrument's base note. A missing or unknown instrument plays on the harp.
+        /// </summary>
+        private static Song ReadSong(JObject obj)
+        {
+            var song = new Song
+            {
+                Title = Str(obj, "title", "Untitled"),
+                Author = Str(obj, "author", ""),
+                Description = Str(obj, "description", ""),
+                Bpm = (double?)obj["bpm"] ?? 120,
+                TicksPerBeat = Math.Max(1, (int?)obj["ticksPerBeat"] ?? 4),
+                BeatsPerBar = Math.Max(1, (int?)obj["beatsPerBar"] ?? 4),
+            };
+            foreach (var t in obj["tracks"].OfType<JObject>())
+            {
+                var instrument = Instruments.FromCode(Str(t, "instrument", "")) ?? SongInstrument.Harp;
+                var track = NewTrack(t, instrument);
+                Place(track, ParseTokens(Str(t, "notes", ""), instrument, false), 1);
+                song.Tracks.Add(track);
+            }
+            return song;
+        }
+
+        /// <summary>
+        /// The older form: every length counts units of "unitMs" milliseconds, and melodic keys
+        /// count from MIDI 60. A unit becomes a beat of four ticks, so half units still land on a
+        /// tick, and the tempo keeps the unit's length.
+        /// </summary>
+        private static Song ReadLegacy(JObject obj)
+        {
+            const int TicksPerUnit = 4;
+            double unitMs = Math.Max(1, (double?)obj["unitMs"] ?? 500);
+            var song = new Song
+            {
+                Title = Str(obj, "title", "Untitled"),
+                Author = Str(obj, "author", ""),
+                Description = Str(obj, "description", ""),
+                Bpm = 60000.0 / unitMs,
+                TicksPerBeat = TicksPerUnit,
+                BeatsPerBar = Math.Max(1, (int?)obj["beatsPerBar"] ?? 4),
+            };
+            foreach (var t in obj["tracks"].OfType<JObject>())
+            {
+                var instrument = Instruments.FromCode(Str(t, "instrument", "")) ?? SongInstrument.Harp;
+                var track = NewTrack(t, instrument);
+                Place(track, ParseTokens(Str(t, "notes", ""), instrument, true), TicksPerUnit);
+                song.Tracks.Add(track);
+            }
+            return song;
+        }
+
         private static SongTrack NewTrack(JObject t, SongInstrument instrument)
         {
             return new SongTrack()
