@@ -27,10 +27,17 @@ namespace Terraria
 		public float GetVisualScale() => scale;
 		public float GetVisualRotation() => rotation;
 
-		/// <summary>Takes the first free slot of Main.dust; returns its index, or the last (spare) slot when all are taken.</summary>
+		/// <summary>Before a dust is made; set blocked to make none (where the shipped game was patched to call the client).</summary>
+		static partial void OnNewDust(ref bool blocked);
+
+		/// <summary>Takes the first free slot of Main.dust; returns its index, or the last (spare) slot when all are taken or the dust is blocked.</summary>
 		public static int NewDust(Vector2 Position, int Width, int Height, int Type, float SpeedX = 0f, float SpeedY = 0f, int Alpha = 0, Color newColor = default, float Scale = 1f)
 		{
 			int last = Main.dust.Length - 1;
+			bool blocked = false;
+			OnNewDust(ref blocked);
+			if (blocked)
+				return last;
 			for (int i = 0; i < last; i++)
 			{
 				Dust dust = Main.dust[i] ?? (Main.dust[i] = new Dust { dustIndex = i });

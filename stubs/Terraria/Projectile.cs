@@ -51,11 +51,15 @@ namespace Terraria
 			friendly = hostile = false;
 		}
 
+		/// <summary>The box the game tests this update for hits (for some projectiles not their hitbox); where the shipped game was patched to call the client.</summary>
+		static partial void OnDamageHitbox(Projectile projectile, Rectangle hitbox);
+
 		public void Update(int i)
 		{
 			if (!active)
 				return;
 			position += velocity;
+			OnDamageHitbox(this, Hitbox);
 			if (--timeLeft <= 0)
 				active = false;
 		}

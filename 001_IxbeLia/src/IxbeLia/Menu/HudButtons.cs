@@ -285,6 +285,36 @@ namespace IxbeLia.Menu
             return Positions.TryGetValue(key + ".menu", out float[] pos) && pos != null && pos.Length == 2;
         }
 
+        private static readonly HudButton _bots = new HudButton("bots", BotsMenu.Toggle, () => "Bots",
+            (sb, center, size, hover) => DrawItemIcon(sb, 263, center, size, hover));
+
+        private static readonly HudButton _proxy = new HudButton("proxy", ProxyMenu.Toggle, () => "Proxy / VPN",
+            (sb, center, size, hover) => DrawItemIcon(sb, 4766, center, size, hover));
+
+        private static readonly HudButton _platform = new HudButton("platform",
+            () => PlatformPicker.Toggle(new Vector2(Main.mouseX - 200, Main.mouseY + 16)),
+            () => "Play as: " + Networking.PlatformMode.Find(Networking.PlatformMode.Current).Name,
+            (sb, center, size, hover) => PlatformPicker.DrawIcon(sb, Networking.PlatformMode.Find(Networking.PlatformMode.Current), center, 1, Color.White * (hover ? 1f : 0.85f)));
+
+        private static void DrawItemIcon(SpriteBatch sb, int item, Vector2 center, float size, bool hover)
+        {
+            Main.instance.LoadItem(item);
+            MenuIcon.DrawTexture(sb, Terraria.GameContent.TextureAssets.Item[item].Value, null, center, Color.White * (hover ? 1f : 0.85f), hover, size);
+        }
+
+        /// <summary>The title menu's buttons left of the music note: the Bots page, the Proxy page and the "Play as" picker.</summary>
+        public static void DrawMenuButtons(SpriteBatch spriteBatch, Vector2 noteCenter)
+        {
+            if (BotsMenu.IsOpen || ProxyMenu.IsOpen)
+                return;
+            if (BotsMenu.CanOpen)
+                _bots.Draw(spriteBatch, noteCenter - new Vector2(26, 0), 20);
+            if (ProxyMenu.CanOpen)
+                _proxy.Draw(spriteBatch, noteCenter - new Vector2(52, 0), 20);
+            if (Networking.PlatformMode.CanChange)
+                _platform.Draw(spriteBatch, noteCenter - new Vector2(78, 0), 20);
+        }
+
         /// <summary>The menu music note at the given default spot; the button remembers a player drag to another spot.</summary>
         public static void DrawMusicNoteInMenu(SpriteBatch spriteBatch, Vector2 defaultCenter)
         {
