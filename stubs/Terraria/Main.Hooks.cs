@@ -22,6 +22,9 @@ namespace Terraria
 
 		/// <summary>The player has entered a world.</summary>
 		static partial void OnEnterWorld();
+
+		/// <summary>Every draw, last: the cursor (cursorOverride says which one).</summary>
+		static partial void OnDrawCursor();
 	}
 
 	public partial class WorldGen

@@ -54,6 +54,19 @@ namespace Terraria.GameInput
 		public static TriggersPack Triggers = new TriggersPack();
 		public static Dictionary<string, PlayerInputProfile> Profiles = new Dictionary<string, PlayerInputProfile> { { "Custom", new PlayerInputProfile("Custom") } };
 		public static PlayerInputProfile CurrentProfile = Profiles["Custom"];
+
+		/// <summary>The keyboard bindings a new profile starts with (the triggers something here reads).</summary>
+		public static readonly Dictionary<string, List<string>> DefaultKeyboard = new Dictionary<string, List<string>>
+		{
+			{ "Inventory", new List<string> { "Escape" } },
+			{ "Wiki Lookup", new List<string> { "LeftShift" } },
+		};
+
+		static PlayerInput()
+		{
+			foreach (var bind in DefaultKeyboard)
+				CurrentProfile.InputModes[InputMode.Keyboard].KeyStatus[bind.Key] = new List<string>(bind.Value);
+		}
 		public static bool WritingText;
 		public static bool IgnoreMouseInterface;
 		public static int MouseX;

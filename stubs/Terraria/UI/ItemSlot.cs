@@ -33,7 +33,37 @@ namespace Terraria.UI
 			public const int EquipMiscDye = 33;
 		}
 
-		public static void Draw(SpriteBatch spriteBatch, Item[] inv, int context, int slot, Vector2 position, Color lightColor = default) { }
+		/// <summary>Draws nothing but the item's name (for the draw trace).</summary>
+		public static void Draw(SpriteBatch spriteBatch, Item[] inv, int context, int slot, Vector2 position, Color lightColor = default)
+		{
+			if (inv[slot] != null && !inv[slot].IsAir)
+				DrawTrace.Text(inv[slot].Name + (inv[slot].stack > 1 ? " x" + inv[slot].stack : ""), position);
+			OnDraw(spriteBatch, inv, context, slot, position);
+		}
+
+		/// <summary>A click swaps the slot's item with the one on the mouse, unless the client took it.</summary>
+		public static void LeftClick(Item[] inv, int context = 0, int slot = 0)
+		{
+			if (!Main.mouseLeft || !Main.mouseLeftRelease)
+				return;
+			bool handled = false;
+			OnLeftClick(inv, context, slot, ref handled);
+			if (handled)
+				return;
+			Item held = Main.mouseItem;
+			Main.mouseItem = inv[slot];
+			inv[slot] = held;
+			Main.mouseLeftRelease = false;
+		}
+
+		/// <summary>Hook: a slot was drawn at position.</summary>
+		static partial void OnDraw(SpriteBatch spriteBatch, Item[] inv, int context, int slot, Vector2 position);
+
+		/// <summary>Hook: a click on a slot; set handled to keep the game from taking the item.</summary>
+		static partial void OnLeftClick(Item[] inv, int context, int slot, ref bool handled);
+
+		/// <summary>Hook: the mouse is over a slot.</summary>
+		static partial void OnMouseHover(Item[] inv, int context, int slot);
 
 		/// <summary>Returns the scale the icon is drawn at.</summary>
 		public static float DrawItemIcon(Item item, int context, SpriteBatch spriteBatch, Vector2 screenPositionForItemCenter, float scale, float sizeLimit, Color environmentColor) => scale;
@@ -63,6 +93,7 @@ namespace Terraria.UI
 				return;
 			Main.HoverItem = inv[slot];
 			Main.hoverItemName = inv[slot].Name;
+			OnMouseHover(inv, context, slot);
 		}
 	}
 }
