@@ -226,6 +226,11 @@ namespace IxbeLia.Core
             Add(ItemTools.WearCommand, s, "<player name|index> [look|inv|gear|stats|all] | restore", "Wears another player's character; restore gives you yours back.", "wear");
             Add(PixieMode.Command, s, "[attack | npc | <player> | off]", "You fly as a pixie after the nearest player, enemy or the cursor.", "pixie");
             Add(AutoClicker.AutoClickerCommand, s, "[on|off] [hold|click|cycle] [cps] [left|right|both] [hold=seconds] [release=seconds] [min=minutes] [inv]", "Clicks for you.", "autoclick", "ac");
+            Add(PlayerCheats.GodModeCommand, s, "", "God mode: your life stays full.", "godmode", "god");
+            Add(PlayerCheats.InfiniteManaCommand, s, "", "Your mana stays full.", "infmana");
+            Add(PlayerCheats.InfiniteAmmoCommand, s, "", "Your ammo is never used up.", "infammo");
+            Add(PlayerCheats.DodgeCommand, s, "", "You dodge every hit.", "dodge");
+            Add(PlayerTools.GhostCommand, s, "", "Ghost mode: fly through everything, unseen by monsters.", "ghost");
 
             s = CommandSection.Items;
             Add(ItemTools.BuffCommand, s, "<id or name> [seconds, -1 = permanent]", "Gives you a buff.", "buff");
@@ -240,11 +245,18 @@ namespace IxbeLia.Core
 
             s = CommandSection.Movement;
             Add(Zoom.ZoomCommand, s, "<10-200>", "Zooms the view, below 100% too.", "zoom");
+            Add(Noclip.NoclipCommand, s, "[slow | default | fast]", "Fly through blocks with W, A, S and D.", "noclip");
+            Add(FreeCamera.FreeCamCommand, s, "", "The camera leaves you and moves with W, A, S and D (Shift faster, Ctrl slower).", "freecam");
+            Add(TeleportTools.TeleportCommand, s, "<player | x y | spawn | cursor>", "Teleports you to a player, a tile, the spawn point or the cursor.", "tp");
+            Add(NpcBrain.NpcAiCommand, s, "[npc id or name | off]", "You move with an NPC's own AI.", "npcai");
 
             s = CommandSection.Combat;
             Add(NpcControl.ControlNpcCommand, s, "<npc id or name | 0>", "The NPCs of this type you spawn follow you (offline); 0 stops it.", "cnpc");
             Add(Hitboxes.ExtraProjectileHitboxesCommand, s, "", "Draws the extra hitboxes of projectiles.", "hitboxes");
             Add(WorldView.InvisibleEnemiesCommand, s, "", "Hides enemies (bosses and town NPCs stay).", "invisibleenemies");
+            Add(Combat.KillAuraCommand, s, "[tiles]", "Hurts the enemies around you.", "killaura");
+            Add(Combat.ButcherCommand, s, "", "Kills every enemy.", "butcher");
+            Add(Combat.SpawnMobCommand, s, "<npc id or name> [count]", "Spawns NPCs at the cursor (offline).", "spawnmob");
 
             s = CommandSection.World;
             Add(WorldInfo.DungeonCommand, s, "", "Teleports you to the dungeon.", "dungeon");
@@ -270,6 +282,7 @@ namespace IxbeLia.Core
             Add(Thor.ThorCommand, s, "[per second | flash]", "Colored lightning everyone sees.", "thor");
             Add(LucyChorus.LucyCommand, s, "[say <text> | add <text> | lines | remove <n> | clear | stop | me | mouse | all | <player> [rate]]", "Lucy the Axe talks over you, the mouse or anyone.", "lucy");
             Add(RainbowText.RainbowCommand, s, "<text>", "Writes text over you in rainbow letters.", "rainbow", "rb");
+            Add(FullbrightLighting.FullbrightCommand, s, "[0-100]", "Fullbright: light up the whole world, or set the least light.", "fb");
             Add(AntiLag.AntiLagCommand, s, "", "Turns every anti-lag measure on or off.", "antilag");
             Add(AntiLag.ParticleLimiterCommand, s, "[max]", "Limits how many dust particles there are at once.", "particlelimit");
             Add(AntiLag.DustCommand, s, "<0-100>", "How much dust the game makes.", "dust");
@@ -319,6 +332,14 @@ namespace IxbeLia.Core
             Add(PluginAgent.Command, s, "[message]", "The Plugin Maker: tell it what plugin to make.", "pluginai", "pai");
             Add(Hub.HubBots.BotsCommand, s, "", "Opens your bots: the ones running, new ones, sets and options.", "bots");
 
+            s = CommandSection.Menus;
+            Add(PlayerCheats.PiggyBankCommand, s, "", "Opens your Piggy Bank.", "piggy", "bank");
+            Add(PlayerCheats.SafeCommand, s, "", "Opens your Safe.", "safe");
+            Add(PlayerCheats.ForgeCommand, s, "", "Opens your Defender's Forge.", "forge");
+            Add(PlayerCheats.VoidVaultCommand, s, "", "Opens your Void Vault.", "void");
+            Add(PlayerCheats.ReforgeCommand, s, "", "Opens the reforge menu.", "reforge");
+            Add(PlayerCheats.JourneyCommand, s, "", "The Journey menu outside Journey mode.", "journey");
+            
             s = CommandSection.Plugins;
             Add(PluginConsoleCommands.PluginsCommand, s, "[list | on <name> | off <name> | reload [name] | folder | forks | console | devtools | system on|off]", "Lists and manages plugins.", "plugins");
             Add(PluginConsoleCommands.TerraAngelCommand, s, "", "Shows or hides the TerraAngel overlay.", "terraangel", "ta");
