@@ -287,7 +287,7 @@ namespace IxbeLia.Building
                     b += c.B;
                     a += c.A;
                     // the color with its alpha divided out
-                    float alpha = Math.Max(1, c.A) / 255f;
+                    float alpha = Math.Max(1, (int)c.A) / 255f;
                     pixels[count++] = new Vector3(Math.Min(255, c.R / alpha), Math.Min(255, c.G / alpha), Math.Min(255, c.B / alpha));
                 }
             }
