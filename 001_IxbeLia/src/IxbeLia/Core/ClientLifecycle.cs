@@ -55,6 +55,7 @@ namespace IxbeLia.Core
             BotsMenu.Update();
             ProxyMenu.Update();
             MusicPlayerWindow.Update();
+            Games.GameLobby.Update();
             Hub.ClientHub.Update();
             CheatPanel.UpdateTerminal();
             Gameplay.PlayerCheats.Update();
@@ -103,6 +104,8 @@ namespace IxbeLia.Core
         {
             SpriteBatch sb = Main.spriteBatch;
             Rendering.Hitboxes.DrawHitboxes(sb);
+            Games.PingPong.DrawWorld(sb);
+            Games.BreakoutArt.DrawWorld(sb);
             MusicPlayerWindow.DrawBehindPanel(sb);
             if (InputState.TildeTerminal && Hub.ClientHub.TakesPanel) Hub.ClientHub.Draw(sb);
             else if (InputState.TildeTerminal) MenuState.CustomUI2.Draw(sb, Main.gameTimeCache);
