@@ -161,6 +161,7 @@ namespace Terraria
 			if (!gameMenu)
 				DoUpdateInWorld();
 			OnClientUpdate();
+			UpdateAudio();
 			GameUpdateCount++;
 			timeForVisualEffects += 1.0;
 			GlobalTimeWrappedHourly = (float)(gameTime.TotalGameTime.TotalSeconds % 3600.0);

@@ -54,6 +54,8 @@ namespace Terraria.GameInput
 		public static TriggersPack Triggers = new TriggersPack();
 		public static Dictionary<string, PlayerInputProfile> Profiles = new Dictionary<string, PlayerInputProfile> { { "Custom", new PlayerInputProfile("Custom") } };
 		public static PlayerInputProfile CurrentProfile = Profiles["Custom"];
+		/// <summary>The names of the triggers the game knows (its controls list).</summary>
+		public static readonly List<string> KnownTriggers = new List<string>();
 
 		/// <summary>The keyboard bindings a new profile starts with (the triggers something here reads).</summary>
 		public static readonly Dictionary<string, List<string>> DefaultKeyboard = new Dictionary<string, List<string>>

@@ -34,6 +34,8 @@ namespace IxbeLia.Core
         {
             ClientSettings.Load();
             ChatCommands.EnsureRegistered();
+            SongMiniPlayer.Ensure();
+            Terraria.GameInput.PlayerInput.KnownTriggers.AddRange(MusicPlayerWindow.HotkeyTriggers);
         }
 
         /// <summary>The content the client serves beside the game folder's own: its FNA shaders, and stand-ins for what an older game folder lacks.</summary>
@@ -55,6 +57,12 @@ namespace IxbeLia.Core
             BotsMenu.Update();
             ProxyMenu.Update();
             MusicPlayerWindow.Update();
+            MusicPlayer.Update();
+            MediaFocus.Update();
+            TitleMusic.Update();
+            SongPlayer.Update();
+            SongStudio.Update();
+            SongVisuals.Update();
             Games.GameLobby.Update();
             Hub.ClientHub.Update();
             CheatPanel.UpdateTerminal();
@@ -104,6 +112,7 @@ namespace IxbeLia.Core
         {
             SpriteBatch sb = Main.spriteBatch;
             Rendering.Hitboxes.DrawHitboxes(sb);
+            SongVisuals.DrawWorld(sb);
             Games.PingPong.DrawWorld(sb);
             Games.BreakoutArt.DrawWorld(sb);
             MusicPlayerWindow.DrawBehindPanel(sb);
