@@ -34,6 +34,10 @@ namespace IxbeLia.Core
         /// </summary>
         public static string FileName(string core) { return core + "_libretro" + Extension; }
 
+        /// <summary>libretro's build server, where the cores are downloaded from.</summary>
+        [Setting("LibretroServer")]
+        public static string Server = "https://buildbot.libretro.com";
+
         public static string Url(string core)
         {
             // Any Arm64 Linux process maps to the linux/armhf folder. On Windows, pointer size
@@ -41,7 +45,7 @@ namespace IxbeLia.Core
             var host = HostOS.Kind == HostKind.Linux ? (IsArm64 ? "linux/armhf" : "linux/x86_64")
                      : HostOS.Kind == HostKind.Mac ? (IsArm64 ? "apple/osx/arm64" : "apple/osx/x86_64")
                      : IntPtr.Size == 8 ? "windows/x86_64" : "windows/x86";
-            return "https://buildbot.libretro.com/nightly/" + host + "/latest/" + FileName(core) + ".zip";
+            return Server + "/nightly/" + host + "/latest/" + FileName(core) + ".zip";
         }
 
         /// <summary>

@@ -188,6 +188,9 @@ namespace IxbeLia.Gba
             "X (DS)", "Y (DS)", "Swap screens (DS)" };
     }
 
+    /// <summary>The buttons that can be bound, in the order of <see cref="GbaConfig.Names"/> (a row of Bindings each).</summary>
+    public enum GbaButton { Up, Down, Left, Right, A, B, L, R, Start, Select, Fast, X, Y, Swap }
+
     /// <summary>一次搜索命中的一条游戏。</summary>
     public sealed class FoundGame
     {

@@ -21,6 +21,15 @@ namespace IxbeLia.Gba {
 		public const uint DevicePointer = 6;         // RETRO_DEVICE_POINTER
 		public const uint MemorySaveRam = 0;         // RETRO_MEMORY_SAVE_RAM
 
+		/// <summary>The devices by name, as the machine's input callback asks for them.</summary>
+		public static class Device { public const uint Joypad = DeviceJoypad, Analog = DeviceAnalog, Pointer = DevicePointer; }
+
+		/// <summary>retro_pixel_format: 0RGB1555 is 0.</summary>
+		public static class PixFmt { public const int Xrgb8888 = 1, Rgb565 = 2; }
+
+		/// <summary>RETRO_DEVICE_ID_JOYPAD_MASK: every button at once, one bit per id.</summary>
+		public static class RetroId { public const uint JoypadMask = 256; }
+
 		/// <summary>Buttons, in the order RETRO_DEVICE_ID_JOYPAD numbers them.</summary>
 		public const int B = 0, Y = 1, Select = 2, Start = 3, Up = 4, Down = 5, Left = 6, Right = 7, A = 8, X = 9, L = 10, R = 11;
 

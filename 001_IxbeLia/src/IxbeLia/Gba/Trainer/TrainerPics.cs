@@ -214,7 +214,7 @@ public sealed class TrainerPics
                     if (part == BodyRole.Skin)
                         c = look.Skin[s];
                     else if (part != BodyRole.None)
-                        c = look.Role(part, Math.Min(s, 2));
+                        c = look.Role(part, Math.Min((int)s, 2));
                 }
 
                 outBuf[row, col] = new Rgba(c);
