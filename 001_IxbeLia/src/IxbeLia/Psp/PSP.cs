@@ -19,6 +19,13 @@ using IxbeLia.Gba;
 
 namespace IxbeLia.Psp
 {
+    /// <summary>The buttons that can be bound, in the order of <see cref="PspConfig.Names"/> (a row of Bindings each).</summary>
+    public enum PspButton
+    {
+        Up, Down, Left, Right, StickUp, StickDown, StickLeft, StickRight,
+        Cross, Circle, Square, Triangle, L, R, Start, Select, Fast,
+    }
+
     /// <summary>
     /// Emulator settings, favourite games and key bindings, loaded once and written to psp.json.
     /// </summary>
@@ -185,7 +192,7 @@ namespace IxbeLia.Psp
     {
         public const string Name = "PPSSPP";
         public const string License = "GPL 2.0";
-        private const string AssetsUrl = "https://buildbot.libretro.com/assets/system/PPSSPP.zip";
+        private static string AssetsUrl { get { return LibretroCores.Server + "/assets/system/PPSSPP.zip"; } }
 
         private const long CoreBytes = 6L << 20;
         private const long AssetsBytes = 10L << 20;
@@ -264,7 +271,7 @@ namespace IxbeLia.Psp
             Progress = 1;
         }
 
-        private static byte[] Get(string url, Action<float> progress)
+        internal static byte[] Get(string url, Action<float> progress)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.UserAgent = "IxbeLia";

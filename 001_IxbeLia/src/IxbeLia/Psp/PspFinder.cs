@@ -187,7 +187,7 @@ namespace IxbeLia.Psp
             {
                 for (int page = 1; page <= 30; page++)
                 {
-                    var data = JObject.Parse(GbaFinder.GetText("https://itch.io/games/free/" + tag + "?format=json&page=" + page, null));
+                    var data = JObject.Parse(GbaFinder.GetText(GbaFinder.ItchSite + "/games/free/" + tag + "?format=json&page=" + page, null));
                     // A page without num_items counts as zero, which makes it the tag's last page.
                     int items = (int?)data["num_items"] ?? 0;
                     foreach (var g in GbaFinder.ParseItchCells((string)data["content"] ?? ""))

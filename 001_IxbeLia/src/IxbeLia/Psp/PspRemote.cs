@@ -68,9 +68,13 @@ namespace IxbeLia.Psp {
             link.QueuedMs = -1000;
 
             // The helper is this same executable, given the link's name and this process's id.
+            string program = Process.GetCurrentProcess().MainModule.FileName;
+            string arguments = "--ixbelia-psp-host " + name + " " + mine;
+            // Run by the system's own Mono, the process is the runtime: it is handed this program first.
+            if (HostOS.IsMono && Path.GetFileName(program).StartsWith("mono", StringComparison.OrdinalIgnoreCase))
+                arguments = "\"" + typeof(PspRemote).Assembly.Location + "\" " + arguments;
             var process = new Process {
-                StartInfo = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
-                        "--ixbelia-psp-host " + name + " " + mine) {
+                StartInfo = new ProcessStartInfo(program, arguments) {
                     UseShellExecute = false,
                     CreateNoWindow = true,
                     WorkingDirectory = Environment.CurrentDirectory

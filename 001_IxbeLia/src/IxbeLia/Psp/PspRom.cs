@@ -4,6 +4,9 @@ using System.Text;
 using Ionic.Zlib;
 
 namespace IxbeLia.Psp {
+    /// <summary>The kinds of PSP game file; None is one that isn't.</summary>
+    public enum PspFormat { None, Iso, Cso, Chd, Pbp, Elf }
+
     /// <summary>What a game file is: which kind of disc or file, and what it says about itself.</summary>
     public sealed class PspInfo {
         /// <summary>Found in PARAM.SFO, or made from the file's name when there is none.</summary>
