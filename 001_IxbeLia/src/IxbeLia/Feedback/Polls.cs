@@ -15,6 +15,7 @@ using ReLogic.Graphics;
 using Terraria;
 using Terraria.Audio;
 using Terraria.GameContent;
+using Terraria.ID;
 using Terraria.Localization;
 
 namespace IxbeLia.Feedback
@@ -51,6 +52,10 @@ namespace IxbeLia.Feedback
 		private enum State { None, Asking, Sending, Thanks, Failed }
 
 		public const int TextLimit = 300;
+
+		/// <summary>Where the questions come from and the answers go.</summary>
+		[Setting("PollServer")]
+		public static string Server = "https://client.example";
 
 		private static State _state;
 		private static Poll _poll;
@@ -121,7 +126,7 @@ namespace IxbeLia.Feedback
 					ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
 					using (WebClient client = Client())
 					{
-						string json = client.DownloadString("https://client.example/api/poll");
+						string json = client.DownloadString(Server + "/api/poll");
 						poll = JsonConvert.DeserializeObject<Poll>(json);
 						bool text = poll?.Kind == "text";
 						// Text polls need no options. Choice polls need at least two, or nothing
@@ -260,7 +265,7 @@ namespace IxbeLia.Feedback
 					using (WebClient client = Client())
 					{
 						client.Headers[HttpRequestHeader.ContentType] = "application/json";
-						client.UploadString("https://client.example/api/poll/answer", "POST", JsonConvert.SerializeObject(body));
+						client.UploadString(Server + "/api/poll/answer", "POST", JsonConvert.SerializeObject(body));
 					}
 				}
 				catch (WebException we) when (we.Response is HttpWebResponse hr && ((int)hr.StatusCode == 409 || (int)hr.StatusCode == 410))
@@ -473,7 +478,7 @@ namespace IxbeLia.Feedback
 
 			if (_typing && asking)
 			{
-				GameInput.PlayerInput.WritingText = true;
+				Terraria.GameInput.PlayerInput.WritingText = true;
 				Main.chatRelease = false;
 				Main.instance.HandleIME();
 

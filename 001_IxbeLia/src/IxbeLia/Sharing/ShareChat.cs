@@ -192,7 +192,7 @@ namespace IxbeLia.Sharing
                 _linked.TryGetValue(tag, out Linked have);
                 ShareInbox.Item item = have != null ? have.Item : null;
                 string label = item == null || string.IsNullOrWhiteSpace(item.Name) ? kind.ToString() : item.Name;
-                Action<SpriteBatch, Rectangle> draw = item == null ? (Action<SpriteBatch, Rectangle>)null : (sb, box) => ShareCard.DrawArt(sb, kind, item, box, box.Height / 24f);
+                Action<SpriteBatch, Rectangle> draw = item == null ? (Action<SpriteBatch, Rectangle>)null : (sb, box) => ShareCard.DrawArt(sb, kind, item, box, box.Height / 24f, 1f);
                 // If the attachment is refused, the tag stays in the message as typed.
                 if (!ChatAttachments.AddShare(label, tag, draw, have != null ? have.Ready : null, have != null ? have.Progress : null, have != null ? have.Error : null, () => Sent(tag)))
                 {

@@ -95,7 +95,7 @@ namespace IxbeLia.Sharing
 			// Upload's catch.
 			for (int attempt = 0; attempt < 2; attempt++)
 			{
-				var result = ImgurClient.Send(bytes, "ixbelia.png", "image/png", p => job.Progress = p * 0.85f);
+				var result = ImgurClient.Send(bytes, "ixbelia.png", "image/png", p => job.Progress = p * 0.85f, null);
 				// The picture is fetched back and matched against what went up, a few times apart, before anyone is
 				// told it is shared.
 				for (int i = 0; i < 4; i++)
