@@ -1,0 +1,196 @@
+using System.IO;
+using System.Linq;
+using IxbeLia.Core;
+using IxbeLia.Gameplay;
+using IxbeLia.Menu;
+using IxbeLia.Movement;
+using IxbeLia.Rendering;
+using IxbeLia.Tests.Core;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Terraria;
+using Xunit;
+
+namespace IxbeLia.Tests.Menu
+{
+    /// <summary>The Player, Items, Movement and Combat commands, typed in the stand-in's blank world.</summary>
+    public class PlayerTests
+    {
+        readonly Player me;
+
+        public PlayerTests()
+        {
+            HeadlessRun.Output.ToString();
+            if (Main.gameMenu) Main.EnterBlankWorld();
+            Main.netMode = 0;
+            InputState.TildeTerminal = false;
+            Main.keyState = new KeyboardState();
+            me = Main.LocalPlayer;
+            me.dead = false;
+            me.velocity = Vector2.Zero;
+        }
+
+        static string Chat(string line) => HeadlessRun.Chat(line);
+
+        static int Dropped(int type) => Main.item.Where(i => i != null && i.active && i.type == type).Sum(i => i.stack);
+
+        [Fact]
+        public void TheItemCommandsSpawnHealGiveBuffsAndSetTheItemSwitches()
+        {
+            foreach (WorldItem item in Main.item.Where(i => i != null)) item.active = false;
+            Chat(".i 1 3");
+            Assert.Equal(3, Dropped(1));
+            Chat(".heal 4");
+            Assert.Equal(4, Dropped(58));
+            Chat(".buff 2 10");
+            Assert.Equal(600, me.buffTime[me.FindBuffIndex(2)]);
+            Chat(".fish 5");
+            Assert.Equal(5, ItemTools.FishItem);
+            Chat(".fish");
+            Assert.Equal(0, ItemTools.FishItem);
+            Chat(".zenithitem 7");
+            Assert.Equal(7, ItemTools.ZenithItem);
+            Chat(".zenithitem -1");
+            Chat(".snakeh 12");
+            Assert.True(ItemTools.RopeSnakeHeightOverride);
+            Assert.Equal(12, ItemTools.CustomRopeSnakeHeight);
+            bool reflect = ItemTools.ReflectAllMyProjectiles;
+            Chat(".reflectall");
+            Assert.NotEqual(reflect, ItemTools.ReflectAllMyProjectiles);
+            Assert.Contains("No item matches", Chat(".i 999999"));
+        }
+
+        [Fact]
+        public void WearingAnotherPlayersCharacterAndRestoringYours()
+        {
+            me.hair = 3;
+            me.statLifeMax = 100;
+            me.inventory[0] = new Item();
+            me.inventory[0].SetDefaults(1);
+            Player bob = Main.player[1];
+            bob.active = true;
+            bob.name = "Bob";
+            bob.hair = 7;
+            bob.statLifeMax = 400;
+            bob.inventory[0] = new Item();
+            bob.inventory[0].SetDefaults(2);
+            try
+            {
+                string name = me.name;
+                Chat(".wear Bob look");
+                Assert.Equal(7, me.hair);
+                Assert.Equal(1, me.inventory[0].type);
+                Assert.True(CharacterPresets.Wearing);
+                Assert.Equal("Bob", CharacterPresets.WornName);
+                Chat(".wear Bob all");
+                Assert.Equal(2, me.inventory[0].type);
+                Assert.Equal(400, me.statLifeMax);
+                Assert.Equal(name, me.name);
+                Assert.NotSame(bob.inventory[0], me.inventory[0]);
+                Chat(".wear restore");
+                Assert.Equal(3, me.hair);
+                Assert.Equal(1, me.inventory[0].type);
+                Assert.Equal(100, me.statLifeMax);
+                Assert.False(CharacterPresets.Wearing);
+                Assert.Contains("already wearing your own", Chat(".wear restore"));
+            }
+            finally
+            {
+                bob.active = false;
+            }
+        }
+
+        [Fact]
+        public void ACopyOfACharacterIsSavedUnderAFreeNameAndReadsBack()
+        {
+            me.hair = 9;
+            CharacterPresets.SaveCopy(me);
+            CharacterPresets.SaveCopy(me);
+            string first = Path.Combine(Main.PlayerPath, me.name + " (copy).plr");
+            string second = Path.Combine(Main.PlayerPath, me.name + " (copy 2).plr");
+            Assert.True(File.Exists(second));
+            Assert.Equal(9, CharacterPresets.LoadFile(first, out _).hair);
+            Assert.Equal("look, inventory and life & mana", CharacterPresets.Describe(WearParts.Look | WearParts.Inventory | WearParts.Stats));
+            Assert.Equal("everything", CharacterPresets.Describe(WearParts.All));
+        }
+
+        [Fact]
+        public void ThePixieFliesYouAndKeepsItsBuff()
+        {
+            Chat(".pixie");
+            Assert.True(PixieMode.Active);
+            ClientLifecycle.Update();
+            Assert.True(me.FindBuffIndex(384) >= 0);
+            Vector2 before = me.position;
+            me.Update(me.whoAmI);
+            Assert.NotEqual(Vector2.Zero, me.velocity);
+            Assert.NotEqual(before, me.position);
+            Chat(".pixie");
+            Assert.False(PixieMode.Active);
+            Assert.True(me.FindBuffIndex(384) < 0);
+        }
+
+        [Fact]
+        public void TheAutoClickerPressesUseOnTheGamesUpdate()
+        {
+            Chat(".autoclick hold");
+            Assert.True(AutoClicker.Enabled);
+            me.Update(me.whoAmI);
+            Assert.True(me.controlUseItem);
+            Chat(".autoclick off");
+            me.Update(me.whoAmI);
+            Assert.False(me.controlUseItem);
+        }
+
+        [Fact]
+        public void ASpawnedNpcOfTheControlledTypeFollowsYou()
+        {
+            Chat(".spawnmob 2");
+            NPC npc = Main.npc.First(n => n != null && n.active && n.type == 2);
+            Chat(".cnpc 2");
+            Assert.Equal(2, NpcControl.ControlledNpcType);
+            ClientLifecycle.Update();
+            Assert.Equal(me.Bottom, npc.Bottom);
+            Chat(".cnpc 0");
+            Assert.Equal(0, NpcControl.ControlledNpcType);
+            npc.active = false;
+            Assert.Contains("Invalid NPC type.", Chat(".cnpc nosuchcreature"));
+        }
+
+        [Fact]
+        public void NoclipFreeCameraAndFullbright()
+        {
+            Chat(".noclip");
+            Assert.True(Noclip.Enabled);
+            Vector2 at = me.position;
+            Main.keyState = new KeyboardState(Keys.W);
+            ClientLifecycle.Update();
+            Assert.Equal(at.Y - Noclip.Speed, me.position.Y);
+            Main.keyState = new KeyboardState();
+            Chat(".noclip");
+            Assert.False(Noclip.Enabled);
+
+            Chat(".freecam");
+            Assert.True(FreeCamera.FreeCam);
+            Vector2 view = Main.screenPosition;
+            at = me.position;
+            Main.keyState = new KeyboardState(Keys.D);
+            ClientLifecycle.Update();
+            Main.keyState = new KeyboardState();
+            Assert.True(Main.screenPosition.X > view.X);
+            Assert.Equal(at, me.position);
+            Chat(".freecam");
+            Assert.False(FreeCamera.FreeCam);
+
+            Chat(".fb 40");
+            Assert.Equal(new Color(102, 102, 102), FullbrightLighting.Apply(Color.Black));
+            Chat(".fb");
+            Assert.Equal(Color.Black, FullbrightLighting.Apply(Color.Black));
+            // On again, at the level it had.
+            Chat(".fb");
+            Assert.Equal(new Color(102, 102, 102), FullbrightLighting.Apply(Color.Black));
+            Assert.Contains("Usage: .fb", Chat(".fb 300"));
+            Chat(".fb 0");
+        }
+    }
+}
