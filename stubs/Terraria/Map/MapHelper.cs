@@ -14,6 +14,9 @@ namespace Terraria.Map
 		public static int[] wallOptionCounts;
 		public static Color[] colorLookup;
 
+		/// <summary>The lookups are ready from the start, as the game's are after it loads.</summary>
+		static MapHelper() => Initialize();
+
 		public static void Initialize()
 		{
 			for (int i = 0; i < tileLookup.Length; i++)

@@ -262,6 +262,7 @@ namespace IxbeLia.Core
             Add(WorldInfo.DungeonCommand, s, "", "Teleports you to the dungeon.", "dungeon");
             Add(WorldInfo.WorldDifficultyCommand, s, "[classic | expert | master | journey]", "Shows or changes the world's difficulty.", "difficulty");
             Add(MapTools.ExportMapCommand, s, "", "Saves the map as a picture.", "exportmap");
+            Add(MapReveal.RevealMapCommand, s, "", "Asks the server for the whole map (again to stop).", "revmap");
             Add(SscSync.KeepSscCommand, s, "[on | off | save | status]", "Keeps your server-side character in your own character.", "ssc");
 
             s = CommandSection.Building;
@@ -276,6 +277,9 @@ namespace IxbeLia.Core
             Add(PacketPacing.ErasePacketLimitCommand, s, "<rate>", "The pace of erase packets.", "eraserate");
             Add(PacketPacing.LiquidPacketLimitCommand, s, "<rate>", "The pace of liquid packets.", "liquidrate");
             Add(PacketPacing.PaintPacketLimitCommand, s, "<rate>", "The pace of paint packets.", "paintrate");
+            Add(Selection.CopyCommand, s, "", "Click two corners, then .copy again: copies the area to paste (Ctrl+Z undoes a paste).", "copy");
+            Add(Selection.SaveCommand, s, "[name]", "Saves the selected area, or what you copied, as a .TEditSch schematic.", "save");
+            Add(PixelArt.PicScaleCommand, s, "[percent] | max <blocks>", "The scale pictures are shrunk to, or their biggest side in blocks.", "picscale");
 
             s = CommandSection.Render;
             Add(MuteAll.MuteCommand, s, "", "Turns all game sound off; again gives your volumes back.", "mute");

@@ -34,6 +34,7 @@ namespace IxbeLia.Core
         {
             ClientSettings.Load();
             ChatCommands.EnsureRegistered();
+            Feedback.FeedbackReports.Initialize();
             SongMiniPlayer.Ensure();
             Terraria.GameInput.PlayerInput.KnownTriggers.AddRange(MusicPlayerWindow.HotkeyTriggers);
         }
@@ -47,6 +48,7 @@ namespace IxbeLia.Core
         {
             // The updater's modal takes the menu's clicks before anything else reads them.
             if (Main.gameMenu) Updater.BeginMenuFrame();
+            if (Main.gameMenu) Feedback.Polls.BeginMenuFrame();
             ClientSettings.AutoSaveSettings();
             Performance.MeasureUpdateInterval();
             Performance.LowFpsMeasures();
@@ -63,8 +65,13 @@ namespace IxbeLia.Core
             SongPlayer.Update();
             SongStudio.Update();
             SongVisuals.Update();
+            Video.VideoPlayer.Update();
             Games.GameLobby.Update();
             Hub.ClientHub.Update();
+            Building.Selection.Update();
+            Sharing.ShareChat.Update();
+            Items.ItemShare.Update();
+            Items.CreatorNames.Update();
             CheatPanel.UpdateTerminal();
             Gameplay.PlayerCheats.Update();
             Gameplay.Combat.Update();
@@ -104,6 +111,7 @@ namespace IxbeLia.Core
             BotsMenu.Draw(sb);
             MusicPlayerWindow.Draw(sb);
             PlayerFileDropDialog.Draw(sb);
+            Feedback.Polls.Draw(sb);
             Updater.Draw(sb);
         }
 
@@ -112,6 +120,7 @@ namespace IxbeLia.Core
         {
             SpriteBatch sb = Main.spriteBatch;
             Rendering.Hitboxes.DrawHitboxes(sb);
+            Building.Selection.Draw(sb);
             SongVisuals.DrawWorld(sb);
             Games.PingPong.DrawWorld(sb);
             Games.BreakoutArt.DrawWorld(sb);
@@ -121,6 +130,7 @@ namespace IxbeLia.Core
             HudButtons.DrawInGame(sb);
             MusicPlayerWindow.Draw(sb);
             PlayerFileDropDialog.Draw(sb);
+            Sharing.ShareChat.EndFrame(sb);
         }
 
         /// <summary>
@@ -136,7 +146,7 @@ namespace IxbeLia.Core
             {
                 return ChatCommands.TryRunCommand(text)
                     || PeekJoin.BlockChat(text)
-                    || ChatAttachments.TrySend(text)
+                    || ChatAttachments.TrySend(Sharing.ShareChat.TakeShared(text))
                     || SecretChat.TrySendTyped(text);
             }
             catch (Exception e)

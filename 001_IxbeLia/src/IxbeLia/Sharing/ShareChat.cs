@@ -576,17 +576,17 @@ namespace IxbeLia.Sharing
                     case 'a':
                         return IsHex(hex) ? FileShare.Snippet(hex) : null;
                     case 'w':
-                        // <16 paste><uploaded:4><seed:4><name>
+                        // <16 paste><width:4><height:4><name>
                         if (hex.Length < 24 || !IsHex(hex))
                         {
                             return null;
                         }
                         string wpaste = hex.Substring(0, 16);
                         // Four hex digits give 0 to 65535. "ffff" reads as 65535.
-                        int uploadedCm = Convert.ToInt32(hex.Substring(16, 4), 16);
-                        int seed = Convert.ToInt32(hex.Substring(20, 4), 16);
+                        int width = Convert.ToInt32(hex.Substring(16, 4), 16);
+                        int height = Convert.ToInt32(hex.Substring(20, 4), 16);
                         string wname = ShareKinds.NameFromHex(hex.Substring(24));
-                        SchematicShare.Entry schematic = SchematicShare.Seen(wpaste, uploadedCm, seed, wname);
+                        SchematicShare.Entry schematic = SchematicShare.Seen(wpaste, width, height, wname);
                         ShareInbox.Item schemItem = ShareInbox.Remember(schematic.Code, ShareKind.Schematic, schematic.Name, false, null, schematic);
                         return new ShareCard(ShareKind.Schematic, schemItem);
                     default:

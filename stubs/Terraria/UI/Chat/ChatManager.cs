@@ -81,6 +81,9 @@ namespace Terraria.UI.Chat
 				_handlers[name] = handler;
 		}
 
+		/// <summary>A tag in chat text, before the tag handlers: set snippet to draw it another way (the game's item tags were patched here).</summary>
+		static partial void OnParseTag(string tag, string options, string text, Color baseColor, ref TextSnippet snippet);
+
 		/// <summary>Splits the text at its tags; a tag no handler knows stays as plain text.</summary>
 		public static List<TextSnippet> ParseMessage(string text, Color baseColor)
 		{
@@ -92,9 +95,10 @@ namespace Terraria.UI.Chat
 				if (match.Index > at)
 					snippets.Add(new TextSnippet(text.Substring(at, match.Index - at), baseColor));
 				at = match.Index + match.Length;
-				TextSnippet snippet = _handlers.TryGetValue(match.Groups["tag"].Value, out ITagHandler handler)
-					? handler.Parse(match.Groups["text"].Value, baseColor, match.Groups["options"].Success ? match.Groups["options"].Value : null)
-					: null;
+				TextSnippet snippet = null;
+				OnParseTag(match.Groups["tag"].Value, match.Groups["options"].Success ? match.Groups["options"].Value : null, match.Groups["text"].Value, baseColor, ref snippet);
+				if (snippet == null && _handlers.TryGetValue(match.Groups["tag"].Value, out ITagHandler handler))
+					snippet = handler.Parse(match.Groups["text"].Value, baseColor, match.Groups["options"].Success ? match.Groups["options"].Value : null);
 				snippets.Add(snippet ?? new TextSnippet(match.Value, baseColor));
 			}
 			if (at < text.Length)
