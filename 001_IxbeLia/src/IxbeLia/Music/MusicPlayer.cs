@@ -51,6 +51,9 @@ namespace IxbeLia.Music
         public static int MaxSongMinutes = 30;
         /// <summary>How many upcoming songs are fetched ahead of time so the next track starts instantly.</summary>
         public static int PrefetchCount = 3;
+        /// <summary>Where yt-dlp's releases are downloaded from; the name of the OS's build follows.</summary>
+        [Setting("YtDlpReleases")]
+        public static string YtDlpReleases = "https://github.com/yt-dlp/yt-dlp/releases/latest/download/";
         // yt-dlp's own name on each OS, and the extension an executable carries there.
         public static string YtDlpUrl
         {
@@ -69,7 +72,7 @@ namespace IxbeLia.Music
                         asset = "yt-dlp.exe";
                         break;
                 }
-                return "https://github.com/yt-dlp/yt-dlp/releases/latest/download/" + asset;
+                return YtDlpReleases + asset;
             }
         }
         // yt-dlp's YouTube N-challenge solver needs a JavaScript runtime, so this points at the standalone Deno build.

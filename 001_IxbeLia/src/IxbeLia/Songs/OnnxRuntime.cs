@@ -15,7 +15,9 @@ namespace IxbeLia.Songs
     public static class OnnxRuntime
     {
         public const string Version = "1.20.1";
-        const string Package = "https://api.nuget.org/v3-flatcontainer/microsoft.ml.onnxruntime/" + Version + "/microsoft.ml.onnxruntime." + Version + ".nupkg";
+        /// <summary>Where the ONNX Runtime package is fetched from.</summary>
+        [Setting("OnnxRuntimePackage")]
+        public static string Package = "https://api.nuget.org/v3-flatcontainer/microsoft.ml.onnxruntime/" + Version + "/microsoft.ml.onnxruntime." + Version + ".nupkg";
         /// <summary>
         /// GetApi returns no table when the library is older than this version, and Load reports
         /// that as too old.
