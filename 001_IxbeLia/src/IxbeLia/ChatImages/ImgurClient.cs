@@ -12,7 +12,8 @@ namespace IxbeLia.ChatImages
     internal static class ImgurClient
     {
         private const string ClientId = "YOUR_IMGUR_CLIENT_ID";
-        private const string ApiUrl = "https://api.imgur.com/3/image";
+        /// <summary>Where pictures are uploaded.</summary>
+        [Setting("ImgurApiUrl")] public static string ApiUrl = "https://api.imgur.com/3/image";
 
         // A browser signature; downloads from imgur.com use the same one.
         internal const string UserAgent = "Mozilla/5.0 (Windows NT 10.0; Win64; x64; rv:128.0) Gecko/20100101 Firefox/128.0";
