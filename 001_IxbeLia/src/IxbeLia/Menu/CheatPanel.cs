@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using IxbeLia.Hub;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 using Terraria;
 using Terraria.Audio;
 using Terraria.GameContent.UI.Elements;
-using Terraria.GameInput;
 using Terraria.ID;
 using Terraria.UI;
 
@@ -204,21 +202,9 @@ namespace IxbeLia.Menu
                 base.Draw(spriteBatch);
         }
 
-        /// <summary>
-        /// Every update: a fresh press of ~ (not while typing) opens or closes the panel, and an open
-        /// panel with nothing to show gets this one.
-        /// </summary>
+        /// <summary>Every update: the panel, opened (by ~, the tree button or .menu) with nothing to show, shows this one.</summary>
         public static void UpdateTerminal()
         {
-            bool down = Main.keyState.IsKeyDown(Keys.OemTilde);
-            if (!down)
-                InputState.ReleaseTildeTerminal = true;
-            else if (InputState.ReleaseTildeTerminal && !Main.drawingPlayerChat && !PlayerInput.WritingText && !Main.gameMenu)
-            {
-                InputState.ReleaseTildeTerminal = false;
-                InputState.TildeTerminal = !InputState.TildeTerminal;
-                SoundEngine.PlaySound(InputState.TildeTerminal ? SoundID.MenuOpen : SoundID.MenuClose);
-            }
             if (InputState.TildeTerminal && MenuState.CustomUI2.CurrentState == null)
                 MenuState.CustomUI2.SetState(UiStateNewCheatPanel);
         }
