@@ -119,7 +119,7 @@ namespace IxbeLia.Video
                 }));
         }
 
-        public static void Play(VideoInfo info, TimeSpan start)
+        public static void Play(VideoInfo info, TimeSpan start = default)
         {
             Initialize();
             VideoWindow.ShowPlayer();

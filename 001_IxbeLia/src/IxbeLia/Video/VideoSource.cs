@@ -73,6 +73,76 @@ namespace IxbeLia.Video
             };
         }
 
+        /// <summary>
+        /// What a link, a video id or words to search for stand for. A YouTube video comes back with
+        /// its pictures by height and its sound tracks, to be streamed (those this computer can
+        /// reach); any other site's, or one that can't be streamed, comes back to be downloaded
+        /// (<see cref="VideoInfo.Web"/>).
+        /// </summary>
+        public static VideoInfo Resolve(string queryOrUrl)
+        {
+            string text = (queryOrUrl ?? "").Trim();
+            if (File.Exists(text)) return FromFile(text);
+            string url;
+            if (IsLink(text)) url = text.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? text : "https://" + text;
+            else if (Regex.IsMatch(text, "^[A-Za-z0-9_-]{11}$")) url = "https://www.youtube.com/watch?v=" + text;
+            else
+            {
+                List<VideoInfo> found = Search(text, 1);
+                if (found.Count == 0) throw new InvalidOperationException("Nothing found for \"" + text + "\".");
+                url = found[0].Source;
+            }
+            string output, error;
+            int exit = YtDlp.RunYtDlp(new List<string> { "-J", "--no-playlist", url }, 120000, out output, out error, true, null);
+            string json = (output ?? "").Split('\n').Select(l => l.Trim()).LastOrDefault(l => l.StartsWith("{"));
+            if (exit != 0 || json == null) throw new InvalidOperationException(ErrorLine(error) ?? "That video couldn't be opened.");
+            JObject root = JObject.Parse(json);
+            VideoInfo info = ParseWeb(root);
+            if (info.IsLive || !string.Equals((string)root["extractor_key"], "Youtube", StringComparison.OrdinalIgnoreCase)) return info;
+
+            var formats = new List<VideoFormat>();
+            foreach (JObject f in root["formats"] ?? new JArray())
+            {
+                string protocol = (string)f["protocol"] ?? "";
+                if ((string)f["url"] == null || (protocol != "https" && protocol != "http")) continue;
+                string note = (string)f["format_note"] ?? "";
+                var format = new VideoFormat
+                {
+                    Id = (string)f["format_id"],
+                    Url = (string)f["url"],
+                    Height = (int?)f["height"] ?? 0,
+                    Fps = (double?)f["fps"] ?? 0,
+                    Bitrate = (double?)f["tbr"] ?? 0,
+                    Size = (long?)f["filesize"] ?? (long?)f["filesize_approx"] ?? 0,
+                    HasPicture = ((string)f["vcodec"] ?? "none") != "none",
+                    HasSound = ((string)f["acodec"] ?? "none") != "none",
+                    Drc = ((string)f["format_id"] ?? "").Contains("drc") || note.Contains("DRC"),
+                    Language = (string)f["language"],
+                    Original = note.Contains("original") || ((int?)f["language_preference"] ?? 0) >= 10,
+                };
+                format.LanguageName = TrackName(note, format.Language);
+                if (f["http_headers"] is JObject headers)
+                    foreach (JProperty header in headers.Properties()) format.Headers[header.Name] = (string)header.Value;
+                if (format.HasPicture || format.HasSound) formats.Add(format);
+            }
+            formats = Reachable(formats);
+
+            // One sound track a language, the MP4 one first; one picture a height: H.264 in MP4 before
+            // anything else (every decoder here plays it), then the one with its sound in it.
+            info.Sounds = formats.Where(f => f.HasSound && !f.HasPicture)
+                .OrderBy(f => Field(root, f.Id, "ext") == "m4a" ? 0 : 1).ThenByDescending(f => f.Bitrate)
+                .GroupBy(f => f.Language ?? "").Select(g => g.First()).ToList();
+            info.Sound = ChooseSound(info.Sounds, VideoPlayer.AudioLanguage);
+            info.Pictures = formats.Where(f => f.HasPicture && f.Height > 0 && (f.HasSound || info.Sound != null))
+                .OrderBy(f => Field(root, f.Id, "vcodec").StartsWith("avc1") ? 0 : 1).ThenBy(f => f.HasSound ? 0 : 1).ThenByDescending(f => f.Fps)
+                .GroupBy(f => f.Height).Select(g => g.First()).ToList();
+            info.Web = info.Pictures.Count == 0;
+            return info;
+        }
+
+        private static string Field(JObject root, string formatId, string name) =>
+            (string)(root["formats"] ?? new JArray()).FirstOrDefault(f => (string)f["format_id"] == formatId)?[name] ?? "";
+
         /// <summary>yt-dlp picks the best single file whose height is at most the cap, picture and sound together, ready to play.</summary>
         public static void Fetch(VideoInfo info, int maxHeight, Action<long> progress, Func<bool> stop)
         {

@@ -154,7 +154,7 @@ public static class VideoToGif
         Action<float>? progress, Func<bool>? cancelled,
         out int width, out int height)
     {
-        if (!Core.FfmpegTool.EnsureNow())
+        if (!Core.FfmpegTool.EnsureNow(null))
             throw new InvalidOperationException(
                 "ffmpeg is needed to read videos on " + Core.HostOS.Name + ": install it with your package manager");
         var info = Core.FfmpegTool.Probe(path);

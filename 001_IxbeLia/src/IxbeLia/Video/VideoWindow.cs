@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Terraria;
 using Terraria.Audio;
 using Terraria.GameContent;
+using Terraria.ID;
 
 namespace IxbeLia.Video
 {
@@ -289,7 +290,7 @@ namespace IxbeLia.Video
 
 			DrawResizeHandle( sb, rect );
 
-			MusicPlayerWindow.HandleDrag( ref _dragWindow, ref position, header );
+			MusicPlayerWindow.HandleDrag( ref _dragWindow, ref position, header, null );
 			// The clamped and dragged position is written back every frame; it is saved when the
 			// drag ends.
 			WindowX = position.X;
@@ -764,7 +765,7 @@ namespace IxbeLia.Video
 
 			Rectangle rect = new( right - 28, y, 28, 28 );
 			if( MusicDrawing.IconButton( sb, "video:download", rect, ItemTexture( ItemID.Chest ), null,
-				tip, on: job != null && !job.Done, enabled: canDownload, tint: tint ) )
+				tip, active: job != null && !job.Done, enabled: canDownload, tint: tint ) )
 			{
 				if( job != null && job.Done )
 				{
@@ -944,7 +945,7 @@ namespace IxbeLia.Video
 			Seekbar( sb, new Rectangle( rect.X + 6, rect.Bottom - 8, rect.Width - 12, 3 ), VideoPlayer.HasVideo && over );
 
 			// The whole mini box is the drag handle.
-			MusicPlayerWindow.HandleDrag( ref _dragMini, ref position, rect );
+			MusicPlayerWindow.HandleDrag( ref _dragMini, ref position, rect, null );
 			MiniX = position.X;
 			MiniY = position.Y;
 		}
@@ -1289,7 +1290,7 @@ namespace IxbeLia.Video
 					string tip = job == null ? "Download" : job.Done ? "Saved"
 						: job.Failed ? "Failed (click to try again)" : job.Status + " " + (int)( job.Progress * 100 ) + "%";
 					if( MusicDrawing.IconButton( sb, "videorow:download:" + row.Key, new Rectangle( x, entry.Center.Y - 14, 28, 28 ),
-						ItemTexture( ItemID.Chest ), null, tip, on: job != null && ( !job.Done || job.Failed ),
+						ItemTexture( ItemID.Chest ), null, tip, active: job != null && ( !job.Done || job.Failed ),
 						enabled: job == null || job.Failed,
 						tint: job != null && job.Done ? new Color( 140, 255, 150 )
 							: job != null && job.Failed ? _red : Color.White ) )
