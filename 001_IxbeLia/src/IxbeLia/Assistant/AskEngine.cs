@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace IxbeLia.Assistant;
 
@@ -68,4 +70,19 @@ public sealed class AskOptions
 
     /// <summary>Notes on the pictures, kept with the question in the history.</summary>
     public string ImageNotes;
+}
+
+/// <summary>The engine's helpers for the models' JSON replies (the engine itself is in AskEngine.2.cs).</summary>
+internal static partial class AskEngine
+{
+    /// <summary>
+    /// The texts of a JSON list (or of one JSON text), trimmed, blanks and repeats left out, at
+    /// most <paramref name="max"/>; nothing when the value is missing or of another kind.
+    /// </summary>
+    static List<string> Strings(JToken token, int max)
+    {
+        IEnumerable<JToken> items = token is JArray array ? array : token?.Type == JTokenType.String ? new[] { token } : Enumerable.Empty<JToken>();
+        return items.Where(t => t.Type == JTokenType.String).Select(t => ((string)t).Trim()).Where(t => t.Length > 0)
+            .Distinct(StringComparer.OrdinalIgnoreCase).Take(max).ToList();
+    }
 }

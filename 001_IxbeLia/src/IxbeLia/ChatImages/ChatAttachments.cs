@@ -8,6 +8,7 @@ using IxbeLia.Assistant.PluginMaker;
 using IxbeLia.Community;
 using IxbeLia.Core;
 using IxbeLia.Languages;
+using IxbeLia.Net.Pipe;
 using IxbeLia.Sharing;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -371,7 +372,7 @@ namespace IxbeLia.ChatImages {
 					try {
 						sending.Status = "Uploading" + (total > 1 ? " " + (number + 1) + " of " + total : "") + "...";
 						var upload = ImgurClient.Send(a.Prepared.Data, a.Prepared.FileName, a.Prepared.ContentType,
-							p => sending.Progress = (number + p) / total);
+							p => sending.Progress = (number + p) / total, () => a.Cancelled);
 						ChatImages.RememberSent(upload);
 						links.Add(upload.Link);
 						// keep the sent picture, so you can look at it again like any received one

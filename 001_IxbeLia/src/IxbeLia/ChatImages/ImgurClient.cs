@@ -118,7 +118,7 @@ namespace IxbeLia.ChatImages
 
         public static void Delete(string deleteHash)
         {
-            HttpWebRequest request = (HttpWebRequest) WebRequest.Create("https://api.imgur.com/3/image/" + deleteHash);
+            HttpWebRequest request = (HttpWebRequest) WebRequest.Create(ApiUrl + "/" + deleteHash);
             request.Method    = "DELETE";
             request.UserAgent = UserAgent;
             request.Headers["Authorization"] = "Client-ID " + ClientId;

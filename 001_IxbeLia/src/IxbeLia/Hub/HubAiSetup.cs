@@ -37,7 +37,7 @@ namespace IxbeLia.Hub
         /// String == compares contents, so a pasted copy of the built-in key also counts as
         /// built-in.
         /// </summary>
-        static bool UsingBuiltIn => AiAssistant.ApiKey == AiAssistant.BuiltInKey;
+        static bool UsingBuiltIn => AiAssistant.ApiKey == AiAssistant.DefaultApiKey;
 
         public static int Draw(SpriteBatch sb, int x, int y, int width)
         {
@@ -114,7 +114,7 @@ namespace IxbeLia.Hub
             }
             if (HubKit.Button(sb, "ai:setup:key:default", new Rectangle(box.Right + 8 + 98, y, 100, 30), "Built-in", Theme.Slot, "Go back to the key that comes with IxbeLia", !UsingBuiltIn))
             {
-                AiAssistant.ApiKey = AiAssistant.BuiltInKey;
+                AiAssistant.ApiKey = AiAssistant.DefaultApiKey;
                 AiAssistant.Save();
                 _test = null;
                 HubInput.Sound(11);

@@ -24,11 +24,24 @@ namespace IxbeLia.Plugins
         IntPtr _iniPath;
 
         /// <summary>
-        /// Native cimgui export, declared here with cdecl. RecoverFromErrors passes null for both
-        /// the log callback and its user data.
+        /// Native cimgui exports, declared here with cdecl: the state of ImGui's stacks is stored
+        /// when a frame starts, and whatever a frame left open is closed back to it.
         /// </summary>
         [DllImport("cimgui", CallingConvention = CallingConvention.Cdecl)]
-        static extern void igErrorCheckEndFrameRecover(IntPtr log, IntPtr userData);
+        static extern IntPtr ImGuiErrorRecoveryState_ImGuiErrorRecoveryState();
+        [DllImport("cimgui", CallingConvention = CallingConvention.Cdecl)]
+        static extern void igErrorRecoveryStoreState(IntPtr state);
+        [DllImport("cimgui", CallingConvention = CallingConvention.Cdecl)]
+        static extern void igErrorRecoveryTryToRecoverState(IntPtr state);
+
+        static IntPtr _errorState;
+
+        static void StoreErrorState()
+        {
+            if (_errorState == IntPtr.Zero)
+                _errorState = ImGuiErrorRecoveryState_ImGuiErrorRecoveryState();
+            igErrorRecoveryStoreState(_errorState);
+        }
 
         /// <summary>
         /// Culling is off because ImGui's triangles have no fixed winding. The scissor test is on
@@ -133,7 +146,8 @@ namespace IxbeLia.Plugins
         // resets ImGui's end-of-frame bookkeeping so unbalanced Begin/End calls don't assert.
         public static void RecoverFromErrors()
         {
-            igErrorCheckEndFrameRecover(IntPtr.Zero, IntPtr.Zero);
+            if (_errorState != IntPtr.Zero)
+                igErrorRecoveryTryToRecoverState(_errorState);
         }
 
         public void EndFrame()

@@ -42,6 +42,45 @@ namespace IxbeLia.Assistant.PluginMaker
                 return JObject.Parse(reader.ReadToEnd());
         }
 
+        /// <summary>
+        /// One turn of the conversation with a model: the assistant's message (its content and any
+        /// tool calls). Failures and cancels come back as <see cref="AssistantException"/>s.
+        /// </summary>
+        public static JObject Send(AiModel model, JArray messages, JArray tools, int maxTokens, int timeoutMs, Func<bool> cancelled)
+        {
+            var body = new JObject
+            {
+                ["model"] = model.Id,
+                ["messages"] = messages,
+                ["max_tokens"] = maxTokens,
+                ["temperature"] = PluginAiSettings.Temperature,
+            };
+            if (tools != null && tools.Count > 0)
+            {
+                body["tools"] = tools;
+                body["tool_choice"] = "auto";
+            }
+            if (model.HasEffort)
+                body["reasoning_effort"] = PluginAiSettings.Effort;
+            JObject reply;
+            try
+            {
+                reply = Post(model.Provider, body, timeoutMs);
+            }
+            catch (WebException ex)
+            {
+                if (cancelled != null && cancelled())
+                    throw new AssistantException("stopped");
+                throw new AssistantException(Describe(model, ex));
+            }
+            int tokens = (int?)reply["usage"]?["total_tokens"] ?? 0;
+            PluginAgent.AddTokens(tokens);
+            AskStatus.AddTokens(tokens);
+            if (!(reply["choices"]?[0]?["message"] is JObject message))
+                throw new AssistantException(model.Label + " gave back no answer");
+            return message;
+        }
+
         static string Describe(AiModel model, WebException ex)
         {
             var res = ex.Response as HttpWebResponse;

@@ -39,7 +39,9 @@ public static partial class PluginAgent
 		Assistant,
 		Step,
 		Note,
-		Error
+		Error,
+		Summary,
+		At
 	}
 
 	public sealed class Entry
@@ -416,7 +418,7 @@ public static partial class PluginAgent
 				AskStatus.Start();
 			});
 		}
-		new Thread(delegate
+		new Thread(delegate ()
 		{
 			try
 			{
@@ -1019,6 +1021,14 @@ public static partial class PluginAgent
 			{
 			}
 		}
+	}
+
+	/// <summary>
+	/// A message's content parts as text alone: the text parts in order, each picture as a note.
+	/// </summary>
+	private static string PlainText(JArray content)
+	{
+		return string.Join("\n", content.Select((JToken part) => ((string)part["type"] == "text") ? ((string)part["text"] ?? "") : "(a picture was attached here)"));
 	}
 
 	/// <summary>

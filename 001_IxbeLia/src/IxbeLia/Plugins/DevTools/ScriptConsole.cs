@@ -11,7 +11,6 @@ using Microsoft.CodeAnalysis.Scripting.Hosting;
 using Microsoft.Xna.Framework;
 using IxbeLia.Languages;
 using Terraria;
-using TerraAngel.ClientLoader;
 using Console = TerraAngel.ClientLoader.Console;
 
 namespace IxbeLia.Plugins.DevTools
@@ -49,7 +48,7 @@ namespace IxbeLia.Plugins.DevTools
         static void Write(string text, Microsoft.Xna.Framework.Color color, bool echo)
         {
             Console.WriteLine(text, color);
-            if (echo) Terraria.Main.NewText(text.T(), color.R, color.G, color.B);
+            if (echo) Terraria.Main.NewText(L10n.T(text), color.R, color.G, color.B);
         }
 
         static void WriteError(string text, bool echo) => Write(text, new Microsoft.Xna.Framework.Color(255, 110, 110), echo);
