@@ -30,7 +30,11 @@ namespace IxbeLia.Sharing
         /// <summary>
         /// Item and file are inserted as given, so they must already be URL-safe.
         /// </summary>
-        public static string Url(string item, string file) { return "https://archive.org/download/" + item + "/" + file; }
+        public static string Url(string item, string file) { return DownloadUrl + item + "/" + file; }
+
+        /// <summary>Where shared files are fetched from, and where they are put.</summary>
+        [Setting("ArchiveDownloadUrl")] public static string DownloadUrl = "https://archive.org/download/";
+        [Setting("ArchiveUploadUrl")] public static string UploadUrl = "https://s3.us.archive.org/";
 
         /// <summary>
         /// Any error, including 404 or a timeout, yields false, so Upload goes ahead with the PUT.
@@ -52,7 +56,7 @@ namespace IxbeLia.Sharing
         public static void Put(string item, string file, byte[] bytes, string title, string subject, Action<float> progress)
         {
             ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://s3.us.archive.org/" + item + "/" + file);
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(UploadUrl + item + "/" + file);
             req.Method = "PUT";
             req.Timeout = 120000;
             req.ReadWriteTimeout = 120000;
