@@ -102,6 +102,46 @@ namespace IxbeLia.Tests.Songs
             }
         }
 
+        /// <summary>Links are cleaned up; short links are followed, and a music service's pages give the songs' names to search for.</summary>
+        [Fact]
+        public void LinksAreCleanedAndServicesReadForTheirSongs()
+        {
+            Assert.Equal("https://www.youtube.com/watch?v=abcdefghijk&t=5", MusicLinks.NormalizeQuery(" youtu.be/abcdefghijk?si=xyz&t=5 "));
+            Assert.Equal("https://www.youtube.com/watch?v=abcdefghijk", MusicLinks.NormalizeQuery("<https://music.youtube.com/watch?v=abcdefghijk&feature=share>"));
+            Assert.Equal("some words", MusicLinks.NormalizeQuery("\"some words\""));
+            Assert.False(MusicLinks.IsLink("some words"));
+            Assert.True(MusicLinks.IsPlaylistLink("https://www.youtube.com/playlist?list=PL123"));
+            Assert.False(MusicLinks.IsPlaylistLink("https://www.youtube.com/watch?v=abcdefghijk&list=PL123"));
+            Assert.False(MusicLinks.IsPlaylistLink("https://music.apple.com/us/album/x/1?i=2"));
+
+            SongsPlay.Wav(Path.Combine(Tracks, "Some Artist - Test Tune.wav"), 1, 440);
+            string[] services = MusicLinks.LookupServices, shortLinks = MusicLinks.ShortLinkHosts;
+            using (var server = new MusicSites.Server(SongsPlay.FreePort(), Tracks))
+            {
+                string host = new System.Uri(server.Url).Authority;
+                MusicLinks.LookupServices = services.Concat(new[] { host + "/service/" }).ToArray();
+                MusicLinks.ShortLinkHosts = shortLinks.Concat(new[] { host + "/s/" }).ToArray();
+                try
+                {
+                    string link = server.Url + "s/Some%20Artist%20-%20Test%20Tune";
+                    Assert.True(MusicLinks.IsShortLink(link));
+                    string page = MusicLinks.FollowRedirects(link);
+                    Assert.True(MusicLinks.IsLookupService(page));
+                    Assert.Equal("Some Artist - Test Tune", MusicLinks.SongNameFromPage(page));
+                    Assert.Null(MusicLinks.SongNameFromPage(server.Url + "service/track/nothing"));
+
+                    string list = server.Url + "service/playlist/all";
+                    Assert.True(MusicLinks.IsPlaylistLink(list));
+                    Assert.Contains(MusicLinks.ReadServiceCollection(list), t => t.Source == "Some Artist - Test Tune");
+                }
+                finally
+                {
+                    MusicLinks.LookupServices = services;
+                    MusicLinks.ShortLinkHosts = shortLinks;
+                }
+            }
+        }
+
         [Fact]
         public void MuteTurnsTheGameSoundOffAndBack()
         {

@@ -153,7 +153,8 @@ namespace IxbeLia.Music
                     string name = (string)song["name"];
                     if (string.IsNullOrWhiteSpace(name)) continue;
                     JToken by = song["byArtist"];
-                    string artist = by is JArray many ? (string)many.FirstOrDefault()?["name"] : (string)by?["name"] ?? (by?.Type == JTokenType.String ? (string)by : null);
+                    if (by is JArray many) by = many.FirstOrDefault();
+                    string artist = by == null ? null : by.Type == JTokenType.String ? (string)by : (string)by["name"];
                     string words = string.IsNullOrWhiteSpace(artist) ? name : artist + " - " + name;
                     tracks.Add(new MusicPlayer.Track { Title = words, Source = words, Duration = Seconds((string)song["duration"]) });
                 }
