@@ -323,6 +323,7 @@ namespace IxbeLia.Core
             Add(ChatTools.ClearChatCommand, s, "", "Empties the chat.", "clearchat");
             Add(ChatTools.ChatBoxCommand, s, "[on | off]", "The multi-line chat box with selection, copy and paste.", "chatbox");
             Add(ChatAttachments.SendPicCommand, s, "[file | paste | clear | folder]", "Sends pictures in the chat.", "sendpic");
+            Add(GifPicker.GifCommand, s, "[words]", "Opens the GIF search (anime reactions too); a GIF you pick goes with your next message.", "gif");
             ChatActions.Register();
 
             s = CommandSection.Music;

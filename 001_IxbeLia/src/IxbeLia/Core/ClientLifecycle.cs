@@ -1,4 +1,5 @@
 using System;
+using IxbeLia.Assistant.PluginMaker;
 using IxbeLia.ChatImages;
 using IxbeLia.Community;
 using IxbeLia.Fna;
@@ -59,6 +60,12 @@ namespace IxbeLia.Core
             BotsMenu.Update();
             ProxyMenu.Update();
             MusicPlayerWindow.Update();
+            PluginHost.AfterInput();
+            if (Main.drawingPlayerChat && ChatBox.Enabled) ChatBox.Update(); else ChatBox.OnClosed();
+            ChatAttachments.BeforeChatBar();
+            ChatAttachments.Update();
+            GifPicker.Update();
+            IncomingTranslation.Update();
             MusicPlayer.Update();
             MediaFocus.Update();
             TitleMusic.Update();
@@ -128,6 +135,9 @@ namespace IxbeLia.Core
             if (InputState.TildeTerminal && Hub.ClientHub.TakesPanel) Hub.ClientHub.Draw(sb);
             else if (InputState.TildeTerminal) MenuState.CustomUI2.Draw(sb, Main.gameTimeCache);
             HudButtons.DrawInGame(sb);
+            if (Main.drawingPlayerChat && ChatBox.Enabled) ChatBox.Draw(sb);
+            ChatAttachments.Draw(sb);
+            GifPicker.Draw(sb);
             MusicPlayerWindow.Draw(sb);
             PlayerFileDropDialog.Draw(sb);
             Sharing.ShareChat.EndFrame(sb);
@@ -136,7 +146,9 @@ namespace IxbeLia.Core
         /// <summary>
         /// A chat line the player submitted; true when the client took it, so the game sends nothing.
         /// Client commands come first; then, for plain chat: nothing leaves while peeking, pictures go
-        /// with the line that carries them, and secret chat goes out encoded.
+        /// with the line that carries them, secret chat goes out encoded, and the rest goes out
+        /// translated and in the player's color when those are on. The Plugin Maker's chat mode takes
+        /// the line before all of them; typed lines are kept for the history and the autocomplete.
         /// </summary>
         public static bool SubmitChat(string text)
         {
@@ -144,10 +156,14 @@ namespace IxbeLia.Core
                 return false;
             try
             {
-                return ChatCommands.TryRunCommand(text)
+                TypedHistory.Add(text);
+                CommandAutocomplete.Learn(text);
+                return PluginAgent.TryChatMode(text, true)
+                    || ChatCommands.TryRunCommand(text)
                     || PeekJoin.BlockChat(text)
                     || ChatAttachments.TrySend(Sharing.ShareChat.TakeShared(text))
-                    || SecretChat.TrySendTyped(text);
+                    || SecretChat.TrySendTyped(text)
+                    || ChatTranslate.TrySendTyped(text);
             }
             catch (Exception e)
             {

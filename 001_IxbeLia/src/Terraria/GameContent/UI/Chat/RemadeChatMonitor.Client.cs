@@ -33,7 +33,24 @@ namespace Terraria.GameContent.UI.Chat
 			string shown = PictureCodes.ExpandShown(SecretChat.Expand(carried ?? text), text);
 			if (shown != text)
 				message.ShowInstead(shown);
+			byte author = Speaker(text);
+			IxbeLia.Assistant.AiAssistant.OnChatMessage(text, 255);
+			IncomingTranslation.BeginMessage(text, author);
 			handled = IncomingTranslation.TryHold(message, messages);
+			IncomingTranslation.EndMessage();
+		}
+
+		/// <summary>The player whose line it is, by the name the game puts before a player's line ("&lt;name&gt; text"); 255 for any other line.</summary>
+		private static byte Speaker(string text)
+		{
+			if (text == null || !text.StartsWith("<"))
+				return 255;
+			int end = text.IndexOf("> ", System.StringComparison.Ordinal);
+			string name = end > 1 ? text.Substring(1, end - 1) : null;
+			for (int i = 0; i < Main.maxPlayers && name != null; i++)
+				if (Main.player[i] != null && Main.player[i].active && Main.player[i].name == name)
+					return (byte)i;
+			return 255;
 		}
 	}
 }
