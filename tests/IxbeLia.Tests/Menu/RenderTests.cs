@@ -87,17 +87,19 @@ namespace IxbeLia.Tests.Menu
             Chat(".dust 100");
         }
 
-        /// <summary>Packet 27 as the game writes it: identity, position, velocity, owner, type.</summary>
-        static BinaryReader Projectile(short identity, byte owner, short type)
+        /// <summary>Packet 27 as the game writes it (type, identity, position, velocity, owner, projectile type, its two flag bytes), as the connection hands it on.</summary>
+        static bool Received(short identity, byte owner, short type)
         {
             var stream = new MemoryStream();
             var writer = new BinaryWriter(stream);
+            writer.Write((byte)27);
             writer.Write(identity);
             for (int i = 0; i < 4; i++) writer.Write(0f);
             writer.Write(owner);
             writer.Write(type);
-            stream.Position = 0;
-            return new BinaryReader(stream);
+            writer.Write((short)0);
+            byte[] packet = stream.ToArray();
+            return IxbeLia.Networking.NetHooks.Incoming(packet[0], packet, 0, packet.Length);
         }
 
         [Fact]
@@ -113,11 +115,11 @@ namespace IxbeLia.Tests.Menu
             spammer.isProjectileSpammer = false;
             try
             {
-                bool[] blocked = Enumerable.Range(0, 181).Select(i => AntiLag.BlockIncoming(AntiLag.ProjectileMessage, Projectile((short)i, 2, 1))).ToArray();
+                bool[] blocked = Enumerable.Range(0, 181).Select(i => Received((short)i, 2, 1)).ToArray();
                 Assert.DoesNotContain(true, blocked.Take(179));
                 Assert.True(blocked[179] && blocked[180]);
                 Assert.True(spammer.isProjectileSpammer);
-                Assert.False(AntiLag.BlockIncoming(AntiLag.ProjectileMessage, Projectile(1, (byte)Main.myPlayer, 1)));
+                Assert.False(Received(1, (byte)Main.myPlayer, 1));
                 ClientLifecycle.Update();
                 Assert.Equal(299, spammer.blockProjectileRecieveTime);
             }

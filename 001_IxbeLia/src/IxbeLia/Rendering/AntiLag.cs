@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using IxbeLia.Community;
 using IxbeLia.Core;
@@ -66,35 +65,6 @@ namespace IxbeLia.Rendering
          if (DateTime.UtcNow - _lagWarnedAt[owner] < TimeSpan.FromMinutes(2)) return;
          _lagWarnedAt[owner] = DateTime.UtcNow;
          ClientChat.Notice(L10n.F("{0} seems to be trying to lag the game.", player.name));
-      }
-
-      /// <summary>The game's packets anti-lag reads: a projectile, an instrument's note, a Nebula level-up.</summary>
-      public const byte ProjectileMessage = 27, InstrumentMessage = 58, NebulaMessage = 102;
-
-      /// <summary>
-      /// A received packet, read as the game reads it (the reader stands after its type): true when
-      /// it comes from spam and is dropped.
-      /// </summary>
-      public static bool BlockIncoming(byte type, BinaryReader reader)
-      {
-         switch (type)
-         {
-            case ProjectileMessage:
-               short identity = reader.ReadInt16();
-               // Position and velocity come before the owner.
-               for (int i = 0; i < 4; i++) reader.ReadSingle();
-               byte owner = reader.ReadByte();
-               short projectile = reader.ReadInt16();
-               // A projectile type the game does not have is what crashes or lags other clients.
-               if (projectile <= 0 || projectile >= ProjectileID.Count) WarnLagAttempt(owner);
-               return ShouldBlockIncomingProjectile(new ProjectileKey(owner, identity), projectile);
-            case InstrumentMessage:
-               return ShouldBlockIncomingSound(reader.ReadByte());
-            case NebulaMessage:
-               return ShouldBlockIncomingNebula(reader.ReadByte());
-            default:
-               return false;
-         }
       }
 
       /// <summary>Whether the game makes no dust this time: the dust level lets only its share through, then the limits.</summary>
