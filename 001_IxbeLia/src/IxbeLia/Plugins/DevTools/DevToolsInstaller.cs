@@ -55,6 +55,10 @@ public static class DevToolsInstaller
     private static readonly List<Action> _waiting = new List<Action>();
     private static bool _resolverAdded;
 
+    /// <summary>The package feed the libraries are downloaded from (NuGet's flat container).</summary>
+    [Setting("DevToolsFeed")]
+    public static string Feed = "https://api.nuget.org/v3-flatcontainer/";
+
     public static string Folder => Path.Combine(ClientSettings.IxbeLiaFolder, "Libraries", "DevTools");
 
     /// <summary>True while a download is running.</summary>
@@ -170,7 +174,7 @@ public static class DevToolsInstaller
         {
             string id = Id.ToLowerInvariant();
             // Yields e.g. "system.memory.4.6.0.nupkg" under the lower-cased id and version.
-            string url = "https://api.nuget.org/v3-flatcontainer/" + id + "/" + Version + "/" + id + "." + Version + ".nupkg";
+            string url = Feed.TrimEnd('/') + "/" + id + "/" + Version + "/" + id + "." + Version + ".nupkg";
             string nupkg = Path.Combine(tmp, id + ".nupkg");
             using (var web = new WebClient())
             {
