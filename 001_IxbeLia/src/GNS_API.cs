@@ -135,4 +135,22 @@ public static class GNS_API
 			GNS_SocketSend(socket, sendBuffer, sendAmount);
 		}
 	}
+
+	/// <summary>The remote address of a connection as "ip:port", or null when it is not known.</summary>
+	public static string GetSocketAddresss(uint socket)
+	{
+		if (!Started)
+		{
+			return null;
+		}
+		IntPtr buffer = Marshal.AllocHGlobal(128);
+		try
+		{
+			return GNS_GetSocketAddress(socket, buffer, 128) ? Marshal.PtrToStringAnsi(buffer) : null;
+		}
+		finally
+		{
+			Marshal.FreeHGlobal(buffer);
+		}
+	}
 }

@@ -1,7 +1,7 @@
 // Stand-in for the game's Main: the menu's state. The multiplayer lobby's fields and the
 // recent-server list (kept in servers.json under the save path), the player and world lists read
-// from the save path, and the keyboard text input. Opening the multiplayer menu's pages is a hook
-// the client implements, since those pages are the client's copies.
+// from the save path, and the keyboard text input. Opening the multiplayer menu's pages (and the
+// in-game invite page) is a hook the client implements, since those pages are the client's copies.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -68,7 +68,7 @@ namespace Terraria
 		public static object CurrentInputTextTakerOverride;
 
 		/// <summary>The client opens the menu page named by <paramref name="page"/> (Lobby, LobbyJoin,
-		/// Connect, WorldSelect, or Edit with the lobby entry to edit).</summary>
+		/// Connect, WorldSelect, HostOptions, Invite, or Edit with the lobby entry to edit).</summary>
 		static partial void OnOpenMenuPage(string page, object entry);
 
 		public static void OpenMPLobbyUI()
@@ -100,6 +100,16 @@ namespace Terraria
 			menuMode = 888;
 			OnOpenMenuPage("WorldSelect", null);
 		}
+
+		/// <summary>The host options of the world just chosen in the multiplayer menu.</summary>
+		public static void OpenHostOptions()
+		{
+			menuMode = 888;
+			OnOpenMenuPage("HostOptions", null);
+		}
+
+		/// <summary>The in-game invite page.</summary>
+		public static void OpenInviteMenu() => OnOpenMenuPage("Invite", null);
 
 		/// <summary>Hosting needs the game's server, which is not rebuilt: the menu stays.</summary>
 		public static void HostAndPlay() => statusText = "";

@@ -37,6 +37,7 @@ namespace Terraria
 		public static MapItemIconRenderer ItemMapIconRenderer = new MapItemIconRenderer();
 		public static SpriteViewMatrix GameViewMatrix = new SpriteViewMatrix();
 		public static UserInterface MenuUI = new UserInterface();
+		public static UserInterface InGameUI = new UserInterface();
 		public static WorldMap Map;
 		public static WorldSections sectionManager;
 		public static Effect tileShader;

@@ -156,8 +156,20 @@ namespace Terraria
 			mouseRightRelease = !mouseRight;
 			mouseRight = mouse.RightButton == ButtonState.Pressed;
 			DoUpdate_HandleChat();
+			if (gameMenu && menuMode == 0 && mouseLeft && mouseLeftRelease)
+				ClickMenuItem();
 			if (gameMenu && menuMode == 888)
 				MenuUI.Update(gameTime);
+			if (!gameMenu && netMode == 1 && !inFancyUI && mouseLeft && mouseLeftRelease && InviteButton.Contains(mouseX, mouseY))
+				OpenInviteMenu();
+			if (!gameMenu && inFancyUI)
+				InGameUI.Update(gameTime);
+			if (netMode == 1)
+			{
+				Netplay.Connection.TimeOutTimer++;
+				if (NetMessage.buffer[256].checkBytes)
+					NetMessage.CheckBytes();
+			}
 			if (!gameMenu)
 				DoUpdateInWorld();
 			OnClientUpdate();
@@ -192,8 +204,32 @@ namespace Terraria
 		/// player's name; on a server it is sent as the player's chat message.</summary>
 		public static void SendChatFromClient(string text)
 		{
+			OnChatSent(text);
 			if (netMode == 0)
 				NewText("<" + LocalPlayer.name + "> " + text);
+			else if (netMode == 1)
+				NetMessage.SendChatMessageFromClient(text);
+		}
+
+		/// <summary>A chat line the game sends (after the client's own handling).</summary>
+		static partial void OnChatSent(string text);
+
+		/// <summary>The world the server sent has been entered.</summary>
+		internal static void EnteredWorld() => OnEnterWorld();
+
+		/// <summary>In a server's world, the button that opens the invite page.</summary>
+		private static Rectangle InviteButton => new Rectangle(screenWidth - 120, 8, 84, 30);
+
+		/// <summary>A click on the title menu: Multiplayer opens the multiplayer lobby.</summary>
+		private static void ClickMenuItem()
+		{
+			int index = MenuItems.IndexOf("Multiplayer");
+			var box = new Rectangle(screenWidth / 2 - MenuItems[index].Length * 7, 220 + index * 50, MenuItems[index].Length * 14, 40);
+			if (box.Contains(mouseX, mouseY))
+			{
+				menuMultiplayer = true;
+				OpenMPLobbyUI();
+			}
 		}
 
 		public static void OpenPlayerChat()
@@ -231,11 +267,17 @@ namespace Terraria
 						DrawTrace.Text(MenuItems[i], new Vector2(screenWidth / 2 - MenuItems[i].Length * 7, 220 + i * 50));
 				if (menuMode == 888)
 					MenuUI.Draw(spriteBatch, gameTime);
+				if (menuMode == 14)
+					DrawTrace.Text(statusText, new Vector2(screenWidth / 2 - statusText.Length * 7, 300));
 				OnClientDrawMenu();
 			}
 			else
 			{
 				DrawNPCs();
+				if (netMode == 1 && !inFancyUI)
+					DrawTrace.Text("Invite", new Vector2(InviteButton.X, InviteButton.Y));
+				if (inFancyUI)
+					InGameUI.Draw(spriteBatch, gameTime);
 				OnClientDrawInGame();
 			}
 			if (drawingPlayerChat)

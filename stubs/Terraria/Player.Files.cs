@@ -59,7 +59,20 @@ namespace Terraria
 			}
 		}
 
+		/// <summary>Before a player file is saved; set handled when the client saved it itself.</summary>
+		static partial void OnSavePlayer(PlayerFileData playerFile, ref bool handled);
+
+		/// <summary>Saves the player's file; a server-side character is the server's, so it is not written.</summary>
 		public static void SavePlayer(PlayerFileData playerFile, bool skipMapSave = false)
+		{
+			bool handled = false;
+			OnSavePlayer(playerFile, ref handled);
+			if (!handled && !playerFile.ServerSideCharacter)
+				InternalSavePlayerFile(playerFile);
+		}
+
+		/// <summary>Writes the player's file.</summary>
+		internal static void InternalSavePlayerFile(PlayerFileData playerFile)
 		{
 			Player p = playerFile.Player;
 			var form = new FileForm

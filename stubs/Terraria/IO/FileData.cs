@@ -25,7 +25,7 @@ namespace Terraria.IO
 		public void ToggleFavorite() => IsFavorite = !IsFavorite;
 	}
 
-	public class PlayerFileData : FileData
+	public partial class PlayerFileData : FileData
 	{
 		public Player Player = new Player();
 		public bool ServerSideCharacter;

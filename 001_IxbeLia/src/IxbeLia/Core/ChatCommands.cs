@@ -312,7 +312,7 @@ namespace IxbeLia.Core
             Add(PeekMap.Command, s, "[x y | all | stop]", "While peeking: asks for the map around a place, or all of it.", "peekmap");
             Add(PeekMap.FollowCommand, s, "", "While peeking: asks for the map under the camera as you move.", "peekfollow");
             Add(PeekTalk.Command, s, "[name]", "While peeking: a bot joins for real and your chat goes out as it.", "peektalk");
-            Add(Net.Pipe.PipeNet.PipeCommand, s, "[on | off]", "Turns the pipe between IxbeLia players (games, IxbeLia chat, sharing) on or off.", "pipe");
+            Add(global::IxbeLia.Net.Pipe.PipeNet.PipeCommand, s, "[on | off]", "Turns the pipe between IxbeLia players (games, IxbeLia chat, sharing) on or off.", "pipe");
 
             s = CommandSection.Chat;
             Add(ChatColor.ChatColorCommand, s, "<name> | <RRGGBB> | <r> <g> <b> | on | off | reset | list", "Your messages go out in your color.", "chatcolor");

@@ -56,7 +56,14 @@ namespace IxbeLia.Core
             if (Engine.IsFna) FnaBridge.EveryFrame();
             if (Engine.IsXna) FileDrop.EnsureDropTarget();
             WindowMaximize.Update();
-            Net.Pipe.PipeNet.Update();
+            global::IxbeLia.Net.Pipe.PipeNet.Update();
+            PacketPacing.Update();
+            ServerDetection.Update();
+            PeekJoin.Update();
+            PeekMap.Update();
+            SscSync.Update();
+            MultiClient.MultiClientManager.Update();
+            MultiClient.Possession.UpdateMainThread();
             BotsMenu.Update();
             ProxyMenu.Update();
             MusicPlayerWindow.Update();
@@ -135,6 +142,8 @@ namespace IxbeLia.Core
             if (InputState.TildeTerminal && Hub.ClientHub.TakesPanel) Hub.ClientHub.Draw(sb);
             else if (InputState.TildeTerminal) MenuState.CustomUI2.Draw(sb, Main.gameTimeCache);
             HudButtons.DrawInGame(sb);
+            NetDebug.DrawNetplayText(sb);
+            MultiClient.Possession.Draw(sb);
             if (Main.drawingPlayerChat && ChatBox.Enabled) ChatBox.Draw(sb);
             ChatAttachments.Draw(sb);
             GifPicker.Draw(sb);
@@ -189,6 +198,7 @@ namespace IxbeLia.Core
         public static void LeaveWorld()
         {
             SongPerformer.OnLeaveWorld();
+            MultiClient.Possession.OnGameDisconnected();
         }
     }
 }

@@ -184,17 +184,17 @@ namespace IxbeLia.MultiClient
                             || space.StartsWith("IxbeLia.Languages", StringComparison.Ordinal)
                             || type.ContainsGenericParameters)
                             continue;
-                        foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+                        foreach (FieldInfo @field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
                         {
                             // Constants, readonly fields and auto-property backing fields (names
                             // containing '<') are left out.
-                            if (field.IsLiteral || field.IsInitOnly || field.Name.Contains("<"))
+                            if (@field.IsLiteral || @field.IsInitOnly || @field.Name.Contains("<"))
                                 continue;
-                            Type t = field.FieldType;
+                            Type t = @field.FieldType;
                             // Only value-like types are kept, so restoring sets a value back;
                             // arrays, lists and other objects are never touched.
                             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(Vector2))
-                                list.Add(field);
+                                list.Add(@field);
                         }
                     }
                     _fields = list.ToArray();

@@ -2,6 +2,7 @@ using System;
 using IxbeLia.Core;
 using Terraria;
 using Terraria.Audio;
+using Terraria.ID;
 
 namespace IxbeLia.Networking
 {

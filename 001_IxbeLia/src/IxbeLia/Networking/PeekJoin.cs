@@ -60,6 +60,7 @@ namespace IxbeLia.Networking
         public static bool BlockChat(string text)
         {
             if (!Active) return false;
+            if (PeekTalk.Active && MultiClient.MultiClientManager.SayAsChatTarget(text)) return true;
             ClientChat.Error("Not sent, you are peeking (.peektalk sends it through a bot): " + text);
             return true;
         }

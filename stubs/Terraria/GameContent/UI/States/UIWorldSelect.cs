@@ -33,6 +33,17 @@ namespace Terraria.GameContent.UI.Elements
 			Height.Set(96f, 0f);
 			Width.Set(0f, 1f);
 			Append(new UIText(data.Name ?? ""));
+			OnLeftClick += (evt, element) => Play();
+		}
+
+		/// <summary>Plays the world: in the multiplayer menu, its host options come first.</summary>
+		private void Play()
+		{
+			if (!_canBePlayed)
+				return;
+			_data.SetAsActive();
+			if (Main.menuMultiplayer)
+				Main.OpenHostOptions();
 		}
 
 		public override int CompareTo(object obj) => obj is UIWorldListItem other ? _orderInList.CompareTo(other._orderInList) : base.CompareTo(obj);

@@ -1685,22 +1685,22 @@ namespace Terraria.GameContent.UI.States
             if (this._selectedCategory == CatergorySelection.Join)
             {
                 UILinkPointNavigator.SetPosition(3003,
-                    this._connectButton.GetInnerDimensions().ToRectangle().Center());
+                    this._connectButton.GetInnerDimensions().ToRectangle().Center.ToVector2());
                 num = 3000;
             }
             else
             {
                 UILinkPointNavigator.SetPosition(3003,
-                    this._newbutton.GetInnerDimensions().ToRectangle().Center());
+                    this._newbutton.GetInnerDimensions().ToRectangle().Center.ToVector2());
                 num = 3001;
             }
 
             UILinkPointNavigator.SetPosition(3002,
-                this._backPanel.GetDimensions().ToRectangle().Center());
+                this._backPanel.GetDimensions().ToRectangle().Center.ToVector2());
             UILinkPointNavigator.SetPosition(3000,
-                this._categoryButtons[0].GetDimensions().ToRectangle().Center());
+                this._categoryButtons[0].GetDimensions().ToRectangle().Center.ToVector2());
             UILinkPointNavigator.SetPosition(3001,
-                this._categoryButtons[1].GetDimensions().ToRectangle().Center());
+                this._categoryButtons[1].GetDimensions().ToRectangle().Center.ToVector2());
             float num1 = 1f / Main.UIScale;
             Rectangle rectangle = this._containerPanel.GetClippingRectangle(spriteBatch);
             Vector2 vector2_1 = rectangle.TopLeft() * num1;
