@@ -1,0 +1,203 @@
+using System.IO;
+using System.Linq;
+using IxbeLia.Assistant;
+using IxbeLia.ChatImages;
+using IxbeLia.Community;
+using IxbeLia.Core;
+using IxbeLia.Plugins;
+using Microsoft.Xna.Framework;
+using Terraria;
+using Xunit;
+
+namespace IxbeLia.Tests.Assistant
+{
+    /// <summary>The assistant, plug-in, chat and picture jobs, in the stand-in's blank world, against the web services stand-in.</summary>
+    public class AssistantTests
+    {
+        public AssistantTests()
+        {
+            Services.Start();
+            if (Main.gameMenu) Main.EnterBlankWorld();
+            Main.player[1].active = true;
+            Main.player[1].name = "Friend";
+        }
+
+        [Fact]
+        public void AskAnswersInTheChatWithItsSources()
+        {
+            string chat = Services.Say(".ask how much damage does the zenith deal", "Sources:");
+            Assert.Contains("> how much damage does the zenith deal", chat);
+            Assert.Contains(AskAssistant.DisplayName + ": ", chat);
+            Assert.Contains("190", chat);
+            Assert.Contains("Sources:", chat);
+        }
+
+        [Fact]
+        public void AfkTogglesAndItsTestReplyAnswersTheMessage()
+        {
+            AiAssistant.Enabled = false;
+            Assert.Contains("AFK AI Enabled", Services.Say(".afk", "AFK AI"));
+            Assert.True(AiAssistant.Enabled);
+            string chat = Services.Say(".ai test are you coming to the dungeon", "[AI]");
+            Assert.Contains("[AI] ", chat);
+            Assert.Contains("dungeon", chat);
+            Services.Say(".ai off", "AFK AI");
+        }
+
+        /// <summary>The plug-in's source, as the README and the Plugin Maker's stand-in take it.</summary>
+        const string HelloPlugin = "using IxbeLia.Plugins;\npublic class HelloPlugin : ClientPlugin\n{\n    public override string Name => \"Hello Plugin\";\n    public override void Load() { Chat(\"Hello from a plugin\"); }\n}\n";
+
+        static bool Loaded(string key) => PluginLoader.Find(key)?.Loaded == true;
+
+        [Fact]
+        public void ThePluginMakerWritesBuildsAndLoadsAPlugin()
+        {
+            string chat = Services.Say(".pai make this plugin:\n```csharp\n" + HelloPlugin.Replace("HelloPlugin", "MadePlugin").Replace("Hello Plugin", "Made Plugin") + "```", "Made Plugin", 240);
+            Assert.True(File.Exists(Path.Combine(PluginLoader.SourcesFolder, "MadePlugin", "MadePlugin.cs")));
+            Assert.True(Loaded("MadePlugin"), chat);
+        }
+
+        [Fact]
+        public void PluginsAreListedTurnedOnAndOff()
+        {
+            string folder = Path.Combine(PluginLoader.SourcesFolder, "HelloPlugin");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "HelloPlugin.cs"), HelloPlugin);
+            Services.Until(_ => PluginHost.Started, 10);
+            Assert.Contains("HelloPlugin: off", Services.Say(".plugins list", "HelloPlugin"));
+            Services.Say(".plugins on HelloPlugin", "HelloPlugin");
+            Assert.Contains("Hello from a plugin", Services.Until(chat => chat.Contains("Hello from a plugin"), 180));
+            Assert.True(Loaded("HelloPlugin"));
+            Assert.Contains("off", Services.Say(".plugins off HelloPlugin", "Hello Plugin: off"));
+            Assert.False(Loaded("HelloPlugin"));
+        }
+
+        [Fact]
+        public void TheScriptConsoleRunsCSharpAndKeepsItsVariables()
+        {
+            Services.Until(_ => PluginHost.Started, 10);
+            Assert.Contains("42", Services.Say(".pc var answer = 6 * 7; answer", "42", 180));
+            Assert.Contains("43", Services.Say(".pc answer + 1", "43", 120));
+        }
+
+        [Fact]
+        public void ThePluginOverlayOpensAndClosesWithItsCommand()
+        {
+            Services.Until(_ => PluginHost.Started, 10);
+            Assert.True(PluginHost.Started, PluginHost.StartError);
+            PluginHost.OverlayVisible = false;
+            HeadlessRun.Chat(".plugins");
+            Services.Frame();
+            Assert.True(PluginHost.OverlayVisible);
+            HeadlessRun.Chat(".plugins");
+            Services.Frame();
+            Assert.False(PluginHost.OverlayVisible);
+        }
+
+        [Fact]
+        public void TranslationTranslatesWhatYouSendAndWhatYouGet()
+        {
+            Translator.Service = TranslationService.MyMemory;
+            HeadlessRun.Chat(".translate es en");
+            Assert.Contains("hello friend", Services.Say("hola amigo", "hello friend"));
+            HeadlessRun.Chat(".translate off");
+            Translator.Service = TranslationService.Google;
+            HeadlessRun.Chat(".translate in es");
+            Main.NewText("<Friend> hello friend");
+            Assert.Contains("hola amigo", Services.Until(_ => Services.Newest.Contains("hola amigo"), 20) + Services.Newest);
+            HeadlessRun.Chat(".translate in off");
+        }
+
+        [Fact]
+        public void ChatColorWrapsWhatYouSend()
+        {
+            HeadlessRun.Chat(".chatcolor ff0000");
+            Services.Say("colored words", "colored words");
+            Assert.StartsWith("<" + Main.LocalPlayer.name + "> [c/FF0000:colored words]", Services.Newest, System.StringComparison.OrdinalIgnoreCase);
+            HeadlessRun.Chat(".chatcolor off");
+        }
+
+        [Fact]
+        public void SecretChatGoesOutEncodedAndIsShownDecoded()
+        {
+            Services.Say(".secret meet me at the dungeon", "meet me at the dungeon");
+            var line = ((Terraria.GameContent.UI.Chat.RemadeChatMonitor)Main.chatMonitor).Newest;
+            Assert.DoesNotContain("dungeon", line.OriginalText);
+            Assert.Contains("meet me at the dungeon", line.ShownText);
+        }
+
+        [Fact]
+        public void TypedLinesComeBackFromTheHistory()
+        {
+            HeadlessRun.Chat("a line to remember");
+            Main.chatText = "";
+            Assert.True(TypedHistory.Step(-1));
+            Assert.Equal("a line to remember", Main.chatText);
+            TypedHistory.Reset();
+        }
+
+        [Fact]
+        public void TabCompletesAClientCommand()
+        {
+            Main.drawingPlayerChat = true;
+            Main.chatText = ".transla";
+            Assert.True(CommandAutocomplete.Tab(false));
+            Assert.Equal(".translate ", Main.chatText);
+            Main.drawingPlayerChat = false;
+            Main.chatText = "";
+        }
+
+        [Fact]
+        public void EmojiCodesBecomeItemIcons()
+        {
+            string code = ChatEmojis.Items.Keys.First();
+            Assert.Equal("fire [i:" + ChatEmojis.Items[code] + "]", ChatEmojis.Replace("fire :" + code + ":"));
+        }
+
+        [Fact]
+        public void AReactionIsSaidWithItsGif()
+        {
+            string chat = Services.Say(".hug Friend", "hug-cat.gif");
+            Assert.Contains("Friend", chat);
+            Assert.Contains("/klipy/files/hug-cat.gif", chat);
+        }
+
+        [Fact]
+        public void SendpicUploadsThePictureAndItArrivesInTheChat()
+        {
+            string file = Path.Combine(HeadlessRun.Root, "sent.png");
+            File.WriteAllBytes(file, new Pixels(8, 6).ToPng());
+            HeadlessRun.Chat(".sendpic " + file);
+            Services.Until(_ => ChatAttachments.ReadyCount > 0, 20);
+            Services.Say("look at this", "/imgur/i/");
+            string link = Services.Newest.Split(' ').First(w => w.Contains("/imgur/i/"));
+            Assert.NotNull(ChatImages.ChatImages.FindSent(link));
+        }
+
+        [Fact]
+        public void AReceivedPictureOpensInTheViewer()
+        {
+            string link = Services.Server.Url + "klipy/files/pat-dog.gif";
+            ChatPicture picture = ChatPictures.Get(link);
+            picture.Request();
+            Services.Until(_ => picture.State != PictureState.Loading, 20);
+            Assert.Equal(PictureState.Ready, picture.State);
+            ImageViewer.Open(new System.Collections.Generic.List<ChatPicture> { picture }, 0, new Rectangle(0, 0, 10, 10));
+            Assert.True(ImageViewer.Shows(picture));
+            Assert.True(picture.Animated);
+        }
+
+        [Fact]
+        public void GifSearchAttachesThePickedGif()
+        {
+            HeadlessRun.Chat(".gif cat");
+            Services.Until(_ => GifPicker.Results.Count > 0, 20);
+            Assert.Equal("hug cat", GifPicker.Results.Single().Title);
+            int before = ChatAttachments.ReadyCount;
+            Assert.True(GifPicker.Pick(GifPicker.Results[0]));
+            Assert.Equal(before + 1, ChatAttachments.ReadyCount);
+            Assert.False(GifPicker.IsOpen);
+            ChatAttachments.TakeReady();
+        }
+    }
+}
