@@ -157,7 +157,7 @@ namespace IxbeLia.Tests.Assistant
         [Fact]
         public void AReactionIsSaidWithItsGif()
         {
-            string chat = Services.Say(".hug Friend", "hug-cat.gif");
+            string chat = Services.Say(".hug Friend", "hug-cat.gif") + Services.Newest;
             Assert.Contains("Friend", chat);
             Assert.Contains("/klipy/files/hug-cat.gif", chat);
         }
