@@ -1,5 +1,5 @@
-// Stand-in for the update server that the updaters (003, 004) name, and for the client's picture
-// host, report webhook and polls (their routes): an HTTP server on 127.0.0.1
+// Stand-in for the update server that the updaters (003, 004) name, and for the client's report
+// webhook and polls (their routes): an HTTP server on 127.0.0.1
 // that answers from a data folder. Files are served as they lie in the folder (the query is not
 // part of the file name); a path whose last part has a route gets the route's answer instead.
 using System;
@@ -27,7 +27,6 @@ namespace UpdateServer
             Url = "http://127.0.0.1:" + port + "/";
             Routes["version.json"] = TranslationVersions.Answer;
             Routes["latest"] = ClientRelease.Latest;
-            Routes["image"] = PictureHost.Upload;
             Routes["report"] = Reports.Receive;
             Routes["poll"] = Polls.Question;
             Routes["answer"] = Polls.Answer;
