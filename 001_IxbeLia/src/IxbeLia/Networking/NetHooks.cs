@@ -51,6 +51,7 @@ namespace IxbeLia.Networking
             case 2:
                 return Possession.InterceptKick(ReadString(buffer, start + 1, length - 1));
             case 5:
+                if (length >= 4) Menu.StorageSync.OnSlot(player, BitConverter.ToInt16(buffer, start + 2));
                 if (player == Main.myPlayer && length >= 4)
                 {
                     SscSync.OnServerSetMySlot();
