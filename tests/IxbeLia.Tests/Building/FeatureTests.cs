@@ -59,7 +59,7 @@ namespace IxbeLia.Tests.Building
             Build.Chat(".report list");
             Play.Frame();
             Assert.True(Play.Shows("The paste froze at the edge"));
-            InputState.TildeTerminal = false;
+            Menu.InputState.TildeTerminal = false;
         }
 
         /// <summary>.difficulty changes the world's mode; .dungeon takes the player to the dungeon.</summary>
@@ -93,6 +93,28 @@ namespace IxbeLia.Tests.Building
             Assert.Equal(stone.R, map[10, 10].R);
             Assert.Equal(stone.B, map[10, 10].B);
             Assert.NotEqual(map[11, 10], map[10, 10]);
+        }
+
+        /// <summary>The tile search finds every cell of a tile, touching cells as one place, the nearest place first.</summary>
+        [Fact]
+        public void TheWorldIsSearchedForATile()
+        {
+            Build.InWorld();
+            Build.Clear(50, 50, 2, 2);
+            Build.Clear(260, 50, 1, 1);
+            foreach (var (x, y) in new[] { (50, 50), (51, 50), (50, 51), (51, 51), (260, 50) })
+            {
+                Main.tile[x, y].active(true);
+                Main.tile[x, y].type = 611;
+            }
+            TileSearch.Kind kind = TileSearch.Find("611").Single();
+            TileSearch.Start(kind);
+            Build.Until(() => !TileSearch.Searching);
+            TileSearch.Result result = TileSearch.Last;
+            Assert.Equal(5, result.Total);
+            Assert.Equal(2, result.Places.Count);
+            Assert.Equal(new Microsoft.Xna.Framework.Point(260, 50), result.Places[0].Spot);
+            Assert.Equal(4, result.Places[1].Count);
         }
     }
 }

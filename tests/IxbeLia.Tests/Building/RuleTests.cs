@@ -6,6 +6,7 @@ using IxbeLia.Building;
 using IxbeLia.Core;
 using IxbeLia.Items;
 using IxbeLia.Sharing;
+using IxbeLia.Tests.Core;
 using Terraria;
 using Terraria.UI.Chat;
 using Xunit;
