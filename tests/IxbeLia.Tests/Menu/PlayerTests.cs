@@ -115,6 +115,21 @@ namespace IxbeLia.Tests.Menu
         }
 
         [Fact]
+        public void AnOldItemPresetIsImportedOnceWithItsChanges()
+        {
+            Directory.CreateDirectory(ItemModPresets.Folder);
+            File.WriteAllText(Path.Combine(ItemModPresets.Folder, "Old.json"),
+                "{ \"Name\": \"Old\", \"Author\": \"Ann\", \"Items\": [ { \"NetID\": 1, \"Changes\": { \"damage\": 77 } } ] }");
+            Assert.Equal(1, IxbeLia.Items.ItemLibrary.ImportOldPresets());
+            Assert.Equal(0, IxbeLia.Items.ItemLibrary.ImportOldPresets());
+            var item = new Item();
+            item.SetDefaults(1);
+            ItemModPresets.Presets[0].Items[0].ApplyToItem(item, "Old");
+            Assert.Equal(77, item.damage);
+            Assert.Equal("Old", item.itemModPresetName);
+        }
+
+        [Fact]
         public void ThePixieFliesYouAndKeepsItsBuff()
         {
             Chat(".pixie");
