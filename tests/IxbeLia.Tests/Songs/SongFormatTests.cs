@@ -71,6 +71,7 @@ namespace IxbeLia.Tests.Songs
         [Fact]
         public void TheBuiltInSongsLoad()
         {
+            IxbeLia.Tests.Core.HeadlessRun.Output.ToString();
             var builtIn = SongLibrary.All.Where(e => e.BuiltIn).ToList();
             Assert.Contains(builtIn, e => e.Song.Title == "Ode to Joy" && e.Song.NoteCount > 0);
             Assert.All(builtIn, e => Assert.NotEmpty(e.Song.Tracks));
