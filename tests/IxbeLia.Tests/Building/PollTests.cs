@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using IxbeLia.Tests.Core;
+using Terraria;
+using Xunit;
+
+namespace IxbeLia.Tests.Building
+{
+    public class PollTests
+    {
+        /// <summary>
+        /// A client started with the poll server (the local stand-in) as its setting asks its question on the
+        /// title screen; an option picked and sent reaches the server.
+        /// </summary>
+        [Fact]
+        public void APollIsAskedOnTheTitleScreenAndAnswered()
+        {
+            HeadlessRun.Output.ToString();
+            string root = Path.Combine(HeadlessRun.Root, "poll-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "data", "api"));
+            File.WriteAllText(Path.Combine(root, "data", "api", "poll.json"),
+                "{ \"id\": \"tools\", \"kind\": \"choice\", \"question\": { \"en\": \"Which tool?\" }, \"options\": [ { \"en\": \"Copy and paste\" }, { \"en\": \"Picture art\" } ] }");
+            Directory.CreateDirectory(Path.Combine(root, "save", "IxbeLia"));
+            string trace = Path.Combine(root, "trace.txt");
+            using (var server = new UpdateServer.Server(Build.FreePort(), Path.Combine(root, "data")))
+            {
+                File.WriteAllText(Path.Combine(root, "save", "IxbeLia", "QuameNex.json"), "{ \"PollServer\": \"" + server.Url.TrimEnd('/') + "\" }");
+                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IxbeLia.exe") + "\" -savedirectory \"" + Path.Combine(root, "save") + "\"")
+                {
+                    UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+                    WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                };
+                start.EnvironmentVariables["IXBELIA_DRAW_TRACE"] = trace;
+                using (Process client = Process.Start(start))
+                {
+                    client.OutputDataReceived += (s, e) => { };
+                    client.ErrorDataReceived += (s, e) => { };
+                    client.BeginOutputReadLine();
+                    client.BeginErrorReadLine();
+                    try
+                    {
+                        Click(client, trace, "Copy and paste");
+                        Click(client, trace, "Send");
+                        string answers = Path.Combine(root, "data", "api", "poll", "answers.txt");
+                        Assert.True(HeadlessRun.Eventually(() => File.Exists(answers)));
+                        Assert.Contains("\"choices\":[0]", File.ReadAllText(answers));
+                    }
+                    finally
+                    {
+                        client.StandardInput.WriteLine("@quit");
+                        client.StandardInput.Close();
+                        if (!client.WaitForExit(10000)) client.Kill();
+                    }
+                }
+            }
+        }
+
+        /// <summary>Waits until the client draws the label, then clicks on it.</summary>
+        static void Click(Process client, string trace, string label)
+        {
+            string[] at = null;
+            Assert.True(Eventually(() => (at = Label(trace, label)) != null, 30), "Nothing on the screen reads " + label);
+            client.StandardInput.WriteLine("@click " + (int.Parse(at[0]) + 4) + " " + (int.Parse(at[1]) + 6));
+            client.StandardInput.WriteLine("@wait 10");
+            client.StandardInput.Flush();
+        }
+
+        static string[] Label(string trace, string label)
+        {
+            try
+            {
+                return File.ReadAllLines(trace).Select(l => l.Split(new[] { ' ' }, 3)).FirstOrDefault(p => p.Length == 3 && p[2] == label);
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
+
+        static bool Eventually(Func<bool> condition, int seconds)
+        {
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
+                Thread.Sleep(50);
+            return condition();
+        }
+    }
+}
