@@ -38,6 +38,11 @@ namespace Terraria
 			}
 		}
 
-		static partial void OnChatSent(string text) => SscSync.OnChatSent(text);
+		static partial void OnChatSent(string text)
+		{
+			SscSync.OnChatSent(text);
+			IxbeLia.Sharing.ShareChat.OnSend(text);
+			IxbeLia.Items.ItemShare.OnSend(text);
+		}
 	}
 }
