@@ -433,6 +433,9 @@ namespace IxbeLia.Sharing
                     e.Indexed = indexed;
                 }
             }
+            // Files up to AutoDownload come down on their own.
+            if (!e.Mine && e.Size <= AutoDownload)
+                Download(e);
 
             return new FileCard(e, false);
         }
