@@ -36,7 +36,7 @@ namespace IxbeLia.Tests.Building
             Assert.Equal(321, Newtonsoft.Json.JsonConvert.DeserializeObject<ItemDesign>(File.ReadAllText(file)).Damage);
 
             for (int i = 0; i < 50; i++) me.inventory[i] = new Item();
-            Assert.True(Hub.HubItemEditor.Give(ItemLibrary.Get(design.Mark.Id)));
+            Assert.True(global::IxbeLia.Hub.HubItemEditor.Give(ItemLibrary.Get(design.Mark.Id)));
             Assert.Equal(321, me.inventory[0].damage);
             Assert.Equal(design.Mark.Id, me.inventory[0].bellatroMark.Id);
         }
@@ -59,7 +59,7 @@ namespace IxbeLia.Tests.Building
             Build.Chat(".report list");
             Play.Frame();
             Assert.True(Play.Shows("The paste froze at the edge"));
-            Menu.InputState.TildeTerminal = false;
+            global::IxbeLia.Menu.InputState.TildeTerminal = false;
         }
 
         /// <summary>.difficulty changes the world's mode; .dungeon takes the player to the dungeon.</summary>
