@@ -102,6 +102,44 @@ namespace IxbeLia.Tests.Building
             return port;
         }
 
+        /// <summary>
+        /// Another client: the client's exe, headless, in a save folder of its own with these settings (JSON),
+        /// started with these arguments; its output is read and dropped. Lines typed on its input are its script.
+        /// </summary>
+        public static Process Client(string save, string settings, string arguments, string trace = null)
+        {
+            Directory.CreateDirectory(Path.Combine(save, "IxbeLia"));
+            File.WriteAllText(Path.Combine(save, "IxbeLia", "QuameNex.json"), settings);
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IxbeLia.exe") + "\" -savedirectory \"" + save + "\" " + arguments)
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+            };
+            if (trace != null) start.EnvironmentVariables["IXBELIA_DRAW_TRACE"] = trace;
+            else start.EnvironmentVariables.Remove("IXBELIA_DRAW_TRACE");
+            Process client = Process.Start(start);
+            client.OutputDataReceived += (s, e) => { };
+            client.ErrorDataReceived += (s, e) => { };
+            client.BeginOutputReadLine();
+            client.BeginErrorReadLine();
+            return client;
+        }
+
+        /// <summary>Ends another client: it quits, or is stopped.</summary>
+        public static void Quit(Process client)
+        {
+            try
+            {
+                client.StandardInput.WriteLine("@quit");
+                client.StandardInput.Close();
+            }
+            catch (IOException)
+            {
+            }
+            if (!client.WaitForExit(10000)) client.Kill();
+            client.Dispose();
+        }
+
         public static void Key(params Keys[] keys)
         {
             Main.keyState = new KeyboardState(keys);

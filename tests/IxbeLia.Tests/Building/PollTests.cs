@@ -23,37 +23,21 @@ namespace IxbeLia.Tests.Building
             Directory.CreateDirectory(Path.Combine(root, "data", "api"));
             File.WriteAllText(Path.Combine(root, "data", "api", "poll.json"),
                 "{ \"id\": \"tools\", \"kind\": \"choice\", \"question\": { \"en\": \"Which tool?\" }, \"options\": [ { \"en\": \"Copy and paste\" }, { \"en\": \"Picture art\" } ] }");
-            Directory.CreateDirectory(Path.Combine(root, "save", "IxbeLia"));
             string trace = Path.Combine(root, "trace.txt");
             using (var server = new UpdateServer.Server(Build.FreePort(), Path.Combine(root, "data")))
             {
-                File.WriteAllText(Path.Combine(root, "save", "IxbeLia", "QuameNex.json"), "{ \"PollServer\": \"" + server.Url.TrimEnd('/') + "\" }");
-                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IxbeLia.exe") + "\" -savedirectory \"" + Path.Combine(root, "save") + "\"")
+                Process client = Build.Client(Path.Combine(root, "save"), "{ \"PollServer\": \"" + server.Url.TrimEnd('/') + "\" }", "", trace);
+                try
                 {
-                    UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
-                    WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
-                };
-                start.EnvironmentVariables["IXBELIA_DRAW_TRACE"] = trace;
-                using (Process client = Process.Start(start))
+                    Click(client, trace, "Copy and paste");
+                    Click(client, trace, "Send");
+                    string answers = Path.Combine(root, "data", "api", "poll", "answers.txt");
+                    Assert.True(HeadlessRun.Eventually(() => File.Exists(answers)));
+                    Assert.Contains("\"choices\":[0]", File.ReadAllText(answers));
+                }
+                finally
                 {
-                    client.OutputDataReceived += (s, e) => { };
-                    client.ErrorDataReceived += (s, e) => { };
-                    client.BeginOutputReadLine();
-                    client.BeginErrorReadLine();
-                    try
-                    {
-                        Click(client, trace, "Copy and paste");
-                        Click(client, trace, "Send");
-                        string answers = Path.Combine(root, "data", "api", "poll", "answers.txt");
-                        Assert.True(HeadlessRun.Eventually(() => File.Exists(answers)));
-                        Assert.Contains("\"choices\":[0]", File.ReadAllText(answers));
-                    }
-                    finally
-                    {
-                        client.StandardInput.WriteLine("@quit");
-                        client.StandardInput.Close();
-                        if (!client.WaitForExit(10000)) client.Kill();
-                    }
+                    Build.Quit(client);
                 }
             }
         }
