@@ -54,6 +54,9 @@ namespace Terraria
 		/// <summary>The box the game tests this update for hits (for some projectiles not their hitbox); where the shipped game was patched to call the client.</summary>
 		static partial void OnDamageHitbox(Projectile projectile, Rectangle hitbox);
 
+		/// <summary>A projectile was just made in this slot; where the shipped game was patched to call the client.</summary>
+		static partial void OnNewProjectile(int index);
+
 		public void Update(int i)
 		{
 			if (!active)
@@ -87,6 +90,7 @@ namespace Terraria
 				projectile.damage = projectile.originalDamage = Damage;
 				projectile.knockBack = KnockBack;
 				projectile.ai = new[] { ai0, ai1, ai2 };
+				OnNewProjectile(i);
 				return i;
 			}
 			return Main.maxProjectiles;
