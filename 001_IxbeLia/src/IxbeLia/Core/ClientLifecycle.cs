@@ -86,6 +86,7 @@ namespace IxbeLia.Core
             Sharing.ShareChat.Update();
             Items.ItemShare.Update();
             Items.CreatorNames.Update();
+            Items.ItemKeeper.Update();
             CheatPanel.UpdateTerminal();
             Gameplay.PlayerCheats.Update();
             Gameplay.Combat.Update();
