@@ -206,10 +206,18 @@ namespace IxbeLia.Tests.Menu
         [Fact]
         public void TheLobbySectionsFollowTheSavedOrder()
         {
-            // The run's settings file has friends, local, servers.
-            Assert.True(LobbySections.Compare(5, 2) < 0);
-            Assert.True(LobbySections.Compare(2, 8) < 0);
-            Assert.True(LobbySections.Compare(1, 3) < 0);
+            ClientSettings.Store.Put("LobbySectionOrder", new System.Collections.Generic.List<string> { "friends", "local", "servers" });
+            try
+            {
+                Assert.True(LobbySections.Compare(5, 2) < 0);
+                Assert.True(LobbySections.Compare(2, 8) < 0);
+                Assert.True(LobbySections.Compare(1, 3) < 0);
+            }
+            finally
+            {
+                ClientSettings.Store.Put("LobbySectionOrder", null);
+            }
+            Assert.True(LobbySections.Compare(8, 2) < 0);
         }
     }
 }

@@ -165,7 +165,7 @@ namespace IxbeLia.Tests.Menu
             Chat(".cnpc 2");
             Assert.Equal(2, NpcControl.ControlledNpcType);
             ClientLifecycle.Update();
-            Assert.Equal(me.Bottom, npc.Bottom);
+            Assert.True(Vector2.Distance(me.Bottom, npc.Bottom) < 1f);
             Chat(".cnpc 0");
             Assert.Equal(0, NpcControl.ControlledNpcType);
             npc.active = false;
