@@ -7,8 +7,10 @@ using Xunit;
 namespace IxbeLia.Tests.Games
 {
     /// <summary>The casino's games as its buttons play them, alone in a world: the tables run on this client.</summary>
-    public class CasinoJobTests
+    public class CasinoJobTests : System.IDisposable
     {
+        public void Dispose() => Play.Leave();
+
         static int PokerHands => CasinoWallet.PokerWins + CasinoWallet.PokerLosses + CasinoWallet.PokerSplits;
         static int BlackjackRounds => CasinoWallet.BlackjackWins + CasinoWallet.BlackjackLosses + CasinoWallet.BlackjackPushes;
         static int Bets => CasinoWallet.BetsWins + CasinoWallet.BetsLosses + CasinoWallet.BetsEven;
@@ -61,6 +63,8 @@ namespace IxbeLia.Tests.Games
         public void SlotMachineSpinIsPaidByItsLines()
         {
             Play.InWorld();
+            // Away from any table first, so only the spin can pay.
+            BetsWindow.Test("leave");
             int bets = Bets;
             BetsWindow.Test("slots spin");
             Play.Until(() => Bets > bets, 10);
@@ -84,7 +88,8 @@ namespace IxbeLia.Tests.Games
             Assert.Equal(BetsNet.Outcome, BetsNet.History[0]);
             long paid = bets.Sum(b => Roulette.Payout(b.Key, b.Value, BetsNet.Outcome));
             Assert.Equal(paid, BetsNet.LastPayout);
-            Assert.Equal(chips + paid, CasinoWallet.BetsChips);
+            // The stakes left the wallet when they were put down; the payout came back whole.
+            Assert.Equal(chips - bets.Sum(b => b.Value) + paid, CasinoWallet.BetsChips);
             BetsWindow.Test("leave");
         }
 
@@ -103,7 +108,7 @@ namespace IxbeLia.Tests.Games
             BetsWindow.Test("leave");
             Assert.Equal(race.Order[0], BetsNet.History[0]);
             Assert.Equal(paid, BetsNet.LastPayout);
-            Assert.Equal(chips + paid, CasinoWallet.BetsChips);
+            Assert.Equal(chips - bets.Sum(b => b.Value) + paid, CasinoWallet.BetsChips);
         }
 
         [Fact]

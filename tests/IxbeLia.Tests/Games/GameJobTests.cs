@@ -4,6 +4,8 @@ using System.Net.Sockets;
 using System.Diagnostics;
 using IxbeLia.Games;
 using IxbeLia.Gta;
+using IxbeLia.Tests.Core;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Terraria;
 using Xunit;
@@ -11,8 +13,10 @@ using Xunit;
 namespace IxbeLia.Tests.Games
 {
     /// <summary>Each game played as a player starts it: its chat command (or the button the Hub has for it), then keys and clicks.</summary>
-    public class GameJobTests
+    public class GameJobTests : System.IDisposable
     {
+        public void Dispose() => Play.Leave();
+
         [Fact]
         public void TicTacToeAgainstTheComputerPlaysToAResult()
         {
@@ -129,7 +133,16 @@ namespace IxbeLia.Tests.Games
             Assert.Contains("Breakout: building the field", Play.Chat(".breakout"));
             Assert.Contains("Breakout: ready", Play.Until(() => Play.Blocks(t => t == 350) > 0));
             Play.Key(Keys.Up);
-            System.Func<int> bricks = () => Play.Blocks(t => t == 262 || t == 263 || t == 264 || t == 265 || t == 266 || t == 268 || t == 46);
+            // The bricks' gemspark and stone inside the field (the life markers sit in its top wall).
+            Point middle = Main.MouseWorld.ToTileCoordinates();
+            System.Func<int> bricks = () =>
+            {
+                int count = 0;
+                for (int x = middle.X - 16; x < middle.X + 16; x++)
+                    for (int y = middle.Y - 13; y < middle.Y + 13; y++)
+                        if (Main.tile[x, y].active() && (Main.tile[x, y].type >= 262 && Main.tile[x, y].type <= 268 && Main.tile[x, y].type != 267 || Main.tile[x, y].type == 46)) count++;
+                return count;
+            };
             Play.Until(() => bricks() > 0, 5);
             int built = bricks();
             Play.Key(Keys.Up);
@@ -178,11 +191,18 @@ namespace IxbeLia.Tests.Games
             {
                 GtaTrailer.Address = server.Url + "trailer.mp4";
                 GtaSix.Open();
+                // The buttons take clicks once they have faded in.
+                Play.For(1);
                 Play.Click("Play with keyboard");
                 Assert.True(GtaSix.HidesCursor);
-                Play.Until(() => Play.Shows("Press Enter to start"), 40);
+                // The trailer's picture comes through the client's video playback.
+                Play.Until(() => GtaTrailer.HasPicture, 30);
+                Assert.True(GtaTrailer.HasPicture);
+                Play.Until(() => Play.Shows("Press Enter to start"), 30);
                 Assert.True(GtaTrailer.Ready);
-                Assert.Equal(new FileInfo(clip).Length, new FileInfo(Directory.GetFiles(Core.ClientSettings.IxbeLiaFolder, "GtaTrailer-*.mp4")[0]).Length);
+                Assert.Equal(new FileInfo(clip).Length, new FileInfo(Directory.GetFiles(IxbeLia.Core.ClientSettings.IxbeLiaFolder, "GtaTrailer-*.mp4")[0]).Length);
+                // Enter counts once the prompt has faded in.
+                Play.For(1);
                 Play.Key(Keys.Enter);
                 Play.Until(() => Play.Shows("Your PC isn't powerful enough"), 10);
                 Assert.True(Play.Shows("Your PC isn't powerful enough"));

@@ -50,6 +50,14 @@ namespace IxbeLia.Tests.Games
             Main.keyState = new KeyboardState();
         }
 
+        /// <summary>Back to the menu as the player leaves a world, with one frame there for the games to let go of it.</summary>
+        public static void Leave()
+        {
+            if (Main.gameMenu) return;
+            WorldGen.SaveAndQuit();
+            Frame();
+        }
+
         /// <summary>A chat line typed and sent; what the chat showed.</summary>
         public static string Chat(string line) => HeadlessRun.Chat(line);
 
@@ -64,7 +72,8 @@ namespace IxbeLia.Tests.Games
                 Main.timeForVisualEffects += 1;
                 Main.GameUpdateCount++;
                 Main.spriteBatch.Begin();
-                ClientLifecycle.DrawInGame();
+                if (Main.gameMenu) ClientLifecycle.DrawMenu();
+                else ClientLifecycle.DrawInGame();
                 Main.spriteBatch.End();
                 DrawTrace.EndFrame();
             }
@@ -75,12 +84,18 @@ namespace IxbeLia.Tests.Games
         public static string Until(Func<bool> done, double seconds = 30)
         {
             chat.GetStringBuilder().Clear();
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed.TotalSeconds < seconds)
+            TextWriter output = Console.Out;
+            Console.SetOut(chat);
+            try
             {
-                Frame();
-                Thread.Sleep(4);
+                var clock = Stopwatch.StartNew();
+                while (!done() && clock.Elapsed.TotalSeconds < seconds)
+                {
+                    Frame();
+                    Thread.Sleep(4);
+                }
             }
+            finally { Console.SetOut(output); }
             return chat.ToString();
         }
 

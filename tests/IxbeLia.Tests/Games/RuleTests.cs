@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using IxbeLia.Casino;
 using IxbeLia.Games;
+using IxbeLia.Tests.Core;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -255,6 +256,8 @@ namespace IxbeLia.Tests.Games
         [Fact]
         public void TetrisFourLinesClearAtOnce()
         {
+            // The field's texts come from the started client's language.
+            HeadlessRun.Output.ToString();
             var field = new TetrisField(1);
             int sent = 0;
             field.SendGarbage = lines => sent += lines;
