@@ -72,7 +72,7 @@ namespace IxbeLia.Psp {
             string arguments = "--ixbelia-psp-host " + name + " " + mine;
             // Run by the system's own Mono, the process is the runtime: it is handed this program first.
             if (HostOS.IsMono && Path.GetFileName(program).StartsWith("mono", StringComparison.OrdinalIgnoreCase))
-                arguments = "\"" + typeof(PspRemote).Assembly.Location + "\" " + arguments;
+                arguments = "\"" + new Uri(typeof(PspRemote).Assembly.CodeBase).LocalPath + "\" " + arguments;
             var process = new Process {
                 StartInfo = new ProcessStartInfo(program, arguments) {
                     UseShellExecute = false,
