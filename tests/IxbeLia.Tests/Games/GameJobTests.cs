@@ -127,6 +127,19 @@ namespace IxbeLia.Tests.Games
         }
 
         [Fact]
+        public void ArtAtTheWorldsEdgeIsRefusedAndLeavesNothingToClear()
+        {
+            Play.InWorld();
+            // The mouse on the world's corner.
+            Main.screenPosition = new Vector2(-Main.mouseX, -Main.mouseY);
+            foreach (string art in new[] { ".tetrisart", ".snakeart" })
+            {
+                Assert.Contains("Too close to the edge of the world.", Play.Chat(art));
+                Assert.DoesNotContain("That failed", Play.Chat(art + " clear"));
+            }
+        }
+
+        [Fact]
         public void BreakoutBreaksBricksInTheWorld()
         {
             Play.InWorld();

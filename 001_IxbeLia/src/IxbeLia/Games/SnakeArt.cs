@@ -87,13 +87,14 @@ namespace IxbeLia.Games
             if (Active) Stop(true);
             Point cursor = Main.MouseWorld.ToTileCoordinates();
             // The field is centred on the cursor tile.
-            _field = new Rectangle(cursor.X - width / 2, cursor.Y - height / 2, width, height);
+            var field = new Rectangle(cursor.X - width / 2, cursor.Y - height / 2, width, height);
             // Both frame corners must be at least 10 tiles inside the world.
-            if (!WorldGen.InWorld(_field.X - 1, _field.Y - 1, 10) || !WorldGen.InWorld(_field.Right, _field.Bottom, 10))
+            if (!WorldGen.InWorld(field.X - 1, field.Y - 1, 10) || !WorldGen.InWorld(field.Right, field.Bottom, 10))
             {
                 ClientChat.Error("Too close to the edge of the world.");
                 return;
             }
+            _field = field;
             Build();
             ClientChat.Info(L10n.F("Snake art: building a {0}x{1} field at the cursor ({2} blocks). Arrow keys play; .snakeart stops, .snakeart clear removes it.", width, height, _ops.Count));
         }

@@ -73,11 +73,12 @@ namespace IxbeLia.Games
             Point cell = Main.MouseWorld.ToTileCoordinates();
             // The well is centred on the cursor tile. A cursor at tile (500, 300) gives columns
             // 495–504 and rows 290–309.
-            _well = new Rectangle(cell.X - Cols / 2, cell.Y - Rows / 2, Cols, Rows);
+            var well = new Rectangle(cell.X - Cols / 2, cell.Y - Rows / 2, Cols, Rows);
             // Both corners are checked one tile outside the well, because the walls sit in that
             // outer ring.
-            if (!WorldGen.InWorld(_well.X - 1, _well.Y - 1, Cols) || !WorldGen.InWorld(_well.Right, _well.Bottom, Cols))
+            if (!WorldGen.InWorld(well.X - 1, well.Y - 1, Cols) || !WorldGen.InWorld(well.Right, well.Bottom, Cols))
             { ClientChat.Error("Too close to the edge of the world."); return; }
+            _well = well;
             Build();
             ClientChat.Info(Languages.L10n.F("Tetris art: building the well at the cursor ({0} blocks). Arrows move, rotate and drop; End drops at once, Right Shift holds. .tetrisart stops, .tetrisart clear removes it, .tetrisart nomusic turns the music off.", _blocks.Count));
         }
