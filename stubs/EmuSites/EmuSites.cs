@@ -11,8 +11,9 @@
 //   gamejolt/site-api/web/...                        Game Jolt's game search, builds and download addresses
 //   archive/advancedsearch.php?q=, metadata/<id>,    archive.org's search (field:value, AND, OR, brackets,
 //     download/<id>/<file>                           words), an item's files, and the files
-//   video/search?q=, video/video/<id>                a video site: search over the videos' titles, and a
-//                                                    video described as yt-dlp describes one (see yt_dlp_plugins/)
+//   video/search?q=, video/video/<id>,               a video site: search over the videos' titles, a video
+//     video/vi/<id>/mqdefault.jpg                    described as yt-dlp describes one (see yt_dlp_plugins/),
+//                                                    and a picture of it
 //   files/games/<name>, files/videos/<name>          the files, with byte ranges
 using System;
 using System.Collections.Generic;
@@ -126,6 +127,8 @@ namespace EmuSites
                         .Take(int.Parse(query["n"] ?? "15")).Select(v => new JObject { ["id"] = v.Id, ["title"] = v.Title, ["channel"] = v.Channel, ["duration"] = v.Duration })));
                 else if (path.StartsWith("video/video/") && Videos().FirstOrDefault(v => v.Id == parts.Last()) is Video video)
                     Json(response, VideoInfo(video));
+                else if ((m = Regex.Match(path, @"^video/vi/([\w-]+)/mqdefault\.jpg$")).Success && Videos().FirstOrDefault(v => v.Id == m.Groups[1].Value) is Video shown)
+                    Send(response, "image/jpeg", Thumbnail(shown));
                 else
                     response.StatusCode = 404;
                 Console.WriteLine(context.Request.HttpMethod + " " + context.Request.RawUrl + " -> " + response.StatusCode);
@@ -361,7 +364,7 @@ namespace EmuSites
         JObject VideoInfo(Video v) => new JObject
         {
             ["id"] = v.Id, ["title"] = v.Title, ["channel"] = v.Channel, ["uploader"] = v.Channel, ["duration"] = v.Duration,
-            ["webpage_url"] = "https://www.youtube.com/watch?v=" + v.Id, ["is_live"] = false,
+            ["webpage_url"] = "https://www.youtube.com/watch?v=" + v.Id, ["is_live"] = false, ["thumbnail"] = Url + "video/vi/" + v.Id + "/mqdefault.jpg",
             ["formats"] = new JArray(new JObject
             {
                 ["format_id"] = "18", ["url"] = Url + "files/videos/" + Uri.EscapeDataString(v.Name), ["ext"] = Path.GetExtension(v.Name).TrimStart('.'),
@@ -369,6 +372,20 @@ namespace EmuSites
                 ["filesize"] = v.Size, ["tbr"] = v.Duration > 0 ? Math.Round(v.Size * 8 / 1000.0 / v.Duration) : 0, ["format_note"] = v.Height + "p",
             }),
         };
+
+        /// <summary>A frame from the clip's middle, as a JPEG (by ffmpeg).</summary>
+        static byte[] Thumbnail(Video v)
+        {
+            var start = new ProcessStartInfo("ffmpeg", "-v error -ss " + (v.Duration / 2).ToString(System.Globalization.CultureInfo.InvariantCulture)
+                + " -i \"" + v.File + "\" -frames:v 1 -f image2 -c:v mjpeg pipe:1") { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true };
+            using (Process p = Process.Start(start))
+            using (var jpeg = new MemoryStream())
+            {
+                p.StandardOutput.BaseStream.CopyTo(jpeg);
+                p.WaitForExit();
+                return jpeg.ToArray();
+            }
+        }
 
         // ---------------------------------------------------------------- answers
 

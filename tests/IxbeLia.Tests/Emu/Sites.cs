@@ -40,6 +40,7 @@ namespace IxbeLia.Tests.Emu
             GbaFinder.ItchSite = Server.Url + "itch";
             GbaFinder.GameJoltSite = Server.Url + "gamejolt";
             GbaFinder.ArchiveSite = Server.Url + "archive";
+            Video.VideoSource.ThumbnailSite = Server.Url + "video";
             Environment.SetEnvironmentVariable("IXBELIA_VIDEO_SITE", Server.Url + "video");
             // The plugin lies beside the stand-in's assembly where it was built (not where a test run copies it to).
             Environment.SetEnvironmentVariable("PYTHONPATH", Path.GetDirectoryName(new Uri(typeof(EmuSites.Server).Assembly.CodeBase).LocalPath));

@@ -18,6 +18,10 @@ namespace IxbeLia.Video
     /// </summary>
     static class VideoSource
     {
+        /// <summary>Where the video site's pictures of its videos come from.</summary>
+        [Core.Setting("VideoThumbnailSite")]
+        public static string ThumbnailSite = "https://i.ytimg.com";
+
         /// <summary>
         /// True only for addresses whose host and path point at one video; see _videoPage.
         /// </summary>
@@ -386,7 +390,7 @@ namespace IxbeLia.Video
                     Channel = part[3] == "NA" ? "" : part[3],
                     Duration = length,
                     Source = "https://www.youtube.com/watch?v=" + part[1],
-                    Thumbnail = "https://i.ytimg.com/vi/" + part[1] + "/mqdefault.jpg"
+                    Thumbnail = ThumbnailSite + "/vi/" + part[1] + "/mqdefault.jpg"
                 });
             }
             return videos;

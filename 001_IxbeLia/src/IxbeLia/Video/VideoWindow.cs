@@ -1175,7 +1175,7 @@ namespace IxbeLia.Video
 					Remove = () => { if( running.Failed || running.Cancelled ) VideoDownloads.Forget( running ); else VideoDownloads.Cancel( running ); },
 					RemoveTip = job.Failed || job.Cancelled ? "Remove from the list" : "Cancel the download",
 					Thumbnail = job.Id != null && job.Id.Length == 11
-						? "https://i.ytimg.com/vi/" + job.Id + "/mqdefault.jpg"
+						? VideoSource.ThumbnailSite + "/vi/" + job.Id + "/mqdefault.jpg"
 						: null,
 				} );
 			}
@@ -1189,7 +1189,7 @@ namespace IxbeLia.Video
 					Key = path,
 					Title = Path.GetFileNameWithoutExtension( file.Name ),
 					Sub = ( file.Length / 1048576.0 ).ToString( "0.0" ) + " MB  •  " + file.LastWriteTime.ToString( "d" ),
-					Thumbnail = id != null ? "https://i.ytimg.com/vi/" + id + "/mqdefault.jpg" : null,
+					Thumbnail = id != null ? VideoSource.ThumbnailSite + "/vi/" + id + "/mqdefault.jpg" : null,
 					Play = () => VideoPlayer.Play( VideoSource.FromFile( path ) ),
 				} );
 			}
