@@ -27,6 +27,8 @@ namespace GameServer
         public bool ServerSideCharacters;
         /// <summary>Off: only the first map request of a join is answered.</summary>
         public bool AnswersMapRequests = true;
+        /// <summary>Tile edits (place, kill, liquid, paint) the clients sent.</summary>
+        public int TileEdits;
         /// <summary>Every chat line said, as "name: text".</summary>
         public readonly List<string> ChatLog = new List<string>();
 
@@ -57,6 +59,7 @@ namespace GameServer
         {
             _listener.Start();
             new Thread(Accept) { IsBackground = true, Name = "Game server stand-in" }.Start();
+            new Thread(KeepAlive) { IsBackground = true, Name = "Game server stand-in time" }.Start();
             return this;
         }
 
@@ -116,6 +119,16 @@ namespace GameServer
                     client = _slots[slot] = new Client { Tcp = tcp, Slot = slot };
                 }
                 new Thread(() => Read(client)) { IsBackground = true, Name = "Game server stand-in client " + client.Slot }.Start();
+            }
+        }
+
+        /// <summary>Once a second the world's state goes to everyone in it, as a server's clock does.</summary>
+        private void KeepAlive()
+        {
+            while (!_stopped)
+            {
+                Thread.Sleep(1000);
+                foreach (Client c in Spawned()) SendWorld(c);
             }
         }
 
@@ -191,6 +204,7 @@ namespace GameServer
             case 48:
             case 63:
             case 64:
+                Interlocked.Increment(ref TileEdits);
                 if (c.Spawned) Others(c, type, body);
                 break;
             case 82:
@@ -265,11 +279,11 @@ namespace GameServer
             }
             foreach (Client o in others)
             {
-                Send(o, 14, new[] { (byte)c.Slot, (byte)1 });
                 if (c.Info != null) Send(o, 4, c.Info);
+                Send(o, 14, new[] { (byte)c.Slot, (byte)1 });
                 Send(o, 12, spawn);
-                Send(c, 14, new[] { (byte)o.Slot, (byte)1 });
                 if (o.Info != null) Send(c, 4, o.Info);
+                Send(c, 14, new[] { (byte)o.Slot, (byte)1 });
             }
             if (!ServerSideCharacters) return;
             // The server's character: a slot packet for each of the first inventory slots.

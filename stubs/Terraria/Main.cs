@@ -89,6 +89,8 @@ namespace Terraria
 			LoadRecent();
 			PlayerInput.Load();
 			OnClientStart();
+			if (Program.LaunchParameters.TryGetValue("-connect", out string server))
+				ConnectAtStart(server);
 		}
 
 		protected override void LoadContent()
@@ -219,6 +221,17 @@ namespace Terraria
 
 		/// <summary>In a server's world, the button that opens the invite page.</summary>
 		private static Rectangle InviteButton => new Rectangle(screenWidth - 120, 8, 84, 30);
+
+		/// <summary>-connect ip [-port n] [-password p]: joins that server right away.</summary>
+		private static void ConnectAtStart(string server)
+		{
+			Program.LaunchParameters.TryGetValue("-port", out string port);
+			Program.LaunchParameters.TryGetValue("-password", out string password);
+			Netplay.ListenPort = int.TryParse(port, out int number) ? number : 7777;
+			Netplay.ServerPassword = password ?? "";
+			getIP = server;
+			Netplay.SetRemoteIPAsync(server);
+		}
 
 		/// <summary>A click on the title menu: Multiplayer opens the multiplayer lobby.</summary>
 		private static void ClickMenuItem()

@@ -65,6 +65,7 @@ namespace Terraria
 				for (int i = 0; i < 10; i++)
 					NetMessage.SendData(5, number: slot, number2: i);
 				NetMessage.SendData(6);
+				Netplay.Connection.State = 2;
 				break;
 			case 37:
 				if (string.IsNullOrEmpty(Netplay.ServerPassword))
@@ -88,8 +89,9 @@ namespace Terraria
 				Main.worldName = reader.ReadString();
 				Main.ServerSideCharacter = (flags & 64) != 0;
 				Main.ActivePlayerFileData.ServerSideCharacter = Main.ServerSideCharacter;
-				if (Main.tile == null || Main.maxTilesX != width || Main.maxTilesY != height)
+				if (Netplay.Connection.State == 2)
 				{
+					Netplay.Connection.State = 3;
 					Main.maxTilesX = width;
 					Main.maxTilesY = height;
 					Main.rightWorld = width * 16f;
@@ -112,6 +114,7 @@ namespace Terraria
 				local.position = new Vector2(Main.spawnTileX * 16, Main.spawnTileY * 16 - local.height);
 				NetMessage.SendData(12, number: Main.myPlayer);
 				OnLocalSpawn();
+				Netplay.Connection.State = 10;
 				Main.gameMenu = false;
 				Main.menuMode = 0;
 				Main.statusText = "";

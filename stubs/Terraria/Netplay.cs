@@ -18,6 +18,8 @@ namespace Terraria
 		public bool IsReading;
 		public bool PendingTermination;
 		public int TimeOutTimer;
+		/// <summary>How far the join is: 0 connecting, 2 the world asked for, 3 its map asked for, 10 playing.</summary>
+		public int State;
 		public string StatusText = "";
 		public byte[] ReadBuffer = new byte[1024];
 
@@ -25,6 +27,7 @@ namespace Terraria
 		{
 			IsActive = IsReading = PendingTermination = false;
 			TimeOutTimer = 0;
+			State = 0;
 			StatusText = "";
 		}
 	}

@@ -4,7 +4,8 @@
 // /wiki/api.php for web and wiki search over the pages in pages/ (served under /pages/ and
 // /wiki/wiki/), /translate/ for MyMemory and Google translation (word by word from glossary.txt),
 // /imgur/ for the picture host (uploads kept in uploads/), /klipy/ and /nekos/ for GIF search over
-// gifs/, and /nuget/ for the package feed (a NuGet package folder).
+// gifs/, /nuget/ for the package feed (a NuGet package folder), and /proxylists/ and /geoip/ for
+// the proxy pool's lists and the place of a proxy (proxies.txt, geoip.txt).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -87,6 +88,7 @@ namespace WebServices
                     : path.StartsWith("/imgur/") ? Pictures.Answer(this, request, body)
                     : path.StartsWith("/klipy/") || path.StartsWith("/nekos/") ? Gifs.Answer(this, request)
                     : path.StartsWith("/nuget/") ? Packages(path)
+                    : path.StartsWith("/proxylists/") || path.StartsWith("/geoip/") ? Proxies.Answer(this, request)
                     : web.Answer(request);
             }
             catch (Exception e)

@@ -13,6 +13,14 @@ namespace IxbeLia.Networking {
 		[Setting("ProxyGeoIpUrl")]
 		public static string GeoIpUrl = "http://ip-api.com/json/{0}?fields=status,countryCode,country,city";
 
+		/// <summary>Where the lists are downloaded from instead of their own hosts: the list's host and
+		/// path follow it (empty: from the lists' own addresses).</summary>
+		[Setting("ProxyListsMirror")]
+		public static string ListsMirror = "";
+
+		static string Mirrored(string url) =>
+			string.IsNullOrEmpty(ListsMirror) ? url : ListsMirror.TrimEnd('/') + "/" + new Uri(url).Host + new Uri(url).PathAndQuery;
+
 		/// <summary>Where each working proxy is: its country code, the country's name and the city,
 		/// one lookup every 1.5 s (the service's own limit) from the servers queued for it.</summary>
 		static void Locate() {

@@ -237,7 +237,7 @@ namespace IxbeLia.Networking {
 				Activity = "Downloading lists " + (a + 1) + "/" + sources.Count;
 				string text;
 				try {
-					text = DownloadText(source.Url, 25000);
+					text = DownloadText(Mirrored(source.Url), 25000);
 					source.Error = null;
 				} catch (Exception exception) {
 					source.Error = exception.Message;

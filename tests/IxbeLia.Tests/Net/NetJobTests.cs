@@ -1,0 +1,331 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using IxbeLia.MultiClient;
+using IxbeLia.Networking;
+using IxbeLia.Menu;
+using IxbeLia.Net.Pipe;
+using ReLogic.OS;
+using Terraria;
+using Terraria.GameContent.UI.Elements;
+using Terraria.GameContent.UI.States;
+using Terraria.IO;
+using Terraria.Social.Base;
+using Terraria.UI;
+using Xunit;
+
+namespace IxbeLia.Tests.Net
+{
+    /// <summary>Each network job as a player starts it, against the game server stand-in.</summary>
+    public class NetJobTests
+    {
+        static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        static UIMultiplayerLobby.UIServerEntry Row(string world)
+        {
+            Online.Frame();
+            return Online.All(Main.MenuUI.CurrentState).OfType<UIMultiplayerLobby.UIServerEntry>()
+                .First(r => Field<UIMultiplayerLobby.ServerInformation>(r, "_data").WorldName == world);
+        }
+
+        /// <summary>The title screen's Multiplayer opens the lobby with the lobby's saved servers at the menu.</summary>
+        static UIMultiplayerLobby OpenLobby(GameServer.Server server, string world)
+        {
+            Online.AtMenu();
+            Main.RecentServer[0] = new Main.RecentServerInfo { World = world, IP = "127.0.0.1", Port = server.Port };
+            Online.Click("Multiplayer");
+            Online.Frame();
+            return Assert.IsType<UIMultiplayerLobby>(Main.MenuUI.CurrentState);
+        }
+
+        [Fact]
+        public void MultiplayerOpensTheLobbyWhoseSavedServerJoins()
+        {
+            using (var server = Online.Server())
+            {
+                OpenLobby(server, "Saved World");
+                UIElement play = Online.All(Row("Saved World")).OfType<UIImageButton>().First();
+                Online.Click(play);
+                Online.Until(() => !Main.gameMenu);
+                Assert.Equal(1, server.Players().Count);
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void SavedServersAreAddedEditedAndDeletedFromTheLobby()
+        {
+            using (var server = Online.Server())
+            {
+                UIMultiplayerLobby lobby = OpenLobby(server, "Kept");
+                Online.Click(Field<UIElement>(lobby, "_connectButton"));
+                var options = Assert.IsType<UIMultiplayerConnectOptions>(Main.MenuUI.CurrentState);
+                Online.Click(Field<UIElement>(options, "_ipPlate"));
+                Online.Type("127.0.0.2");
+                Online.Click(Field<UIElement>(options, "_portPlate"));
+                Online.Type("7001");
+                Online.Click(Field<UIElement>(options, "_connectButton"));
+                Assert.Contains(Main.RecentServer, s => s.IP == "127.0.0.2" && s.Port == 7001);
+
+                Online.Click(Online.All(Row("127.0.0.2")).OfType<UIImageButton>().ElementAt(2));
+                options = Assert.IsType<UIMultiplayerConnectOptions>(Main.MenuUI.CurrentState);
+                Online.Click(Field<UIElement>(options, "_portPlate"));
+                Online.Type("7002");
+                Online.Click(Field<UIElement>(options, "_connectButton"));
+                Assert.Contains(Main.RecentServer, s => s.IP == "127.0.0.2" && s.Port == 7002);
+
+                Online.Click(Online.All(Row("127.0.0.2")).OfType<UIImageButton>().Last());
+                Assert.DoesNotContain(Main.RecentServer, s => s.IP == "127.0.0.2");
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void HostTabWorldOpensTheHostOptions()
+        {
+            using (var server = Online.Server())
+            {
+                Directory.CreateDirectory(Main.WorldPath);
+                File.WriteAllText(Path.Combine(Main.WorldPath, "Hosted.wld"), "world");
+                UIMultiplayerLobby lobby = OpenLobby(server, "Any");
+                Online.Click(Field<UIElement[]>(lobby, "_categoryButtons")[1]);
+                Online.Click(Online.All(lobby).OfType<UIWorldListItem>().First());
+                var options = Assert.IsType<UIMultiplayerHostOptions>(Main.MenuUI.CurrentState);
+                Assert.Equal("Hosted", Main.ActiveWorldFileData.Name);
+                Online.Click(Field<UIElement>(options, "_passwordButton"));
+                Online.Type("hostpass");
+                Assert.Same(options, Main.MenuUI.CurrentState);
+                Assert.Equal("hostpass", Netplay.ServerPassword);
+                Netplay.ServerPassword = "";
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void InviteButtonInAServersWorldCopiesTheInvite()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server);
+                Online.Click("Invite");
+                var invite = Assert.IsType<UIInviteMenu>(Main.InGameUI.CurrentState);
+                // The server told its address to the players (a public one).
+                Main.ServerHasRemoteIP = true;
+                Online.Frame();
+                Online.Click(Field<UIElement>(invite, "_copyButton"));
+                Assert.Equal("Crossplay.InviteRemoteServerIPText", Platform.Get<IClipboard>().Value);
+                Main.ServerHasRemoteIP = false;
+                IngameFancyUI.Close();
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void PeekJoinEntersTheWorldWithoutSpawning()
+        {
+            using (var server = Online.Server())
+            {
+                OpenLobby(server, "Peeked");
+                Online.Click(Online.All(Row("Peeked")).OfType<PeekJoinButton>().Single());
+                string chat = Online.Until(() => !Main.gameMenu);
+                Online.Until(() => false, 1);
+                Assert.Contains("Peeking: the server hasn't spawned you", chat);
+                Assert.Empty(server.Players());
+                Assert.True(PeekJoin.DroppedPackets > 0);
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void PeekMapAsksForTheWholeMap()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server, peek: true);
+                string chat = Online.Say(".peekmap all", () => PeekMap.LoadedSections == PeekMap.TotalSections, 20);
+                Assert.Contains("Asking for the whole map", chat);
+                Assert.Equal(PeekMap.TotalSections, PeekMap.LoadedSections);
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void PeekFollowTurnsTheCameraMapOff()
+        {
+            PeekMap.Follow = true;
+            Assert.Contains("no longer asked for", Online.Say(".peekfollow"));
+            Assert.False(PeekMap.Follow);
+            Online.Say(".peekfollow");
+        }
+
+        [Fact]
+        public void PeekTalkSaysYourChatThroughABotThatJoins()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server, peek: true);
+                Online.Say(".peektalk Speaker", () => server.Players().Contains("Speaker"), 10);
+                Online.Say("hello from the peek", () => server.ChatLog.Count > 0);
+                Assert.Contains("Speaker: hello from the peek", server.ChatLog);
+                Online.Say(".peektalk");
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void KeepSscWritesTheServersCharacterToYourFile()
+        {
+            using (var server = Online.Server(s => s.ServerSideCharacters = true))
+            {
+                string path = Path.Combine(Main.PlayerPath, "Kept.plr");
+                var me = new Player { name = "Kept" };
+                Main.ActivePlayerFileData = new PlayerFileData(path, false) { Name = me.name, Player = me };
+                Player.SavePlayer(Main.ActivePlayerFileData);
+                Online.Join(server);
+                Online.Say(".ssc on", () => Main.LocalPlayer.inventory[11].type == 12);
+                Online.Say(".ssc save");
+                Assert.Equal(12, Player.LoadPlayer(path, false).Player.inventory[11].type);
+                Online.Say(".ssc off");
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void TileRateHoldsTilePacketsPastTheRate()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server);
+                Online.Say(".tilerate 2");
+                for (int i = 0; i < 6; i++)
+                    NetMessage.SendData(17, number: 1, number2: 100 + i, number3: 100, number4: 1);
+                Assert.Equal(4, PacketPacing.QueuedPackets);
+                Online.Until(() => server.TileEdits == 6, 10);
+                Assert.Equal(6, server.TileEdits);
+                PacketPacing.TilePacketRate = 75;
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void NetplayShowsTheConnectionAtTheTop()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server);
+                NetDebug.ShowNetplayText = false;
+                Online.Say(".netplay");
+                Online.Frame();
+                Assert.Contains("TimeOutTimer:", File.ReadAllText(Environment.GetEnvironmentVariable("IXBELIA_DRAW_TRACE")));
+                Online.Say(".netplay");
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void ProxyAddedByCommandCarriesTheConnection()
+        {
+            using (var server = Online.Server())
+            using (var proxy = new Socks5Proxy.Proxy(0).Start())
+            {
+                ProxyTunnel.TestServer = "127.0.0.1:" + server.Port;
+                Online.AtMenu();
+                Assert.Contains("Added and chosen", Online.Say(".proxy add 127.0.0.1:" + proxy.Port));
+                Online.Join(server);
+                Assert.Contains("127.0.0.1:" + server.Port, proxy.Tunnels);
+                Assert.True(Proxy.Connected);
+                Online.Say(".proxy off");
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void ProxyMenuFindsAndPlacesTheListedProxies()
+        {
+            using (var server = Online.Server())
+            using (var proxy = new Socks5Proxy.Proxy(0).Start())
+            {
+                WebServices.Server web = Tests.Assistant.Services.Server;
+                File.WriteAllText(Path.Combine(web.DataFolder, "proxies.txt"), "socks5://127.0.0.1:" + proxy.Port + "\n");
+                File.WriteAllText(Path.Combine(web.DataFolder, "geoip.txt"), "127.|de|Germany|Berlin\n");
+                ProxyTunnel.TestServer = "127.0.0.1:" + server.Port;
+                ProxyPool.ListsMirror = web.Url + "proxylists";
+                ProxyPool.GeoIpUrl = web.Url + "geoip/{0}";
+                Online.AtMenu();
+                Online.Say(".proxy");
+                Assert.True(ProxyMenu.IsOpen);
+                Online.Until(() => ProxyPool.Best("de").Count > 0, 30);
+                Assert.Equal(proxy.Port, ProxyPool.Best("de").First().Port);
+                ProxyMenu.Close();
+            }
+        }
+
+        [Fact]
+        public void BotsOpensTheBotsPage()
+        {
+            Online.AtMenu();
+            Online.Say(".bots");
+            Assert.True(BotsMenu.IsOpen);
+            BotsMenu.Close();
+        }
+
+        [Fact]
+        public void ABotJoinsTheServerAndSaysWhatItIsTold()
+        {
+            using (var server = Online.Server())
+            {
+                ClientSession bot = MultiClientManager.CreateFor("Helper", null, null);
+                bot.Connect("127.0.0.1", server.Port, null);
+                Online.Until(() => bot.State == ClientSessionState.InGame);
+                BotScript.RunLine(bot, "hi from a bot");
+                Online.Until(() => server.ChatLog.Count > 0, 5);
+                Assert.Contains("Helper: hi from a bot", server.ChatLog);
+                MultiClientManager.Remove(bot);
+            }
+        }
+
+        [Fact]
+        public void ABotSetJoinsItsMembersOneByOne()
+        {
+            using (var server = Online.Server())
+            {
+                Online.AtMenu();
+                BotSet set = BotSets.Create();
+                set.Host = "127.0.0.1";
+                set.Port = server.Port;
+                set.JoinGap = 0.2f;
+                BotSets.AddNumbered(set, "Crew", 2);
+                BotSets.Start(set);
+                Online.Until(() => BotSets.Online(set) == 2);
+                Assert.Equal(new[] { "Crew1", "Crew2" }, server.Players().OrderBy(n => n));
+                BotSets.Delete(set);
+            }
+        }
+
+        [Fact]
+        public void PipeChatReachesTheOtherClient()
+        {
+            using (var server = Online.Server())
+            {
+                Tests.Assistant.Services.Server.ToString();
+                var theirs = new System.Text.StringBuilder();
+                var second = Online.Second(server, "@wait 3600\n@quit\n", theirs);
+                try
+                {
+                    Online.Join(server);
+                    Online.Until(() => server.Players().Count == 2 && PipeNet.Ready, 60);
+                    lock (theirs) Assert.True(server.Players().Count == 2, "The second client did not join: " + (second.HasExited ? "exited " + second.ExitCode : "running") + " " + theirs);
+                    Online.Say(".hug Friend", () => { lock (theirs) return theirs.ToString().Contains("hugs"); }, 20);
+                    lock (theirs) Assert.Contains("hugs", theirs.ToString());
+                }
+                finally
+                {
+                    if (!second.HasExited) second.Kill();
+                    Online.AtMenu();
+                }
+            }
+        }
+    }
+}
