@@ -54,6 +54,35 @@ namespace IxbeLia.Tests.Net
             }
         }
 
+        // Apart, so that the settings are first read once the client has started.
+        static System.Collections.Generic.List<string> SavedOrder() => IxbeLia.Core.ClientSettings.Store.Get<System.Collections.Generic.List<string>>("LobbySectionOrder", null);
+        static void ForgetOrder() => IxbeLia.Core.ClientSettings.Store.Put("LobbySectionOrder", null);
+
+        [Fact]
+        public void LobbySectionsDraggedIntoANewOrderKeepIt()
+        {
+            var order = typeof(LobbySections).GetField("_order", BindingFlags.NonPublic | BindingFlags.Static);
+            using (var server = Online.Server())
+            {
+                UIMultiplayerLobby lobby = OpenLobby(server, "Any");
+                UIElement Header(UIMultiplayerLobby.ServerInformation.EntryType type) => Online.All(lobby).OfType<UIMultiplayerLobby.UIServerHeader>()
+                    .First(h => Field<UIMultiplayerLobby.ServerInformation>(h, "_data").TypeId == type);
+                var servers = UIMultiplayerLobby.ServerInformation.EntryType.DedicatedHeader;
+                var local = UIMultiplayerLobby.ServerInformation.EntryType.LANHeader;
+                Online.Click(Header(servers));
+                Online.Click(Header(local));
+                bool serversFirst = LobbySections.Compare((int)servers, (int)local) < 0;
+                UIElement moved = Header(serversFirst ? servers : local), other = Header(serversFirst ? local : servers);
+                Online.Drag(moved, other.GetDimensions().Center() + new Microsoft.Xna.Framework.Vector2(0, 10));
+                Assert.Equal(!serversFirst, LobbySections.Compare((int)servers, (int)local) < 0);
+                var saved = SavedOrder();
+                Assert.Equal(!serversFirst, saved.IndexOf("servers") < saved.IndexOf("local"));
+                order.SetValue(null, null);
+                ForgetOrder();
+                Online.AtMenu();
+            }
+        }
+
         [Fact]
         public void SavedServersAreAddedEditedAndDeletedFromTheLobby()
         {

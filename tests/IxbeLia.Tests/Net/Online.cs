@@ -55,10 +55,11 @@ namespace IxbeLia.Tests.Net
         {
             chat.GetStringBuilder().Clear();
             var clock = Stopwatch.StartNew();
+            // About the game's 60 frames a second: the connection's timeout counts frames.
             while (!done() && clock.Elapsed.TotalSeconds < seconds)
             {
                 Frame();
-                Thread.Sleep(5);
+                Thread.Sleep(15);
             }
             return chat.ToString();
         }
@@ -117,6 +118,18 @@ namespace IxbeLia.Tests.Net
             Frame();
             Mouse.Feed(new MouseState(x, y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
             Frame();
+        }
+
+        /// <summary>Presses on one element, moves with the button down onto another, and lets go there.</summary>
+        public static void Drag(UIElement from, Vector2 to)
+        {
+            Frame();
+            Vector2 at = from.GetDimensions().Center() * Main.UIScale;
+            foreach (var (x, y, down) in new[] { (at.X, at.Y, false), (at.X, at.Y, true), ((at.X + to.X) / 2, (at.Y + to.Y) / 2, true), (to.X, to.Y, true), (to.X, to.Y, false) })
+            {
+                Mouse.Feed(new MouseState((int)x, (int)y, 0, down ? ButtonState.Pressed : ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+                Frame();
+            }
         }
 
         /// <summary>Clicks on the text drawn last frame that reads exactly this.</summary>

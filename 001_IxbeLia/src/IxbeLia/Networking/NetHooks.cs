@@ -57,6 +57,7 @@ namespace IxbeLia.Networking
                     SscSync.OnServerSetMySlot();
                     int slot = BitConverter.ToInt16(buffer, start + 2);
                     if (slot >= 0 && slot < PlayerItemSlotID.Count)
+                        // After the game has put the server's item in the slot, which the keeper may then replace.
                         Main.QueueMainThreadAction(() => ItemKeeper.OnServerSlot(slot, new PlayerItemSlotID.SlotReference(Main.LocalPlayer, slot)));
                 }
                 return false;
