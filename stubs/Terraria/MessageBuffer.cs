@@ -55,6 +55,8 @@ namespace Terraria
 				Player me = Main.ActivePlayerFileData.Player ?? Main.LocalPlayer;
 				if (string.IsNullOrEmpty(me.name))
 					me.name = "Player";
+				if (string.IsNullOrEmpty(Main.ActivePlayerFileData.Path))
+					Main.ActivePlayerFileData = new IO.PlayerFileData(Main.GetPlayerPathFromName(me.name, false), false) { Name = me.name, Player = me };
 				me.whoAmI = slot;
 				me.active = true;
 				Main.player[slot] = me;
