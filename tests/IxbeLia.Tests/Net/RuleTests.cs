@@ -192,5 +192,19 @@ namespace IxbeLia.Tests.Net
                 right.Disconnect("done");
             }
         }
+
+        [Fact]
+        public void PeekMapFetchesThroughHiddenJoinsWhereTheServerDoesNotAnswer()
+        {
+            using (var server = Online.Server(s => s.AnswersMapRequests = false))
+            {
+                Online.Join(server, peek: true);
+                int before = PeekMap.LoadedSections;
+                string chat = Online.Say(".peekmap 3900 1000", () => PeekMap.LoadedSections > before, 20);
+                Assert.Contains("hidden joins", chat);
+                Assert.True(PeekMap.LoadedSections > before);
+                Online.AtMenu();
+            }
+        }
     }
 }
