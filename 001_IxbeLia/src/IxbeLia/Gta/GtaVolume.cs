@@ -4,8 +4,8 @@ namespace IxbeLia.Gta
 {
     /// <summary>
     /// Keeps the trailer audible: while it plays, the game's master volume (which the trailer's
-    /// sound goes out through) is lifted to a floor if it stands below it, and put back afterwards.
-    /// The player's own volume settings are never changed.
+    /// sound goes out through outside Windows) is lifted to a floor if it stands below it, and put
+    /// back afterwards. The player's own volume settings are never changed.
     /// </summary>
     public static class GtaVolume
     {
