@@ -96,6 +96,7 @@ namespace Terraria
 		protected override void LoadContent()
 		{
 			spriteBatch = new SpriteBatch(GraphicsDevice);
+			LoadContentSources();
 			_isAsyncLoadComplete = true;
 		}
 
@@ -158,6 +159,7 @@ namespace Terraria
 			mouseRightRelease = !mouseRight;
 			mouseRight = mouse.RightButton == ButtonState.Pressed;
 			DoUpdate_HandleChat();
+			UpdateInventoryKey();
 			if (gameMenu && menuMode == 0 && mouseLeft && mouseLeftRelease)
 				ClickMenuItem();
 			if (gameMenu && menuMode == 888)
@@ -287,6 +289,7 @@ namespace Terraria
 			else
 			{
 				DrawNPCs();
+				DrawInventory();
 				if (netMode == 1 && !inFancyUI)
 					DrawTrace.Text("Invite", new Vector2(InviteButton.X, InviteButton.Y));
 				if (inFancyUI)
@@ -295,6 +298,7 @@ namespace Terraria
 			}
 			if (drawingPlayerChat)
 				DrawTrace.Text(chatText + "|", new Vector2(88, screenHeight - 36));
+			OnDrawCursor();
 			spriteBatch.End();
 			OnPostDraw?.Invoke(gameTime);
 		}

@@ -16,6 +16,15 @@ namespace Terraria
 		static partial void OnChatSubmit(string text, ref bool handled) => handled = ClientLifecycle.SubmitChat(text);
 
 		static partial void OnEnterWorld() => ClientLifecycle.EnterWorld();
+
+		static partial void OnContentSources(System.Collections.Generic.List<ReLogic.Content.Sources.IContentSource> sources, string contentDirectory) =>
+			sources.AddRange(ClientLifecycle.ContentSources(contentDirectory));
+
+		static partial void OnDrawCursor()
+		{
+			if (cursorOverride == IxbeLia.Misc.Wiki.WikiCursorId)
+				IxbeLia.Misc.Wiki.DrawWikiCursor(spriteBatch);
+		}
 	}
 
 	public partial class WorldGen
@@ -59,5 +68,19 @@ namespace Terraria
 	public static partial class Lighting
 	{
 		static partial void OnGetColor(int x, int y, ref Microsoft.Xna.Framework.Color color) => color = IxbeLia.Rendering.FullbrightLighting.Apply(color);
+	}
+}
+
+namespace Terraria.UI
+{
+	// The inventory slots: the wiki lookup on hover and click, the Journey marker on the slot.
+	public partial class ItemSlot
+	{
+		static partial void OnMouseHover(Item[] inv, int context, int slot) => IxbeLia.Misc.Wiki.TryWikiHover(inv[slot]);
+
+		static partial void OnLeftClick(Item[] inv, int context, int slot, ref bool handled) => handled = IxbeLia.Misc.Wiki.TryWikiClick(inv[slot]);
+
+		static partial void OnDraw(Microsoft.Xna.Framework.Graphics.SpriteBatch spriteBatch, Item[] inv, int context, int slot, Microsoft.Xna.Framework.Vector2 position) =>
+			IxbeLia.Menu.InputState.DrawJourneyExtraItemMarker(spriteBatch, inv[slot].type, position);
 	}
 }
