@@ -5,6 +5,7 @@ using IxbeLia.ChatImages;
 using IxbeLia.Community;
 using IxbeLia.Core;
 using IxbeLia.Plugins;
+using IxbeLia.Tests.Core;
 using Microsoft.Xna.Framework;
 using Terraria;
 using Xunit;
