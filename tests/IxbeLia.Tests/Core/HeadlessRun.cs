@@ -32,9 +32,12 @@ namespace IxbeLia.Tests.Core
         /// <summary>What the chat showed during the run.</summary>
         public static readonly string Output;
 
+        /// <summary>Whether the run was on the menu when the game quit.</summary>
+        public static readonly bool EndedOnMenu;
+
         static HeadlessRun()
         {
-            Main.SavePath = Path.Combine(Root, "Terraria");
+            Main.SavePath = Root;
             Directory.CreateDirectory(Path.Combine(Main.SavePath, "IxbeLia"));
             File.WriteAllText(Path.Combine(Main.SavePath, "IxbeLia", "QuameNex.json"), Saved);
             TextReader input = Console.In;
@@ -45,6 +48,7 @@ namespace IxbeLia.Tests.Core
                 Console.SetIn(new StringReader(Script));
                 Console.SetOut(chat);
                 Program.LaunchGame(new[] { "-savedirectory", Root });
+                EndedOnMenu = Main.gameMenu;
             }
             finally
             {

@@ -13,7 +13,7 @@ namespace IxbeLia.Tests.Core
         public void StartReachesTheMenuWithSettingsLoadedAndSaved()
         {
             string chat = HeadlessRun.Output;
-            Assert.True(Main.gameMenu);
+            Assert.True(HeadlessRun.EndedOnMenu);
             // .textcolor showed the color the file had (10,20,30 is 0A141E).
             Assert.Contains("0A141E", chat);
             JObject saved = JObject.Parse(File.ReadAllText(HeadlessRun.SettingsFile));

@@ -9,7 +9,11 @@ namespace IxbeLia.Tests.Games
     /// <summary>The casino's games as its buttons play them, alone in a world: the tables run on this client.</summary>
     public class CasinoJobTests : System.IDisposable
     {
-        public void Dispose() => Play.Leave();
+        public void Dispose()
+        {
+            CasinoWindow.Close();
+            Play.Leave();
+        }
 
         static int PokerHands => CasinoWallet.PokerWins + CasinoWallet.PokerLosses + CasinoWallet.PokerSplits;
         static int BlackjackRounds => CasinoWallet.BlackjackWins + CasinoWallet.BlackjackLosses + CasinoWallet.BlackjackPushes;
