@@ -83,7 +83,7 @@ namespace WebServices
         public static string Snippet(Page page, string query)
         {
             var words = new HashSet<string>(Words(query));
-            return Sentences(page.Text).OrderByDescending(s => Words(s).Count(words.Contains)).FirstOrDefault() ?? "";
+            return Sentences(page.Text).OrderByDescending(s => Words(s).Distinct().Count(words.Contains)).FirstOrDefault() ?? "";
         }
 
         public static IEnumerable<string> Sentences(string text) =>

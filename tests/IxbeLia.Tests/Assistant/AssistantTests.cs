@@ -53,7 +53,7 @@ namespace IxbeLia.Tests.Assistant
         [Fact]
         public void ThePluginMakerWritesBuildsAndLoadsAPlugin()
         {
-            string chat = Services.Say(".pai make this plugin:\n```csharp\n" + HelloPlugin.Replace("HelloPlugin", "MadePlugin").Replace("Hello Plugin", "Made Plugin") + "```", "Made Plugin", 240);
+            string chat = Services.Say(".pai make this plugin:\n```csharp\n" + HelloPlugin.Replace("HelloPlugin", "MadePlugin").Replace("Hello Plugin", "Made Plugin") + "```", "Plugin Maker: ", 240);
             Assert.True(File.Exists(Path.Combine(PluginLoader.SourcesFolder, "MadePlugin", "MadePlugin.cs")));
             Assert.True(Loaded("MadePlugin"), chat);
         }
@@ -69,7 +69,7 @@ namespace IxbeLia.Tests.Assistant
             Services.Say(".plugins on HelloPlugin", "HelloPlugin");
             Assert.Contains("Hello from a plugin", Services.Until(chat => chat.Contains("Hello from a plugin"), 180));
             Assert.True(Loaded("HelloPlugin"));
-            Assert.Contains("off", Services.Say(".plugins off HelloPlugin", "Hello Plugin: off"));
+            Assert.Contains("off", Services.Say(".plugins off HelloPlugin", "HelloPlugin: off"));
             Assert.False(Loaded("HelloPlugin"));
         }
 

@@ -58,7 +58,8 @@ namespace IxbeLia.Tests.Assistant
             DevToolsInstaller.Feed = url + "nuget/";
         }
 
-        public static void Start() => Server.ToString();
+        /// <summary>Starts the stand-in once; the picture host is pointed at it again each time, as another test may have pointed it at a host of its own.</summary>
+        public static void Start() => ImgurClient.ApiUrl = Server.Url + "imgur/3/image";
 
         /// <summary>One frame of the game, as its loop runs it: the queued work, the update (the client's included) and the draw (the plug-in overlay after it).</summary>
         public static void Frame()
