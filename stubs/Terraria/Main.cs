@@ -158,6 +158,9 @@ namespace Terraria
 			mouseLeft = mouse.LeftButton == ButtonState.Pressed;
 			mouseRightRelease = !mouseRight;
 			mouseRight = mouse.RightButton == ButtonState.Pressed;
+			// Each frame starts with the mouse over no interface; what the frame draws over marks it again.
+			if (player[myPlayer] != null)
+				player[myPlayer].mouseInterface = false;
 			DoUpdate_HandleChat();
 			UpdateInventoryKey();
 			if (gameMenu && menuMode == 0 && mouseLeft && mouseLeftRelease)

@@ -18,7 +18,7 @@ namespace IxbeLia.Tests.Assistant
         public AssistantTests()
         {
             Services.Start();
-            if (Main.gameMenu) Main.EnterBlankWorld();
+            HeadlessRun.InWorld();
             Main.player[1].active = true;
             Main.player[1].name = "Friend";
         }

@@ -27,7 +27,7 @@ namespace IxbeLia.Tests.Building
         public static void InWorld()
         {
             HeadlessRun.Output.ToString();
-            if (Main.gameMenu) Main.EnterBlankWorld();
+            HeadlessRun.InWorld();
             Main.screenPosition = Vector2.Zero;
             Main.keyState = Main.oldKeyState = new KeyboardState();
             Main.mouseLeft = false;
@@ -52,6 +52,7 @@ namespace IxbeLia.Tests.Building
             {
                 while (Queued.TryDequeue(out Action action))
                     action();
+                Main.LocalPlayer.mouseInterface = false;
                 ClientLifecycle.Update();
                 Main.GameUpdateCount++;
                 Main.spriteBatch.Begin();

@@ -32,8 +32,9 @@ namespace IxbeLia.Tests.Core
         /// <summary>What the chat showed during the run.</summary>
         public static readonly string Output;
 
-        /// <summary>Whether the run was on the menu when the game quit.</summary>
+        /// <summary>Whether the run was on the menu when the game quit, and the settings file it left.</summary>
         public static readonly bool EndedOnMenu;
+        public static readonly string SavedAtEnd;
 
         static HeadlessRun()
         {
@@ -49,6 +50,7 @@ namespace IxbeLia.Tests.Core
                 Console.SetOut(chat);
                 Program.LaunchGame(new[] { "-savedirectory", Root });
                 EndedOnMenu = Main.gameMenu;
+                SavedAtEnd = File.ReadAllText(SettingsFile);
             }
             finally
             {
@@ -56,6 +58,23 @@ namespace IxbeLia.Tests.Core
                 Console.SetOut(output);
             }
             Output = chat.ToString();
+        }
+
+        /// <summary>
+        /// In the stand-in's world, as a player who has closed the chat and whatever took the keys and
+        /// clicks: the tests share one game, so what one test left open is let go as the player would.
+        /// </summary>
+        public static void InWorld()
+        {
+            Output.ToString();
+            if (Main.gameMenu) Main.EnterBlankWorld();
+            Main.drawingPlayerChat = false;
+            Main.hasFocus = true;
+            Terraria.GameInput.PlayerInput.WritingText = false;
+            Main.LocalPlayer.mouseInterface = false;
+            IxbeLia.Menu.InputState.TildeTerminal = false;
+            IxbeLia.Building.Selection.SelectionMode = IxbeLia.Building.Selection.PasteMode = false;
+            IxbeLia.Building.BrushState.DisableBrushes();
         }
 
         public static string SettingsFile => Path.Combine(ClientSettings.IxbeLiaFolder, "QuameNex.json");

@@ -16,7 +16,7 @@ namespace IxbeLia.Tests.Core
             Assert.True(HeadlessRun.EndedOnMenu);
             // .textcolor showed the color the file had (10,20,30 is 0A141E).
             Assert.Contains("0A141E", chat);
-            JObject saved = JObject.Parse(File.ReadAllText(HeadlessRun.SettingsFile));
+            JObject saved = JObject.Parse(HeadlessRun.SavedAtEnd);
             Assert.Equal("1,2,3", (string)saved["TextColor"]);
             Assert.NotNull(saved["UseFna"]);
             Assert.Equal(new[] { "friends", "local", "servers" }, saved["LobbySectionOrder"].ToObject<string[]>());

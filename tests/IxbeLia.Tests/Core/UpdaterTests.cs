@@ -14,6 +14,8 @@ namespace IxbeLia.Tests.Core
         public void TheCheckOffersANewerBuildFromTheUpdateServer()
         {
             HeadlessRun.Output.ToString();
+            // The check's modal belongs to the title screen.
+            if (!Terraria.Main.gameMenu) Terraria.WorldGen.SaveAndQuit();
             string data = Path.Combine(HeadlessRun.Root, "updates");
             Directory.CreateDirectory(Path.Combine(data, "api", "release"));
             File.WriteAllText(Path.Combine(data, "api", "release", "IxbeLia.exe"), "the next build");

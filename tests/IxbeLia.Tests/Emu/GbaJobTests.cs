@@ -14,8 +14,11 @@ using Xunit;
 
 namespace IxbeLia.Tests.Emu
 {
-    public class GbaJobTests
+    public class GbaJobTests : IDisposable
     {
+        /// <summary>The console is closed after each test, as the player closes it, so its keys are the game's again.</summary>
+        public void Dispose() => PokemonWindow.Close();
+
         /// <summary>Starts a game in the console's window and waits for the machine to run.</summary>
         static GbaMachine Run(string rom, bool resume = false)
         {

@@ -44,7 +44,7 @@ namespace IxbeLia.Tests.Games
         public static void InWorld()
         {
             HeadlessRun.Output.ToString();
-            if (Main.gameMenu) Main.EnterBlankWorld();
+            HeadlessRun.InWorld();
             IxbeLia.Menu.InputState.TildeTerminal = false;
             Main.screenPosition = Main.LocalPlayer.Center - new Vector2(Main.screenWidth, Main.screenHeight) / 2f;
             Mouse(Main.screenWidth / 2, Main.screenHeight / 2, false);

@@ -16,7 +16,7 @@ namespace IxbeLia.Tests.Hub
         public HubTests()
         {
             HeadlessRun.Output.ToString();
-            if (Main.gameMenu) Main.EnterBlankWorld();
+            HeadlessRun.InWorld();
             HubPrefs.UseClassic = false;
             HubPrefs.HiddenSections.Clear();
         }

@@ -22,7 +22,7 @@ namespace IxbeLia.Tests.Menu
         public MenuTests()
         {
             HeadlessRun.Output.ToString();
-            if (Main.gameMenu) Main.EnterBlankWorld();
+            HeadlessRun.InWorld();
             InputState.TildeTerminal = false;
             Main.mouseLeft = Main.mouseRight = false;
         }

@@ -21,7 +21,7 @@ namespace IxbeLia.Tests.Menu
         public PlayerTests()
         {
             HeadlessRun.Output.ToString();
-            if (Main.gameMenu) Main.EnterBlankWorld();
+            HeadlessRun.InWorld();
             Main.netMode = 0;
             InputState.TildeTerminal = false;
             Main.keyState = new KeyboardState();

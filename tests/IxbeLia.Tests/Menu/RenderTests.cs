@@ -15,7 +15,7 @@ namespace IxbeLia.Tests.Menu
         public RenderTests()
         {
             HeadlessRun.Output.ToString();
-            if (Main.gameMenu) Main.EnterBlankWorld();
+            HeadlessRun.InWorld();
             Main.netMode = 0;
         }
 

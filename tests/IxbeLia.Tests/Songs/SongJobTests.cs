@@ -22,7 +22,7 @@ namespace IxbeLia.Tests.Songs
         public SongJobTests()
         {
             HeadlessRun.Output.ToString();
-            if (Main.gameMenu) Main.EnterBlankWorld();
+            HeadlessRun.InWorld();
             InputState.TildeTerminal = false;
             Main.mouseLeft = Main.mouseRight = false;
         }
