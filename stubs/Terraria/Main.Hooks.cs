@@ -17,6 +17,9 @@ namespace Terraria
 		/// <summary>Every draw in a world, after the game's interface.</summary>
 		static partial void OnClientDrawInGame();
 
+		/// <summary>Every draw, before the game draws anything.</summary>
+		static partial void OnBeforeGameDraw();
+
 		/// <summary>A chat line submitted with Enter; set handled to keep the game from sending it.</summary>
 		static partial void OnChatSubmit(string text, ref bool handled);
 

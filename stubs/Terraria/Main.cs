@@ -277,6 +277,7 @@ namespace Terraria
 
 		protected override void Draw(GameTime gameTime)
 		{
+			OnBeforeGameDraw();
 			spriteBatch.Begin();
 			if (gameMenu)
 			{
@@ -297,6 +298,7 @@ namespace Terraria
 					DrawTrace.Text("Invite", new Vector2(InviteButton.X, InviteButton.Y));
 				if (inFancyUI)
 					InGameUI.Draw(spriteBatch, gameTime);
+				(chatMonitor as GameContent.UI.Chat.RemadeChatMonitor)?.DrawChat(drawingPlayerChat);
 				OnClientDrawInGame();
 			}
 			if (drawingPlayerChat)

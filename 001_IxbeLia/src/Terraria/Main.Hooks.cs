@@ -13,6 +13,8 @@ namespace Terraria
 
 		static partial void OnClientDrawInGame() => ClientLifecycle.DrawInGame();
 
+		static partial void OnBeforeGameDraw() => IxbeLia.Plugins.PluginHost.BeforeGameDraw();
+
 		static partial void OnChatSubmit(string text, ref bool handled) => handled = ClientLifecycle.SubmitChat(text);
 
 		static partial void OnEnterWorld() => ClientLifecycle.EnterWorld();

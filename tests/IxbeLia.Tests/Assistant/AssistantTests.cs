@@ -148,6 +148,53 @@ namespace IxbeLia.Tests.Assistant
             Main.chatText = "";
         }
 
+        /// <summary>The chat drawn once as the game draws it, open, with the mouse on its newest line and this button down.</summary>
+        static void DrawOpenChat(bool left, bool right)
+        {
+            Main.drawingPlayerChat = true;
+            Main.mouseX = 100;
+            Main.mouseY = Main.screenHeight - 50;
+            Main.mouseLeft = left;
+            Main.mouseRight = right;
+            Main.mouseLeftRelease = Main.mouseRightRelease = true;
+            try
+            {
+                Main.spriteBatch.Begin();
+                ((Terraria.GameContent.UI.Chat.RemadeChatMonitor)Main.chatMonitor).DrawChat(true);
+                Main.spriteBatch.End();
+            }
+            finally { Main.drawingPlayerChat = Main.mouseLeft = Main.mouseRight = false; }
+        }
+
+        [Fact]
+        public void AnAddressInTheChatIsALinkThatOpensOnAClick()
+        {
+            string opened = null;
+            System.Predicate<string> isVideo = ChatLinks.IsVideoLink;
+            System.Action<string> play = ChatLinks.PlayVideo;
+            ChatLinks.IsVideoLink = url => true;
+            ChatLinks.PlayVideo = url => opened = url;
+            try
+            {
+                Main.NewText("https://example.org/clip");
+                DrawOpenChat(true, false);
+                Assert.Equal("https://example.org/clip", opened);
+            }
+            finally
+            {
+                ChatLinks.IsVideoLink = isVideo;
+                ChatLinks.PlayVideo = play;
+            }
+        }
+
+        [Fact]
+        public void ARightClickCopiesAChatLine()
+        {
+            Main.NewText("copy me please");
+            DrawOpenChat(false, true);
+            Assert.Equal("copy me please", ReLogic.OS.Platform.Get<ReLogic.OS.IClipboard>().Value);
+        }
+
         [Fact]
         public void EmojiCodesBecomeItemIcons()
         {

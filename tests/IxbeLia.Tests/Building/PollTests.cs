@@ -46,7 +46,9 @@ namespace IxbeLia.Tests.Building
         static void Click(Process client, string trace, string label)
         {
             string[] at = null;
-            Assert.True(Eventually(() => (at = Label(trace, label)) != null, 30), "Nothing on the screen reads " + label);
+            var clock = Stopwatch.StartNew();
+            bool ok = Eventually(() => (at = Label(trace, label)) != null, 30);
+            Assert.True(ok, "Nothing on the screen reads " + label + " after " + clock.Elapsed + " exited=" + client.HasExited + " trace=" + (File.Exists(trace) ? File.ReadAllText(trace) : "none"));
             client.StandardInput.WriteLine("@click " + (int.Parse(at[0]) + 4) + " " + (int.Parse(at[1]) + 6));
             client.StandardInput.WriteLine("@wait 10");
             client.StandardInput.Flush();

@@ -21,11 +21,22 @@ namespace Terraria.UI.Chat
 		}
 
 		/// <summary>Parses the text again into its lines.</summary>
-		private void Refresh()
+		private void Refresh() => Parse(OriginalText);
+
+		/// <summary>Where the shipped game was patched to call the client: a message's lines, parsed, before they are kept for drawing.</summary>
+		partial void OnParsed(List<List<TextSnippet>> lines);
+
+		private void Parse(string text)
 		{
-			_parsedText.Clear();
-			foreach (string line in (OriginalText ?? "").Split('\n'))
-				_parsedText.Add(ChatManager.ParseMessage(line, _color).ToArray());
+			var lines = new List<List<TextSnippet>>();
+			foreach (string line in (text ?? "").Split('\n'))
+				lines.Add(ChatManager.ParseMessage(line, _color));
+			OnParsed(lines);
+			_parsedText = lines.ConvertAll(line => line.ToArray());
 		}
+
+		public int LineCount => _parsedText.Count;
+
+		public TextSnippet[] GetLine(int index) => _parsedText[index];
 	}
 }

@@ -20,9 +20,10 @@ namespace Terraria.UI.Chat
 		{
 			_shown = text;
 			_shownFor = OriginalText;
-			_parsedText.Clear();
-			foreach (string line in (ShownText ?? "").Split('\n'))
-				_parsedText.Add(ChatManager.ParseMessage(line, _color).ToArray());
+			Parse(ShownText);
 		}
+
+		// Addresses in the shown lines become links.
+		partial void OnParsed(System.Collections.Generic.List<System.Collections.Generic.List<TextSnippet>> lines) => IxbeLia.Community.ChatLinks.Linkify(lines);
 	}
 }

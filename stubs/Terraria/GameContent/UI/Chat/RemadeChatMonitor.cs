@@ -1,5 +1,5 @@
 // Stand-in for the game's chat monitor: the list of chat messages shown to the player (newest
-// first), and the chat tags the game itself handles.
+// first), drawn above the chat bar, and the chat tags the game itself handles.
 using System.Collections.Generic;
 using System.Globalization;
 using Microsoft.Xna.Framework;
@@ -43,6 +43,34 @@ namespace Terraria.GameContent.UI.Chat
 		{
 			_messages.Clear();
 			_startChatLine = 0;
+		}
+
+		/// <summary>Where the shipped game was patched to call the client: around the chat's draw, and for each line drawn.</summary>
+		partial void OnBeginDrawChat();
+		partial void OnDrawChatLine(ChatMessageContainer message, TextSnippet[] line, Vector2 position, bool drawingPlayerChat);
+		partial void OnEndDrawChat();
+
+		/// <summary>The newest lines above the chat bar, newest lowest (more while the chat is open); the snippet under
+		/// the mouse is hovered, and clicked while the chat is open.</summary>
+		public void DrawChat(bool drawingPlayerChat)
+		{
+			OnBeginDrawChat();
+			int room = drawingPlayerChat ? 15 : 10;
+			Vector2 position = new Vector2(88, Main.screenHeight - 36);
+			for (int m = _startChatLine; m < _messages.Count && room > 0; m++)
+				for (int l = _messages[m].LineCount - 1; l >= 0 && room > 0; l--, room--)
+				{
+					position.Y -= 21;
+					TextSnippet[] line = _messages[m].GetLine(l);
+					ChatManager.DrawColorCodedStringWithShadow(Main.spriteBatch, FontAssets.MouseText.Value, line, position, 0f, Vector2.Zero, Vector2.One, out int hovered);
+					OnDrawChatLine(_messages[m], line, position, drawingPlayerChat);
+					if (hovered < 0)
+						continue;
+					line[hovered].OnHover();
+					if (drawingPlayerChat && Main.mouseLeft && Main.mouseLeftRelease)
+						line[hovered].OnClick();
+				}
+			OnEndDrawChat();
 		}
 
 		/// <summary>Scrolls the shown lines, kept within the messages there are.</summary>

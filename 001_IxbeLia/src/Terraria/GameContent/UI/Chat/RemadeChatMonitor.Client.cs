@@ -40,6 +40,14 @@ namespace Terraria.GameContent.UI.Chat
 			IncomingTranslation.EndMessage();
 		}
 
+		// Where each drawn message lies, for copying and translating it with a right click.
+		partial void OnBeginDrawChat() => ChatCopy.BeginFrame();
+
+		partial void OnDrawChatLine(ChatMessageContainer message, TextSnippet[] line, Vector2 position, bool drawingPlayerChat) =>
+			ChatCopy.TrackLine(message, line, position, drawingPlayerChat);
+
+		partial void OnEndDrawChat() => ChatCopy.EndFrame();
+
 		/// <summary>The player whose line it is, by the name the game puts before a player's line ("&lt;name&gt; text"); 255 for any other line.</summary>
 		private static byte Speaker(string text)
 		{
