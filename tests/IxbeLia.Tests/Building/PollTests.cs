@@ -46,9 +46,8 @@ namespace IxbeLia.Tests.Building
         static void Click(Process client, string trace, string label)
         {
             string[] at = null;
-            var clock = Stopwatch.StartNew();
-            bool ok = Eventually(() => (at = Label(trace, label)) != null, 30);
-            Assert.True(ok, "Nothing on the screen reads " + label + " after " + clock.Elapsed + " exited=" + client.HasExited + " trace=" + (File.Exists(trace) ? File.ReadAllText(trace) : "none"));
+            Assert.True(Eventually(() => (at = Label(trace, label)) != null, 30),
+                "Nothing on the screen reads " + label + (client.HasExited ? " (the client exited)" : "") + ": " + (File.Exists(trace) ? File.ReadAllText(trace) : "no trace"));
             client.StandardInput.WriteLine("@click " + (int.Parse(at[0]) + 4) + " " + (int.Parse(at[1]) + 6));
             client.StandardInput.WriteLine("@wait 10");
             client.StandardInput.Flush();
@@ -68,7 +67,8 @@ namespace IxbeLia.Tests.Building
 
         static bool Eventually(Func<bool> condition, int seconds)
         {
-            for (int i = 0; i < seconds * 20 && !condition(); i++)
+            var clock = Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < seconds && !condition())
                 Thread.Sleep(50);
             return condition();
         }

@@ -95,7 +95,8 @@ namespace IxbeLia.Tests.Core
         /// <summary>Waits up to ten seconds for something the client does in the background.</summary>
         public static bool Eventually(Func<bool> condition)
         {
-            for (int i = 0; i < 200 && !condition(); i++)
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < 10 && !condition())
                 Thread.Sleep(50);
             return condition();
         }
