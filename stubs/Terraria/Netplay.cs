@@ -52,6 +52,15 @@ namespace Terraria
 		/// <summary>Before each read of the server's bytes; set hold to wait instead of reading.</summary>
 		static partial void OnBeforeRead(ref bool hold);
 
+		/// <summary>The client's socket for a join, before it connects: the client may put in another (crossplay's).</summary>
+		static partial void OnClientSocket(ref ISocket socket);
+
+		/// <summary>Every update: the client's network work that runs on the game's thread.</summary>
+		static partial void OnNetUpdate();
+
+		/// <summary>Every update of the game.</summary>
+		public static void Update() => OnNetUpdate();
+
 		public static int GetSectionX(int x) => x / 200;
 
 		public static int GetSectionY(int y) => y / 150;
@@ -92,6 +101,7 @@ namespace Terraria
 			Main.gameMenu = true;
 			Connection.Reset();
 			Connection.Socket = new TcpSocket();
+			OnClientSocket(ref Connection.Socket);
 			lock (NetMessage.buffer[256])
 				NetMessage.buffer[256].totalData = 0;
 			try

@@ -14,7 +14,20 @@ namespace Terraria
 		{
 			lock (Possession.ReadGate)
 				hold = Possession.HoldReads;
+			// Crossplay's socket hands out what the update pumped; until then there is nothing to read.
+			hold |= Connection.Socket is Net.Sockets.GNS_Socket && !Connection.Socket.IsDataAvailable();
 		}
+
+		// With its native library there, a join goes through crossplay's socket.
+		static partial void OnClientSocket(ref Net.Sockets.ISocket socket)
+		{
+			if (!Crossplay.Allowed)
+				return;
+			GNS_API.Startup();
+			socket = new Net.Sockets.GNS_Socket();
+		}
+
+		static partial void OnNetUpdate() => Net.Sockets.GNS_Socket.Update();
 	}
 
 	public partial class MessageBuffer

@@ -38,7 +38,7 @@ namespace IxbeLia.Core
             Feedback.FeedbackReports.Initialize();
             SongMiniPlayer.Ensure();
             Terraria.GameInput.PlayerInput.KnownTriggers.AddRange(MusicPlayerWindow.HotkeyTriggers);
-            Main.instance.Exiting += (_, _) => MusicPlayer.Shutdown();
+            Main.instance.Exiting += (_, _) => { MusicPlayer.Shutdown(); GNS_API.Shutdown(); };
         }
 
         /// <summary>The content the client serves beside the game folder's own: its FNA shaders, and stand-ins for what an older game folder lacks.</summary>
