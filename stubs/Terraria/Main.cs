@@ -161,7 +161,6 @@ namespace Terraria
 			// Each frame starts with the mouse over no interface; what the frame draws over marks it again.
 			if (player[myPlayer] != null)
 				player[myPlayer].mouseInterface = false;
-			Netplay.Update();
 			DoUpdate_HandleChat();
 			UpdateInventoryKey();
 			if (gameMenu && menuMode == 0 && mouseLeft && mouseLeftRelease)

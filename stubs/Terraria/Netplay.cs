@@ -55,12 +55,6 @@ namespace Terraria
 		/// <summary>The client's socket for a join, before it connects: the client may put in another (crossplay's).</summary>
 		static partial void OnClientSocket(ref ISocket socket);
 
-		/// <summary>Every update: the client's network work that runs on the game's thread.</summary>
-		static partial void OnNetUpdate();
-
-		/// <summary>Every update of the game.</summary>
-		public static void Update() => OnNetUpdate();
-
 		public static int GetSectionX(int x) => x / 200;
 
 		public static int GetSectionY(int y) => y / 150;

@@ -27,7 +27,6 @@ namespace Terraria
 			socket = new Net.Sockets.GNS_Socket();
 		}
 
-		static partial void OnNetUpdate() => Net.Sockets.GNS_Socket.Update();
 	}
 
 	public partial class MessageBuffer

@@ -26,7 +26,6 @@ namespace IxbeLia.Tests.Building
 
         public static void InWorld()
         {
-            HeadlessRun.Output.ToString();
             HeadlessRun.InWorld();
             Main.screenPosition = Vector2.Zero;
             Main.keyState = Main.oldKeyState = new KeyboardState();

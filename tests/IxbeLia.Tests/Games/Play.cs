@@ -43,9 +43,7 @@ namespace IxbeLia.Tests.Games
         /// <summary>In the stand-in's blank world with the panel closed, the screen on the player and the mouse in its middle.</summary>
         public static void InWorld()
         {
-            HeadlessRun.Output.ToString();
             HeadlessRun.InWorld();
-            IxbeLia.Menu.InputState.TildeTerminal = false;
             Main.screenPosition = Main.LocalPlayer.Center - new Vector2(Main.screenWidth, Main.screenHeight) / 2f;
             Mouse(Main.screenWidth / 2, Main.screenHeight / 2, false);
             Main.keyState = new KeyboardState();

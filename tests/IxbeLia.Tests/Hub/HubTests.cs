@@ -15,7 +15,6 @@ namespace IxbeLia.Tests.Hub
     {
         public HubTests()
         {
-            HeadlessRun.Output.ToString();
             HeadlessRun.InWorld();
             HubPrefs.UseClassic = false;
             HubPrefs.HiddenSections.Clear();

@@ -21,9 +21,7 @@ namespace IxbeLia.Tests.Menu
     {
         public MenuTests()
         {
-            HeadlessRun.Output.ToString();
             HeadlessRun.InWorld();
-            InputState.TildeTerminal = false;
             Main.mouseLeft = Main.mouseRight = false;
         }
 

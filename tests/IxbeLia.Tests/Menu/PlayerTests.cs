@@ -20,10 +20,8 @@ namespace IxbeLia.Tests.Menu
 
         public PlayerTests()
         {
-            HeadlessRun.Output.ToString();
             HeadlessRun.InWorld();
             Main.netMode = 0;
-            InputState.TildeTerminal = false;
             Main.keyState = new KeyboardState();
             me = Main.LocalPlayer;
             me.dead = false;

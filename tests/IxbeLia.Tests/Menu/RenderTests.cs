@@ -14,7 +14,6 @@ namespace IxbeLia.Tests.Menu
     {
         public RenderTests()
         {
-            HeadlessRun.Output.ToString();
             HeadlessRun.InWorld();
             Main.netMode = 0;
         }

@@ -21,9 +21,7 @@ namespace IxbeLia.Tests.Songs
 
         public SongJobTests()
         {
-            HeadlessRun.Output.ToString();
             HeadlessRun.InWorld();
-            InputState.TildeTerminal = false;
             Main.mouseLeft = Main.mouseRight = false;
         }
 

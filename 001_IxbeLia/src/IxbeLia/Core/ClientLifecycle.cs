@@ -57,6 +57,8 @@ namespace IxbeLia.Core
             if (Engine.IsFna) FnaBridge.EveryFrame();
             if (Engine.IsXna) FileDrop.EnsureDropTarget();
             WindowMaximize.Update();
+            // Crossplay's connections: their events and received bytes, pumped on the game's thread.
+            Terraria.Net.Sockets.GNS_Socket.Update();
             global::IxbeLia.Net.Pipe.PipeNet.Update();
             PacketPacing.Update();
             ServerDetection.Update();
