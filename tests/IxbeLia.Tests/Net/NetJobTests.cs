@@ -327,7 +327,8 @@ namespace IxbeLia.Tests.Net
                 set.JoinGap = 0.2f;
                 BotSets.AddNumbered(set, "Crew", 2);
                 BotSets.Start(set);
-                Online.Until(() => BotSets.Online(set) == 2);
+                // The server names a player when its player packet arrives, a moment after the join.
+                Online.Until(() => BotSets.Online(set) == 2 && server.Players().Count == 2);
                 Assert.Equal(new[] { "Crew1", "Crew2" }, server.Players().OrderBy(n => n));
                 BotSets.Delete(set);
             }
