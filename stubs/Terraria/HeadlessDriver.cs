@@ -2,7 +2,8 @@
 // into the chat and submitted as a player would (Enter, text, Enter); a line beginning with "@"
 // is a device event: "@key NAME" (press and release; NAME may join keys with "+", e.g.
 // LeftControl+V), "@click X Y" (left click at screen X,Y),
-// "@type TEXT" (TEXT typed into the text field that has focus), "@wait N" (N frames), "@world" (enter a small blank single-player world), "@quit".
+// "@type TEXT" (TEXT typed into the text field that has focus, a character a frame through the
+// window's text input), "@wait N" (N frames), "@world" (enter a small blank single-player world), "@quit".
 // The game quits when standard input ends.
 using System;
 using System.Collections.Concurrent;
@@ -20,9 +21,6 @@ namespace Terraria
 		private static readonly Queue<Action> steps = new Queue<Action>();
 		private static int waitFrames;
 		private static bool ended;
-
-		/// <summary>Text typed during this frame (read by Main.GetInputText).</summary>
-		public static string Typed { get; private set; } = "";
 
 		public static void Start(TextReader input)
 		{
@@ -85,8 +83,8 @@ namespace Terraria
 				break;
 			case "type":
 				string text = line.Substring(line.IndexOf("type", StringComparison.OrdinalIgnoreCase) + 4).TrimStart();
-				steps.Enqueue(() => Typed = text);
-				steps.Enqueue(() => Typed = "");
+				foreach (char character in text)
+					steps.Enqueue(() => TextInputEXT.Feed(character));
 				break;
 			case "wait":
 				waitFrames = parts.Length > 1 ? int.Parse(parts[1]) : 1;

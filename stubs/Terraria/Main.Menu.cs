@@ -178,16 +178,34 @@ namespace Terraria
 			return clean.Length > 0 ? clean : "_";
 		}
 
-		/// <summary>Typed text goes into the chat line directly (see HeadlessDriver), so the text is kept.</summary>
-		/// <summary>The text field's text after this frame's typing: Back takes a character off, typed
-		/// text (the driver's "@type") is added, Enter sets inputTextEnter.</summary>
+		/// <summary>The window's text input: each character typed waits in keyInt/keyString until a
+		/// text field takes it; past ten waiting, characters are dropped.</summary>
+		private static void OnCharacterTyped(char character)
+		{
+			if (keyCount >= keyInt.Length)
+				return;
+			keyInt[keyCount] = character;
+			keyString[keyCount] = character.ToString();
+			keyCount++;
+		}
+
+		/// <summary>The text field's text after the characters typed since the last take: Back takes a
+		/// character off, Enter sets inputTextEnter, the others are added.</summary>
 		public static string GetInputText(string oldString, bool allowMultiLine = false)
 		{
-			oldString = oldString ?? "";
-			inputTextEnter = keyState.IsKeyDown(Keys.Enter) && !oldKeyState.IsKeyDown(Keys.Enter);
-			if (keyState.IsKeyDown(Keys.Back) && !oldKeyState.IsKeyDown(Keys.Back) && oldString.Length > 0)
-				oldString = oldString.Substring(0, oldString.Length - 1);
-			return oldString + HeadlessDriver.Typed;
+			string text = oldString ?? "";
+			inputTextEnter = false;
+			for (int i = 0; i < keyCount; i++)
+			{
+				if (keyInt[i] == 13)
+					inputTextEnter = true;
+				else if (keyInt[i] == 8 && text.Length > 0)
+					text = text.Substring(0, text.Length - 1);
+				else if (keyInt[i] >= 32 && keyInt[i] != 127)
+					text += keyString[i];
+			}
+			keyCount = 0;
+			return text;
 		}
 
 		public static void clrInput() => keyCount = 0;

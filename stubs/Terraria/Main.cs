@@ -41,7 +41,7 @@ namespace Terraria
 
 		public static bool drawingPlayerChat;
 		public static string chatText = "";
-		public static bool chatRelease;
+		public static bool chatRelease = true;
 		public static bool inputTextEnter;
 
 		public static int myPlayer;
@@ -88,6 +88,7 @@ namespace Terraria
 			LoadSettings();
 			LoadRecent();
 			PlayerInput.Load();
+			TextInputEXT.TextInput += OnCharacterTyped;
 			OnClientStart();
 			if (Program.LaunchParameters.TryGetValue("-connect", out string server))
 				ConnectAtStart(server);
@@ -180,25 +181,36 @@ namespace Terraria
 			if (!gameMenu)
 				DoUpdateInWorld();
 			OnClientUpdate();
+			DoUpdate_TypeChat();
 			UpdateAudio();
 			GameUpdateCount++;
 			timeForVisualEffects += 1.0;
 			GlobalTimeWrappedHourly = (float)(gameTime.TotalGameTime.TotalSeconds % 3600.0);
 		}
 
-		/// <summary>Enter opens the chat; Enter again submits the typed line.</summary>
+		/// <summary>Enter opens the chat, unless a text field kept it (chatRelease) since Enter was last up.</summary>
 		private static void DoUpdate_HandleChat()
 		{
 			bool enter = keyState.IsKeyDown(Keys.Enter) && !oldKeyState.IsKeyDown(Keys.Enter);
-			inputTextEnter = enter && drawingPlayerChat;
-			chatRelease = !keyState.IsKeyDown(Keys.Enter);
-			if (!enter)
-				return;
-			if (!drawingPlayerChat)
+			inputTextEnter = false;
+			chatRelease |= !keyState.IsKeyDown(Keys.Enter);
+			if (enter && chatRelease && !drawingPlayerChat)
 			{
 				OpenPlayerChat();
-				return;
+				clrInput();
 			}
+		}
+
+		/// <summary>The open chat takes the characters typed that the client's update left, and Enter
+		/// typed (by the chat or the client's chat box) submits the line.</summary>
+		private static void DoUpdate_TypeChat()
+		{
+			if (!drawingPlayerChat)
+				return;
+			if (keyCount > 0)
+				chatText = GetInputText(chatText);
+			if (!inputTextEnter)
+				return;
 			string text = chatText;
 			ClosePlayerChat();
 			bool handled = false;

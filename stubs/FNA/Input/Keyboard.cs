@@ -1,5 +1,6 @@
 // Stand-in for FNA's keyboard input. No device is read: the headless loop feeds the held keys
-// through Feed (a stand-in member).
+// through Feed (a stand-in member); a key newly pressed that types a control character (Back, Tab,
+// Enter, Delete) types it through TextInputEXT, as FNA does.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -27,10 +28,21 @@ namespace Microsoft.Xna.Framework.Input
 	public static class Keyboard
 	{
 		private static KeyboardState state = new KeyboardState();
+		private static readonly Dictionary<Keys, char> controlCharacters = new Dictionary<Keys, char>
+		{
+			{ Keys.Back, '\b' }, { Keys.Tab, '\t' }, { Keys.Enter, '\r' }, { Keys.Delete, (char)127 },
+		};
 
 		public static KeyboardState GetState() => state;
 
 		/// <summary>Stand-in only: sets the keys held from now on.</summary>
-		public static void Feed(IEnumerable<Keys> held) => state = new KeyboardState(held.ToArray());
+		public static void Feed(IEnumerable<Keys> held)
+		{
+			KeyboardState old = state;
+			state = new KeyboardState(held.ToArray());
+			foreach (Keys key in state.GetPressedKeys())
+				if (!old.IsKeyDown(key) && controlCharacters.TryGetValue(key, out char character))
+					TextInputEXT.Feed(character);
+		}
 	}
 }

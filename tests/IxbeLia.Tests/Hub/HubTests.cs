@@ -1,9 +1,12 @@
+using System;
+using System.IO;
 using System.Linq;
 using IxbeLia.Core;
 using IxbeLia.Hub;
 using IxbeLia.Items;
 using IxbeLia.Menu;
 using IxbeLia.Tests.Core;
+using IxbeLia.Tests.Net;
 using Microsoft.Xna.Framework.Input;
 using Terraria;
 using Xunit;
@@ -186,6 +189,30 @@ namespace IxbeLia.Tests.Hub
             Assert.NotEqual(was, IxbeLia.Rendering.WorldView.UseCrt);
             Assert.Equal(IxbeLia.Rendering.WorldView.UseCrt, crt.IsOn);
             ClientHub.Activate(crt);
+        }
+
+        /// <summary>Characters typed through the window's text input reach the Plugin Maker's box, and
+        /// Shift+Enter starts a new line there without opening the chat.</summary>
+        [Fact]
+        public void TypingReachesATextAreaAndShiftEnterStartsANewLine()
+        {
+            ClientHub.OpenSection("ai", 4);
+            InputState.TildeTerminal = true;
+            try
+            {
+                Online.Click("Tell it what to make or change...  (/ for commands, Shift+Enter: new line)");
+                void Type(string text) { foreach (char c in text) { TextInputEXT.Feed(c); Online.Frame(); } }
+                Type("hello");
+                Keyboard.Feed(new[] { Keys.LeftShift, Keys.Enter });
+                Online.Frame();
+                Keyboard.Feed(new Keys[0]);
+                Type("world");
+                string[] screen = File.ReadAllLines(Environment.GetEnvironmentVariable("IXBELIA_DRAW_TRACE"));
+                int hello = Array.FindIndex(screen, l => l.EndsWith(" hello"));
+                Assert.True(hello >= 0 && screen[hello + 1].EndsWith(" world"), "The box showed: " + string.Join(" / ", screen));
+                Assert.False(Main.drawingPlayerChat);
+            }
+            finally { HubInput.Focus = null; }
         }
     }
 }
