@@ -6,7 +6,6 @@ using IxbeLia.Community;
 using IxbeLia.Core;
 using IxbeLia.Plugins;
 using IxbeLia.Tests.Core;
-using Microsoft.Xna.Framework;
 using Terraria;
 using Xunit;
 
@@ -223,16 +222,59 @@ namespace IxbeLia.Tests.Assistant
         }
 
         [Fact]
-        public void AReceivedPictureOpensInTheViewer()
+        public void AReceivedPictureShowsItsThumbnailAndAClickOpensTheViewer()
         {
             string link = Services.Server.Url + "klipy/files/pat-dog.gif";
             ChatPicture picture = ChatPictures.Get(link);
-            picture.Request();
-            Services.Until(_ => picture.State != PictureState.Loading, 20);
+            double drawn = picture.LastDrawn;
+            Main.NewText(link);
+            Services.Until(_ => picture.LastDrawn > drawn, 20);
             Assert.Equal(PictureState.Ready, picture.State);
-            ImageViewer.Open(new System.Collections.Generic.List<ChatPicture> { picture }, 0, new Rectangle(0, 0, 10, 10));
+            DrawOpenChat(true, false);
             Assert.True(ImageViewer.Shows(picture));
             Assert.True(picture.Animated);
+            ImageViewer.Close();
+            Services.Until(_ => !ImageViewer.IsOpen, 5);
+        }
+
+        /// <summary>The trace's text, or nothing while the client writes it.</summary>
+        static string Read(string trace)
+        {
+            try { return File.ReadAllText(trace); }
+            catch (IOException) { return ""; }
+        }
+
+        [Fact]
+        public void ADotNet10PluginBuildWithAnArrayInitializerIsConvertedAndLoaded()
+        {
+            string project = Path.Combine(HeadlessRun.Root, "ArrayPlugin");
+            Directory.CreateDirectory(project);
+            string client = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "IxbeLia.exe");
+            File.WriteAllText(Path.Combine(project, "ArrayPlugin.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><TargetFramework>net10.0</TargetFramework><AssemblyName>ArrayPlugin.TAPlugin</AssemblyName></PropertyGroup>"
+                + "<ItemGroup><Reference Include=\"IxbeLia\" HintPath=\"" + client + "\" Private=\"false\" /></ItemGroup></Project>");
+            File.WriteAllText(Path.Combine(project, "ArrayPlugin.cs"), "public class ArrayPlugin : TerraAngel.Plugin.Plugin\n{\n    public override string Name => \"ArrayPlugin\";\n"
+                + "    public override void Load() { int[] steps = new[] { 5, 10, 20 }; IxbeLia.Core.ClientChat.Info(\"Steps \" + steps[2]); }\n}\n");
+            var build = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet", "build -c Release -o out")
+                { WorkingDirectory = project, UseShellExecute = false, RedirectStandardOutput = true });
+            string log = build.StandardOutput.ReadToEnd();
+            build.WaitForExit();
+            Assert.True(build.ExitCode == 0, log);
+            // In a client of its own: the test host has framework assemblies loaded that a player's game has not.
+            string save = Path.Combine(HeadlessRun.Root, "Converting"), trace = Path.Combine(save, "trace.txt");
+            Directory.CreateDirectory(Path.Combine(save, "IxbeLia", "Plugins"));
+            File.Copy(Path.Combine(project, "out", "ArrayPlugin.TAPlugin.dll"), Path.Combine(save, "IxbeLia", "Plugins", "ArrayPlugin.TAPlugin.dll"), true);
+            var converting = Building.Build.Client(save, "{ \"DevToolsFeed\": \"" + Services.Server.Url + "nuget/\" }", "", trace);
+            try
+            {
+                converting.StandardInput.WriteLine("@world");
+                converting.StandardInput.WriteLine(".plugins on ArrayPlugin");
+                converting.StandardInput.Flush();
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (clock.Elapsed.TotalSeconds < 180 && !Read(trace).Contains("Steps 20") && !converting.HasExited)
+                    System.Threading.Thread.Sleep(200);
+                Assert.True(Read(trace).Contains("Steps 20"), Read(trace));
+            }
+            finally { Building.Build.Quit(converting); }
         }
 
         [Fact]

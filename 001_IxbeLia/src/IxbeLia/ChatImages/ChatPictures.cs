@@ -4,8 +4,11 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Terraria;
+using Terraria.GameContent;
+using Terraria.UI.Chat;
 
 namespace IxbeLia.ChatImages
 {
@@ -134,6 +137,53 @@ namespace IxbeLia.ChatImages
                 catch (Exception e) { Core.ClientLog.LogException(e); }
                 finally { _workers.Release(); }
             });
+        }
+    }
+
+    /// <summary>
+    /// A picture link in the chat, drawn as its framed thumbnail <see cref="ChatImages.ThumbLines"/> lines
+    /// tall (the link's text until it has loaded); a click opens it in the viewer with the chat's other pictures.
+    /// </summary>
+    internal sealed class PictureSnippet : TextSnippet
+    {
+        private readonly ChatPicture _picture;
+        private Rectangle _drawn;
+
+        public PictureSnippet(string url) : base(url, new Color(110, 185, 255))
+        {
+            _picture = ChatPictures.Get(url);
+            CheckForHover = true;
+        }
+
+        /// <summary>Shown in the chat as a picture: pictures are on and shown there, and the link is one.</summary>
+        public static bool Shows(string url) => ChatImages.Enabled && ChatImages.ShowInChat && ChatImages.IsImageLink(url);
+
+        public override void OnClick()
+        {
+            Main.mouseLeftRelease = false;
+            var pictures = new List<ChatPicture>(ChatPictures.All);
+            ImageViewer.Open(pictures, pictures.IndexOf(_picture), _drawn);
+        }
+
+        public override bool UniqueDraw(bool justCheckingSize, out Vector2 size, SpriteBatch spriteBatch, Vector2 position = default, Color color = default, float scale = 1f)
+        {
+            // The height the viewer's fallback asks for too, so both share one thumbnail.
+            int height = ChatImages.ThumbLines * 22 - 12;
+            Texture2D thumbnail = _picture.Thumbnail((int)Math.Round(height * Main.UIScale), 4096);
+            size = Vector2.Zero;
+            if (thumbnail == null)
+                return false;
+            // At most four times as wide as tall, from the line's start.
+            Rectangle shown = ChatImageLayout.Fit(thumbnail.Width, thumbnail.Height, new Rectangle((int)position.X + 2, (int)position.Y + 2, height * 4, height));
+            shown.X = (int)position.X + 2;
+            size = new Vector2(shown.Width + 6, height + 4);
+            if (justCheckingSize)
+                return true;
+            _drawn = shown;
+            _picture.LastDrawn = Main.timeForVisualEffects;
+            spriteBatch.Draw(TextureAssets.MagicPixel.Value, new Rectangle(shown.X - 2, shown.Y - 2, shown.Width + 4, shown.Height + 4), new Color(73, 94, 171));
+            spriteBatch.Draw(thumbnail, shown, Color.White);
+            return true;
         }
     }
 

@@ -55,11 +55,14 @@ namespace IxbeLia.Community
             }
         }
 
-        /// <summary>Runs over a chat message's snippets before the client draws them.</summary>
+        /// <summary>Runs over a chat message's snippets before the client draws them; a picture's
+        /// link becomes its thumbnail, with empty lines below it for the thumbnail's height.</summary>
         public static void Linkify(List<List<TextSnippet>> lines)
         {
-            foreach (List<TextSnippet> line in lines)
+            for (int l = 0; l < lines.Count; l++)
             {
+                List<TextSnippet> line = lines[l];
+                bool picture = false;
                 for (int s = 0; s < line.Count; s++)
                 {
                     TextSnippet snippet = line[s];
@@ -80,7 +83,9 @@ namespace IxbeLia.Community
                         if (match.Index > pos)
                             parts.Add(snippet.CopyMorph(snippet.Text.Substring(pos, match.Index - pos)));
 
-                        parts.Add(new LinkSnippet(match.Value));
+                        bool shows = ChatImages.PictureSnippet.Shows(match.Value);
+                        picture |= shows;
+                        parts.Add(shows ? new ChatImages.PictureSnippet(match.Value) : new LinkSnippet(match.Value));
                         pos = match.Index + match.Length;
                     }
                     if (pos < snippet.Text.Length)
@@ -90,6 +95,8 @@ namespace IxbeLia.Community
                     line.InsertRange(s, parts);
                     s += parts.Count - 1;
                 }
+                for (int room = 1; picture && room < ChatImages.ChatImages.ThumbLines; room++)
+                    lines.Insert(++l, new List<TextSnippet>());
             }
         }
 

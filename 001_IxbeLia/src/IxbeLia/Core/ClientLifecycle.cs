@@ -123,6 +123,7 @@ namespace IxbeLia.Core
                 CreditsScreen.DrawThanks(sb, new Vector2(Main.screenWidth - 110, Main.screenHeight - 40), mouse);
                 CreditsScreen.DrawOriginCredits(sb, new Vector2(Main.screenWidth - 75, Main.screenHeight - 40), mouse);
                 CreditsScreen.DrawTerraAngelCredits(sb, new Vector2(Main.screenWidth - 40, Main.screenHeight - 40), mouse);
+                MainMenuEntries.Draw(sb);
             }
             PlatformPicker.Draw(sb, mouse);
             ProxyMenu.Draw(sb);
@@ -138,6 +139,8 @@ namespace IxbeLia.Core
         {
             SpriteBatch sb = Main.spriteBatch;
             Rendering.Hitboxes.DrawHitboxes(sb);
+            PlayerListPanel.DrawPlayerVitals();
+            PlayerListPanel.DrawPlayerList(sb);
             Building.Selection.Draw(sb);
             SongVisuals.DrawWorld(sb);
             Games.PingPong.DrawWorld(sb);

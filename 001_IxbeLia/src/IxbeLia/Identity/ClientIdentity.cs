@@ -20,7 +20,8 @@ namespace IxbeLia.Identity
 		public const byte Channel = 0x49;
 
 		/// <summary>
-		/// The first byte of every 9-byte message; the next 8 bytes are the sender's id.
+		/// The first byte of every 10-byte message; the next 8 bytes are the sender's id, the last
+		/// whether the sender shows as an IxbeLia user (PlayerListPanel.ShareMyInfo).
 		/// </summary>
 		const byte Hello = 1;
 		const byte Reply = 2;
@@ -129,7 +130,10 @@ namespace IxbeLia.Identity
 			// A freed slot loses its id, so whoever takes it next does not inherit it.
 			for (int i = 0; i < 255; i++)
 				if (_peers[i] != 0 && (Main.player[i] == null || !Main.player[i].active))
+				{
 					_peers[i] = 0;
+					if (Main.player[i] != null) Main.player[i].IxbeLiaKind = 0;
+				}
 			// Once at the start of a visit, then down the game's own clock once in a while - so
 			// identifying someone does not depend on whether they happened to see this.
 			double snow = Main.timeForVisualEffects;
@@ -148,7 +152,7 @@ namespace IxbeLia.Identity
 
 		static void OnMessage(PipeInbound m)
 		{
-			// Anything shorter than kind plus id is dropped; extra bytes are ignored.
+			// Anything shorter than kind plus id is dropped; bytes past the share flag are ignored.
 			if (m.Channel != Channel || m.Data == null || m.Data.Length < 9) return;
 			if (m.FromPlayer < 0 || m.FromPlayer >= 255 || m.FromPlayer == Main.myPlayer) return;
 			try
@@ -159,6 +163,8 @@ namespace IxbeLia.Identity
 				// Compared before overwriting, so a slot's new id counts as unknown.
 				bool known = _peers[m.FromPlayer] == id;
 				_peers[m.FromPlayer] = id;
+				// The sender shows as an IxbeLia user unless its share flag is off.
+				Main.player[m.FromPlayer].IxbeLiaKind = m.Data.Length > 9 && m.Data[9] == 0 ? 0 : 1;
 				byte kind = m.Data[0];
 				// Answer a hello, and an announce from someone not yet known.
 				if (kind == Hello || (kind == Announce && !known))
@@ -170,9 +176,10 @@ namespace IxbeLia.Identity
 
 		static byte[] Message(byte kind)
 		{
-			byte[] data = new byte[9];
+			byte[] data = new byte[10];
 			data[0] = kind;
 			Buffer.BlockCopy(BitConverter.GetBytes(Id), 0, data, 1, 8);
+			data[9] = (byte)(Community.PlayerListPanel.ShareMyInfo ? 1 : 0);
 			return data;
 		}
 

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using IxbeLia.Menu;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace IxbeLia.Plugins
 {
@@ -54,6 +57,22 @@ namespace IxbeLia.Plugins
                 }
             }
             return shown;
+        }
+
+        /// <summary>The shown entries as buttons in a column at the title menu's left; a click opens one.</summary>
+        public static void Draw(SpriteBatch sb)
+        {
+            List<Entry> shown = Shown();
+            for (int i = 0; i < shown.Count; i++)
+            {
+                // A plugin's label or open that throws is logged instead of breaking the menu.
+                try
+                {
+                    if (UiKit.Button(sb, new Rectangle(40, 220 + i * 50, 260, 40), shown[i].Label(), UiKit.Blue))
+                        shown[i].Open();
+                }
+                catch (Exception e) { PluginLog.Error("Main menu entry: " + e.Message, e); }
+            }
         }
     }
 }

@@ -101,7 +101,7 @@ namespace IxbeLia.Plugins.DevTools
 
             /// <summary>
             /// Tried in order: the running game, a plugin file of the same name, an embedded
-            /// assembly, then a loaded or partially named one. Anything that throws or isn't found
+            /// assembly, a framework facade, then a loaded or partially named one. Anything that throws or isn't found
             /// gives null.
             /// </summary>
             public MetadataFile Resolve(IAssemblyReference reference)
@@ -119,6 +119,12 @@ namespace IxbeLia.Plugins.DevTools
                     byte[] warehouse = CodeCompiler.Embedded(IxbeLia.Core.XnaRetarget.IsXnaName(reference.Name) ? "FNA" : reference.Name);
                     if (warehouse != null)
                         return new PEFile(reference.Name + ".dll", new MemoryStream(warehouse), PEStreamOptions.Default);
+
+                    // The framework's facades (a .NET 10 build's System.Runtime, where RuntimeHelpers is,
+                    // so array initializers decompile): Mono keeps them beside mscorlib, out of the GAC.
+                    string facade = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "Facades", reference.Name + ".dll");
+                    if (File.Exists(facade))
+                        return new PEFile(facade, PEStreamOptions.Default);
 
                     Assembly loaded = Assembly.LoadWithPartialName(reference.Name);
                     if (loaded != null && !string.IsNullOrEmpty(loaded.Location))
