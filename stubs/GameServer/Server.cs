@@ -2,8 +2,8 @@
 // clients join a blank world in the game's framing (two length bytes, a type byte, the body) and
 // hands their own packets on to each other: players, movement, tile edits, chat, and the IxbeLia
 // pipe (packet 250), which it also answers to say that it carries it. Options: a password, a
-// server-side character that it sends on join, and map requests left unanswered after the first
-// (as TShock does).
+// server-side character that it sends on join, map requests left unanswered after the first
+// (as TShock does), and the one release whose clients it lets in.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +21,8 @@ namespace GameServer
         public const byte PipePacket = 250;
 
         public string Password = "";
+        /// <summary>The release a client's hello must name ("Terraria" and the number); 0 lets any in.</summary>
+        public int Release;
         public string WorldName = "Stand-in World";
         public int Width = 4200, Height = 1200;
         /// <summary>Characters are the server's: each player gets its slots from the server on joining.</summary>
@@ -76,13 +78,14 @@ namespace GameServer
                 case "-world": options.WorldName = args[++i]; break;
                 case "-ssc": options.ServerSideCharacters = true; break;
                 case "-nomap": options.AnswersMapRequests = false; break;
-                default: Console.WriteLine("Usage: GameServer.exe [-port N] [-password P] [-world NAME] [-ssc] [-nomap]"); return;
+                case "-release": options.Release = int.Parse(args[++i]); break;
+                default: Console.WriteLine("Usage: GameServer.exe [-port N] [-password P] [-world NAME] [-ssc] [-nomap] [-release N]"); return;
                 }
             }
             var server = new Server(port)
             {
                 Password = options.Password, WorldName = options.WorldName,
-                ServerSideCharacters = options.ServerSideCharacters, AnswersMapRequests = options.AnswersMapRequests,
+                ServerSideCharacters = options.ServerSideCharacters, AnswersMapRequests = options.AnswersMapRequests, Release = options.Release,
             }.Start();
             Console.WriteLine("Game server stand-in on 127.0.0.1:" + server.Port + ", world " + server.WorldName);
             Thread.Sleep(Timeout.Infinite);
@@ -122,12 +125,13 @@ namespace GameServer
             }
         }
 
-        /// <summary>Once a second the world's state goes to everyone in it, as a server's clock does.</summary>
+        /// <summary>Twice a second the world's state goes to everyone in it, as a live server is never a
+        /// second silent (a client takes a second's silence for a server that has stopped answering).</summary>
         private void KeepAlive()
         {
             while (!_stopped)
             {
-                Thread.Sleep(1000);
+                Thread.Sleep(500);
                 foreach (Client c in Spawned()) SendWorld(c);
             }
         }
@@ -158,7 +162,8 @@ namespace GameServer
             switch (type)
             {
             case 1:
-                if (Password.Length > 0) Send(c, 37);
+                if (Release != 0 && r.ReadString() != "Terraria" + Release) Kick(c, "You are not using the same version as this server.");
+                else if (Password.Length > 0) Send(c, 37);
                 else Welcome(c);
                 break;
             case 38:

@@ -1,12 +1,15 @@
 // Stand-in for the game's Main: the menu's state. The multiplayer lobby's fields and the
 // recent-server list (kept in servers.json under the save path), the player and world lists read
-// from the save path, and the keyboard text input. Opening the multiplayer menu's pages (and the
-// in-game invite page) is a hook the client implements, since those pages are the client's copies.
+// from the save path, Host & Play (on the game server stand-in), and the keyboard text input.
+// Opening the multiplayer menu's pages (and the in-game invite page) is a hook the client
+// implements, since those pages are the client's copies.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Terraria.IO;
@@ -111,8 +114,45 @@ namespace Terraria
 		/// <summary>The in-game invite page.</summary>
 		public static void OpenInviteMenu() => OnOpenMenuPage("Invite", null);
 
-		/// <summary>Hosting needs the game's server, which is not rebuilt: the menu stays.</summary>
-		public static void HostAndPlay() => statusText = "";
+		/// <summary>The server Host and Play started; it ends with the game (or with the next Host and Play).</summary>
+		private static Process hostedServer;
+
+		/// <summary>Host and Play: starts the server program (the game server stand-in: GameServer.exe beside the
+		/// game, else the repository's build of it) with the chosen world, password and port, and joins it once
+		/// it listens.</summary>
+		public static void HostAndPlay()
+		{
+			string here = AppDomain.CurrentDomain.BaseDirectory;
+			string exe = Path.Combine(here, "GameServer.exe");
+			if (!File.Exists(exe))
+				exe = Path.GetFullPath(Path.Combine(here, "..", "..", "..", "..", "stubs", "GameServer", "bin", "Debug", "net48", "GameServer.exe"));
+			string arguments = "-port " + Netplay.ListenPort + " -world \"" + ActiveWorldFileData.Name + "\" -password \"" + Netplay.ServerPassword + "\"";
+			if (hostedServer != null && !hostedServer.HasExited)
+			{
+				hostedServer.Kill();
+				hostedServer.WaitForExit();
+			}
+			Process server = hostedServer = Process.Start(new ProcessStartInfo(Program.IsMono ? "mono" : exe, (Program.IsMono ? "\"" + exe + "\" " : "") + arguments)
+				{ UseShellExecute = false, RedirectStandardOutput = true });
+			instance.Exiting += (sender, args) => { if (!server.HasExited) server.Kill(); };
+			menuMode = 14;
+			statusText = "Starting server...";
+			// The server says one line once it listens, or ends without a word.
+			new Thread(() =>
+			{
+				bool listening = server.StandardOutput.ReadLine() != null;
+				QueueMainThreadAction(() =>
+				{
+					if (!listening)
+						statusText = "The server did not start.";
+					else
+					{
+						getIP = "127.0.0.1";
+						Netplay.SetRemoteIPAsync(getIP);
+					}
+				});
+			}) { IsBackground = true, Name = "Host & Play" }.Start();
+		}
 
 		public static void ClearPendingPlayerSelectCallbacks() => _pendingCharacterSelect = null;
 

@@ -13,8 +13,22 @@ namespace Terraria
 {
 	public static partial class NetMessage
 	{
-		/// <summary>The game's version string a client says hello with.</summary>
-		public const string Release = "Terraria279";
+		/// <summary>The game's version string a client says hello with: its release, or the one the client names.</summary>
+		public static string Release
+		{
+			get
+			{
+				int release = 279;
+				OnHelloRelease(ref release);
+				return "Terraria" + release;
+			}
+		}
+
+		/// <summary>The release the hello names; the client may name another.</summary>
+		static partial void OnHelloRelease(ref int release);
+
+		/// <summary>Every message the game sends; set blocked to keep it from going out.</summary>
+		static partial void OnSendData(int msgType, int number, float number2, float number3, float number4, ref bool blocked);
 
 		public static MessageBuffer[] buffer = CreateBuffers();
 
@@ -29,6 +43,10 @@ namespace Terraria
 		public static void SendData(int msgType, int remoteClient = -1, int ignoreClient = -1, NetworkText text = null, int number = 0, float number2 = 0f, float number3 = 0f, float number4 = 0f, int number5 = 0, int number6 = 0, int number7 = 0)
 		{
 			if (Main.netMode != 1)
+				return;
+			bool blocked = false;
+			OnSendData(msgType, number, number2, number3, number4, ref blocked);
+			if (blocked)
 				return;
 			var stream = new MemoryStream();
 			var w = new BinaryWriter(stream, Encoding.UTF8);

@@ -34,6 +34,15 @@ namespace Terraria
 		static partial void OnLeaveWorld() => ClientLifecycle.LeaveWorld();
 	}
 
+	// The game's sends: the hello names the release of the protocol chosen, and what that protocol can't carry stays back.
+	public static partial class NetMessage
+	{
+		static partial void OnHelloRelease(ref int release) => release = IxbeLia.Networking.NetworkVersion.Release;
+
+		static partial void OnSendData(int msgType, int number, float number2, float number3, float number4, ref bool blocked) =>
+			blocked = !IxbeLia.Networking.NetworkVersion.AllowSend(msgType, number, number2, number3, number4);
+	}
+
 	// The world's update and draw: the zoom's lower bound, the NPCs left out of the draw.
 	public partial class Main
 	{

@@ -133,6 +133,103 @@ namespace IxbeLia.Tests.Net
         }
 
         [Fact]
+        public void HostAndPlayStartsTheServerWithTheChosenWorldPasswordAndPortAndJoinsIt()
+        {
+            Online.AtMenu();
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            Netplay.ListenPort = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Directory.CreateDirectory(Main.WorldPath);
+            File.WriteAllText(Path.Combine(Main.WorldPath, "Hosted.wld"), "world");
+            using (var server = Online.Server())
+            {
+                UIMultiplayerLobby lobby = OpenLobby(server, "Any");
+                Online.Click(Field<UIElement[]>(lobby, "_categoryButtons")[1]);
+                Online.Click(Online.All(lobby).OfType<UIWorldListItem>().First(w => Field<WorldFileData>(w, "_data").Name == "Hosted"));
+                var options = Assert.IsType<UIMultiplayerHostOptions>(Main.MenuUI.CurrentState);
+                Online.Click(Field<UIElement>(options, "_passwordButton"));
+                Online.Type("hostpass");
+                Online.Click(Field<UIElement>(options, "_hostButton"));
+                Online.Until(() => !Main.gameMenu, 30);
+                var hosted = (System.Diagnostics.Process)typeof(Main).GetField("hostedServer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                try
+                {
+                    Assert.False(Main.gameMenu, "The client did not get into the hosted world: " + Main.statusText);
+                    Assert.Equal("Hosted", Main.worldName);
+                    var guest = new ClientSession(0, "Guest", null);
+                    guest.Connect("127.0.0.1", Netplay.ListenPort, null);
+                    Assert.True(Tests.Core.HeadlessRun.Eventually(() => guest.State == ClientSessionState.Disconnected));
+                    Assert.Contains("needs a password", guest.StatusText);
+                }
+                finally
+                {
+                    hosted.Kill();
+                    Netplay.ServerPassword = "";
+                    Netplay.ListenPort = 7777;
+                    Online.AtMenu();
+                }
+            }
+        }
+
+        static string Screen() => File.ReadAllText(Environment.GetEnvironmentVariable("IXBELIA_DRAW_TRACE"));
+
+        static void PressF5()
+        {
+            Microsoft.Xna.Framework.Input.Keyboard.Feed(new[] { Microsoft.Xna.Framework.Input.Keys.F5 });
+            Online.Frame();
+            Microsoft.Xna.Framework.Input.Keyboard.Feed(new Microsoft.Xna.Framework.Input.Keys[0]);
+            Online.Frame();
+        }
+
+        [Fact]
+        public void NetworkVersionPickedInTheLobbyJoinsOnlyServersOfThatRelease()
+        {
+            using (var server = Online.Server(s => s.Release = 319))
+            {
+                UIMultiplayerLobby lobby = OpenLobby(server, "Older");
+                Online.Click(Field<UIElement>(lobby, "_versionButton"));
+                Assert.Contains("Network version used to join servers: 1.4.5.8", Screen());
+                PressF5();
+                Assert.Contains(" 1.4.5.6", Screen());
+                Online.Click(Online.All(Row("Older")).OfType<UIImageButton>().First());
+                Online.Until(() => !Main.gameMenu);
+                Assert.Equal(1, server.Players().Count);
+                // A tile the older release lacks stays back; a known one goes.
+                NetMessage.SendData(17, number: 1, number2: 100, number3: 100, number4: Compat1456.LegacyTileCount);
+                NetMessage.SendData(17, number: 1, number2: 101, number3: 100, number4: 1);
+                Online.Until(() => false, 1);
+                Assert.Equal(1, server.TileEdits);
+
+                OpenLobby(server, "Older");
+                PressF5();
+                Assert.Equal(NetworkVersion.Protocol.V1461, NetworkVersion.Current);
+                Online.Click(Online.All(Row("Older")).OfType<UIImageButton>().First());
+                Online.Until(() => Main.statusText.Contains("version"), 5);
+                Assert.True(Main.gameMenu);
+                Assert.Contains("not using the same version", Main.statusText);
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
+        public void ATShockServersModeIsShownOnACardOnce()
+        {
+            using (var server = Online.Server(s => s.AnswersMapRequests = false))
+            {
+                Online.Join(server);
+                Online.Until(() => Screen().Contains("This server runs TShock."), 20);
+                Assert.Contains("TShock server", Screen());
+                Online.Click("OK");
+                Online.Join(server);
+                Online.Until(() => ServerDetection.OnTshockServer, 20);
+                Online.Frame();
+                Assert.DoesNotContain("This server runs TShock.", Screen());
+                Online.AtMenu();
+            }
+        }
+
+        [Fact]
         public void InviteButtonInAServersWorldCopiesTheInvite()
         {
             using (var server = Online.Server())

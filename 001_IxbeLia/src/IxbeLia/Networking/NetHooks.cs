@@ -32,6 +32,7 @@ namespace IxbeLia.Networking
             PeekTalk.OnConnectionStarting();
             SscSync.OnConnectionStarting();
             ServerDetection.OnConnectionStarting();
+            ServerPopups.Clear();
             Possession.OnConnectionStarting();
         }
 

@@ -61,7 +61,7 @@ namespace IxbeLia.Networking
                 if (length > 4 && buffer[start + 1] == 1 && buffer[start + 2] == 0 && buffer[start + 3] == 255
                     && System.Text.Encoding.UTF8.GetString(buffer, start + 4, length - 4).IndexOf("disabled", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    OnTshockServer = true;
+                    Detected();
                     TShockDisableTime = DisableTicks;
                 }
                 break;
@@ -93,7 +93,18 @@ namespace IxbeLia.Networking
                 NetMessage.SendData(8, number: Main.spawnTileX, number2: Main.spawnTileY);
             }
             else if (_probeWait > 0 && --_probeWait == 0 && !_probeAnswered)
-                OnTshockServer = true;
+                Detected();
+        }
+
+        /// <summary>The server runs TShock: its mode is told on a card, once per server while it stays the same.</summary>
+        private static void Detected()
+        {
+            if (OnTshockServer)
+                return;
+            OnTshockServer = true;
+            string mode = "This server runs TShock" + (Main.ServerSideCharacter ? ", with server-side characters (SSC)." : ".");
+            if (ServerPopups.FirstModeCard(mode))
+                ServerPopups.Show("TShock server", mode);
         }
     }
 }

@@ -1065,6 +1065,7 @@ namespace Terraria.GameContent.UI.States
         private UIText _helpGlyphRight;
         private UITextPanel<LocalizedText> _connectButton;
         private UITextPanel<LocalizedText> _newbutton;
+        private UITextPanel<string> _versionButton;
         private const int NewButtonIndex = 3003;
         private const int BackButtonIndex = 3002;
         private const int JoinButtonIndex = 3000;
@@ -1451,6 +1452,16 @@ namespace Terraria.GameContent.UI.States
             outerContainer.Append(uiPanel1);
             this._containerPanel = uiPanel1;
             this.AddCategoryOptions(uiPanel1, 20f);
+            // The network version servers are joined with, right of the tabs: a click (or F5) picks the next one.
+            this._versionButton = new UITextPanel<string>(IxbeLia.Networking.NetworkVersion.Name, 0.8f);
+            this._versionButton.HAlign = 1f;
+            this._versionButton.Left.Set(-12f, 0.0f);
+            this._versionButton.Top.Set(20f, 0.0f);
+            this._versionButton.BackgroundColor = new Color(63, 82, 151) * 0.7f;
+            this._versionButton.OnMouseOver += new UIElement.MouseEvent(this.FadedMouseOver);
+            this._versionButton.OnMouseOut += new UIElement.MouseEvent(this.FadedMouseOut);
+            this._versionButton.OnLeftClick += (evt, element) => IxbeLia.Networking.NetworkVersion.Cycle();
+            uiPanel1.Append(this._versionButton);
             this._contentList = new UIList();
             this._contentList.Width.Set(0.0f, 1f);
             this._contentList.Height.Set(-74f, 1f);
@@ -1568,6 +1579,9 @@ namespace Terraria.GameContent.UI.States
             base.PreUpdate();
             this.RefreshListDisplay();
             UIMultiplayerLobby._frame++;
+            if (Main.keyState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.F5) && !Main.oldKeyState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.F5))
+                IxbeLia.Networking.NetworkVersion.Cycle();
+            this._versionButton.SetText(IxbeLia.Networking.NetworkVersion.Name);
             if (this._selectedCategory == CatergorySelection.Join)
                 this.RefreshGames();
 
@@ -1613,6 +1627,8 @@ namespace Terraria.GameContent.UI.States
         public override void Draw(SpriteBatch spriteBatch)
         {
             base.Draw(spriteBatch);
+            if (this._versionButton.IsMouseHovering)
+                Main.instance.MouseText(IxbeLia.Networking.NetworkVersion.Tooltip);
             this.SetupGamepadPoints(spriteBatch);
         }
 
