@@ -217,13 +217,16 @@ namespace IxbeLia.Tests.Net
         {
             using (var server = Online.Server(s => s.AnswersMapRequests = false))
             {
+                // The test packet goes out two seconds into the world and is given five to be answered.
                 Online.Join(server);
-                Online.Until(() => Screen().Contains("This server runs TShock."), 20);
-                Assert.Contains("TShock server", Screen());
+                Online.Until(() => ServerDetection.OnTshockServer, 60);
+                Online.Frame();
+                Assert.Contains("This server runs TShock.", Screen());
                 Online.Click("OK");
                 Online.Join(server);
-                Online.Until(() => ServerDetection.OnTshockServer, 20);
+                Online.Until(() => ServerDetection.OnTshockServer, 60);
                 Online.Frame();
+                Assert.True(ServerDetection.OnTshockServer);
                 Assert.DoesNotContain("This server runs TShock.", Screen());
                 Online.AtMenu();
             }
