@@ -62,6 +62,7 @@ namespace IxbeLia.Tests.Hub
                     Assert.Equal(page, ClientHub.CurrentPage);
                     HubPage p = section.Pages[page];
                     Assert.True(p.Custom != null || p.Groups.Count > 0, section.Id + "/" + p.Title + " is empty");
+                    Assert.All(p.Groups, g => Assert.True(g.Features.Count > 0, section.Id + "/" + p.Title + "/" + g.Title + " is empty"));
                     HubFeature toggle = p.Groups.SelectMany(g => g.Features).FirstOrDefault(f => f.Kind == FeatureKind.Toggle && !NeedsMore.Contains(f.Id));
                     if (toggle == null) continue;
                     bool was = toggle.IsOn;
@@ -175,6 +176,26 @@ namespace IxbeLia.Tests.Hub
             Assert.True(ClientHub.ClassicNow);
             HeadlessRun.Chat(".menu new");
             Assert.True(ClientHub.TakesPanel);
+        }
+
+        [Fact]
+        public void RenderingRowsChangeTheirFeaturesAndAgreeWithTheCommands()
+        {
+            HubFeature fullbright = Feature("row:Fullbright"), brightness = Feature("row:Global Brightness"), spelunker = Feature("row:Force Spelunker");
+            IxbeLia.Rendering.FullbrightLighting.Set(0f, false);
+            ClientHub.Activate(fullbright);
+            Assert.True(IxbeLia.Rendering.FullbrightLighting.Enabled);
+            Assert.Contains("Fullbright off", HeadlessRun.Chat(".fb"));
+            Assert.False(fullbright.IsOn);
+            brightness.SetSlider(0.4f);
+            Assert.Equal("40%", brightness.Value);
+            Assert.True(fullbright.IsOn);
+            ClientHub.Activate(spelunker);
+            ClientLifecycle.Update();
+            Assert.True(Main.LocalPlayer.findTreasure);
+            ClientHub.Activate(spelunker);
+            IxbeLia.Rendering.FullbrightLighting.Set(0f, true);
+            Assert.Contains(HubCatalog.Features, f => f.Id == "row:Extended Zoom Out" && f.Matches("zoom"));
         }
 
         [Fact]

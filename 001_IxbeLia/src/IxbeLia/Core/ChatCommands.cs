@@ -263,7 +263,7 @@ namespace IxbeLia.Core
             Add(WorldInfo.WorldDifficultyCommand, s, "[classic | expert | master | journey]", "Shows or changes the world's difficulty.", "difficulty");
             Add(MapTools.ExportMapCommand, s, "", "Saves the map as a picture.", "exportmap");
             Add(MapReveal.RevealMapCommand, s, "", "Asks the server for the whole map (again to stop).", "revmap");
-            Add(SscSync.KeepSscCommand, s, "[on | off | save | status]", "Keeps your server-side character in your own character.", "ssc");
+            Add(SscSync.KeepSscCommand, s, "[on | off | save | status | twoway]", "Keeps your server-side character in your own character.", "ssc");
 
             s = CommandSection.Building;
             Add(TileMapFiles.Command, s, "[file]", "Opens a .tilemap to paste.", "tilemap");

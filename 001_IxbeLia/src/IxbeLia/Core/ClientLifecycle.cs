@@ -106,6 +106,7 @@ namespace IxbeLia.Core
             Rendering.Thor.Update();
             Rendering.LucyChorus.Update();
             Rendering.AntiLag.Update();
+            Rendering.WorldView.Update();
             if (InputState.TildeTerminal && !Hub.ClientHub.TakesPanel) MenuState.CustomUI2.Update(Main.gameTimeCache);
             PlayerFileDropDialog.BeforeInterface();
             MusicPlayerWindow.BeforeInterface();

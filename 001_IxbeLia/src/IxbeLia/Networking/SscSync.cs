@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using IxbeLia.Core;
+using IxbeLia.Gameplay;
 using IxbeLia.Items;
 using Terraria;
 using Terraria.IO;
@@ -18,8 +20,23 @@ namespace IxbeLia.Networking
         [Setting("KeepSSCCharacter")]
         public static bool Enabled;
 
+        /// <summary>
+        /// Two-way: as with <see cref="Enabled"/> the server's character is written to your file,
+        /// but when your file changed after that was last done (you played it elsewhere), your
+        /// character goes to the server instead. Whichever side changed last wins.
+        /// </summary>
+        [Setting("TwoWaySSCSync")]
+        public static bool TwoWay;
+
+        /// <summary>When each character file was last written with a server's character.</summary>
+        [Setting("SSCSyncedAt")]
+        public static Dictionary<string, DateTime> SyncedAt = new Dictionary<string, DateTime>();
+
         /// <summary>Whether the server's character is written to the local file.</summary>
-        private static bool Writes { get { return Enabled; } }
+        private static bool Writes { get { return Enabled || TwoWay; } }
+
+        /// <summary>Your own character changed last: it goes to the server on the next update.</summary>
+        private static bool _sendLocal;
 
         /// <summary>Whether the player is on a server that uses server-side characters.</summary>
         public static bool OnSscServer
@@ -38,7 +55,7 @@ namespace IxbeLia.Networking
         {
             get
             {
-                if (!Enabled)
+                if (!Writes)
                     return "Keep SSC Character is off.";
                 if (!OnSscServer)
                     return "Keep SSC Character is on (this server does not use server-side characters).";
@@ -73,6 +90,7 @@ namespace IxbeLia.Networking
             _loggedIn = false;
             _announced = false;
             _backedUp = false;
+            _sendLocal = false;
             _slotsAfterLogin = 0;
         }
 
@@ -107,12 +125,24 @@ namespace IxbeLia.Networking
             if (_slotsAfterLogin < SlotsNeeded)
                 return;
             _loggedIn = true;
-            if (Enabled)
+            string path = Main.ActivePlayerFileData?.Path;
+            _sendLocal = TwoWay && path != null && File.Exists(path) && SyncedAt.TryGetValue(path, out DateTime synced) && File.GetLastWriteTimeUtc(path) > synced;
+            if (Writes && !_sendLocal)
                 ClientChat.Info("Keep SSC Character: the server sent your character, your local character will follow it.");
         }
 
         public static void Update()
         {
+            if (_sendLocal && !Main.gameMenu)
+            {
+                _sendLocal = false;
+                Player own = CharacterPresets.LoadFile(Main.ActivePlayerFileData.Path, out _);
+                if (own != null)
+                {
+                    CharacterPresets.ApplyToMe(own, WearParts.All, true);
+                    ClientChat.Info("Two-Way SSC Sync: your own character changed last, so it was sent to the server.");
+                }
+            }
             // The notice is given once per connection, since OnConnectionStarting resets the flag.
             // It is skipped if the character has already arrived.
             if (_announced || !Writes || !OnSscServer || Main.gameMenu)
@@ -140,6 +170,8 @@ namespace IxbeLia.Networking
                 // Clearing the flag makes the written file a plain local character.
                 playerFile.BellatroSetServerSide(false);
                 Player.BellatroWritePlayerFile(playerFile);
+                SyncedAt[playerFile.Path] = File.GetLastWriteTimeUtc(playerFile.Path);
+                ClientSettings.Save();
             }
             catch (Exception exception)
             {
@@ -215,6 +247,12 @@ namespace IxbeLia.Networking
                 SaveNow();
             else if (command.Parts.Length > 1 && command.Parts[1].ToLower() == "status")
                 ClientChat.Info(StatusText);
+            else if (command.Parts.Length > 1 && command.Parts[1].ToLower() == "twoway")
+            {
+                TwoWay = !TwoWay;
+                ClientSettings.Save();
+                ClientChat.Info("Two-Way SSC Sync " + (TwoWay ? "on: whichever side changed last wins." : "off."));
+            }
             else
             {
                 // With an argument, only "on", "1" or "true" turn it on and anything else turns it

@@ -44,6 +44,7 @@ namespace IxbeLia.Rendering
 
       public static int DisableProjLightTime;
 
+      [Setting("ParticleLimit", Remembered = true, Min = 50, Max = 6000)]
       public static int ParticleLimit = 1500;
 
       public static int ActiveDustCount;

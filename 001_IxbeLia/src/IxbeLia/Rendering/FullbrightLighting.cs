@@ -29,6 +29,9 @@ namespace IxbeLia.Rendering
 				ClientSettings.Save();
 		}
 
+		/// <summary>Off, or back on at the brightness it had.</summary>
+		public static void Toggle() => Set(Enabled ? 0f : _lastOn, true);
+
 		/// <summary>A level read from the settings that is out of range is brought back into it.</summary>
 		public static void OnSettingsLoaded() => Set(Level, false);
 
@@ -54,7 +57,7 @@ namespace IxbeLia.Rendering
 				Set(percent / 100f, true);
 			}
 			else
-				Set(Enabled ? 0f : _lastOn, true);
+				Toggle();
 			ClientChat.Info(Enabled ? "Fullbright on (" + Math.Round(Level * 100f) + "%)." : "Fullbright off.");
 		}
 	}

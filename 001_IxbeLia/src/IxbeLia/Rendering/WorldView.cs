@@ -39,6 +39,15 @@ namespace IxbeLia.Rendering
 		public static bool KeepThinVanillaBorder = false;
 		[Setting("InvisibleEnemies", Remembered = true)]
 		public static bool InvisibleEnemies = false;
+		// The potions' sights, without the potions.
+		[Setting("ForceSpelunker", Remembered = true)]
+		public static bool ForceSpelunker = false;
+		[Setting("ForceHunter", Remembered = true)]
+		public static bool ForceHunter = false;
+		[Setting("ForceDangersense", Remembered = true)]
+		public static bool ForceDangersense = false;
+		[Setting("ForceBiomeSight", Remembered = true)]
+		public static bool ForceBiomeSight = false;
 
 		// Turns the hitboxes and the rendering options off, and dust back to full.
 		public static void DisableAll()
@@ -51,8 +60,20 @@ namespace IxbeLia.Rendering
 			Hitboxes.HitBoxesTexture = 0;
 			Hitboxes.UseExtraProjHitboxes = false;
 			RenderInvisibleTiles = RenderOtherWireKites = false;
+			ForceSpelunker = ForceHunter = ForceDangersense = ForceBiomeSight = false;
 			UseCrt = UseGameBoy = NoBloodMoonShader = NoMoonLordShader = false;
 			AntiLag.DustLevel = 100;
+		}
+
+		// Each update in a world: the forced sights are set on you, as their potions set them.
+		public static void Update()
+		{
+			if (Main.gameMenu) return;
+			Player me = Main.LocalPlayer;
+			me.findTreasure |= ForceSpelunker;
+			me.detectCreature |= ForceHunter;
+			me.dangerSense |= ForceDangersense;
+			me.biomeSight |= ForceBiomeSight;
 		}
 
 		// The world border in pixels: 16 when the size is -1 or less, else one tile more than
