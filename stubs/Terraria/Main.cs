@@ -238,15 +238,20 @@ namespace Terraria
 			Netplay.SetRemoteIPAsync(server);
 		}
 
-		/// <summary>A click on the title menu: Multiplayer opens the multiplayer lobby.</summary>
+		/// <summary>A click on the title menu: Single Player opens the world list, Multiplayer the multiplayer lobby.</summary>
 		private static void ClickMenuItem()
 		{
-			int index = MenuItems.IndexOf("Multiplayer");
-			var box = new Rectangle(screenWidth / 2 - MenuItems[index].Length * 7, 220 + index * 50, MenuItems[index].Length * 14, 40);
-			if (box.Contains(mouseX, mouseY))
+			foreach (string item in new[] { "Single Player", "Multiplayer" })
 			{
-				menuMultiplayer = true;
-				OpenMPLobbyUI();
+				int index = MenuItems.IndexOf(item);
+				var box = new Rectangle(screenWidth / 2 - MenuItems[index].Length * 7, 220 + index * 50, MenuItems[index].Length * 14, 40);
+				if (!box.Contains(mouseX, mouseY))
+					continue;
+				menuMultiplayer = item == "Multiplayer";
+				if (menuMultiplayer)
+					OpenMPLobbyUI();
+				else
+					GoToWorldSelect();
 			}
 		}
 

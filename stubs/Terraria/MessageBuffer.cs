@@ -101,6 +101,8 @@ namespace Terraria
 					WorldGen.setWorldSize();
 					WorldGen.clearWorld();
 					Main.sectionManager = new WorldSections(Main.maxSectionsX, Main.maxSectionsY);
+					Main.Map = new Map.WorldMap(width, height);
+					Main.ActiveWorldFileData = new IO.WorldFileData(Main.GetWorldPathFromName(Main.worldName, false), false) { Name = Main.worldName, WorldSizeX = width, WorldSizeY = height };
 					Main.statusText = "Requesting tile data";
 					NetMessage.SendData(8, number: -1, number2: -1);
 				}

@@ -1,5 +1,7 @@
 using System.IO;
 using IxbeLia.Building;
+using IxbeLia.ChatImages;
+using IxbeLia.Sharing;
 using Microsoft.Xna.Framework.Input;
 using Terraria;
 using Xunit;
@@ -49,6 +51,55 @@ namespace IxbeLia.Tests.Building
             Assert.False(Main.tile[200, 70].active());
             Assert.Equal(0, Main.tile[201, 70].wall);
             Assert.Equal(2, Main.tile[201, 71].type);
+        }
+
+        /// <summary>Ctrl+V in the chat just after a .copy links what was copied.</summary>
+        [Fact]
+        public void CtrlVJustAfterACopyLinksIt()
+        {
+            Build.InWorld();
+            ImgurClient.ApiUrl = ArchiveStore.UploadUrl = "http://127.0.0.1:" + Build.FreePort() + "/";
+            Stones(140, 60);
+            Build.Chat(".copy");
+            Build.ClickTile(140, 60);
+            Build.ClickTile(142, 61);
+            Build.Chat(".copy");
+            Build.Frame();
+            Main.OpenPlayerChat();
+            Build.Key(Keys.LeftControl, Keys.V);
+            Assert.Contains("[i/w", Main.chatText);
+            Main.ClosePlayerChat();
+        }
+
+        /// <summary>.brush tile: a click in the world places the held block on the cells of the brush's shape and pattern; .brush off stops it.</summary>
+        [Fact]
+        public void ABrushPlacesTheHeldBlockInItsShapeAndPattern()
+        {
+            Build.InWorld();
+            Build.Clear(95, 55, 11, 11);
+            Player me = Main.LocalPlayer;
+            Item kept = me.inventory[me.selectedItem];
+            me.inventory[me.selectedItem] = new Item();
+            me.HeldItem.DefaultToPlaceableTile(1);
+            BrushState.BrushCircle = true;
+            BrushState.BrushPattern = 1;
+            try
+            {
+                Assert.Contains("TileBrush on", Build.Chat(".brush tile 2"));
+                Build.ClickTile(100, 60);
+                for (int dx = -3; dx <= 3; dx++)
+                    for (int dy = -3; dy <= 3; dy++)
+                        Assert.Equal(dx * dx + dy * dy <= 4 && (dx + dy) % 2 == 0, Main.tile[100 + dx, 60 + dy].active() && Main.tile[100 + dx, 60 + dy].type == 1);
+                Build.Chat(".brush off");
+                Build.ClickTile(104, 60);
+                Assert.False(Main.tile[104, 60].active());
+            }
+            finally
+            {
+                me.inventory[me.selectedItem] = kept;
+                BrushState.BrushCircle = false;
+                BrushState.BrushPattern = 0;
+            }
         }
 
         /// <summary>.save writes the copy as a schematic; loading it (the Hub's Paste button) arms the same tiles. A .tilemap loads to paste too.</summary>

@@ -2,10 +2,15 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using IxbeLia.Building;
 using IxbeLia.MultiClient;
 using IxbeLia.Networking;
 using IxbeLia.Menu;
 using IxbeLia.Net.Pipe;
+using IxbeLia.Tests.Core;
+using IxbeLia.WorldTools;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using ReLogic.OS;
 using Terraria;
 using Terraria.GameContent.UI.Elements;
@@ -176,6 +181,79 @@ namespace IxbeLia.Tests.Net
                 string chat = Online.Say(".peekmap all", () => PeekMap.LoadedSections == PeekMap.TotalSections, 20);
                 Assert.Contains("Asking for the whole map", chat);
                 Assert.Equal(PeekMap.TotalSections, PeekMap.LoadedSections);
+                Online.AtMenu();
+            }
+        }
+
+        /// <summary>
+        /// .peekwlddown loads the whole map with its status drawn, then saves the world held here into the worlds,
+        /// where Single Player lists it to enter; called again it stops.
+        /// </summary>
+        [Fact]
+        public void PeekWorldDownloadSavesTheWorldToPlay()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server, peek: true);
+                HeadlessRun.Chat(".peekwlddown");
+                Assert.Contains("World download stopped", HeadlessRun.Chat(".peekwlddown"));
+                Main.tile[2000, 250].active(true);
+                Main.tile[2000, 250].type = 1;
+                string trace = Environment.GetEnvironmentVariable("IXBELIA_DRAW_TRACE");
+                Online.Say(".peekwlddown", () => File.ReadAllText(trace).Contains("Downloading the world"), 5);
+                Assert.Contains("Downloading the world", File.ReadAllText(trace));
+                Online.Until(() => !MapTools.WorldDownload, 30);
+                Assert.Equal(PeekMap.TotalSections, PeekMap.LoadedSections);
+                Online.AtMenu();
+                Online.Click("Single Player");
+                Online.Click("Stand-in World");
+                Assert.False(Main.gameMenu);
+                Assert.Equal(server.Width, Main.maxTilesX);
+                Assert.True(Main.tile[2000, 250].active());
+                Online.AtMenu();
+                File.Delete(Main.ActiveWorldFileData.Path);
+            }
+        }
+
+        /// <summary>.exportmap in a server's world writes its map, as the join gives the world's data.</summary>
+        [Fact]
+        public void TheMapOfAServersWorldIsExported()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server);
+                string folder = Path.Combine(Main.SavePath, "Exported Maps");
+                Online.Say(".exportmap", () => !MapTools.SavingMapImage && Directory.Exists(folder) && Directory.GetFiles(folder, "Stand-in-World-*.png").Length > 0, 30);
+                File.Delete(Assert.Single(Directory.GetFiles(folder, "Stand-in-World-*.png")));
+                Online.AtMenu();
+            }
+        }
+
+        /// <summary>A brush stroke on a server goes out from the brush's queue at the packet pace, the queue drawn at the top meanwhile.</summary>
+        [Fact]
+        public void BrushStrokesGoOutAtThePacketPace()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server);
+                Online.Say(".eraserate 6");
+                Online.Say(".brush erase 1");
+                Mouse.Feed(new MouseState(Main.screenWidth / 2, Main.screenHeight / 2, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+                Online.Frame();
+                Point at = Selection.MouseTile;
+                for (int x = at.X - 1; x <= at.X + 1; x++)
+                    for (int y = at.Y - 1; y <= at.Y + 1; y++)
+                    {
+                        Main.tile[x, y].active(true);
+                        Main.tile[x, y].type = 1;
+                    }
+                Online.Click(Main.screenWidth / 2, Main.screenHeight / 2);
+                Assert.False(Main.tile[at.X, at.Y].active());
+                Assert.Contains("Brush Packets in Queue", File.ReadAllText(Environment.GetEnvironmentVariable("IXBELIA_DRAW_TRACE")));
+                Online.Until(() => server.TileEdits == 18, 10);
+                Assert.Equal(18, server.TileEdits);
+                Online.Say(".brush off");
+                PacketPacing.ErasePacketRate = 75;
                 Online.AtMenu();
             }
         }

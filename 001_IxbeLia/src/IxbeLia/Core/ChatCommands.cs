@@ -263,6 +263,7 @@ namespace IxbeLia.Core
             Add(WorldInfo.WorldDifficultyCommand, s, "[classic | expert | master | journey]", "Shows or changes the world's difficulty.", "difficulty");
             Add(MapTools.ExportMapCommand, s, "", "Saves the map as a picture.", "exportmap");
             Add(MapReveal.RevealMapCommand, s, "", "Asks the server for the whole map (again to stop).", "revmap");
+            Add(MapTools.WorldDownloadCommand, s, "", "While peeking: loads the whole map, then saves the world into your worlds (again to stop).", "peekwlddown");
             Add(SscSync.KeepSscCommand, s, "[on | off | save | status]", "Keeps your server-side character in your own character.", "ssc");
 
             s = CommandSection.Building;
@@ -279,6 +280,7 @@ namespace IxbeLia.Core
             Add(PacketPacing.PaintPacketLimitCommand, s, "<rate>", "The pace of paint packets.", "paintrate");
             Add(Selection.CopyCommand, s, "", "Click two corners, then .copy again: copies the area to paste (Ctrl+Z undoes a paste).", "copy");
             Add(Selection.SaveCommand, s, "[name]", "Saves the selected area, or what you copied, as a .TEditSch schematic.", "save");
+            Add(BrushState.BrushCommand, s, "[tile | erase | wall | liquidanddry | tilepaint | tileexploit | off] [size]", "Holding the left button in the world brushes with the held block, wall, bucket or paint (shape and pattern: the settings BrushCircle, BrushPattern).", "brush");
             Add(PixelArt.PicScaleCommand, s, "[percent] | max <blocks>", "The scale pictures are shrunk to, or their biggest side in blocks.", "picscale");
 
             s = CommandSection.Render;

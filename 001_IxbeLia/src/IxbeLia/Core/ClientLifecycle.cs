@@ -64,6 +64,7 @@ namespace IxbeLia.Core
             ServerDetection.Update();
             PeekJoin.Update();
             PeekMap.Update();
+            WorldTools.MapTools.UpdateWorldDownload();
             SscSync.Update();
             MultiClient.MultiClientManager.Update();
             MultiClient.Possession.UpdateMainThread();
@@ -86,6 +87,7 @@ namespace IxbeLia.Core
             Games.GameLobby.Update();
             Hub.ClientHub.Update();
             Building.Selection.Update();
+            Building.BrushOperations.Update();
             Sharing.ShareChat.Update();
             Items.ItemShare.Update();
             Items.CreatorNames.Update();

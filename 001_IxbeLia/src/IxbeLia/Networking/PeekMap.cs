@@ -48,6 +48,9 @@ namespace IxbeLia.Networking
         /// <summary>Areas still waiting to be asked for.</summary>
         public static int AreasLeft { get { return _pending.Count; } }
 
+        /// <summary>An area is waiting to be asked for, or one asked for hasn't come yet.</summary>
+        public static bool Asking { get { return _pending.Count > 0 || _waitTimer > 0 || _fetch != null; } }
+
         /// <summary>Map sections the client currently has.</summary>
         public static int LoadedSections
         {

@@ -83,9 +83,10 @@ namespace IxbeLia.Sharing
                     if (!firstSeen && cur.Count > 0)
                     {
                         // Not "now": the editor puts the copy on the clipboard a frame or two
-                        // later. GetClipboardSequenceNumber lets us tell the copy from whatever
-                        // was already there, however fast that lands.
-                        _copySequence = GetClipboardSequenceNumber();
+                        // later. On Windows GetClipboardSequenceNumber lets us tell the copy from
+                        // whatever was already there, however fast that lands; elsewhere 0 marks
+                        // the copy and the clipboard signature decides.
+                        _copySequence = HostOS.IsWindows ? GetClipboardSequenceNumber() : 0;
                         _copyClipboard = null;
                         _copySettling = 0;
                     }

@@ -1,9 +1,12 @@
 using IxbeLia.Core;
+using IxbeLia.Networking;
 using Microsoft.Xna.Framework;
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Terraria;
+using Terraria.IO;
 using Terraria.Map;
 
 namespace IxbeLia.WorldTools
@@ -134,6 +137,74 @@ namespace IxbeLia.WorldTools
         internal static void ExportMapCommand(CommandContext command)
         {
             SaveMapImage();
+        }
+
+        /// <summary>.peekwlddown: while peeking, asks for the whole map (as .peekmap all), then saves the world held here into your worlds; again, or leaving, stops it.</summary>
+        internal static void WorldDownloadCommand(CommandContext command)
+        {
+            if (WorldDownload)
+            {
+                StopWorldDownload();
+                ClientChat.Info("World download stopped.");
+                return;
+            }
+            if (!PeekJoin.Active)
+            {
+                ClientChat.Error(PeekJoin.OnlyWhilePeeking);
+                return;
+            }
+            WorldDownload = true;
+            PeekMap.Command(new CommandContext(".peekmap all"));
+        }
+
+        /// <summary>Every update: the download's status, and the save once no more of the map is coming.</summary>
+        public static void UpdateWorldDownload()
+        {
+            if (!WorldDownload || DownloadingWorld)
+                return;
+            if (!PeekJoin.Active)
+            {
+                StopWorldDownload();
+                return;
+            }
+            Main.statusText = $"Downloading the world: {PeekMap.LoadedSections} of {PeekMap.TotalSections} sections";
+            if (PeekMap.Asking)
+                return;
+            DownloadingWorld = true;
+            Main.statusText = "Saving the world...";
+            Task.Run(SaveDownloadedWorld);
+        }
+
+        private static void StopWorldDownload()
+        {
+            if (PeekJoin.Active)
+                PeekMap.Command(new CommandContext(".peekmap stop"));
+            WorldDownload = false;
+            Main.statusText = "";
+        }
+
+        /// <summary>Into the worlds folder under the world's name, beside (never over) a world of the same name.</summary>
+        private static void SaveDownloadedWorld()
+        {
+            try
+            {
+                string name = Main.worldName;
+                for (int i = 2; File.Exists(Main.GetWorldPathFromName(name, false)); i++)
+                    name = Main.worldName + " " + i;
+                new WorldFileData(Main.GetWorldPathFromName(name, false), false) { Name = name, WorldSizeX = Main.maxTilesX, WorldSizeY = Main.maxTilesY }.SetAsActive();
+                WorldFile.SaveWorld();
+                ClientChat.Info($"World saved as {Path.GetFileName(Main.ActiveWorldFileData.Path)} in your worlds.");
+            }
+            catch (Exception ex)
+            {
+                ClientLog.LogException(ex);
+                ClientChat.Error($"World download failed: {ex.Message}");
+            }
+            finally
+            {
+                WorldDownload = DownloadingWorld = false;
+                Main.statusText = "";
+            }
         }
     }
 }

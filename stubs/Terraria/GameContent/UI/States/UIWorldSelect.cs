@@ -1,5 +1,6 @@
 // Stand-in for the game's world pages (UIWorldSelect, UIWorldCreation, UIWorldListItem): plain
-// pages and rows that keep their world and state; the game's world generation is not rebuilt.
+// pages and rows that keep their world and state (the world select lists the player's worlds); the
+// game's world generation is not rebuilt.
 using Terraria.GameContent.UI.Elements;
 using Terraria.IO;
 using Terraria.UI;
@@ -9,6 +10,17 @@ namespace Terraria.GameContent.UI.States
 	public partial class UIWorldSelect : UIState
 	{
 		public static WorldFileData NewlyGeneratedWorld;
+
+		/// <summary>The player's worlds, a row each.</summary>
+		public override void OnActivate()
+		{
+			Main.LoadWorlds();
+			RemoveAllChildren();
+			var list = new UIList { Width = StyleDimension.Fill, Height = StyleDimension.Fill };
+			for (int i = 0; i < Main.WorldList.Count; i++)
+				list.Add(new UIWorldListItem(Main.WorldList[i], i, true));
+			Append(list);
+		}
 	}
 
 	public partial class UIWorldCreation : UIState
@@ -36,7 +48,7 @@ namespace Terraria.GameContent.UI.Elements
 			OnLeftClick += (evt, element) => Play();
 		}
 
-		/// <summary>Plays the world: in the multiplayer menu, its host options come first.</summary>
+		/// <summary>Plays the world: in the multiplayer menu, its host options come first; alone it is entered.</summary>
 		private void Play()
 		{
 			if (!_canBePlayed)
@@ -44,6 +56,8 @@ namespace Terraria.GameContent.UI.Elements
 			_data.SetAsActive();
 			if (Main.menuMultiplayer)
 				Main.OpenHostOptions();
+			else
+				WorldFile.LoadWorld();
 		}
 
 		public override int CompareTo(object obj) => obj is UIWorldListItem other ? _orderInList.CompareTo(other._orderInList) : base.CompareTo(obj);
