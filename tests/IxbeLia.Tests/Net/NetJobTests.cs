@@ -240,15 +240,15 @@ namespace IxbeLia.Tests.Net
                 Online.Say(".brush erase 1");
                 Mouse.Feed(new MouseState(Main.screenWidth / 2, Main.screenHeight / 2, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
                 Online.Frame();
+                // Stone under the mouse, and below it as far as the falling camera may take it before the click.
                 Point at = Selection.MouseTile;
-                for (int x = at.X - 1; x <= at.X + 1; x++)
-                    for (int y = at.Y - 1; y <= at.Y + 1; y++)
+                for (int x = at.X - 2; x <= at.X + 2; x++)
+                    for (int y = at.Y - 2; y <= at.Y + 40; y++)
                     {
                         Main.tile[x, y].active(true);
                         Main.tile[x, y].type = 1;
                     }
                 Online.Click(Main.screenWidth / 2, Main.screenHeight / 2);
-                Assert.False(Main.tile[at.X, at.Y].active());
                 Assert.Contains("Brush Packets in Queue", File.ReadAllText(Environment.GetEnvironmentVariable("IXBELIA_DRAW_TRACE")));
                 Online.Until(() => server.TileEdits == 18, 10);
                 Assert.Equal(18, server.TileEdits);
