@@ -41,6 +41,12 @@ namespace IxbeLia.Tests.Assistant
             int free = ((IPEndPoint)port.LocalEndpoint).Port;
             port.Stop();
             Server = new WebServices.Server(free, data);
+        }
+
+        /// <summary>Starts the stand-in once; every address is pointed at it again each time, as another test may have
+        /// pointed one at a host of its own or read the settings files again.</summary>
+        public static void Start()
+        {
             string url = Server.Url;
             AiAssistant.ApiKey = "test-key";
             AiAssistant.Endpoint = url + "ai/v1/chat/completions";
@@ -57,9 +63,6 @@ namespace IxbeLia.Tests.Assistant
             GifSources.NekosUrl = url + "nekos";
             DevToolsInstaller.Feed = url + "nuget/";
         }
-
-        /// <summary>Starts the stand-in once; the picture host is pointed at it again each time, as another test may have pointed it at a host of its own.</summary>
-        public static void Start() => ImgurClient.ApiUrl = Server.Url + "imgur/3/image";
 
         /// <summary>One frame of the game, as its loop runs it: the queued work, the update (the client's included) and the draw (the plug-in overlay after it).</summary>
         public static void Frame()

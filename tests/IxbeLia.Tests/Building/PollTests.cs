@@ -67,10 +67,15 @@ namespace IxbeLia.Tests.Building
 
         static bool Eventually(Func<bool> condition, int seconds)
         {
+            // A condition that held once is not asked again: the trace is rewritten each frame.
             var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds && !condition())
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds >= seconds)
+                    return false;
                 Thread.Sleep(50);
-            return condition();
+            }
+            return true;
         }
     }
 }

@@ -96,9 +96,13 @@ namespace IxbeLia.Tests.Core
         public static bool Eventually(Func<bool> condition)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < 10 && !condition())
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds >= 10)
+                    return false;
                 Thread.Sleep(50);
-            return condition();
+            }
+            return true;
         }
     }
 }

@@ -517,7 +517,7 @@ namespace IxbeLia.Tests.Net
         {
             using (var server = Online.Server())
             {
-                Tests.Assistant.Services.Server.ToString();
+                Tests.Assistant.Services.Start();
                 var theirs = new System.Text.StringBuilder();
                 var second = Online.Second(server, "@wait 3600\n@quit\n", theirs);
                 try
