@@ -1,5 +1,8 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using IxbeLia.Core;
+using IxbeLia.Tests.Building;
 using Newtonsoft.Json.Linq;
 using Terraria;
 using Xunit;
@@ -20,6 +23,28 @@ namespace IxbeLia.Tests.Core
             Assert.Equal("1,2,3", (string)saved["TextColor"]);
             Assert.NotNull(saved["UseFna"]);
             Assert.Equal(new[] { "friends", "local", "servers" }, saved["LobbySectionOrder"].ToObject<string[]>());
+        }
+
+        /// <summary>The client's start under Mono imports the system's certificates into Mono's store and leaves its marker.</summary>
+        [Fact]
+        public void StartImportsTheSystemCertificates()
+        {
+            HeadlessRun.Output.ToString();
+            string home = Path.Combine(HeadlessRun.Root, "home-" + Guid.NewGuid().ToString("N"));
+            string before = Environment.GetEnvironmentVariable("HOME");
+            Process client;
+            // A home of its own, so the import fills a store of its own.
+            Environment.SetEnvironmentVariable("HOME", home);
+            try { client = Build.Client(Path.Combine(home, "save"), "{}", ""); }
+            finally { Environment.SetEnvironmentVariable("HOME", before); }
+            try
+            {
+                Assert.True(HeadlessRun.Eventually(() => File.Exists(Path.Combine(home, ".mono", "new-certs", "Trust", ".ixbelia-sync"))), "no certificate was imported");
+            }
+            finally
+            {
+                Build.Quit(client);
+            }
         }
     }
 }

@@ -66,7 +66,7 @@ public static class MonoTls
 		}
 		// Mono.Security is reached only by reflection, so a missing type throws here and Setup
 		// logs the exception.
-		Assembly assembly = Assembly.Load("Mono.Security");
+		Assembly assembly = Assembly.Load("Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
 		object value = assembly.GetType("Mono.Security.X509.X509StoreManager", throwOnError: true).GetProperty("NewCurrentUser", BindingFlags.Static | BindingFlags.Public).GetValue(null, null);
 		object value2 = value.GetType().GetProperty("TrustedRoot").GetValue(value, null);
 		Type type = assembly.GetType("Mono.Security.X509.X509Certificate", throwOnError: true);
