@@ -43,7 +43,7 @@ namespace IxbeLia.Tests.Building
         }
 
         /// <summary>Waits until the client draws the label, then clicks on it.</summary>
-        static void Click(Process client, string trace, string label)
+        internal static void Click(Process client, string trace, string label)
         {
             string[] at = null;
             Assert.True(Eventually(() => (at = Label(trace, label)) != null, 30),

@@ -359,10 +359,10 @@ namespace IxbeLia.Core
             }
             catch { }
 
-            // on mac/linux the launcher script is relaunched instead of the binary, and this process leaves through _exit
-            string exe = HostOS.IsWindows ? Assembly.GetEntryAssembly().Location : UnixLauncher();
             // the new process gets this one's arguments, requoted for a single command line
             string args = string.Join(" ", Environment.GetCommandLineArgs().Skip(1).Select(QuoteArgument));
+            // on mac/linux the launcher script is relaunched instead of the binary, and this process leaves through _exit
+            string exe = HostOS.IsWindows ? Assembly.GetEntryAssembly().Location : UnixLauncher(ref args);
             Process.Start(new ProcessStartInfo(exe, args) { WorkingDirectory = Environment.CurrentDirectory, UseShellExecute = false });
             if (!HostOS.IsWindows)
             {
@@ -375,8 +375,11 @@ namespace IxbeLia.Core
             Environment.Exit(0);
         }
 
-        /// <summary>the launcher script of the running binary: its path without the .bin.* suffix, when that file exists</summary>
-        private static string UnixLauncher()
+        /// <summary>
+        /// the launcher script of the running binary: its path without the .bin.* suffix, when that file exists;
+        /// started as mono IxbeLia.exe, the mono program with the client's exe put before the arguments
+        /// </summary>
+        private static string UnixLauncher(ref string args)
         {
             // e.g. /game/Terraria.bin.x86_64 becomes /game/Terraria when that file exists;
             // otherwise the binary itself is relaunched
@@ -385,9 +388,9 @@ namespace IxbeLia.Core
                 if (self.EndsWith(suffix, StringComparison.Ordinal))
                 {
                     string candidate = self.Substring(0, self.Length - suffix.Length);
-                    if (File.Exists(candidate))
-                        return candidate;
+                    return File.Exists(candidate) ? candidate : self;
                 }
+            args = QuoteArgument(Assembly.GetEntryAssembly().Location) + " " + args;
             return self;
         }
 
