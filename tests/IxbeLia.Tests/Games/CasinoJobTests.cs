@@ -19,6 +19,18 @@ namespace IxbeLia.Tests.Games
         static int BlackjackRounds => CasinoWallet.BlackjackWins + CasinoWallet.BlackjackLosses + CasinoWallet.BlackjackPushes;
         static int Bets => CasinoWallet.BetsWins + CasinoWallet.BetsLosses + CasinoWallet.BetsEven;
 
+        /// <summary>The casino's theme loads and plays while its window is open, with no error logged.</summary>
+        [Fact]
+        public void TheThemePlaysWhileTheCasinoIsOpen()
+        {
+            Play.InWorld();
+            System.DateTime opened = System.DateTime.Now;
+            CasinoWindow.OpenCards();
+            Play.For(1);
+            Assert.True(CasinoMusic.Playing, "the theme is not playing");
+            Assert.DoesNotContain(IxbeLia.Core.ClientLog.Recent, e => e.when >= opened && e.report.Contains("Casino music"));
+        }
+
         [Fact]
         public void PokerAgainstABotIsPlayedToTheShowdownAndSettledInTheWallet()
         {
