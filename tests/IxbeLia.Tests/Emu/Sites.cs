@@ -16,7 +16,7 @@ namespace IxbeLia.Tests.Emu
     /// </summary>
     static class Sites
     {
-        public const string DebianCores = "/usr/lib/x86_64-linux-gnu/libretro";
+        public static readonly string DebianCores = "/usr/lib/" + (LibretroCores.IsArm64 ? "aarch64" : "x86_64") + "-linux-gnu/libretro";
         public static readonly string Data = Path.Combine(HeadlessRun.Root, "sites");
         public static readonly EmuSites.Server Server;
 
