@@ -30,6 +30,8 @@ namespace TerrariaRusUpdate.Tests
         public static readonly ConcurrentQueue<string> Queries = new ConcurrentQueue<string>();
         public static readonly string ConfigJson = "{\"checkUpdate\":true,\"clientVersion\":\"1.3.5.3-1\",\"clientType\":\"Steam\"}";
         static UpdateForm form;
+        static Thread thread;
+        static readonly ManualResetEventSlim shown = new ManualResetEventSlim();
 
         static Harness()
         {
@@ -95,24 +97,31 @@ namespace TerrariaRusUpdate.Tests
             return port;
         }
 
-        /// <summary>The update window, started once (as the program starts it) with the config in place.</summary>
+        /// <summary>
+        /// The update window, started once (as the program starts it) with the config in place. Its start in a
+        /// fresh test process also starts Mono's Windows Forms (code compiled on first use, the display, fonts),
+        /// which on a busy machine, as a first run is while it still compiles the client, can take minutes: the
+        /// one window is waited for, never started again.
+        /// </summary>
         public static UpdateForm Window
         {
             get
             {
                 if( form != null )
                     return form;
-                File.WriteAllText( Config.updateConfigFile, ConfigJson );
-                var shown = new ManualResetEventSlim();
-                var thread = new Thread( () =>
+                if( thread == null )
                 {
-                    var f = new UpdateForm();
-                    f.Shown += ( s, e ) => shown.Set();
-                    Application.Run( f );
-                } ) { IsBackground = true };
-                thread.SetApartmentState( ApartmentState.STA );
-                thread.Start();
-                Assert.True( shown.Wait( 30000 ), "the update window did not open" );
+                    File.WriteAllText( Config.updateConfigFile, ConfigJson );
+                    thread = new Thread( () =>
+                    {
+                        var f = new UpdateForm();
+                        f.Shown += ( s, e ) => shown.Set();
+                        Application.Run( f );
+                    } ) { IsBackground = true };
+                    thread.SetApartmentState( ApartmentState.STA );
+                    thread.Start();
+                }
+                Assert.True( shown.Wait( TimeSpan.FromMinutes( 5 ) ), "the update window did not open" );
                 form = UpdateForm.instance;
                 Until( () => Get<ComboBox>( "comboBoxRusVer" ).Enabled );
                 return form;
