@@ -144,7 +144,7 @@ namespace Terraria
 		public bool wereWolf;
 		public bool forceWerewolf;
 		public bool hideWolf;
-		public bool findTreasure, detectCreature, dangerSense, biomeSight;
+		public bool findTreasure, detectCreature, dangerSense, biomeSight, CanSeeInvisibleBlocks;
 
 		public BitsByte zone1;
 		public BitsByte zone2;

@@ -39,7 +39,10 @@ namespace IxbeLia.Tests.Core
             finally { Environment.SetEnvironmentVariable("HOME", before); }
             try
             {
-                Assert.True(HeadlessRun.Eventually(() => File.Exists(Path.Combine(home, ".mono", "new-certs", "Trust", ".ixbelia-sync"))), "no certificate was imported");
+                // The marker lies in Mono's own store beside what was imported, so the next start skips the import.
+                string trust = Path.Combine(home, ".config", ".mono", "new-certs", "Trust");
+                Assert.True(HeadlessRun.Eventually(() => File.Exists(Path.Combine(trust, ".ixbelia-sync"))), "no certificate was imported");
+                Assert.True(Directory.GetFiles(trust, "*.0").Length > 20);
             }
             finally
             {

@@ -13,7 +13,7 @@ public static class MonoTls
 	/// another Linux layout.
 	/// </summary>
 	private static readonly string[] Bundles = new string[7] { "/etc/ssl/certs/ca-certificates.crt", "/etc/pki/tls/certs/ca-bundle.crt", "/etc/ssl/ca-bundle.pem", "/etc/pki/ca-trust/extracted/pem/tls-ca-bundle.pem", "/etc/ssl/cert.pem", "/usr/local/share/certs/ca-root-nss.crt", "/etc/certs/ca-certificates.crt" };
-	private static string TrustFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".mono", "new-certs", "Trust");
+	private static string TrustFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust");
 	/// <summary>
 	/// Runs only on Mono under Linux. Each step has its own try, so a failure is logged and the
 	/// later steps still run.

@@ -65,11 +65,13 @@ namespace IxbeLia.Rendering
 			AntiLag.DustLevel = 100;
 		}
 
-		// Each update in a world: the forced sights are set on you, as their potions set them.
+		// Each update in a world: the forced sights are set on you, as their potions set them, and
+		// echo-coated blocks and walls are seen while they are always rendered.
 		public static void Update()
 		{
 			if (Main.gameMenu) return;
 			Player me = Main.LocalPlayer;
+			me.CanSeeInvisibleBlocks |= RenderInvisibleTiles;
 			me.findTreasure |= ForceSpelunker;
 			me.detectCreature |= ForceHunter;
 			me.dangerSense |= ForceDangersense;
