@@ -28,6 +28,9 @@ namespace TerrariaRusUpdate
             else
                 labelCurVer.Text = Config.c.clientVersion;
 
+            // The version list comes back through Invoke, which needs the window's handle: made
+            // here, so a slow start of the window doesn't lose the list.
+            CreateHandle();
             Updater.GetLastVersions( Config.c.clientType, Config.c.clientVersion, true );
 
             Updater.RegisterEvents();

@@ -104,6 +104,7 @@ namespace IxbeLia.Tests.Hub
         public void TurnAllOffAsksTwiceThenTurnsOffWhatIsOnButNotPreferences()
         {
             HubFeature thor = Feature("thor"), compact = Feature("compact");
+            var wereOn = ClientHub.ActiveFeatures().ToList();
             thor.SetOn(true);
             compact.SetOn(true);
             Assert.Contains(thor, ClientHub.ActiveFeatures());
@@ -116,6 +117,9 @@ namespace IxbeLia.Tests.Hub
             Assert.False(thor.IsOn);
             Assert.True(compact.IsOn);
             compact.SetOn(false);
+            // What was on before (the TShock check on join among them) is on again for the tests after.
+            foreach (HubFeature feature in wereOn)
+                feature.SetOn(true);
         }
 
         [Fact]
