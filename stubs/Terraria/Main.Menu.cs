@@ -127,14 +127,15 @@ namespace Terraria
 			if (!File.Exists(exe))
 				exe = Path.GetFullPath(Path.Combine(here, "..", "..", "..", "..", "stubs", "GameServer", "bin", "Debug", "net48", "GameServer.exe"));
 			string arguments = "-port " + Netplay.ListenPort + " -world \"" + ActiveWorldFileData.Name + "\" -password \"" + Netplay.ServerPassword + "\"";
-			if (hostedServer != null && !hostedServer.HasExited)
+			if (hostedServer == null)
+				instance.Exiting += (sender, args) => { if (!hostedServer.HasExited) hostedServer.Kill(); };
+			else if (!hostedServer.HasExited)
 			{
 				hostedServer.Kill();
 				hostedServer.WaitForExit();
 			}
 			Process server = hostedServer = Process.Start(new ProcessStartInfo(Program.IsMono ? "mono" : exe, (Program.IsMono ? "\"" + exe + "\" " : "") + arguments)
 				{ UseShellExecute = false, RedirectStandardOutput = true });
-			instance.Exiting += (sender, args) => { if (!server.HasExited) server.Kill(); };
 			menuMode = 14;
 			statusText = "Starting server...";
 			// The server says one line once it listens, or ends without a word.
