@@ -1,6 +1,7 @@
 // Stand-in for the game's update and draw of a world, reduced to their plain steps: the zoom is
-// kept in its bounds, players and projectiles update, dust fades; the draw draws no sprite, it only
-// goes over the NPCs. The partial methods are where the shipped game was patched to call the client.
+// kept in its bounds, players and projectiles update, dust fades, the map is explored on the screen
+// and around the player; the draw draws no sprite, it only goes over the NPCs. The partial methods
+// are where the shipped game was patched to call the client.
 using Microsoft.Xna.Framework;
 
 namespace Terraria
@@ -21,6 +22,18 @@ namespace Terraria
 			for (int i = 0; i < maxProjectiles; i++)
 				projectile[i]?.Update(i);
 			Dust.UpdateDust();
+			RevealMap();
+		}
+
+		/// <summary>The map cells on the screen, and on a screen around the local player, are explored, as the player sees them.</summary>
+		private static void RevealMap()
+		{
+			if (Map == null)
+				return;
+			foreach (Vector2 topLeft in new[] { screenPosition, LocalPlayer.Center - new Vector2(screenWidth, screenHeight) / 2f })
+				for (int x = (int)topLeft.X >> 4; x <= (int)topLeft.X + screenWidth >> 4; x++)
+					for (int y = (int)topLeft.Y >> 4; y <= (int)topLeft.Y + screenHeight >> 4; y++)
+						Map.UpdateLighting(x, y, 255);
 		}
 
 		/// <summary>Before an NPC is drawn; set hidden to leave it out.</summary>

@@ -38,35 +38,43 @@ namespace Terraria.IO
 		/// <summary>Writes the world held now into the active world's file.</summary>
 		public static void SaveWorld()
 		{
-			Directory.CreateDirectory(System.IO.Path.GetDirectoryName(Main.ActiveWorldFileData.Path));
-			using (var w = new BinaryWriter(new GZipStream(File.Create(Main.ActiveWorldFileData.Path), CompressionLevel.Fastest)))
+			string path = Main.ActiveWorldFileData.Path, written = path + ".tmp";
+			Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+			try
 			{
-				w.Write(Main.worldName);
-				w.Write(Main.maxTilesX);
-				w.Write(Main.maxTilesY);
-				w.Write(Main.spawnTileX);
-				w.Write(Main.spawnTileY);
-				w.Write(Main.worldSurface);
-				w.Write(Main.rockLayer);
-				for (int x = 0; x < Main.maxTilesX; x++)
-					for (int y = 0; y < Main.maxTilesY; y++)
-					{
-						Tile t = Main.tile[x, y] ?? new Tile();
-						int flags = 0;
-						for (int i = 0; i < Flags.Length; i++)
-							flags |= Flags[i](t) ? 1 << i : 0;
-						w.Write((ushort)flags);
-						w.Write(t.type);
-						w.Write(t.wall);
-						w.Write(t.frameX);
-						w.Write(t.frameY);
-						w.Write(t.liquid);
-						w.Write(t.liquidType());
-						w.Write(t.slope());
-						w.Write(t.color());
-						w.Write(t.wallColor());
-					}
+				using (var w = new BinaryWriter(new GZipStream(File.Create(written), CompressionLevel.Fastest)))
+				{
+					w.Write(Main.worldName);
+					w.Write(Main.maxTilesX);
+					w.Write(Main.maxTilesY);
+					w.Write(Main.spawnTileX);
+					w.Write(Main.spawnTileY);
+					w.Write(Main.worldSurface);
+					w.Write(Main.rockLayer);
+					for (int x = 0; x < Main.maxTilesX; x++)
+						for (int y = 0; y < Main.maxTilesY; y++)
+						{
+							Tile t = Main.tile[x, y] ?? new Tile();
+							int flags = 0;
+							for (int i = 0; i < Flags.Length; i++)
+								flags |= Flags[i](t) ? 1 << i : 0;
+							w.Write((ushort)flags);
+							w.Write(t.type);
+							w.Write(t.wall);
+							w.Write(t.frameX);
+							w.Write(t.frameY);
+							w.Write(t.liquid);
+							w.Write(t.liquidType());
+							w.Write(t.slope());
+							w.Write(t.color());
+							w.Write(t.wallColor());
+						}
+				}
+				// Only a whole world takes the name: a save cut short leaves none.
+				File.Delete(path);
+				File.Move(written, path);
 			}
+			finally { File.Delete(written); }
 		}
 
 		/// <summary>Reads the active world's file into the game and enters it alone with the player chosen, as playing a world does.</summary>

@@ -1,5 +1,5 @@
-// Stand-in for the game's WorldMap: the explored map cells of the current world. No map file is
-// read or written.
+// Stand-in for the game's WorldMap: the explored map cells of the current world, revealed where the
+// player sees. No map file is read or written.
 using Terraria.IO;
 
 namespace Terraria.Map
@@ -14,6 +14,15 @@ namespace Terraria.Map
 		}
 
 		public MapTile this[int x, int y] => x >= 0 && y >= 0 && x < _tiles.GetLength(0) && y < _tiles.GetLength(1) ? _tiles[x, y] : default;
+
+		/// <summary>Marks the cell explored with the world's block or wall there, at this light.</summary>
+		public bool UpdateLighting(int x, int y, byte light)
+		{
+			if (x < 0 || y < 0 || x >= _tiles.GetLength(0) || y >= _tiles.GetLength(1))
+				return false;
+			_tiles[x, y] = MapHelper.CreateMapTile(x, y, light);
+			return true;
+		}
 
 		public void Load() { }
 

@@ -216,6 +216,44 @@ namespace IxbeLia.Tests.Hub
             ClientHub.Activate(crt);
         }
 
+        /// <summary>An edit of the same box on the next item, right after switching to it, is undone on its own.</summary>
+        [Fact]
+        public void AnEditRightAfterSwitchingItemsCanBeUndone()
+        {
+            Item sword = new Item();
+            sword.SetDefaults(Terraria.ID.ItemID.CopperShortsword);
+            string trace = Environment.GetEnvironmentVariable("IXBELIA_DRAW_TRACE");
+            // The Damage box: the number drawn on the Damage row, right of its label.
+            string[] DamageBox()
+            {
+                Online.Frame();
+                string[] screen = File.ReadAllLines(trace);
+                string[] label = screen.First(l => l.EndsWith(" Damage")).Split(' ');
+                return screen.Select(l => l.Split(new[] { ' ' }, 3)).First(p => p.Length == 3 && int.TryParse(p[2], out _)
+                    && int.Parse(p[0]) > int.Parse(label[0]) + 100 && Math.Abs(int.Parse(p[1]) - int.Parse(label[1])) < 12);
+            }
+            void TypeDamage(string digit)
+            {
+                string[] box = DamageBox();
+                Online.Click(int.Parse(box[0]) + 4, int.Parse(box[1]) + 6);
+                TextInputEXT.Feed(digit[0]);
+                Online.Frame();
+                Online.Click("Damage");
+            }
+            try
+            {
+                HubItemEditor.EditDesign(ItemDesign.Capture(sword));
+                TypeDamage("5");
+                HubItemEditor.EditDesign(ItemDesign.Capture(sword));
+                string before = DamageBox()[2];
+                TypeDamage("7");
+                Assert.NotEqual(before, DamageBox()[2]);
+                Online.Click("Undo");
+                Assert.Equal(before, DamageBox()[2]);
+            }
+            finally { HubInput.Focus = null; }
+        }
+
         /// <summary>Characters typed through the window's text input reach the Plugin Maker's box, and
         /// Shift+Enter starts a new line there without opening the chat.</summary>
         [Fact]

@@ -315,16 +315,36 @@ namespace IxbeLia.Tests.Net
             }
         }
 
-        /// <summary>.exportmap in a server's world writes its map, as the join gives the world's data.</summary>
+        /// <summary>Leaving while the downloaded world is being saved leaves no world behind, rather than a cut-short one.</summary>
+        [Fact]
+        public void AWorldDownloadCutShortLeavesNoWorld()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server, peek: true);
+                Online.Say(".peekwlddown", () => MapTools.DownloadingWorld, 30);
+                Online.AtMenu();
+                Online.Until(() => !MapTools.DownloadingWorld, 30);
+                string worlds = Path.GetDirectoryName(Main.GetWorldPathFromName("Stand-in World", false));
+                Assert.False(Directory.Exists(worlds) && Directory.GetFiles(worlds, "Stand-in World*").Length > 0);
+            }
+        }
+
+        /// <summary>.exportmap in a server's world writes its map: the blocks the player has seen, in colour.</summary>
         [Fact]
         public void TheMapOfAServersWorldIsExported()
         {
             using (var server = Online.Server())
             {
                 Online.Join(server);
+                Point beside = (Main.LocalPlayer.Center + new Vector2(48, 0)).ToTileCoordinates();
+                Main.tile[beside.X, beside.Y].active(true);
+                Main.tile[beside.X, beside.Y].type = 1;
                 string folder = Path.Combine(Main.SavePath, "Exported Maps");
                 Online.Say(".exportmap", () => !MapTools.SavingMapImage && Directory.Exists(folder) && Directory.GetFiles(folder, "Stand-in-World-*.png").Length > 0, 30);
-                File.Delete(Assert.Single(Directory.GetFiles(folder, "Stand-in-World-*.png")));
+                string file = Assert.Single(Directory.GetFiles(folder, "Stand-in-World-*.png"));
+                Assert.NotEqual(Color.Black, IxbeLia.Core.Pixels.FromFile(file)[beside.X, beside.Y]);
+                File.Delete(file);
                 Online.AtMenu();
             }
         }

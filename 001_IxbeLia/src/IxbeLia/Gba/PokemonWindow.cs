@@ -1211,7 +1211,7 @@ namespace IxbeLia.Gba {
                 string keys = button == GbaButton.Up
                     ? GbaConfig.KeyName(GbaConfig.Bindings[0, 0]) + GbaConfig.KeyName(GbaConfig.Bindings[2, 0]) + GbaConfig.KeyName(GbaConfig.Bindings[1, 0]) + GbaConfig.KeyName(GbaConfig.Bindings[3, 0])
                     : GbaConfig.KeysOf(button);
-                MusicDrawing.RawText(sb, label, x, y, MusicPlayerWindow.MutedColor, 0.56f, 50);
+                MusicDrawing.RawText(sb, L10n.T(label), x, y, MusicPlayerWindow.MutedColor, 0.56f, 50);
                 MusicDrawing.RawText(sb, keys, x + 52, y, Color.White * 0.85f, 0.56f, w - 52);
                 y += 15;
             }
@@ -1613,7 +1613,7 @@ namespace IxbeLia.Gba {
                 ("gba::Start", GbaConfig.KeysOf(GbaButton.Start)),
                 ("Touch", L10n.T("Mouse")) }) {
                 if (y > side.Bottom - 34) break;
-                MusicDrawing.RawText(sb, line.Item1, x, y, MusicPlayerWindow.MutedColor, 0.56f, 50);
+                MusicDrawing.RawText(sb, L10n.T(line.Item1), x, y, MusicPlayerWindow.MutedColor, 0.56f, 50);
                 MusicDrawing.RawText(sb, line.Item2, x + 52, y, Color.White * 0.85f, 0.56f, w - 52);
                 y += 15;
             }

@@ -223,6 +223,7 @@ namespace IxbeLia.Hub
             _source = source;
             _undo.Clear();
             _redo.Clear();
+            _undoControl = null;
             _picker = Picker.None;
             _typing.Clear();
         }
