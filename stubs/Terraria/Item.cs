@@ -1,5 +1,7 @@
-// Stand-in for the game's Item: plain item state. SetDefaults knows no item table: it sets the type,
-// a stack of one and the common stack cap; the name comes from the id.
+// Stand-in for the game's Item: plain item state. SetDefaults sets the type, a stack of one and the
+// common stack cap, and what the block and wall items named in ItemID place; no other item data. The
+// name comes from the id.
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Terraria.Audio;
 using Terraria.DataStructures;
@@ -92,6 +94,17 @@ namespace Terraria
 
 		private string _nameOverride;
 
+		/// <summary>The tile each block item named in ItemID places, by the game's numbers.</summary>
+		private static readonly Dictionary<int, ushort> PlacedTiles = new Dictionary<int, ushort>
+		{
+			{ ItemID.Torch, 4 }, // TileID.Torches
+			{ ItemID.SilverBrick, TileID.SilverBrick },
+			{ ItemID.HellstoneBrick, TileID.HellstoneBrick },
+			{ ItemID.SapphireGemsparkBlock, TileID.SapphireGemspark },
+			{ ItemID.RubyGemsparkBlock, TileID.RubyGemspark },
+			{ ItemID.DiamondGemsparkBlock, TileID.DiamondGemspark },
+		};
+
 		public bool IsAir => type <= 0 || stack <= 0;
 
 		/// <summary>The game's IsACoin, renamed in this client's sources.</summary>
@@ -118,6 +131,10 @@ namespace Terraria
 			stack = 1;
 			maxStack = CommonMaxStack;
 			width = height = 20;
+			if (PlacedTiles.TryGetValue(Type, out ushort tile))
+				DefaultToPlaceableTile(tile);
+			if (Type == ItemID.StoneWall)
+				createWall = 1; // WallID.Stone
 		}
 
 		private void CopyFrom(Item from)

@@ -98,6 +98,7 @@ namespace Terraria
 		{
 			spriteBatch = new SpriteBatch(GraphicsDevice);
 			LoadContentSources();
+			ID.ContentSamples.Initialize();
 			_isAsyncLoadComplete = true;
 		}
 

@@ -1,5 +1,5 @@
-// Stand-in for the game's ContentSamples: a sample of each item and NPC by id. The stand-in knows no
-// content table, so these hold only what is put in them.
+// Stand-in for the game's ContentSamples: a sample of each item and NPC by id. Initialize fills the
+// items at start, one per item id with its defaults; the NPCs hold only what is put in them.
 using System.Collections.Generic;
 
 namespace Terraria.ID
@@ -8,5 +8,15 @@ namespace Terraria.ID
 	{
 		public static Dictionary<int, Item> ItemsByType = new Dictionary<int, Item>();
 		public static Dictionary<int, NPC> NpcsByNetId = new Dictionary<int, NPC>();
+
+		public static void Initialize()
+		{
+			for (int i = 1; i < ItemID.Count; i++)
+			{
+				Item item = new Item();
+				item.SetDefaults(i);
+				ItemsByType[i] = item;
+			}
+		}
 	}
 }

@@ -15,6 +15,7 @@ namespace Terraria.ID
 		public const short None = 0;
 		public const short IronPickaxe = 1;
 		public const short Torch = 8;
+		public const short StoneWall = 26;
 		public const short Acorn = 27;
 		public const short LifeCrystal = 29;
 		public const short Bottle = 31;

@@ -4,6 +4,7 @@ using IxbeLia.ChatImages;
 using IxbeLia.Sharing;
 using Microsoft.Xna.Framework.Input;
 using Terraria;
+using Terraria.ID;
 using Xunit;
 
 namespace IxbeLia.Tests.Building
@@ -80,7 +81,7 @@ namespace IxbeLia.Tests.Building
             Player me = Main.LocalPlayer;
             Item kept = me.inventory[me.selectedItem];
             me.inventory[me.selectedItem] = new Item();
-            me.HeldItem.DefaultToPlaceableTile(1);
+            me.HeldItem.SetDefaults(ItemID.SilverBrick);
             BrushState.BrushCircle = true;
             BrushState.BrushPattern = 1;
             try
@@ -89,7 +90,7 @@ namespace IxbeLia.Tests.Building
                 Build.ClickTile(100, 60);
                 for (int dx = -3; dx <= 3; dx++)
                     for (int dy = -3; dy <= 3; dy++)
-                        Assert.Equal(dx * dx + dy * dy <= 4 && (dx + dy) % 2 == 0, Main.tile[100 + dx, 60 + dy].active() && Main.tile[100 + dx, 60 + dy].type == 1);
+                        Assert.Equal(dx * dx + dy * dy <= 4 && (dx + dy) % 2 == 0, Main.tile[100 + dx, 60 + dy].active() && Main.tile[100 + dx, 60 + dy].type == TileID.SilverBrick);
                 Build.Chat(".brush off");
                 Build.ClickTile(104, 60);
                 Assert.False(Main.tile[104, 60].active());
