@@ -1,6 +1,6 @@
 // Stand-in for the picture host (Imgur's API): a multipart upload of the field "image" is kept in
-// the data folder's uploads/ and answered with its link, id and delete hash; the link serves the
-// picture; DELETE with the hash removes it.
+// the data folder's uploads/ and answered with its link, id and delete hash; the link (https, as the
+// host's links are) serves the picture; DELETE with the hash removes it.
 using System;
 using System.IO;
 using System.Linq;
@@ -44,7 +44,7 @@ namespace WebServices
             File.WriteAllText(Path.Combine(folder, id + "." + deleteHash), id + extension);
             return Server.Reply.Text(new JObject
             {
-                ["data"] = new JObject { ["id"] = id, ["deletehash"] = deleteHash, ["link"] = server.Url + "imgur/i/" + id + extension },
+                ["data"] = new JObject { ["id"] = id, ["deletehash"] = deleteHash, ["link"] = server.SecureUrl + "imgur/i/" + id + extension },
                 ["success"] = true,
                 ["status"] = 200,
             }.ToString());

@@ -3,9 +3,10 @@
 // service (Groq-style chat completions, its browser tool and model list), /search/html/ and
 // /wiki/api.php for web and wiki search over the pages in pages/ (served under /pages/ and
 // /wiki/wiki/), /translate/ for MyMemory and Google translation (word by word from glossary.txt),
-// /imgur/ for the picture host (uploads kept in uploads/), /klipy/ and /nekos/ for GIF search over
-// gifs/, /nuget/ for the package feed (a NuGet package folder), and /proxylists/ and /geoip/ for
-// the proxy pool's lists and the place of a proxy (proxies.txt, geoip.txt).
+// /imgur/ for the picture host (uploads kept in uploads/, their links https on the next port),
+// /klipy/ and /nekos/ for GIF search over gifs/, /nuget/ for the package feed (a NuGet package
+// folder), and /proxylists/ and /geoip/ for the proxy pool's lists and the place of a proxy
+// (proxies.txt, geoip.txt).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,9 @@ namespace WebServices
     {
         public readonly string DataFolder;
         public readonly string Url;
+        /// <summary>The picture host's https address, on the next port: Mono's listener serves it with the certificate and key
+        /// it finds under that port's number, copied from the ones the README's steps make for 127.0.0.1.</summary>
+        public readonly string SecureUrl;
         /// <summary>Where /nuget/ finds packages: a folder of &lt;id&gt;/&lt;version&gt;/&lt;id&gt;.&lt;version&gt;.nupkg.</summary>
         public string PackageFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".nuget", "packages");
         readonly HttpListener listener = new HttpListener();
@@ -30,6 +34,12 @@ namespace WebServices
             Directory.CreateDirectory(DataFolder);
             Url = "http://127.0.0.1:" + port + "/";
             listener.Prefixes.Add(Url);
+            SecureUrl = "https://127.0.0.1:" + (port + 1) + "/";
+            string certificates = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener") + "/";
+            foreach (string kind in new[] { ".cer", ".pvk" })
+                if (File.Exists(certificates + "127.0.0.1" + kind))
+                    File.Copy(certificates + "127.0.0.1" + kind, certificates + (port + 1) + kind, true);
+            listener.Prefixes.Add(SecureUrl + "imgur/i/");
             listener.Start();
             new Thread(Listen) { IsBackground = true }.Start();
         }

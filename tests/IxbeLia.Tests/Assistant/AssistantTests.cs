@@ -219,6 +219,12 @@ namespace IxbeLia.Tests.Assistant
             Services.Say("look at this", "/imgur/i/");
             string link = Services.Newest.Split(' ').First(w => w.Contains("/imgur/i/"));
             Assert.NotNull(ChatImages.ChatImages.FindSent(link));
+            // Another client, without the sender's copy, loads it from the link.
+            var received = new ChatPicture(link);
+            File.Delete(received.CacheFile);
+            received.Request();
+            Services.Until(_ => received.State > PictureState.Loading, 20);
+            Assert.True(received.State == PictureState.Ready, received.Error);
         }
 
         [Fact]
