@@ -13,15 +13,15 @@ namespace Terraria.Map
 			_tiles = new MapTile[maxWidth, maxHeight];
 		}
 
-		public MapTile this[int x, int y] => x >= 0 && y >= 0 && x < _tiles.GetLength(0) && y < _tiles.GetLength(1) ? _tiles[x, y] : default;
+		private bool Holds(int x, int y) => x >= 0 && y >= 0 && x < _tiles.GetLength(0) && y < _tiles.GetLength(1);
+
+		public MapTile this[int x, int y] => Holds(x, y) ? _tiles[x, y] : default;
 
 		/// <summary>Marks the cell explored with the world's block or wall there, at this light.</summary>
-		public bool UpdateLighting(int x, int y, byte light)
+		public void UpdateLighting(int x, int y, byte light)
 		{
-			if (x < 0 || y < 0 || x >= _tiles.GetLength(0) || y >= _tiles.GetLength(1))
-				return false;
-			_tiles[x, y] = MapHelper.CreateMapTile(x, y, light);
-			return true;
+			if (Holds(x, y))
+				_tiles[x, y] = MapHelper.CreateMapTile(x, y, light);
 		}
 
 		public void Load() { }
