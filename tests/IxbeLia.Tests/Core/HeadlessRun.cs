@@ -26,8 +26,11 @@ namespace IxbeLia.Tests.Core
         /// </summary>
         const string Script = ".textcolor\n.textcolor 1 2 3\n.help\n.nosuchcommand\n@quit\n";
 
-        /// <summary>The settings file the run starts with: a text color, and the lobby's section order that LobbySections keeps there.</summary>
-        const string Saved = "{ \"TextColor\": \"10,20,30\", \"LobbySectionOrder\": [ \"friends\", \"local\", \"servers\" ] }";
+        /// <summary>
+        /// The settings file the run starts with: a text color, the lobby's section order that LobbySections keeps there, and
+        /// an update server on this machine that refuses at once, so the start's own check has ended before a test checks.
+        /// </summary>
+        const string Saved = "{ \"TextColor\": \"10,20,30\", \"LobbySectionOrder\": [ \"friends\", \"local\", \"servers\" ], \"UpdateServer\": \"http://127.0.0.1:1\" }";
 
         /// <summary>What the chat showed during the run.</summary>
         public static readonly string Output;
