@@ -34,8 +34,13 @@ namespace IxbeLia.Tests.Core
                 {
                     Updater.ServerUrl = server.Url.TrimEnd('/');
                     Assert.False(Updater.IsModal);
-                    Updater.CheckForUpdates();
-                    Assert.True(HeadlessRun.Eventually(() => Updater.IsModal));
+                    // The start's own check may still be running, and a second is refused meanwhile: check again until one answers.
+                    Assert.True(HeadlessRun.Eventually(() =>
+                    {
+                        if (Updater.IsModal) return true;
+                        Updater.CheckForUpdates();
+                        return false;
+                    }));
                 }
                 finally
                 {

@@ -84,7 +84,7 @@ namespace IxbeLia.Tests.Net
             Main.MenuUI.SetState(null);
         }
 
-        /// <summary>Joins the server as the lobby's row does (with its eye button when peeking).</summary>
+        /// <summary>Joins the server as the lobby's row does (with its eye button when peeking), with what an earlier test left open let go.</summary>
         public static void Join(GameServer.Server server, bool peek = false)
         {
             AtMenu();
@@ -95,6 +95,7 @@ namespace IxbeLia.Tests.Net
             Netplay.SetRemoteIPAsync(Main.getIP);
             Until(() => !Main.gameMenu && Main.netMode == 1);
             Assert.False(Main.gameMenu, "The client did not get into the server's world: " + Main.statusText);
+            HeadlessRun.InWorld();
         }
 
         /// <summary>Every element under a page.</summary>
