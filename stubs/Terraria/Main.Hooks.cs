@@ -28,6 +28,10 @@ namespace Terraria
 
 		/// <summary>Every draw, last: the cursor (cursorOverride says which one).</summary>
 		static partial void OnDrawCursor();
+
+		/// <summary>Every draw in a world, before and after the inventory: whose inventory the HUD shows.</summary>
+		static partial void OnBeginDrawInventory();
+		static partial void OnEndDrawInventory();
 	}
 
 	public partial class WorldGen

@@ -311,7 +311,9 @@ namespace Terraria
 			else
 			{
 				DrawNPCs();
+				OnBeginDrawInventory();
 				DrawInventory();
+				OnEndDrawInventory();
 				if (netMode == 1 && !inFancyUI)
 					DrawTrace.Text("Invite", new Vector2(InviteButton.X, InviteButton.Y));
 				if (inFancyUI)

@@ -39,8 +39,15 @@ namespace Terraria
 	{
 		static partial void OnHelloRelease(ref int release) => release = IxbeLia.Networking.NetworkVersion.Release;
 
-		static partial void OnSendData(int msgType, int number, float number2, float number3, float number4, ref bool blocked) =>
+		static partial void OnSendData(int msgType, int number, float number2, float number3, float number4, ref bool blocked)
+		{
 			blocked = !IxbeLia.Networking.NetworkVersion.AllowSend(msgType, number, number2, number3, number4);
+			// Your strikes that go out (an NPC struck, a player hurt) are what the Pixies go after.
+			if (!blocked && msgType == 28)
+				IxbeLia.MultiClient.BotSets.NoteStrike(number);
+			else if (!blocked && msgType == 117)
+				IxbeLia.MultiClient.BotSets.NotePlayerStrike(number);
+		}
 	}
 
 	// The world's update and draw: the zoom's lower bound, the NPCs left out of the draw.
@@ -79,6 +86,16 @@ namespace Terraria
 	public static partial class Lighting
 	{
 		static partial void OnGetColor(int x, int y, ref Microsoft.Xna.Framework.Color color) => color = IxbeLia.Rendering.FullbrightLighting.Apply(color);
+	}
+
+	// The inventory draw: spectating with inventory, the HUD shows the spectated player's items.
+	public partial class Main
+	{
+		static IxbeLia.Community.Spectate.HudSwap spectatedHud;
+
+		static partial void OnBeginDrawInventory() => IxbeLia.Community.Spectate.BeginSpectatedHud(out spectatedHud);
+
+		static partial void OnEndDrawInventory() => IxbeLia.Community.Spectate.EndSpectatedHud(ref spectatedHud);
 	}
 }
 

@@ -55,6 +55,68 @@ namespace IxbeLia.Tests.Community
         }
 
         [Fact]
+        public void SpectatingWithInventoryDrawsTheirItemsUntilTheyLeave()
+        {
+            HeadlessRun.InWorld();
+            Player me = Main.LocalPlayer, them = Main.player[Main.myPlayer + 1];
+            Item mine = me.inventory[0];
+            me.inventory[0] = new Item();
+            me.inventory[0].SetDefaults(Terraria.ID.ItemID.CopperShortsword);
+            them.active = true;
+            them.position = me.position;
+            them.inventory[0].SetDefaults(Terraria.ID.ItemID.IronPickaxe);
+            Main.playerInventory = true;
+            try
+            {
+                Spectate.ToggleSpectate(them.whoAmI, true);
+                Online.Frame();
+                Assert.Contains("Iron Pickaxe", Screen);
+                Assert.DoesNotContain("Copper Shortsword", Screen);
+                them.active = false;
+                Online.Frame();
+                Assert.Equal(-1, Spectate.SpectatePlayerTarget);
+            }
+            finally
+            {
+                me.inventory[0] = mine;
+                them.active = false;
+                them.inventory[0] = new Item();
+                Main.playerInventory = false;
+                Spectate.SpectatePlayerTarget = -1;
+                Spectate.ShowSpectatedInventory = false;
+            }
+        }
+
+        [Fact]
+        public void TheNpcAndThePlayerYouStrikeAreWhatThePixiesGoAfter()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server);
+                // The server stand-in holds no NPCs: one stands in the last slot, as the server would have sent it.
+                NPC enemy = Main.npc[Main.maxNPCs - 1];
+                Player foe = Main.player[200];
+                try
+                {
+                    enemy.SetDefaults(1);
+                    enemy.active = true;
+                    HeadlessRun.Chat(".butcher");
+                    Assert.Same(enemy, IxbeLia.MultiClient.BotSets.YourTarget);
+                    foe.active = foe.hostile = true;
+                    // The game's send when your hit hurts a player in PvP.
+                    NetMessage.SendData(117, -1, -1, null, foe.whoAmI, 10f);
+                    Assert.Same(foe, IxbeLia.MultiClient.BotSets.YourPlayerTarget);
+                }
+                finally
+                {
+                    enemy.active = false;
+                    foe.active = foe.hostile = false;
+                    Online.AtMenu();
+                }
+            }
+        }
+
+        [Fact]
         public void APluginsTitleMenuEntryIsDrawnAndAClickOpensIt()
         {
             Online.AtMenu();

@@ -104,6 +104,7 @@ namespace IxbeLia.Core
             Movement.NpcBrain.Update();
             Movement.Noclip.Update();
             Movement.FreeCamera.Update();
+            Spectate.UpdateSpectate();
             Rendering.Cosmetics.Update();
             Rendering.Thor.Update();
             Rendering.LucyChorus.Update();
