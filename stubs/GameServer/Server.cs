@@ -1,6 +1,6 @@
 // Stand-in for a game server (the game's server is not rebuilt): a TCP server on 127.0.0.1 that lets
 // clients join a blank world in the game's framing (two length bytes, a type byte, the body) and
-// hands their own packets on to each other: players, movement, tile edits, chat, and the IxbeLia
+// hands their own packets on to each other: players, movement, zones, hurts, tile edits, chat, and the IxbeLia
 // pipe (packet 250), which it also answers to say that it carries it. Options: a password, a
 // server-side character that it sends on join, map requests left unanswered after the first
 // (as TShock does), and the one release whose clients it lets in.
@@ -199,10 +199,13 @@ namespace GameServer
             case 5:
             case 13:
             case 16:
+            case 36:
             case 42:
             case 50:
+            case 117:
                 if (!c.Spawned || body.Length == 0) return;
-                body[0] = (byte)c.Slot;
+                // A hurt packet names whom the sender hurt: another player, in PvP.
+                if (type != 117) body[0] = (byte)c.Slot;
                 Others(c, type, body);
                 break;
             case 17:

@@ -117,6 +117,7 @@ namespace Terraria
 				Player local = Main.LocalPlayer;
 				local.position = new Vector2(Main.spawnTileX * 16, Main.spawnTileY * 16 - local.height);
 				NetMessage.SendData(12, number: Main.myPlayer);
+				NetMessage.SendData(36, number: Main.myPlayer);
 				OnLocalSpawn();
 				Netplay.Connection.State = 10;
 				Main.gameMenu = false;
@@ -152,8 +153,26 @@ namespace Terraria
 				break;
 			case 13:
 				Player moved = Main.player[reader.ReadByte()];
-				reader.ReadBytes(5);
+				byte[] controls = reader.ReadBytes(5);
 				moved.position = new Vector2(reader.ReadSingle(), reader.ReadSingle());
+				// Bit 64 of the third control byte: a camera target follows.
+				moved.netCameraTarget = (controls[2] & 64) != 0 ? new Vector2(reader.ReadSingle(), reader.ReadSingle()) : (Vector2?)null;
+				break;
+			case 36:
+				Player zoned = Main.player[reader.ReadByte()];
+				zoned.zone1 = reader.ReadByte();
+				zoned.zone2 = reader.ReadByte();
+				zoned.zone3 = reader.ReadByte();
+				zoned.zone4 = reader.ReadByte();
+				zoned.zone5 = reader.ReadByte();
+				break;
+			case 117:
+				// The player hurt, the reason (flags; flag 2: the NPC's index follows), the damage.
+				Player struck = Main.player[reader.ReadByte()];
+				struck.lastHurtReason = new DataStructures.PlayerDeathReason();
+				if ((reader.ReadByte() & 2) != 0)
+					struck.lastHurtReason.SourceNPCIndex = reader.ReadInt16();
+				struck.lastHurtDamage = reader.ReadInt16();
 				break;
 			case 14:
 				Player joined = Main.player[reader.ReadByte()];

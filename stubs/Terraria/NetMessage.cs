@@ -102,6 +102,11 @@ namespace Terraria
 				w.Write((short)number4);
 				w.Write((byte)number5);
 				break;
+			case 36:
+				w.Write((byte)number);
+				foreach (byte zone in new byte[] { p.zone1, p.zone2, p.zone3, p.zone4, p.zone5 })
+					w.Write(zone);
+				break;
 			case 38:
 				w.Write(Netplay.ServerPassword ?? "");
 				break;

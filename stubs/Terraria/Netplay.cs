@@ -143,8 +143,12 @@ namespace Terraria
 				}
 			}
 			try { Connection.Socket.Close(); } catch { }
-			string reason = Connection.StatusText.Length > 0 ? Connection.StatusText : "Lost connection";
-			Main.QueueMainThreadAction(() => BackToMenu(reason));
+			// What arrived before the close is read first: a kick's reason may be in it.
+			Main.QueueMainThreadAction(() =>
+			{
+				NetMessage.CheckBytes();
+				BackToMenu(Connection.StatusText.Length > 0 ? Connection.StatusText : "Lost connection");
+			});
 		}
 
 		private static void ReadCallback(object state, int size)

@@ -68,6 +68,9 @@ namespace Terraria
 		public int statLife = 100;
 		public int statLifeMax = 100;
 		public int statLifeMax2 = 100;
+		/// <summary>What hurt the player last (a hurt packet), and how much.</summary>
+		public PlayerDeathReason lastHurtReason;
+		public int lastHurtDamage;
 		public int statMana = 20;
 		public int statManaMax = 20;
 		public int statManaMax2 = 20;

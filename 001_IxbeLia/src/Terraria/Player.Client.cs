@@ -15,9 +15,11 @@ namespace Terraria
 		/// <summary>Joined the server and not spawned yet.</summary>
 		public bool joining;
 
-		public bool terraAngelDetected;
+		/// <summary>Seen to run TerraAngel; setting it makes that the kind shown (3).</summary>
+		public bool terraAngelDetected { get => IxbeLiaKind == 3; set { if (value) IxbeLiaKind = 3; } }
 
-		public bool zModDetected;
+		/// <summary>Seen to run zMod; setting it makes that the kind shown (2).</summary>
+		public bool zModDetected { get => IxbeLiaKind == 2; set { if (value) IxbeLiaKind = 2; } }
 
 		// Anti-lag: how much of each kind a player sent lately, whether it counts as spam, and for how
 		// many more frames the kind is blocked from them.

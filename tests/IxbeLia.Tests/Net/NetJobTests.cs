@@ -555,5 +555,76 @@ namespace IxbeLia.Tests.Net
                 }
             }
         }
+
+        /// <summary>A player of the server that is no client here: joins, spawns and sends one packet of its own.</summary>
+        static System.Net.Sockets.TcpClient RawPlayer(GameServer.Server server, string name, byte type, byte[] body)
+        {
+            var tcp = new System.Net.Sockets.TcpClient("127.0.0.1", server.Port);
+            var stream = tcp.GetStream();
+            void Send(byte kind, Action<BinaryWriter> write)
+            {
+                var packet = new MemoryStream();
+                var w = new BinaryWriter(packet);
+                w.Write((ushort)0);
+                w.Write(kind);
+                write(w);
+                byte[] bytes = packet.ToArray();
+                bytes[0] = (byte)bytes.Length;
+                stream.Write(bytes, 0, bytes.Length);
+            }
+            Send(1, w => w.Write("Terraria279"));
+            Send(4, w => { w.Write(new byte[3]); w.Write(name); });
+            Send(12, w => w.Write(new byte[5]));
+            Send(type, w => w.Write(body));
+            return tcp;
+        }
+
+        [Fact]
+        public void ZoneAndControlsPacketsShowWhichClientAPlayerRuns()
+        {
+            using (var server = Online.Server())
+            {
+                Online.Join(server);
+                int Kind(string name) => Main.player.FirstOrDefault(p => p.active && p.name == name)?.IxbeLiaKind ?? -1;
+                // The zone packet's zMod flag; the controls packet's camera target (control byte 3, bit 64) at the fixed vector.
+                byte[] controls = new byte[] { 0, 0, 0, 64, 0, 0 }.Concat(new[] { 0f, 0f, -114514f, -1919810f }.SelectMany(BitConverter.GetBytes)).ToArray();
+                using (RawPlayer(server, "Zed", 36, new byte[] { 0, 0, 0, 0, 0, 2 }))
+                using (RawPlayer(server, "Angel", 13, controls))
+                    try
+                    {
+                        Online.Until(() => Kind("Zed") == 2 && Kind("Angel") == 3, 10);
+                        string said = Online.Say(".clients", () => true);
+                        Assert.Contains("Zed: zMod  (last zone packet ", said);
+                        Assert.Contains("Angel: TerraAngel", said);
+                        IxbeLia.Community.PlayerListPanel.ShowPlayerList = true;
+                        Online.Frame();
+                        Assert.Matches(@"\d+ \d+ Z\r?\n", Screen());
+                    }
+                    finally
+                    {
+                        IxbeLia.Community.PlayerListPanel.ShowPlayerList = false;
+                        for (int i = 0; i < Main.maxPlayers; i++)
+                            if (Main.player[i].name == "Zed" || Main.player[i].name == "Angel")
+                                Main.player[i] = new Player { whoAmI = i };
+                        Online.AtMenu();
+                    }
+            }
+        }
+
+        [Fact]
+        public void ARefusedJoinSaysWhyThoughTheServerClosedBeforeItWasRead()
+        {
+            using (var server = Online.Server(s => s.Release = 326))
+            {
+                Online.AtMenu();
+                Netplay.ListenPort = server.Port;
+                Netplay.SetRemoteIPAsync("127.0.0.1");
+                // No frame reads the kick until the server has closed the connection.
+                System.Threading.Thread.Sleep(1000);
+                Online.Until(() => !Netplay.Connection.IsActive && Main.netMode == 0, 5);
+                Assert.Equal("You are not using the same version as this server.", Main.statusText);
+                Online.AtMenu();
+            }
+        }
     }
 }

@@ -62,6 +62,16 @@ namespace IxbeLia.Networking
                         Main.QueueMainThreadAction(() => ItemKeeper.OnServerSlot(slot, new PlayerItemSlotID.SlotReference(Main.LocalPlayer, slot)));
                 }
                 return false;
+            // Which client a player runs (the player list), once the game has read the packet into the player.
+            case 36:
+                if (player >= 0) Main.QueueMainThreadAction(() => Community.PlayerListPanel.OnZonePacket(player));
+                return false;
+            case 13:
+                if (player >= 0) Main.QueueMainThreadAction(() => Community.PlayerListPanel.OnControlsPacket(player));
+                return false;
+            case 117:
+                if (player >= 0) Main.QueueMainThreadAction(() => Community.PlayerListPanel.OnHurtPacket(player, Main.player[player].lastHurtReason, Main.player[player].lastHurtDamage));
+                return false;
             case 27:
                 // identity, position and velocity, owner, type
                 if (length < 24)
