@@ -213,7 +213,8 @@ namespace Terraria
 				item.position = pos - new Vector2(item.width / 2f, item.height / 2f);
 				item.velocity = velocity;
 				item.grabDelayTime = noGrabDelay ? 0 : 100;
-				item.playerIndexTheItemIsReservedFor = 255;
+				// Alone in a world the item is the player's to take; on a server the server says whose it is.
+				item.playerIndexTheItemIsReservedFor = Main.netMode == 0 ? Main.myPlayer : 255;
 				return i;
 			}
 			return Main.maxItems;

@@ -318,6 +318,7 @@ namespace Terraria
 					InGameUI.Draw(spriteBatch, gameTime);
 				(chatMonitor as GameContent.UI.Chat.RemadeChatMonitor)?.DrawChat(drawingPlayerChat);
 				OnClientDrawInGame();
+				DrawMouseOver();
 			}
 			if (drawingPlayerChat)
 				DrawTrace.Text(chatText + "|", new Vector2(88, screenHeight - 36));

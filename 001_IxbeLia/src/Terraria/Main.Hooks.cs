@@ -80,6 +80,31 @@ namespace Terraria
 	{
 		static partial void OnGetColor(int x, int y, ref Microsoft.Xna.Framework.Color color) => color = IxbeLia.Rendering.FullbrightLighting.Apply(color);
 	}
+
+	// The mouse-over: the hovered item's name and tooltip lines, the text of the NPC, dropped item and block under the cursor.
+	public partial class Main
+	{
+		static partial void OnItemTooltipLines(Item item, string[] lines, Microsoft.Xna.Framework.Color[] colors, ref int count)
+		{
+			lines[0] += IxbeLia.Rendering.InfoOverlays.IdSuffix(item.type);
+			IxbeLia.Items.ItemTooltip.Add(item, lines, colors, ref count);
+			IxbeLia.Rendering.InfoOverlays.AddExtraItemInfoLines(item, lines, ref count);
+		}
+
+		static partial void OnNPCMouseText(NPC npc, ref string text) =>
+			text += IxbeLia.Rendering.InfoOverlays.IdSuffix(npc.netID) + (IxbeLia.Rendering.InfoOverlays.SeeNpcData ? IxbeLia.Rendering.InfoOverlays.NpcDataString(npc) : "");
+
+		// "Who they are reserved for": the player's name after the item's.
+		static partial void OnItemMouseText(WorldItem item, ref string text) =>
+			text += IxbeLia.Rendering.InfoOverlays.ShowItemOwner && item.playerIndexTheItemIsReservedFor < 255 ? " (" + player[item.playerIndexTheItemIsReservedFor].name + ")" : "";
+
+		static partial void OnTileMouseText(Tile tile, ref string text)
+		{
+			IxbeLia.Menu.MenuState.CustomTextOverride = IxbeLia.Rendering.InfoOverlays.SeeTileData ? IxbeLia.Rendering.InfoOverlays.TileDataString(tile) : "";
+			if (IxbeLia.Menu.MenuState.CustomMouseText)
+				text = IxbeLia.Menu.MenuState.CustomTextOverride;
+		}
+	}
 }
 
 namespace Terraria.UI

@@ -25,6 +25,7 @@ namespace Terraria.ID
 			public static bool[] AllowsSaveCompressionBatching = Factory.CreateBoolSet(true, 423, 520);
 		}
 
+		public const ushort Stone = 1;
 		public const ushort OpenDoor = 11;
 		public const ushort DemonAltar = 26;
 		public const ushort ShadowOrbs = 31;

@@ -1,10 +1,16 @@
+using System;
 using System.IO;
 using System.Linq;
 using IxbeLia.Core;
+using IxbeLia.Items;
 using IxbeLia.Rendering;
 using IxbeLia.Tests.Core;
+using IxbeLia.Tests.Net;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Terraria;
 using Terraria.GameContent;
+using Terraria.ID;
 using Xunit;
 
 namespace IxbeLia.Tests.Menu
@@ -126,6 +132,77 @@ namespace IxbeLia.Tests.Menu
             {
                 spammer.active = false;
                 AntiLag.AntiLagProjectiles = false;
+            }
+        }
+        /// <summary>One frame of the game with the mouse at that screen point; the text it drew at the mouse.</summary>
+        static string MouseOver(Vector2 at)
+        {
+            Mouse.Feed(new MouseState((int)at.X, (int)at.Y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+            Online.Frame();
+            string prefix = (int)at.X + 16 + " " + ((int)at.Y + 16) + " ";
+            return File.ReadAllLines(Environment.GetEnvironmentVariable("IXBELIA_DRAW_TRACE")).FirstOrDefault(l => l.StartsWith(prefix))?.Substring(prefix.Length) ?? "";
+        }
+
+        [Fact]
+        public void TheBlockNpcAndDroppedItemUnderTheCursorShowTheOverlaysWhileTheyAreOn()
+        {
+            Vector2 at = new Vector2(600, 400);
+            Point cell = ((Main.screenPosition + at) / 16f).ToPoint();
+            Tile block = Main.tile[cell.X, cell.Y];
+            block.type = TileID.Stone;
+            block.active(true);
+            NPC pixie = Main.npc[NPC.NewNPC(null, (int)(Main.screenPosition.X + at.X) + 200, (int)(Main.screenPosition.Y + at.Y), NPCID.Pixie)];
+            Item heart = Main.item[Item.NewItem(null, Main.screenPosition + at + new Vector2(400, 0), ItemID.Heart)];
+            Main.playerInventory = false;
+            InfoOverlays.SeeTileData = InfoOverlays.SeeNpcData = InfoOverlays.ShowIDs = InfoOverlays.ShowItemOwner = false;
+            try
+            {
+                foreach (string command in new[] { ".tiledata", ".npcdata", ".ids", ".itemowner" })
+                    Chat(command);
+                string tile = MouseOver(at);
+                Assert.StartsWith("Tile Name: Stone (ID: 1) Tile FrameX: 0, Tile FrameY: 0 Tile Paint: None (ID: 0)", tile);
+                Assert.EndsWith("Is Tile Actuated: False", tile);
+                Assert.Equal("", MouseOver(at + new Vector2(0, 64)));
+                Assert.StartsWith("Pixie (ID: 75) Internal Name: Pixie Index: " + pixie.whoAmI + " Defense: 0 AI Style: 0", MouseOver(pixie.Center - Main.screenPosition));
+                Assert.Equal("Heart (" + Main.LocalPlayer.name + ")", MouseOver(heart.Center - Main.screenPosition));
+                foreach (string command in new[] { ".tiledata", ".npcdata", ".ids", ".itemowner" })
+                    Chat(command);
+                Assert.Equal("", MouseOver(at));
+                Assert.Equal("Pixie", MouseOver(pixie.Center - Main.screenPosition));
+                Assert.Equal("Heart", MouseOver(heart.Center - Main.screenPosition));
+            }
+            finally
+            {
+                InfoOverlays.SeeTileData = InfoOverlays.SeeNpcData = InfoOverlays.ShowIDs = InfoOverlays.ShowItemOwner = false;
+                block.ClearTile();
+                pixie.active = heart.active = false;
+            }
+        }
+
+        [Fact]
+        public void AChangedInventoryItemsHoverShowsItsDescriptionAndMaker()
+        {
+            Item held = Main.LocalPlayer.inventory[0];
+            Item sword = new Item();
+            sword.SetDefaults(ItemID.CopperShortsword);
+            sword.bellatroMark = ItemMark.New();
+            sword.bellatroMark.Description = "A trusty blade";
+            Main.LocalPlayer.inventory[0] = sword;
+            Main.playerInventory = true;
+            InfoOverlays.ExtraItemInfo = false;
+            try
+            {
+                string hover = MouseOver(new Vector2(30, 30));
+                Assert.StartsWith("Copper Shortsword ", hover);
+                Assert.Contains("A trusty blade", hover);
+                Assert.Contains("Made by you", hover);
+                Chat(".iteminfo");
+                Assert.Contains("Internal Name: CopperShortsword", MouseOver(new Vector2(30, 30)));
+            }
+            finally
+            {
+                InfoOverlays.ExtraItemInfo = Main.playerInventory = false;
+                Main.LocalPlayer.inventory[0] = held;
             }
         }
     }
