@@ -135,7 +135,11 @@ namespace Terraria
 				DefaultToPlaceableTile(tile);
 			if (Type == ItemID.StoneWall)
 				createWall = 1; // WallID.Stone
+			OnSetDefaults(this);
 		}
+
+		/// <summary>At the end of SetDefaults, for an item that is not air.</summary>
+		static partial void OnSetDefaults(Item item);
 
 		private void CopyFrom(Item from)
 		{

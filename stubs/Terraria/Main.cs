@@ -99,7 +99,19 @@ namespace Terraria
 			spriteBatch = new SpriteBatch(GraphicsDevice);
 			LoadContentSources();
 			ID.ContentSamples.Initialize();
+			// The default player plays from its own file once one was saved.
+			string playerFile = GetPlayerPathFromName("Player", false);
+			if (File.Exists(playerFile))
+				player[myPlayer] = (ActivePlayerFileData = Player.LoadPlayer(playerFile, false)).Player;
 			_isAsyncLoadComplete = true;
+		}
+
+		/// <summary>Closing the game in a world leaves the world first, as Save & Exit does.</summary>
+		protected override void OnExiting(object sender, EventArgs args)
+		{
+			if (!gameMenu)
+				WorldGen.SaveAndQuit();
+			base.OnExiting(sender, args);
 		}
 
 		/// <summary>The settings the game owns, kept in config.json under the save path.</summary>

@@ -59,6 +59,9 @@ namespace Terraria
 					Main.ActivePlayerFileData = new IO.PlayerFileData(Main.GetPlayerPathFromName(me.name, false), false) { Name = me.name, Player = me };
 				me.whoAmI = slot;
 				me.active = true;
+				// The player moves to its slot on the server; the slot it leaves is nobody's.
+				if (Main.player[Main.myPlayer] == me)
+					Main.player[Main.myPlayer] = new Player { whoAmI = Main.myPlayer };
 				Main.player[slot] = me;
 				Main.myPlayer = slot;
 				Main.statusText = "Found server";

@@ -70,7 +70,9 @@ namespace Terraria
 				Item item = number2 >= 0 && number2 < ID.PlayerItemSlotID.Count ? new ID.PlayerItemSlotID.SlotReference(p, (int)number2).Item : new Item();
 				w.Write((short)item.stack);
 				w.Write(item.prefix);
-				w.Write((short)item.type);
+				int netId = item.type;
+				OnItemNetId(item, ref netId);
+				w.Write((short)netId);
 				break;
 			case 6:
 				break;
@@ -143,6 +145,9 @@ namespace Terraria
 			w.Write(text ?? "");
 			SendBytes(stream);
 		}
+
+		/// <summary>The id an item is sent as; the client may name another.</summary>
+		static partial void OnItemNetId(Item item, ref int netId);
 
 		private static void SendBytes(MemoryStream stream)
 		{

@@ -62,6 +62,12 @@ namespace Terraria
 		/// <summary>Before a player file is saved; set handled when the client saved it itself.</summary>
 		static partial void OnSavePlayer(PlayerFileData playerFile, ref bool handled);
 
+		/// <summary>After a player file is written.</summary>
+		static partial void OnPlayerSaved(PlayerFileData playerFile);
+
+		/// <summary>After a player file is read.</summary>
+		static partial void OnPlayerLoaded(PlayerFileData playerFile);
+
 		/// <summary>Saves the player's file; a server-side character is the server's, so it is not written.</summary>
 		public static void SavePlayer(PlayerFileData playerFile, bool skipMapSave = false)
 		{
@@ -85,6 +91,7 @@ namespace Terraria
 			};
 			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(playerFile.Path)));
 			File.WriteAllText(playerFile.Path, JsonConvert.SerializeObject(form));
+			OnPlayerSaved(playerFile);
 		}
 
 		/// <summary>Reads a player file; a file that can't be read gives a player whose loadStatus is 1.</summary>
@@ -118,6 +125,7 @@ namespace Terraria
 				Read(form.Bank3, p.bank3.item);
 				Read(form.Bank4, p.bank4.item);
 				data.Name = p.name;
+				OnPlayerLoaded(data);
 			}
 			catch (Exception)
 			{

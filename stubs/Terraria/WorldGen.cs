@@ -1,6 +1,6 @@
 // Stand-in for the game's WorldGen: the world's generation state and the tile calls the client
 // makes. It generates no world: placing puts plain tiles into Main.tile, framing does nothing, and
-// leaving a world returns to the menu.
+// leaving a world saves the player and returns to the menu.
 using System;
 using Terraria.ID;
 using Terraria.Utilities;
@@ -86,6 +86,7 @@ namespace Terraria
 		public static void SaveAndQuit(Action callback = null)
 		{
 			OnLeaveWorld();
+			Player.SavePlayer(Main.ActivePlayerFileData);
 			Main.gameMenu = true;
 			Main.menuMode = 0;
 			Main.netMode = 0;

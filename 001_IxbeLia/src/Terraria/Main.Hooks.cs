@@ -80,6 +80,24 @@ namespace Terraria
 	{
 		static partial void OnGetColor(int x, int y, ref Microsoft.Xna.Framework.Color color) => color = IxbeLia.Rendering.FullbrightLighting.Apply(color);
 	}
+
+	// The items: changed items kept beside the character file, the custom items' own defaults, the id an item is sent as.
+	public partial class Player
+	{
+		static partial void OnPlayerSaved(IO.PlayerFileData playerFile) => IxbeLia.Items.ItemKeeper.SaveSidecar(playerFile.Path, playerFile.Player, playerFile.IsCloudSave);
+
+		static partial void OnPlayerLoaded(IO.PlayerFileData playerFile) => IxbeLia.Items.ItemKeeper.LoadSidecar(playerFile.Path, playerFile.Player, playerFile.IsCloudSave);
+	}
+
+	public partial class Item
+	{
+		static partial void OnSetDefaults(Item item) => IxbeLia.Gameplay.LegacyItems.SetDefaults(item);
+	}
+
+	public static partial class NetMessage
+	{
+		static partial void OnItemNetId(Item item, ref int netId) => netId = IxbeLia.Items.ItemNet.Id(item);
+	}
 }
 
 namespace Terraria.UI

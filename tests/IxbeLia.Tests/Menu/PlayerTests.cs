@@ -2,13 +2,18 @@ using System.IO;
 using System.Linq;
 using IxbeLia.Core;
 using IxbeLia.Gameplay;
+using IxbeLia.Items;
 using IxbeLia.Menu;
 using IxbeLia.Movement;
 using IxbeLia.Rendering;
+using IxbeLia.Tests.Building;
 using IxbeLia.Tests.Core;
+using IxbeLia.Tests.Net;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Terraria;
+using Terraria.ID;
+using Terraria.IO;
 using Xunit;
 
 namespace IxbeLia.Tests.Menu
@@ -125,6 +130,72 @@ namespace IxbeLia.Tests.Menu
             ItemModPresets.Presets[0].Items[0].ApplyToItem(item, "Old");
             Assert.Equal(77, item.damage);
             Assert.Equal("Old", item.itemModPresetName);
+        }
+
+        [Fact]
+        public void AChangedItemComesBackFromTheCharacterFile()
+        {
+            var blade = new Item();
+            blade.SetDefaults(ItemID.TerraBlade);
+            blade.damage = 77;
+            blade.bellatroMark = ItemMark.New();
+            me.inventory[0] = blade;
+            string path = Main.ActivePlayerFileData.Path;
+            try
+            {
+                WorldGen.SaveAndQuit();
+                Assert.True(File.Exists(path + ".bellatro"));
+                Assert.Equal(77, Player.LoadPlayer(path, false).Player.inventory[0].damage);
+            }
+            finally
+            {
+                me.inventory[0] = new Item();
+                HeadlessRun.InWorld();
+            }
+        }
+
+        [Fact]
+        public void ACustomItemSpawnsWithItsOwnStats()
+        {
+            foreach (WorldItem item in Main.item.Where(i => i != null)) item.active = false;
+            Chat(".i 6196");
+            WorldItem spawned = Main.item.First(i => i != null && i.active && i.type == 6196);
+            spawned.active = false;
+            Assert.Equal(32000, spawned.damage);
+        }
+
+        /// <summary>The other client joins with a held custom item and one that others see as a Terra Blade, wears
+        /// this one's inventory and takes its own back: its slots reach this one as the ids they are sent as.</summary>
+        [Fact]
+        public void AnotherPlayersItemsArriveAsTheIdsTheyAreSentAs()
+        {
+            string save = Path.Combine(HeadlessRun.Root, "sender-" + System.Guid.NewGuid().ToString("N"));
+            var sender = new Player { name = "Sender" };
+            sender.inventory[0].SetDefaults(6196);
+            sender.inventory[1].SetDefaults(1);
+            sender.inventory[1].bellatroMark = ItemMark.New();
+            sender.inventory[1].bellatroMark.NetId = ItemID.TerraBlade;
+            Player.SavePlayer(new PlayerFileData(Path.Combine(save, "Players", "Player.plr"), false) { Player = sender });
+            using (var server = Online.Server())
+            {
+                Online.Join(server);
+                var client = Build.Client(save, "{ \"UpdateServer\": \"http://127.0.0.1:1\", \"PollServer\": \"http://127.0.0.1:1\" }", "-connect 127.0.0.1 -port " + server.Port);
+                try
+                {
+                    Player other() => Main.player.FirstOrDefault(p => p.active && p.name == "Sender");
+                    Online.Until(() => other() != null, 40);
+                    client.StandardInput.WriteLine(".wear " + Main.myPlayer + " inv\n.wear restore");
+                    client.StandardInput.Flush();
+                    Online.Until(() => other().HeldItem.type == 5069 && other().inventory[1].type == ItemID.TerraBlade, 20);
+                    Assert.Equal(5069, other().HeldItem.type);
+                    Assert.Equal(ItemID.TerraBlade, other().inventory[1].type);
+                }
+                finally
+                {
+                    Build.Quit(client);
+                    Online.AtMenu();
+                }
+            }
         }
 
         [Fact]
