@@ -1,6 +1,7 @@
 // Stand-in for a game server (the game's server is not rebuilt): a TCP server on 127.0.0.1 that lets
 // clients join a blank world in the game's framing (two length bytes, a type byte, the body) and
-// hands their own packets on to each other: players, movement, zones, hurts, tile edits, chat, and the IxbeLia
+// hands their own packets on to each other (their item slots, life, buffs and zones also to those who join later):
+// players, movement, zones, hurts, tile edits, chat, and the IxbeLia
 // pipe (packet 250), which it also answers to say that it carries it. Options: a password, a
 // server-side character that it sends on join, map requests left unanswered after the first
 // (as TShock does), and the one release whose clients it lets in.
@@ -45,6 +46,8 @@ namespace GameServer
             public string Name = "";
             public bool Joined, Spawned, GotWorld;
             public byte[] Info;
+            /// <summary>The player's last item slots, life, mana, buffs and zones (packets 5, 16, 42, 50, 36), keyed by type and slot, for those who join later.</summary>
+            public readonly Dictionary<int, byte[]> Kept = new Dictionary<int, byte[]>();
             public readonly object WriteLock = new object();
         }
 
@@ -203,10 +206,12 @@ namespace GameServer
             case 42:
             case 50:
             case 117:
-                if (!c.Spawned || body.Length == 0) return;
+                if (!c.Joined || body.Length == 0) return;
                 // A hurt packet names whom the sender hurt: another player, in PvP.
                 if (type != 117) body[0] = (byte)c.Slot;
-                Others(c, type, body);
+                if (type != 13 && type != 117)
+                    lock (c.Kept) c.Kept[type << 16 | (type == 5 && body.Length > 2 ? BitConverter.ToUInt16(body, 1) : 0)] = body;
+                if (c.Spawned) Others(c, type, body);
                 break;
             case 17:
             case 48:
@@ -292,6 +297,8 @@ namespace GameServer
                 Send(o, 12, spawn);
                 if (o.Info != null) Send(c, 4, o.Info);
                 Send(c, 14, new[] { (byte)o.Slot, (byte)1 });
+                Replay(c, o);
+                Replay(o, c);
             }
             if (!ServerSideCharacters) return;
             // The server's character: a slot packet for each of the first inventory slots.
@@ -350,6 +357,14 @@ namespace GameServer
             try { c.Tcp.Close(); } catch { }
             if (wasSpawned)
                 foreach (Client o in Spawned()) Send(o, 14, new[] { (byte)c.Slot, (byte)0 });
+        }
+
+        /// <summary>Hands what one player keeps on to another.</summary>
+        private static void Replay(Client from, Client to)
+        {
+            KeyValuePair<int, byte[]>[] kept;
+            lock (from.Kept) kept = from.Kept.ToArray();
+            foreach (KeyValuePair<int, byte[]> packet in kept) Send(to, (byte)(packet.Key >> 16), packet.Value);
         }
 
         private List<Client> Spawned()

@@ -1,7 +1,7 @@
 // Stand-in only: feeds the headless game from standard input, one step a frame. A line is typed
 // into the chat and submitted as a player would (Enter, text, Enter); a line beginning with "@"
 // is a device event: "@key NAME" (press and release; NAME may join keys with "+", e.g.
-// LeftControl+V), "@click X Y" (left click at screen X,Y),
+// LeftControl+V), "@click X Y" (left click at screen X,Y), "@rightclick X Y" (right click there),
 // "@type TEXT" (TEXT typed into the text field that has focus, a character a frame through the
 // window's text input), "@wait N" (N frames), "@world" (enter a small blank single-player world), "@quit".
 // The game quits when standard input ends.
@@ -77,8 +77,10 @@ namespace Terraria
 				steps.Enqueue(() => Keyboard.Feed(new Keys[0]));
 				break;
 			case "click":
+			case "rightclick":
 				int x = int.Parse(parts[1]), y = int.Parse(parts[2]);
-				steps.Enqueue(() => Mouse.Feed(new MouseState(x, y, Mouse.GetState().ScrollWheelValue, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released)));
+				ButtonState left = verb == "click" ? ButtonState.Pressed : ButtonState.Released, right = verb == "click" ? ButtonState.Released : ButtonState.Pressed;
+				steps.Enqueue(() => Mouse.Feed(new MouseState(x, y, Mouse.GetState().ScrollWheelValue, left, ButtonState.Released, right, ButtonState.Released, ButtonState.Released)));
 				steps.Enqueue(() => Mouse.Feed(new MouseState(x, y, Mouse.GetState().ScrollWheelValue, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released)));
 				break;
 			case "type":

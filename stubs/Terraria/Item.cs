@@ -141,7 +141,7 @@ namespace Terraria
 		/// <summary>At the end of SetDefaults, for an item that is not air.</summary>
 		static partial void OnSetDefaults(Item item);
 
-		private void CopyFrom(Item from)
+		internal void CopyFrom(Item from)
 		{
 			foreach (var field in typeof(Item).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
 				field.SetValue(this, field.GetValue(from));

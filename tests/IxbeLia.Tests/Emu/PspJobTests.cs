@@ -62,6 +62,7 @@ namespace IxbeLia.Tests.Emu
             Assert.Equal("Slot 2 loaded", PspGame.Toast);
             PspGame.StopNow();
             Assert.True(PspGame.HasResume);
+            PspWindow.Close();
         }
     }
 }

@@ -140,7 +140,9 @@ namespace IxbeLia.Tests.Menu
             blade.damage = 77;
             blade.bellatroMark = ItemMark.New();
             me.inventory[0] = blade;
-            string path = Main.ActivePlayerFileData.Path;
+            PlayerFileData file = Main.ActivePlayerFileData;
+            string path = Path.Combine(Main.PlayerPath, "Changed.plr");
+            Main.ActivePlayerFileData = new PlayerFileData(path, false) { Name = me.name, Player = me };
             try
             {
                 WorldGen.SaveAndQuit();
@@ -150,6 +152,7 @@ namespace IxbeLia.Tests.Menu
             finally
             {
                 me.inventory[0] = new Item();
+                Main.ActivePlayerFileData = file;
                 HeadlessRun.InWorld();
             }
         }
