@@ -42,10 +42,12 @@ namespace Terraria
 		static partial void OnSendData(int msgType, int number, float number2, float number3, float number4, ref bool blocked)
 		{
 			blocked = !IxbeLia.Networking.NetworkVersion.AllowSend(msgType, number, number2, number3, number4);
+			if (blocked)
+				return;
 			// Your strikes that go out (an NPC struck, a player hurt) are what the Pixies go after.
-			if (!blocked && msgType == 28)
+			if (msgType == 28)
 				IxbeLia.MultiClient.BotSets.NoteStrike(number);
-			else if (!blocked && msgType == 117)
+			else if (msgType == 117)
 				IxbeLia.MultiClient.BotSets.NotePlayerStrike(number);
 		}
 	}
