@@ -75,7 +75,7 @@ namespace Terraria
 					OnItemMouseText(dropped, ref text);
 				}
 				else if (WorldGen.InWorld(mouse.X >> 4, mouse.Y >> 4))
-					OnTileMouseText(tile[mouse.X >> 4, mouse.Y >> 4], ref text);
+					OnTileMouseText(Framing.GetTileSafely(mouse.X >> 4, mouse.Y >> 4), ref text);
 			}
 			MouseText(text);
 			HoverItem = new Item();
