@@ -292,7 +292,8 @@ namespace IxbeLia.Tests.Net
         [Fact]
         public void PeekWorldDownloadSavesTheWorldToPlay()
         {
-            using (var server = Online.Server())
+            // A small world: the stand-in saves and loads the default size in about 20 s each.
+            using (var server = Online.Server(s => { s.Width = 2400; s.Height = 600; }))
             {
                 Online.Join(server, peek: true);
                 HeadlessRun.Chat(".peekwlddown");
@@ -302,7 +303,7 @@ namespace IxbeLia.Tests.Net
                 string trace = Environment.GetEnvironmentVariable("IXBELIA_DRAW_TRACE");
                 Online.Say(".peekwlddown", () => File.ReadAllText(trace).Contains("Downloading the world"), 5);
                 Assert.Contains("Downloading the world", File.ReadAllText(trace));
-                Online.Until(() => !MapTools.WorldDownload, 30);
+                Online.Until(() => !MapTools.WorldDownload, 60);
                 Assert.Equal(PeekMap.TotalSections, PeekMap.LoadedSections);
                 Online.AtMenu();
                 Online.Click("Single Player");

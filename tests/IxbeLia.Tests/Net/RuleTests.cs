@@ -206,5 +206,29 @@ namespace IxbeLia.Tests.Net
                 Online.AtMenu();
             }
         }
+
+        /// <summary>While a peek join is still joining, the map under the camera isn't asked for: the camera is still in the last world.</summary>
+        [Fact]
+        public void APeekJoinAfterAnotherWorldEntersTheNewOne()
+        {
+            using (var first = Online.Server())
+            using (var second = Online.Server(s => { s.WorldName = "Second World"; s.Password = "pw"; }))
+            {
+                Online.Join(first);
+                // The camera over a part of the first world that never came.
+                Main.screenPosition = new Microsoft.Xna.Framework.Vector2(first.Width * 16 - Main.screenWidth, first.Height * 16 - Main.screenHeight);
+                Online.AtMenu();
+                Netplay.ServerPassword = second.Password;
+                PeekJoin.Request(true, "127.0.0.1", Netplay.ListenPort = second.Port);
+                Netplay.SetRemoteIPAsync(Main.getIP = "127.0.0.1");
+                // No frame before the server asks for the password: the frame that answers it is still joining.
+                Assert.True(HeadlessRun.Eventually(() => NetMessage.buffer[256].totalData > 0));
+                Online.Until(() => !Main.gameMenu);
+                Netplay.ServerPassword = "";
+                Assert.Equal("Second World", Main.worldName);
+                Assert.NotNull(Main.tile);
+                Online.AtMenu();
+            }
+        }
     }
 }

@@ -102,7 +102,8 @@ namespace IxbeLia.Networking
                 _announceDone = false;
                 ClientChat.Info("Map: " + LoadedSections + " of " + TotalSections + " sections.");
             }
-            if (Follow)
+            // The camera is in the world only once it is entered: while joining, the sections are the last world's.
+            if (Follow && !Main.gameMenu)
             {
                 Point camera = CameraTile();
                 if (!AreaLoaded(camera))
