@@ -143,9 +143,14 @@ namespace Terraria
 				}
 			}
 			try { Connection.Socket.Close(); } catch { }
-			// What arrived before the close is read first: a kick's reason may be in it.
+			// What arrived before the close is read first: a kick's reason may be in it. A player who left is at the title already.
 			Main.QueueMainThreadAction(() =>
 			{
+				if (Main.netMode == 0)
+				{
+					Connection.Reset();
+					return;
+				}
 				NetMessage.CheckBytes();
 				BackToMenu(Connection.StatusText.Length > 0 ? Connection.StatusText : "Lost connection");
 			});

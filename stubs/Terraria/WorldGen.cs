@@ -87,6 +87,9 @@ namespace Terraria
 		{
 			OnLeaveWorld();
 			Player.SavePlayer(Main.ActivePlayerFileData);
+			// Leaving a server's world ends the connection too.
+			if (Main.netMode == 1)
+				Netplay.Disconnect = true;
 			Main.gameMenu = true;
 			Main.menuMode = 0;
 			Main.netMode = 0;

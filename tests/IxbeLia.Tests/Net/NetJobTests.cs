@@ -237,6 +237,22 @@ namespace IxbeLia.Tests.Net
             }
         }
 
+        /// <summary>The card's Disconnect leaves the server: the connection ends and the title screen stays.</summary>
+        [Fact]
+        public void TheCardsDisconnectLeavesTheServer()
+        {
+            using (var server = Online.Server(s => s.AnswersMapRequests = false))
+            {
+                Online.Join(server);
+                Online.Until(() => ServerDetection.OnTshockServer, 60);
+                Online.Click("Disconnect");
+                Online.Until(() => server.Players().Count == 0);
+                Assert.Empty(server.Players());
+                Assert.True(Main.gameMenu);
+                Assert.Equal(0, Main.menuMode);
+            }
+        }
+
         [Fact]
         public void InviteButtonInAServersWorldCopiesTheInvite()
         {
