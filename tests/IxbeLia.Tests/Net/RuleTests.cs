@@ -215,7 +215,8 @@ namespace IxbeLia.Tests.Net
             using (var second = Online.Server(s => { s.WorldName = "Second World"; s.Password = "pw"; }))
             {
                 Online.Join(first);
-                // The camera over a part of the first world that never came.
+                // The camera over a part of the first world that never came (and back after: the worlds of later tests are small).
+                Microsoft.Xna.Framework.Vector2 camera = Main.screenPosition;
                 Main.screenPosition = new Microsoft.Xna.Framework.Vector2(first.Width * 16 - Main.screenWidth, first.Height * 16 - Main.screenHeight);
                 Online.AtMenu();
                 Netplay.ServerPassword = second.Password;
@@ -225,6 +226,7 @@ namespace IxbeLia.Tests.Net
                 Assert.True(HeadlessRun.Eventually(() => NetMessage.buffer[256].totalData > 0));
                 Online.Until(() => !Main.gameMenu);
                 Netplay.ServerPassword = "";
+                Main.screenPosition = camera;
                 Assert.Equal("Second World", Main.worldName);
                 Assert.NotNull(Main.tile);
                 Online.AtMenu();
