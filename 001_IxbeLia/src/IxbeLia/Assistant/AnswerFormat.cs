@@ -68,7 +68,7 @@ internal static class AnswerFormat
         text = Regex.Replace(text, @"[ \t]+\n", "\n");
         // At most one blank line is left between paragraphs.
         text = Regex.Replace(text, @"\n{3,}", "\n\n");
-        text = Regex.Replace(text, @"[ \t]{2,}", " ");
+        text = Regex.Replace(text, @"(?<=\S)[ \t]{2,}", " ");
         return text.Trim();
     }
 
