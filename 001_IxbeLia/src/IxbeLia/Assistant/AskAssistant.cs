@@ -442,7 +442,7 @@ public static class AskAssistant
 
         // Any text other than a keyword is the question, so ".ask forget" can never be asked as
         // one.
-        Ask(rest, true, null, AttachedPictures());
+        Ask(rest, true, null, Busy ? null : AttachedPictures());
     }
 
     /// <summary>The pictures waiting in the chat's attachments, taken for a question.</summary>
