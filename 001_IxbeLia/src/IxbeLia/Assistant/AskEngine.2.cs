@@ -23,8 +23,9 @@ namespace IxbeLia.Assistant
 		public static AskResult Run(string question, AskOptions options, Action<string> progress)
 		{
 			var result = new AskResult();
+			TimeSpan offset = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now);
 			string today = DateTime.Now.ToString("dddd d MMMM yyyy, HH:mm", System.Globalization.CultureInfo.InvariantCulture)
-				+ " (UTC" + TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).ToString(@"hh\:mm") + ")";
+				+ " (UTC" + (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString(@"hh\:mm") + ")";
 
 			// A vision model describes the attached pictures before the question is
 			// planned or researched, so those can use what the image shows.
