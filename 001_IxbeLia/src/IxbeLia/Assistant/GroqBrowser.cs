@@ -126,9 +126,12 @@ internal static class GroqBrowser
             // Trailing punctuation and slashes are trimmed, so a link cited with and without a
             // final "/" or "." gets one number.
             var url = m.Groups["u"].Value.TrimEnd('.', ',', ';', ':', '/');
+            // A bare link keeps the sentence punctuation that followed it.
+            var tail = m.Value == m.Groups["u"].Value
+                ? m.Value.Substring(m.Value.TrimEnd('.', ',', ';', ':').Length) : "";
             int i = urls.FindIndex(u => string.Equals(u, url, StringComparison.OrdinalIgnoreCase));
             if (i < 0) { urls.Add(url); i = urls.Count - 1; }
-            return "[" + (i + 1) + "]";
+            return "[" + (i + 1) + "]" + tail;
         });
         text = SourcesLine.Replace(text, "");
 
