@@ -740,6 +740,13 @@ public static partial class PluginAgent
 			};
 			if (jArray2 != null && jArray2.Count > 0)
 			{
+				for (int k = 0; k < jArray2.Count; k++)
+				{
+					if ((string)jArray2[k]["id"] == null)
+					{
+						jArray2[k]["id"] = "call" + num4 + "_" + k;
+					}
+				}
 				jObject2["tool_calls"] = jArray2;
 			}
 			jArray.Add(jObject2);
@@ -1009,7 +1016,7 @@ public static partial class PluginAgent
 						TaskTitle = Flat(text5, 60);
 						// The routed title becomes the conversation title only for the first user
 						// message.
-						if (_conversation.Messages <= 1)
+						if (_turn <= 1)
 						{
 							_conversation.Title = TaskTitle;
 						}
@@ -1469,12 +1476,21 @@ public static partial class PluginAgent
 		// again under its id.
 		if (c.Id == _conversation.Id)
 		{
+			bool busy = Busy;
 			lock (_lock)
 			{
+				_generation++;
+				_queue.Clear();
+				Busy = false;
 				_conversation = NewConversation();
 				_transcript.Clear();
 				_history.Clear();
 				Version++;
+			}
+			if (busy)
+			{
+				AiCall.AbortCurrent();
+				Main.QueueMainThreadAction(AskStatus.Stop);
 			}
 		}
 	}
