@@ -291,7 +291,7 @@ namespace IxbeLia.Assistant.PluginMaker
             // file written here ends up with CRLF endings.
             content = (content ?? "").Replace("\r\n", "\n").Replace("\n", "\r\n");
             File.WriteAllText(full, content, new UTF8Encoding(false));
-            int after = content.Split('\n').Length;
+            int after = File.ReadAllLines(full).Length;
             step.Plugin = plugin;
             step.Title = (existed ? "Rewrote " : "Created ") + plugin + "/" + Relative(plugin, full);
             step.Detail = existed ? before + " -> " + after + " lines" : after + " lines";
