@@ -41,7 +41,7 @@ namespace IxbeLia.Building
         {
             var gd = Main.instance.GraphicsDevice;
             var real = player;
-            var p = real;
+            var p = real.SerializedClone();
             p.bellatroAlwaysLit = true;
             p.socialIgnoreLight = true;
             p.direction = 1;
