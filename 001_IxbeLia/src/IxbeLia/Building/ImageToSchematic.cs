@@ -55,7 +55,7 @@ namespace IxbeLia.Building {
                     }
                 });
             }
-            catch (Exception) { }
+            catch (Exception ex) { IxbeLia.Core.ClientLog.LogException(ex); }
             Selection.ConvertingToSchematic = false;
         }
 
