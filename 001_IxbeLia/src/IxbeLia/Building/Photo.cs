@@ -377,7 +377,7 @@ namespace IxbeLia.Building
                     int sx = Math.Min(w - 1, (int)(x / scale));
                     int srcIndex = sy * w + sx;
                     int src = srcIndex * 4;
-                    result.Before[y * pw + x] = px[src + 3] < AlphaCut ? Color.Transparent : new Color(px[src + 2], px[src + 1], px[src + 0]);
+                    result.Before[y * pw + x] = px[src + 3] < AlphaCut || px[src + 3] == 0 ? Color.Transparent : new Color(px[src + 2], px[src + 1], px[src + 0]);
                     int pick = picks[srcIndex];
                     // Rgb holds 0..255 values, and Color takes a 0..1 vector.
                     result.After[y * pw + x] = pick < 0 ? Color.Transparent : new Color(palette.Rgb[pick] / 255f);
