@@ -41,8 +41,8 @@ namespace IxbeLia.Building
 							Selection.SchematicSizeX = Math.Abs(Selection.SelectionA.X - Selection.SelectionB.X) + 1;
 							Selection.SchematicSizeY = Math.Abs(Selection.SelectionA.Y - Selection.SelectionB.Y) + 1;
 							Selection.CopiedTiles.Clear();
-							// Cells outside the world are skipped, so a selection crossing the
-							// world edge yields fewer entries than width*height.
+							// Cells outside the world are stored as empty tiles, so the list always
+							// holds width*height entries.
 							for (int i = startX; i < startX + Selection.SchematicSizeX; i++)
 							{
 								for (int j = startY; j < startY + Selection.SchematicSizeY; j++)
@@ -52,6 +52,10 @@ namespace IxbeLia.Building
 									{
 										TileCopy tileCopy = new TileCopy(tile);
 										Selection.CopiedTiles.Add(tileCopy);
+									}
+									else
+									{
+										Selection.CopiedTiles.Add(new TileCopy());
 									}
 								}
 							}
@@ -93,10 +97,10 @@ namespace IxbeLia.Building
 									using (BinaryWriter binaryWriter = new BinaryWriter(fileStream))
                                     {
 										string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(text);
-										// When nothing is selected, the size comes from the copy
-										// corners rather than from SchematicSizeX/Y.
-										int width = (!Selection.SelectionMode) ? (Math.Abs(Selection.CopyStartA.X - Selection.CopyStartB.X) + 1) : (Math.Abs(Selection.SelectionA.X - Selection.SelectionB.X) + 1);
-										int height = (!Selection.SelectionMode) ? (Math.Abs(Selection.CopyStartA.Y - Selection.CopyStartB.Y) + 1) : (Math.Abs(Selection.SelectionA.Y - Selection.SelectionB.Y) + 1);
+										// When nothing is selected, the size comes from
+										// SchematicSizeX/Y.
+										int width = (!Selection.SelectionMode) ? Selection.SchematicSizeX : (Math.Abs(Selection.SelectionA.X - Selection.SelectionB.X) + 1);
+										int height = (!Selection.SelectionMode) ? Selection.SchematicSizeY : (Math.Abs(Selection.SelectionA.Y - Selection.SelectionB.Y) + 1);
 										if (width >= 1000 || height >= 1000)
 										{
 											ClientChat.Info("Larger sizes take longer to save...");
@@ -297,7 +301,8 @@ namespace IxbeLia.Building
 							else
 							{
 								Selection.PasteDelayCounter = Selection.PasteDelay;
-								using (FileStream fileStream = new FileStream(text, FileMode.Open))
+								bool loaded = false;
+								using (FileStream fileStream = new FileStream(text, FileMode.Open, FileAccess.Read, FileShare.Read))
 								{
 									using (BinaryReader binaryReader = new BinaryReader(fileStream))
 									{
@@ -350,6 +355,7 @@ namespace IxbeLia.Building
 											maxY,
 											rawVersion
 													}));
+													loaded = true;
 												}
 												Selection.OpeningTEDITSchematic = false;
 											}
@@ -361,12 +367,15 @@ namespace IxbeLia.Building
 									}
 								}
 								Selection.OpeningTEDITSchematic = false;
-								BrushState.DisableBrushes();
-								Selection.SelectionMode = false;
-								Selection.CopyMode = false;
-								PixelArt.DrawPhotoMode = false;
-								Selection.PasteMode = true;
-								Selection.PasteDelayCounter = Selection.PasteDelay;
+								if (loaded)
+								{
+									BrushState.DisableBrushes();
+									Selection.SelectionMode = false;
+									Selection.CopyMode = false;
+									PixelArt.DrawPhotoMode = false;
+									Selection.PasteMode = true;
+									Selection.PasteDelayCounter = Selection.PasteDelay;
+								}
 							}
 						}
 						Selection.OpeningTEDITSchematic = false;
@@ -589,7 +598,7 @@ namespace IxbeLia.Building
 						ClientChat.Error(string.Format("Something broke in LoadAllTileData!\n{0}", e));
 						ClientLog.LogException(e);
 
-						return tileCopies;
+						throw;
 					}
 				}
 			}
@@ -765,6 +774,7 @@ namespace IxbeLia.Building
 			catch (Exception e) {
 				ClientChat.Error(string.Format("Something broke in SaveAllTileData!\n{0}", e));
 				ClientLog.LogException(e);
+				throw;
 			}
 		} 
 
