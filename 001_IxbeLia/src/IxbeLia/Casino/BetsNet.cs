@@ -570,10 +570,20 @@ namespace IxbeLia.Casino
                     if (ours && !Hosting && from == Host && d.Length >= 4)
                     {
                         int next = d[3];
-                        Members.Remove(next);
+                        bool member = Members.Remove(next);
                         Host = next;
                         _lastHeard = Now;
                         if (next == Me) TakeOver();
+                        else if (!member)
+                        {
+                            // A host that moved to another table hands us to that table's host.
+                            BetsAd to = Ads.FirstOrDefault(a => a.Host == next && a.Game == Game && a.Id != TableId);
+                            if (to != null)
+                            {
+                                if (Phase == BetsPhase.Betting) RefundAll(); else Pay();
+                                JoinAd(to);
+                            }
+                        }
                     }
                     break;
 
