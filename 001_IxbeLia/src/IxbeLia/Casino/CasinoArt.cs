@@ -174,7 +174,7 @@ namespace IxbeLia.Casino
             float width = (stacks.Count - 1) * step + 18 * scale;
             float cx = bottom.X - width / 2;
             var tint = Color.White * alpha;
-            foreach (var st in stacks) Px(sb, ChipShadowSrc, new Vector2(cx - scale, bottom.Y - 3 * scale),
+            for (int i = 0; i < stacks.Count; i++) Px(sb, ChipShadowSrc, new Vector2(cx + i * step - scale, bottom.Y - 3 * scale),
                 scale, Color.Black * (0.4f * alpha));
             foreach (var st in stacks)
             {
