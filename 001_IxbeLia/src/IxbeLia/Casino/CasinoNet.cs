@@ -247,10 +247,9 @@ namespace IxbeLia.Casino
 			int me = MySeat;
 			if (me < 0 || chips <= 0) return;
 			CasinoWallet.GiftIfBroke(chips);
-			// Take only what is free. The amount sent is then capped by what the wallet counts as
-			// on the table.
-			if (!CasinoWallet.Take(Math.Min(chips, CasinoWallet.Free))) return;
-			chips = (int)Math.Min(chips, CasinoWallet.OnTable);
+			// Take only what is free. The amount sent is what was taken.
+			chips = (int)Math.Min(chips, CasinoWallet.Free);
+			if (!CasinoWallet.Take(chips)) return;
 			if (Hosting)
 			{
 				if (Poker != null) Poker.AddChips(me, chips);
