@@ -177,7 +177,7 @@ public static class CasinoNews
         if (amount < Big && !(game == CasinoGame.Slots && detail == 1)) return;
         // Within 20 seconds of the last report only a Jackpot gets through. The stamp moves only
         // when a line is actually told.
-        if (Now - _lastTold < Quiet && detail != 1) return;
+        if (Now - _lastTold < Quiet && !(game == CasinoGame.Slots && detail == Jackpot)) return;
         _lastTold = Now;
 
         Show(Main.LocalPlayer.name, game, amount, detail);
