@@ -154,9 +154,9 @@ namespace IxbeLia.Casino
             // Any kind other than Win settles as top two. Order is read here, so Run must come
             // first.
             if (KindOf(key) == Win)
-                return Order[0] == horse ? (long)Math.Floor(amount * OddsWin[horse]) : 0;
+                return Order[0] == horse ? amount * (long)Math.Round(OddsWin[horse] * 10) / 10 : 0;
             // Floor rounds toward the house: a stake of 7 at odds 1.55 returns 10, not 10.85.
-            return (Order[0] == horse || Order[1] == horse) ? (long)Math.Floor(amount * OddsTopTwo[horse]) : 0;
+            return (Order[0] == horse || Order[1] == horse) ? amount * (long)Math.Round(OddsTopTwo[horse] * 10) / 10 : 0;
         }
     }
 
