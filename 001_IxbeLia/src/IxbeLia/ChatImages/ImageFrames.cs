@@ -104,15 +104,19 @@ namespace IxbeLia.ChatImages
 
 		private Color[] Decode(int index)
 		{
+			GifDecoder gif;
+			Pixels still;
 			lock (_sync)
 			{
-				Pixels pixels = (_gif != null) ? _gif.Frame(index) : _still;
-				if (pixels == null)
-				{
-					return null;
-				}
-				return ((pixels.Width == Width && pixels.Height == Height) ? pixels : pixels.Resized(Width, Height, Width < SourceWidth)).ToColors(true);
+				gif = _gif;
+				still = _still;
 			}
+			Pixels pixels = (gif != null) ? gif.Frame(index) : still;
+			if (pixels == null)
+			{
+				return null;
+			}
+			return ((pixels.Width == Width && pixels.Height == Height) ? pixels : pixels.Resized(Width, Height, Width < SourceWidth)).ToColors(true);
 		}
 
 		public Texture2D Update(bool animate)
