@@ -640,6 +640,10 @@ namespace IxbeLia.ChatImages
                 {
                     System.IO.File.WriteAllBytes(destination, picture.Data);
                 }
+                else
+                {
+                    throw new System.IO.IOException("The picture hasn't finished loading yet.");
+                }
 
                 Note("Saved as ChatImages/Saved/" + name);
                 Core.ClientChat.Info("Picture saved: " + destination);
