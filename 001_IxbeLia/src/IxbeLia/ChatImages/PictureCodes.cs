@@ -163,7 +163,7 @@ namespace IxbeLia.ChatImages
             if (links.Count == 0) return Expand(shown);
             // The codes are cut from the shown text and trailing spaces trimmed. The original's
             // links then follow after one space, in order.
-            return _code.Replace(shown ?? "", "").TrimEnd() + " " + string.Join(" ", links);
+            return _code.Replace(shown ?? "", m => Decode(m.Groups[1].Value) != null ? "" : m.Value).TrimEnd() + " " + string.Join(" ", links);
         }
 
         // The links packed in a message, in the order they are there
