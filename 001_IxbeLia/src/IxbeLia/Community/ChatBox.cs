@@ -844,6 +844,15 @@ namespace IxbeLia.Community
                     _anchor = -1;
                 }
             }
+            else
+            {
+                // Shortcut keys still held after Ctrl is released start a new hold next time.
+                _heldFrames.Remove(Keys.A);
+                _heldFrames.Remove(Keys.C);
+                _heldFrames.Remove(Keys.X);
+                _heldFrames.Remove(Keys.V);
+                _heldFrames.Remove(Keys.Z);
+            }
 
             if (shift && !control && Pressed(keys, Keys.Insert) && !ShareChat.TryPaste() && !ChatAttachments.TryPaste())
             {
@@ -933,7 +942,14 @@ namespace IxbeLia.Community
             if (Pressed(keys, Keys.End))
             {
                 // On a hard-break line, End stops before the newline, not after it.
-                MoveCaret(control ? Text.Length : CharOfUnit(LineCaretMax(_lines[line])), shift);
+                int endUnit = LineCaretMax(_lines[line]);
+                // A soft wrap's EndUnit belongs to the following line, so step back onto this one.
+                if (!_lines[line].HardBreak && line < _lines.Count - 1 && endUnit > _lines[line].FirstUnit)
+                {
+                    endUnit--;
+                }
+
+                MoveCaret(control ? Text.Length : CharOfUnit(endUnit), shift);
                 _preferredX = -1f;
                 EnsureCaretVisible();
             }
