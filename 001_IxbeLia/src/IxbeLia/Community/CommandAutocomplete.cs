@@ -616,7 +616,7 @@ namespace IxbeLia.Community
                     }
                     // Client commands get player names only when their usage mentions "player";
                     // server commands always do.
-                    if (server || (command != null && command.Usage.IndexOf("player", StringComparison.OrdinalIgnoreCase) >= 0))
+                    if (server || (command != null && command.Usage != null && command.Usage.IndexOf("player", StringComparison.OrdinalIgnoreCase) >= 0))
                     {
                         foreach (string name in PlayerNames(word))
                         {
