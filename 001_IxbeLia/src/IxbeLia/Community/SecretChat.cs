@@ -65,9 +65,25 @@ namespace IxbeLia.Community
         public static void Send(string text)
         {
             // Each chunk gets its own nonce and checksum, so each chat line decodes on its own.
-            for (int i = 0; i < text.Length; i += MaxChunk)
+            // A payload byte encodes to at most 4 characters (3-letter syllable plus its share of
+            // punctuation and spaces), and the final period adds one, so chunks are sized in UTF-8
+            // bytes to keep the encoded line within MaxChunk.
+            int maxBytes = (MaxChunk - 1) / 4 - 3;
+            int start = 0;
+            while (start < text.Length)
             {
-                Main.SendRawChat(Encode(text.Substring(i, Math.Min(MaxChunk, text.Length - i))));
+                int end = start;
+                int bytes = 0;
+                while (end < text.Length)
+                {
+                    int len = char.IsHighSurrogate(text[end]) && end + 1 < text.Length ? 2 : 1;
+                    int size = Encoding.UTF8.GetByteCount(text.Substring(end, len));
+                    if (bytes + size > maxBytes && end > start) { break; }
+                    bytes += size;
+                    end += len;
+                }
+                Main.SendRawChat(Encode(text.Substring(start, end - start)));
+                start = end;
             }
         }
 
