@@ -91,7 +91,7 @@ namespace IxbeLia.Community
                 // Any other exception escaping the engine is logged and rewrapped, so the fallback
                 // in the public Translate still catches it; TranslatorExceptions raised by the
                 // engine pass through above with their own message.
-                Core.ClientLog.LogException(e);
+                try { Core.ClientLog.LogException(e); } catch (Exception) { }
                 throw new TranslatorException(engine.Name + " sent a reply that could not be read");
             }
         }
