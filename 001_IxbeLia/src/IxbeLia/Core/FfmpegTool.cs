@@ -134,7 +134,7 @@ namespace IxbeLia.Core
 
             lock (Gate)
             {
-                if (_installing == null || _installing.IsCompleted)
+                if (_installing == null)
                 {
                     say?.Invoke("Downloading ffmpeg (first time only)...");
                     _installing = Task.Run(() => Install(say));
@@ -271,14 +271,20 @@ namespace IxbeLia.Core
                 {
                     // Read both before waiting, so a full pipe cannot deadlock the wait.
                     var error = process.StandardError.ReadToEndAsync();
-                    var output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit(timeout);
-                    return output + error.Result;
+                    var output = process.StandardOutput.ReadToEndAsync();
+                    if (!process.WaitForExit(timeout))
+                    {
+                        try { process.Kill(); } catch { }
+                    }
+                    Task.WaitAll(new Task[] { output, error }, timeout);
+                    return (output.Status == TaskStatus.RanToCompletion ? output.Result : "") +
+                        (error.Status == TaskStatus.RanToCompletion ? error.Result : "");
                 }
             }
             catch (Exception e)
             {
-                return e.Message;
+                ClientLog.LogException(e);
+                return "";
             }
         }
 
