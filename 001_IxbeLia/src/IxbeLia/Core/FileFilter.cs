@@ -11,7 +11,7 @@ namespace IxbeLia.Core
 		public FileFilter(string name, params string[] extensions)
 		{
 			Name = name;
-			Extensions = extensions.Select(e => e.TrimStart('*', '.').ToLowerInvariant()).Where(e => e.Length > 0).ToArray();
+			Extensions = extensions.Select(e => e.TrimStart('*', '.').Length == 0 && e.IndexOf('*') >= 0 ? "*" : e.TrimStart('*', '.').ToLowerInvariant()).Where(e => e.Length > 0).ToArray();
 		}
 
 		public bool AllFiles => Extensions.Length == 0 || Extensions.Contains("*");
