@@ -206,6 +206,7 @@ namespace IxbeLia.Core
         {
             // Cleared first so that assets which have since appeared on disk drop out.
             _missing.Clear();
+            lock (_blank) _blank.Clear();
             foreach (var standIn in StandIns.Keys)
                 if (!HasXnb(standIn) && HasXnb(StandIns[standIn])) _missing.Add(standIn);
             foreach (var drawn in Drawn.Keys)
