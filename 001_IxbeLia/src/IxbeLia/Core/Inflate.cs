@@ -35,10 +35,11 @@ namespace IxbeLia.Core
         {
             _input = input;
             _position = start;
-            // Output begins at the size hint, but never below 1024, and doubles as needed. A wrong
+            // Output begins at the size hint, capped at the most DEFLATE can expand the input
+            // (1032 to 1), but never below 1024, and doubles as needed. A wrong
             // hint costs only regrowth, and a negative hint from a trailer above 2^31 also starts
             // at 1024.
-            _output = new byte[Math.Max(1024, sizeHint)];
+            _output = new byte[Math.Max(1024, (int)Math.Min(sizeHint, input.Length * 1032L))];
         }
 
         public static byte[] Gunzip(byte[] data)
