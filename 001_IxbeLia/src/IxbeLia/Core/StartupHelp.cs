@@ -115,7 +115,7 @@ namespace IxbeLia.Core
 			if (args == null || args.Length == 0) return "";
 			// Arguments that are empty or contain spaces or quotes are wrapped in quotes, with
 			// inner quotes backslash-escaped. {"-a", "my world"} becomes -a "my world".
-			return String.Join(" ", Array.ConvertAll(args, delegate(string a) { return a.Length == 0 || a.IndexOfAny(new char[] { ' ', '"' }) >= 0 ? "\"" + a.Replace("\"", "\\\"") + "\"" : a; }));
+			return String.Join(" ", Array.ConvertAll(args, delegate(string a) { return a.Length == 0 || a.IndexOfAny(new char[] { ' ', '"' }) >= 0 ? "\"" + Regex.Replace(Regex.Replace(a, @"(\\*)""", "$1$1\\\""), @"(\\+)\z", "$1$1") + "\"" : a; }));
 		}
 		private static bool IsTerrariaFolder(string folder) { try { return GameFolder.IsSteamFolder(folder) || GameFolder.IsGogFolder(folder); } catch { return false; } }
 		private static string FindTerrariaFolder()
