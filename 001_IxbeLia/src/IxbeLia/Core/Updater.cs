@@ -194,7 +194,8 @@ namespace IxbeLia.Core
         private static bool NeedsAnyFile(Manifest manifest)
         {
             foreach (ManifestFile file in manifest.Files)
-                if (!SafePath(file.Path, out string path) || !string.Equals(HashFile(path), file.Sha256, StringComparison.OrdinalIgnoreCase))
+                if ((HostOS.IsWindows || !(file.Path?.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) ?? false)) &&
+                    (!SafePath(file.Path, out string path) || !string.Equals(HashFile(path), file.Sha256, StringComparison.OrdinalIgnoreCase)))
                     return true;
             return false;
         }
@@ -237,7 +238,7 @@ namespace IxbeLia.Core
                                 throw new InvalidDataException("Invalid path in manifest: " + file.Path);
                             // named by checksum so staging needs no subfolders; FileMode.Create
                             // overwrites a partial file from a failed attempt
-                            string stagedPath = Path.Combine(staging, file.Sha256 + ".part");
+                            string stagedPath = Path.Combine(staging, file.Sha256 + "." + staged.Count + ".part");
                             using (FileStream stream = new FileStream(stagedPath, FileMode.Create, FileAccess.Write))
                             {
                                 // a file with zero chunks is written empty and the checksum test
