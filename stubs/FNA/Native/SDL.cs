@@ -61,7 +61,9 @@ namespace SDL3
 
 		// Video and windows: none.
 		public static bool SDL_InitSubSystem(SDL_InitFlags flags) { error = NoVideo; return false; }
+		public static void SDL_QuitSubSystem(SDL_InitFlags flags) { }
 		public static IntPtr SDL_CreateWindow(string title, int w, int h, SDL_WindowFlags flags) { error = NoVideo; return IntPtr.Zero; }
+		public static void SDL_DestroyWindow(IntPtr window) { }
 		public static uint SDL_GetWindowProperties(IntPtr window) => 0;
 		public static IntPtr SDL_GetPointerProperty(uint props, string name, IntPtr default_value) => default_value;
 		public static bool SDL_MaximizeWindow(IntPtr window) => false;

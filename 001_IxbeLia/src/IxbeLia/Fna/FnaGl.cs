@@ -39,6 +39,8 @@ public static class FnaGl
         // The context is released from the window before it is destroyed.
         SDL.SDL_GL_MakeCurrent(window, IntPtr.Zero);
         SDL.SDL_GL_DestroyContext(context);
+        SDL.SDL_DestroyWindow(window);
+        SDL.SDL_QuitSubSystem(SDL_InitFlags.SDL_INIT_VIDEO);
     }
 
     public static bool MakeCurrent(IntPtr window, IntPtr context) => SDL.SDL_GL_MakeCurrent(window, context);
