@@ -136,7 +136,7 @@ namespace IxbeLia.Gameplay
 
 			// Count one click per press (not per tick) in the held modes.
 			if (Mode == AutoClickMode.Click ? pressed
-				: Mode == AutoClickMode.HoldAndRelease ? _tick % Math.Max(2, (int)Math.Round((HoldSeconds + ReleaseSeconds) * 60f)) == 0
+				: Mode == AutoClickMode.HoldAndRelease ? _tick % (Math.Max(1, (int)Math.Round(HoldSeconds * 60f)) + Math.Max(1, (int)Math.Round(ReleaseSeconds * 60f))) == 0
 				: _tick == 0)
 				_clickCount++;
 
@@ -205,7 +205,7 @@ namespace IxbeLia.Gameplay
 							}
 							else if ((token.StartsWith("min=") || token.StartsWith("time=")) && TryParseNumber(token.Substring(token.IndexOf('=') + 1), out number))
 								TimeLimitMinutes = Math.Max(0, (int)number);
-							else if (TryParseNumber(token.TrimEnd('s').Replace("cps", ""), out number))
+							else if (TryParseNumber(token.Replace("cps", "").TrimEnd('s'), out number))
 							{
 								ClicksPerSecond = MathHelper.Clamp(number, 0.05f, 30f);
 								Mode = AutoClickMode.Click;
