@@ -95,7 +95,7 @@ namespace IxbeLia.Gameplay
                 if (_possessEarlyTypes.Contains(ControlledNpcType) != early) return;
 
                 // only forget it once it is gone or has turned into another type
-                if (ControlledNpc != null && (!ControlledNpc.active || ControlledNpc.type != ControlledNpcType)) ControlledNpc = null;
+                if (ControlledNpc != null && (!ControlledNpc.active || ControlledNpc.netID != ControlledNpcType)) ControlledNpc = null;
 
                 Player player = Main.LocalPlayer;
                 NPC npc = ControlledNpc;
@@ -103,7 +103,7 @@ namespace IxbeLia.Gameplay
                 {
                     for (int i = 0; i < Main.maxNPCs; i++)
                     {
-                        if (Main.npc[i].active && Main.npc[i].type == ControlledNpcType)
+                        if (Main.npc[i].active && Main.npc[i].netID == ControlledNpcType)
                         {
                             npc = Main.npc[i];
                             // The AI style and size are saved here, before anything is changed, so
