@@ -55,8 +55,17 @@ namespace IxbeLia.Gameplay
 
                     if (File.Exists(FilePath))
                     {
-                        foreach (var glyph in Parse(File.ReadAllText(FilePath)))
-                            _mine[glyph.Char] = glyph;
+                        try
+                        {
+                            foreach (var glyph in Parse(File.ReadAllText(FilePath)))
+                                _mine[glyph.Char] = glyph;
+                        }
+                        catch (Exception ex)
+                        {
+                            // Keep a copy of the unreadable file, since the next save writes over it.
+                            ClientLog.LogException(ex);
+                            File.Copy(FilePath, FilePath + ".bak", true);
+                        }
                     }
                 }
             }
@@ -191,8 +200,8 @@ namespace IxbeLia.Gameplay
                 if (type.Length == 0)
                     continue;
                 var glyph = new RainbowGlyph { Char = type[0] };
-                if (element.HasAttribute("advance"))
-                    glyph.Advance = F(element, "advance");
+                if (element.HasAttribute("advance") && float.TryParse(element.GetAttribute("advance").Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var advance))
+                    glyph.Advance = advance;
                 foreach (XmlNode shapeNode in element["body"].ChildNodes)
                 {
                     if (!(shapeNode is XmlElement shape))
@@ -218,7 +227,7 @@ namespace IxbeLia.Gameplay
                                 break;
                         }
                     }
-                    catch (FormatException)
+                    catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException || ex is OverflowException)
                     {
                         // Skip the shape with the bad number and carry on.
                     }
