@@ -123,8 +123,12 @@ namespace IxbeLia.Games
 
         private static void StartAt(Point center)
         {
+            Rectangle old = Rectangle.Empty;
             if (Active)
+            {
+                old = _field;
                 Stop(true);
+            }
             // The point given becomes the middle of the 32 × 26 field.
             Rectangle field = new Rectangle(center.X - 16, center.Y - 13, Width, Height);
             // The ring of walls one block out must also lie inside the world's margin.
@@ -134,7 +138,9 @@ namespace IxbeLia.Games
                 return;
             }
             _field = field;
-            _blocks.Clear();
+            // The removals that Stop queued for an earlier field are kept so they still go out.
+            if (old.Width == 0)
+                _blocks.Clear();
             _balls.Clear();
             _prizes.Clear();
             Array.Clear(_hp, 0, _hp.Length);
@@ -145,6 +151,15 @@ namespace IxbeLia.Games
             // A snapshot of what is there now, so the first Sync changes only the cells that
             // differ.
             ReadWorld();
+            // Cells of the earlier field that are queued for removal count as empty.
+            if (old.Width > 0)
+                for (int row = -1; row <= Height; row++)
+                    for (int col = -1; col <= Width; col++)
+                    {
+                        int x = _field.X + col, y = _field.Y + row, was = _placed[col + 1, row + 1];
+                        if (was > 0 && x >= old.X - 1 && x <= old.Right && y >= old.Y - 1 && y <= old.Bottom && ItemOf.ContainsKey((ushort)(was - 1)))
+                            _placed[col + 1, row + 1] = 0;
+                    }
             _state = State.Building;
             _stateAt = Now;
             Sync();
