@@ -155,7 +155,10 @@ namespace IxbeLia.Games
 			var board = ShowsBoard;
 			// Zero whenever the invite panel is hidden. Once it comes back up, everything on it
 			// counts as newly arrived and brings it forward.
-			var pending = ShowsInvites ? GameLobby.Invites.Count + (GameLobby.Outgoing != null ? 1 : 0) : 0;
+			var pending = ShowsInvites
+				? GameLobby.Invites.FindAll(i => !i.Game.Windowless).Count
+					+ (GameLobby.Outgoing != null && !GameLobby.Outgoing.Game.Windowless ? 1 : 0)
+				: 0;
 
 			if (AlwaysOnTop)
 			{
