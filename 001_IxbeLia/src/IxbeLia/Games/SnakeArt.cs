@@ -103,7 +103,8 @@ namespace IxbeLia.Games
 
         private static void Build()
         {
-            _ops.Clear();
+            // Removals a stop queued still go out first, so frame blocks among them are placed again.
+            bool removing = _ops.Count > 0;
             _body.Clear();
             _fruit = new Point(-1, -1);
             for (int y = _field.Y; y < _field.Bottom; y++)
@@ -111,16 +112,16 @@ namespace IxbeLia.Games
                     if (Main.tile[x, y] != null && Main.tile[x, y].active())
                         _ops.Remove(x, y);
             // The frame is a one-tile ring just outside _field.
-            for (int x = _field.X - 1; x <= _field.Right; x++) { Frame(x, _field.Y - 1); Frame(x, _field.Bottom); }
-            for (int y = _field.Y; y < _field.Bottom; y++) { Frame(_field.X - 1, y); Frame(_field.Right, y); }
+            for (int x = _field.X - 1; x <= _field.Right; x++) { Frame(x, _field.Y - 1, removing); Frame(x, _field.Bottom, removing); }
+            for (int y = _field.Y; y < _field.Bottom; y++) { Frame(_field.X - 1, y, removing); Frame(_field.Right, y, removing); }
             _state = State.Building;
         }
 
-        private static void Frame(int x, int y)
+        private static void Frame(int x, int y, bool removing)
         {
             Tile t = Main.tile[x, y];
-            // Frame blocks already in place are left untouched.
-            if (t != null && t.active() && t.type == FrameTile) return;
+            // Frame blocks already in place are left untouched, unless removals are still queued.
+            if (!removing && t != null && t.active() && t.type == FrameTile) return;
             if (t != null && t.active()) _ops.Remove(x, y);
             _ops.Place(x, y, FrameTile, FrameItem);
         }
