@@ -120,8 +120,7 @@ namespace IxbeLia.Gba {
 		public void SetOption(string key, string value) {
 			// The value is written before the flag is raised, so a core that sees the update
 			// already finds the new value.
-			lock(Options) Options[key] = value;
-			_optionsChanged = true;
+			lock(Options) { Options[key] = value; _optionsChanged = true; }
 		}
 
 		/// <summary>Set when the core asks to be shut down.</summary>
@@ -411,8 +410,10 @@ namespace IxbeLia.Gba {
 
 				case 17: /*get_variable_update*/
 					// Each change is reported once. Reading clears it.
-					Marshal.WriteByte(data, (byte)(_optionsChanged ? 1 : 0));
-					_optionsChanged = false;
+					lock(Options) {
+						Marshal.WriteByte(data, (byte)(_optionsChanged ? 1 : 0));
+						_optionsChanged = false;
+					}
 					return true;
 
 				case 51:
@@ -521,8 +522,10 @@ namespace IxbeLia.Gba {
 				if(ai >= args.Length) { sb.Append('?'); i = j; continue; }
 				switch(conv) {
 					case 's': sb.Append(Marshal.PtrToStringAnsi(args[ai++]) ?? ""); break;
-					case 'd': case 'i': case 'u': sb.Append(args[ai++].ToInt32()); break;
-					case 'x': case 'X': case 'p': sb.Append(args[ai++].ToInt32().ToString("x")); break;
+					case 'd': case 'i': sb.Append(unchecked((int)args[ai++].ToInt64())); break;
+					case 'u': sb.Append(unchecked((uint)args[ai++].ToInt64())); break;
+					case 'x': case 'X': sb.Append(unchecked((uint)args[ai++].ToInt64()).ToString("x")); break;
+					case 'p': sb.Append(args[ai++].ToInt64().ToString("x")); break;
 					// The size of an unknown argument can't be known, so all remaining arguments
 					// are dropped. For example, "%f %d" gives "? ?".
 					default:  sb.Append('?'); ai = args.Length; break;
