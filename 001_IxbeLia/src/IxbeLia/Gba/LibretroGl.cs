@@ -166,6 +166,16 @@ namespace IxbeLia.Gba {
             IntPtr instance, IntPtr param);
 
         [DllImport("user32")] static extern IntPtr GetDC(IntPtr window);
+        [DllImport("user32")] static extern int ReleaseDC(IntPtr window, IntPtr dc);
+        [DllImport("user32")] static extern bool DestroyWindow(IntPtr window);
+
+        // Gives back the hidden window and its device context when setup fails.
+        static void DropWindow() {
+            if (_dc != IntPtr.Zero) ReleaseDC(_window, _dc);
+            if (_window != IntPtr.Zero) DestroyWindow(_window);
+            _dc = IntPtr.Zero;
+            _window = IntPtr.Zero;
+        }
 
         [StructLayout(LayoutKind.Sequential)]
         struct PixelFormatDescriptor {
@@ -229,18 +239,26 @@ namespace IxbeLia.Gba {
             };
             // ChoosePixelFormat gives the closest format it has, or 0 when there is none.
             int index = ChoosePixelFormat(_dc, ref format);
-            if (index == 0 || !SetPixelFormat(_dc, index, ref format))
-                throw new InvalidOperationException("No OpenGL pixel format (error " + Marshal.GetLastWin32Error() + ")");
+            if (index == 0 || !SetPixelFormat(_dc, index, ref format)) {
+                var problem = "No OpenGL pixel format (error " + Marshal.GetLastWin32Error() + ")";
+                DropWindow();
+                throw new InvalidOperationException(problem);
+            }
 
             var context = wglCreateContext(_dc);
-            if (context == IntPtr.Zero)
-                throw new InvalidOperationException("No OpenGL context (error " + Marshal.GetLastWin32Error() + ")");
+            if (context == IntPtr.Zero) {
+                var problem = "No OpenGL context (error " + Marshal.GetLastWin32Error() + ")";
+                DropWindow();
+                throw new InvalidOperationException(problem);
+            }
 
             // The context must be current before glGetString and wglGetProcAddress give answers
             // for it.
             if (!wglMakeCurrent(_dc, context)) {
                 wglDeleteContext(context);
-                throw new InvalidOperationException("Couldn't use the OpenGL context (error " + Marshal.GetLastWin32Error() + ")");
+                var problem = "Couldn't use the OpenGL context (error " + Marshal.GetLastWin32Error() + ")";
+                DropWindow();
+                throw new InvalidOperationException(problem);
             }
             try {
                 // opengl32 is already loaded by the wgl imports, so GetModuleHandle finds it
@@ -250,6 +268,7 @@ namespace IxbeLia.Gba {
             } catch {
                 wglMakeCurrent(IntPtr.Zero, IntPtr.Zero);
                 wglDeleteContext(context);
+                DropWindow();
                 throw;
             }
             // The context is not left current on this thread. Bind makes it current wherever the
