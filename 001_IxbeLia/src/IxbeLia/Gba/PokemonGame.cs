@@ -378,7 +378,7 @@ namespace IxbeLia.Gba
 			if (!LoadRom()) return Task.FromResult<TrainerResult>(null);
 			if (IsDs || TrainerGame.For(_rom) == null) return Task.FromResult<TrainerResult>(null);
 			// Body is in the key, so changing it alone makes a new build.
-			string key = RomCode + "|" + look.Key + "|" + Body;
+			string key = RomPath + "|" + KeyOf(_rom) + "|" + look.Key + "|" + Body;
 			if (_trainerKey == key && _trainer != null) return Task.FromResult(_trainer);
 			// Callers asking for the same look while it builds share one task.
 			if (_buildingKey == key && _building != null) return _building;
