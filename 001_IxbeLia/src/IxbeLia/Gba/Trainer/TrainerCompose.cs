@@ -315,7 +315,7 @@ namespace IxbeLia.Gba.Trainer
                 var A = clusters[bi]; var B = clusters[bj];
                 // A fixed or more strongly guarded cluster keeps its colour; otherwise
                 // the colours are averaged by weight.
-                Cluster keep = A.Fixed || (A.Guard > B.Guard) ? A : (B.Fixed || B.Guard > A.Guard ? B : null);
+                Cluster keep = A.Fixed ? A : B.Fixed ? B : (A.Guard > B.Guard ? A : (B.Guard > A.Guard ? B : null));
                 // The merged cluster takes the stronger guard and stays fixed if either part was,
                 // so later merges still respect both.
                 var nc = new Cluster { W = A.W + B.W, Members = A.Members.Concat(B.Members).ToList(), Guard = Math.Max(A.Guard, B.Guard), Fixed = A.Fixed || B.Fixed };
