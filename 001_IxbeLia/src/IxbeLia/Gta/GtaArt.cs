@@ -409,7 +409,7 @@ internal static class GtaArt
         string text = IxbeLia.Languages.L10n.T(label);
         Vector2 size = Measure(text, 0.92f);
         // Space reserved for the icon plus a 10 px gap, so icon and label are centred together.
-        float iconW = icon == null ? 0f : r.Height * 0.62f * icon.Width / icon.Height + 10f;
+        float iconW = icon == null ? 0f : r.Height * 0.42f * icon.Width / icon.Height + 10f;
         float x = r.X + (r.Width - size.X - iconW) / 2f;
         Color color = (enabled ? Color.White : Color.White * 0.35f) * alpha;
         if (icon != null)
