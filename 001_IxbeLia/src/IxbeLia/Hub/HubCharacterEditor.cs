@@ -651,7 +651,7 @@ namespace IxbeLia.Hub
                     y = SlotRows(sb, _p.armor, ItemSlot.Context.EquipArmorVanity, 10, 10, area.X, y, size, "Vanity");
                     y = SlotRows(sb, _p.dye, ItemSlot.Context.EquipDye, 0, 10, area.X, y, size, "Dyes");
                     y = SlotRows(sb, _p.miscEquips, ItemSlot.Context.EquipGrapple, 0, 5, area.X, y, size,
-                        "Pet, light, cart, mount, hook");
+                        "Pet, light, cart, mount, hook", true);
                     // Same trick for the dyes of the misc slots: cells 5–9 on the row of the five
                     // misc equips.
                     y = SlotRows(sb, _p.miscDyes, ItemSlot.Context.EquipDye, 0, 5, area.X + 5 * (size + 2),
