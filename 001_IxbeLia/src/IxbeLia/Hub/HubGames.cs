@@ -75,8 +75,10 @@ namespace IxbeLia.Hub
             y += 22;
             // The cards show in the order Games.GamePlays keeps, read again twice a second.
             if (_order == null || GameArt.Now - _shownAt > 0.5)
+            {
                 _order = GamePlays.Order();
-            _shownAt = GameArt.Now;
+                _shownAt = GameArt.Now;
+            }
             foreach (string key in _order)
             {
                 switch (key)
@@ -357,7 +359,7 @@ namespace IxbeLia.Hub
             if (HubKit.Button(sb, "games:tetris", new Rectangle(textX, at, half, 32), Tetris.IsOpen ? "Show Tetris" : "Play Tetris", Green, "Opens the Tetris window. Works anywhere, even alone.", !Main.gameMenu, HubIcon.Item(1970)))
                 Tetris.Open();
             if (HubKit.Button(sb, "games:scores", new Rectangle(textX + half + 8, at, half, 32), "Scores", Theme.Slot, "The board of every IxbeLia player you've met", true, HubIcon.Item(264)))
-                ClientHub.OpenSection("games", 1);
+                ShowBoard(1);
             return row.Bottom;
         }
 
