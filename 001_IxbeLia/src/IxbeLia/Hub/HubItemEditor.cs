@@ -668,7 +668,7 @@ namespace IxbeLia.Hub
 
             int cw = (width - 8) / 2;
             int a = Number(sb, "manabonus", "Max mana bonus", 109, x, y, cw, item.manaIncrease, 0, 200, 10000, 0, v => { item.manaIncrease = (int)v; });
-            int b = Number(sb, "wing", "Wings (slot id, -1 none)", 493, x + cw + 8, y, cw, item.wingSlot, -1, 50, 200, 0, v => { item.wingSlot = (sbyte)v; });
+            int b = Number(sb, "wing", "Wings (slot id, -1 none)", 493, x + cw + 8, y, cw, item.wingSlot, -1, 50, 200, 0, v => { item.wingSlot = (sbyte)Math.Min(sbyte.MaxValue, v); });
             y = Math.Max(a, b);
 
             y = Section(sb, "Buff when used", null, x, y + 4, width);
