@@ -295,6 +295,8 @@ namespace IxbeLia.Hub
             {
                 return;
             }
+            int heldSlot = -1;
+            Item held = null;
             try
             {
                 player.bellatroAlwaysLit = true;
@@ -322,8 +324,8 @@ namespace IxbeLia.Hub
                 player.bellatroAlwaysLit = true;
                 // The selected item is swapped for an empty Item for the draw, so the portrait
                 // shows no held item. It is put back after DrawPlayer.
-                int heldSlot = player.selectedItem;
-                Item held = player.inventory[heldSlot];
+                heldSlot = player.selectedItem;
+                held = player.inventory[heldSlot];
                 player.inventory[heldSlot] = new Item();
                 // The batch is restarted in Immediate mode with point sampling. The finally block
                 // always calls Restart, so later draws get the menu's usual batch state back, even
@@ -341,6 +343,10 @@ namespace IxbeLia.Hub
             }
             finally
             {
+                if (held != null)
+                {
+                    player.inventory[heldSlot] = held;
+                }
                 HubInput.Restart(sb, HubInput.Clipping);
             }
         }
