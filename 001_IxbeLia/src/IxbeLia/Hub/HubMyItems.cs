@@ -127,7 +127,7 @@ namespace IxbeLia.Hub
                 HubKit.Box(sb, r, (on ? Color.Lerp(Theme.Slot, Theme.Accent, 0.5f) : over ? Theme.CardHover : Theme.Slot) * 0.95f);
                 if (t < 0) HubKit.RawText(sb, "*", r.X + 9, r.Y + 5, Color.White, 0.8f);
                 else TagArt.Draw(sb, t, new Vector2(r.Center.X, r.Center.Y), 1.8f, Color.White);
-                // Hovering a tag, not clicking it, selects it. The value -1 means every color.
+                // Clicking a tag selects it. Hovering only shows its name. The value -1 means every color.
                 if (over && HubInput.Hover("myitems:tag:" + t, t < 0 ? "Every color" : TagArt.Names[t])) _tagFilter = t;
                 fxb += 28;
             }
