@@ -861,7 +861,7 @@ namespace IxbeLia.Hub
                 {
                     // The selected slot is drawn as a hotbar item so it stands out. The hover uses
                     // the inventory context regardless.
-                    DrawSlot(sb, view.inventory, owner.selectedItem == n ? ItemSlot.Context.HotbarItem : ItemSlot.Context.InventoryCoin, ItemSlot.Context.InventoryItem, n, invX + (n % 10) * step, rowY + (n / 10) * step);
+                    DrawSlot(sb, view.inventory, owner.selectedItem == n ? ItemSlot.Context.HotbarItem : ItemSlot.Context.InventoryItem, ItemSlot.Context.InventoryItem, n, invX + (n % 10) * step, rowY + (n / 10) * step);
                 }
             }
             int coinX = x + 10 * step + 10;
