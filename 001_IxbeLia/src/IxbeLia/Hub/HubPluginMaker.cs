@@ -396,7 +396,7 @@ namespace IxbeLia.Hub
 		private static void DrawWorking(SpriteBatch sb, int x, int y, int width)
 		{
 			double elapsed = (DateTime.Now - PluginAgent.StartedAt).TotalSeconds;
-			string verb = L10n.T(PluginAgent.Stopping ? "Stopping" : Verbs[(int)(elapsed / 2.6) * 7 % Verbs.Length]) + "...";
+			string verb = L10n.T(PluginAgent.Stopping ? "Stopping" : Verbs[(int)(elapsed / 2.6) * 5 % Verbs.Length]) + "...";
 			// The verb changes every 2.6 seconds of elapsed time. "Stopping" replaces it once a
 			// stop was asked for.
 			Color color = AskAssistant.StatusColor;
