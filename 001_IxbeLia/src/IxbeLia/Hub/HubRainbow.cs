@@ -47,6 +47,7 @@ namespace IxbeLia.Hub
 		static bool _wasDown, _dragging;
 		static Vector2 _dragStart;                         // where the hold began (units)
 		static Dictionary<int, RainbowShape> _dragOriginals; // the strokes as they were, when you grabbed
+		static List<RainbowGlyph> _redoKept = new List<RainbowGlyph>(); // what redo held, when you grabbed
 		static int _handle = -2;           // which thing of the selected stroke: -1 the stroke, -2 nothing, else an index
 		static bool _boxing;
 
@@ -168,6 +169,8 @@ namespace IxbeLia.Hub
 			}
 
 			_glyph = found;
+			// A kept picking only holds strokes the letter still has.
+			_sel.RemoveWhere(i => i >= _glyph.Shapes.Count);
 			// Set again, so the glyph being edited always carries the letter chosen, whatever the
 			// font gave back.
 			_glyph.Char = _char;
@@ -324,6 +327,14 @@ namespace IxbeLia.Hub
 			if (HubKit.IconButton(sb, "rbf:code", new Rectangle(atX, y, 36, 36), HubIcon.Item(ItemID.Book), _codeOpen ? "Back to the actions." : "Code: the letter as XML, colored,\nbeside the canvas, which shows it live.", _codeOpen))
 			{
 				_codeOpen = !_codeOpen;
+
+				// Code that isn't applied isn't kept: the saved letter is read again, and the area refilled.
+				if (_codeDirty)
+				{
+					_loadedVersion = -1;
+					_codeShown = null;
+				}
+
 				_codeDirty = false;
 			}
 
@@ -942,6 +953,7 @@ namespace IxbeLia.Hub
 				}
 
 				// Taken before anything moves. The release takes it back off when nothing changed.
+				_redoKept = _redo.ToList();
 				Snapshot();   // a move or a reshape, undone in one go
 				// Keyed by index and cloned, so Cancel and the release check can compare against
 				// exactly how each stroke was.
@@ -987,7 +999,10 @@ namespace IxbeLia.Hub
 				if (_dragOriginals != null && _dragOriginals.Any(o => !Same(o.Value, _glyph.Shapes[o.Key])))
 					Commit();
 				else
+				{
 					_undo.RemoveAt(_undo.Count - 1);   // a click, or a move that came back: not a change
+					_redo.AddRange(_redoKept);
+				}
 
 				_dragOriginals = null;
 			}
