@@ -543,7 +543,7 @@ namespace IxbeLia.Hub
 
             // Search results.
             if (SongConvert.Searching)
-                y = Note(sb, L10n.F("Searching \"{0}\"...", SongConvert.SearchedFor), x, y, width) + 8;
+                y = Note(sb, L10n.F("Searching \"{0}\"...", Plain(SongConvert.SearchedFor)), x, y, width) + 8;
             else if (SongConvert.Results.Count > 0)
             {
                 y = Heading(sb, L10n.F("Results for \"{0}\"", SongConvert.SearchedFor), x, y, SongConvert.Results.Count);
