@@ -288,6 +288,8 @@ namespace IxbeLia.Hub
             }
         }
 
+        private static readonly RasterizerState ScissorRasterizer = new RasterizerState { CullMode = CullMode.None, ScissorTestEnable = true };
+
         // Restarts the batch with point filtering so sprites stay pixel art.
         private static void Sharp(SpriteBatch sb)
         {
@@ -297,7 +299,7 @@ namespace IxbeLia.Hub
             // The scissor test is kept on while clipping, so the clip region still applies to the
             // sprites.
             sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None,
-                HubInput.Clipping ? new RasterizerState { CullMode = CullMode.None, ScissorTestEnable = true } : RasterizerState.CullCounterClockwise,
+                HubInput.Clipping ? ScissorRasterizer : RasterizerState.CullCounterClockwise,
                 null, HubInput.Matrix);
         }
 
@@ -499,7 +501,7 @@ namespace IxbeLia.Hub
             {
                 _pixelsKey = key;
                 try { _pixels = Pixels(s, _frame, out _pixelsW, out _pixelsH); }
-                catch { _pixels = null; _pixelsW = _pixelsH = 0; }
+                catch (Exception e) { ClientLog.LogException(e); _pixels = null; _pixelsW = _pixelsH = 0; }
             }
             Color[] pixels = _pixels;
             int width = _pixelsW, height = _pixelsH;
