@@ -415,7 +415,7 @@ namespace IxbeLia.Hub
                     int end = _lineEnds[line];
                     // As in IndexAt, this stops before a wrapped row's break space, so the caret
                     // stays on this row instead of landing on the next row's start.
-                    if (line < _lineStarts.Count - 1 && end > _lineStarts[line] && Text[end - 1] == ' ') end--;
+                    if (line < _lineStarts.Count - 1 && end > _lineStarts[line] && _lineStarts[line + 1] == end && Text[end - 1] == ' ') end--;
                     Move(ctrl ? Text.Length : end, shift);
                 }
         }
