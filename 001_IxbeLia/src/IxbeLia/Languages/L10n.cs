@@ -198,7 +198,7 @@ namespace IxbeLia.Languages
             // Each piece is looked up too, so a name or word in a hole is translated along with
             // the sentence.
             for (int i = 0; i < bestParts.Length; i++)
-                if (depth < 2)
+                if (depth < 2 && bestParts[i] != null)
                     bestParts[i] = Translate(bestParts[i], depth + 1) ?? bestParts[i];
 
             return best.Fill(bestParts);
@@ -228,7 +228,7 @@ namespace IxbeLia.Languages
             if (text == null || text.Length < 4)
                 return 0;
             int letters = 0;
-            while (letters < text.Length && letters <= 20 && text[letters] >= 'a' && text[letters] <= 'z')
+            while (letters < text.Length && letters < 20 && text[letters] >= 'a' && text[letters] <= 'z')
                 letters++;
             // Needs at least one character after "::": "npc::Hello" gives 5 and "npc::" gives 0.
             return letters >= 2 && letters + 2 < text.Length && text[letters] == ':' && text[letters + 1] == ':' ? letters + 2 : 0;
