@@ -422,9 +422,13 @@ namespace IxbeLia.Languages
             }
             if (selected)
             {
-                Texture2D box = TextureAssets.Item[75].Value;
-                Rectangle f = Main.itemAnimations[75] != null ? Main.itemAnimations[75].GetFrame(box) : box.Bounds;
-                MusicDrawing.Icon(sb, box, f, new Rectangle(r.Right - 30, r.Y + (r.Height - 22) / 2, 22, 22), Color.White, 2f);
+                Main.instance.LoadItem(75);
+                Texture2D box = TextureAssets.Item[75]?.Value;
+                if (box != null)
+                {
+                    Rectangle f = Main.itemAnimations[75] != null ? Main.itemAnimations[75].GetFrame(box) : box.Bounds;
+                    MusicDrawing.Icon(sb, box, f, new Rectangle(r.Right - 30, r.Y + (r.Height - 22) / 2, 22, 22), Color.White, 2f);
+                }
             }
             // Reports the click but does not consume it; DrawWindow clears Clicked after the tools
             // have drawn.
