@@ -105,6 +105,8 @@ public static class UiKit
 			Utils.DrawInvBG(sb, box, background);
 		if (player == null)
 			return;
+		int slot = 0;
+		Item held = null;
 		try
 		{
 			player.bellatroAlwaysLit = true; // render at full brightness regardless of the position / lighting
@@ -119,8 +121,8 @@ public static class UiKit
 			// frame 0 is the static forward pose
 			player.bodyFrame.Y = player.legFrame.Y = player.headFrame.Y = 0;
 			player.bellatroAlwaysLit = true; // keep it at full brightness after every per-frame update
-			int slot = player.selectedItem;
-			Item held = player.inventory[slot];
+			slot = player.selectedItem;
+			held = player.inventory[slot];
 			// Hides the held item by swapping in an empty one. The real item is put back after
 			// drawing.
 			player.inventory[slot] = new Item();
@@ -138,6 +140,8 @@ public static class UiKit
 		}
 		finally
 		{
+			if (held != null)
+				player.inventory[slot] = held;
 			sb.End();
 			sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, Main.SamplerStateForCursor, DepthStencilState.None, RasterizerState.CullCounterClockwise, null, Main.UIScaleMatrix);
 		}
