@@ -208,7 +208,7 @@ namespace IxbeLia.Movement
                 if (stuckX && stuckY)
                 {
                     ai[2] += 1f;
-                    if (ai[2] >= 30f && distance == 16) stuckRange = true;
+                    if (ai[2] >= 30f) stuckRange = true;
                     if (ai[2] >= 60f)
                     {
                         // A counter of -200 starts the recovery phase. The else branch adds 1 per
