@@ -226,14 +226,21 @@ namespace IxbeLia.MultiClient
             int n = 1;
             for (int made = 0; made < count; made++)
             {
-                while (set.Members.Any(m => string.Equals(m.Name, baseName + n, StringComparison.OrdinalIgnoreCase)))
+                while (set.Members.Any(m => string.Equals(m.Name, Numbered(baseName, n), StringComparison.OrdinalIgnoreCase)))
                     n++;
-                string name = baseName + n;
+                string name = Numbered(baseName, n);
                 // Names are capped at 20 characters.
                 if (name.Length > 20) name = name.Substring(0, 20);
                 set.Members.Add(new BotMember { Name = name });
             }
             MultiClientManager.Save();
+        }
+
+        // BaseName + number within 20 characters, shortening the base so the number stays whole.
+        private static string Numbered(string baseName, int n)
+        {
+            string num = n.ToString();
+            return baseName.Length + num.Length > 20 ? baseName.Substring(0, Math.Max(0, 20 - num.Length)) + num : baseName + num;
         }
 
         // Turns an imported list of player names into set members. A list with no set to put it
@@ -243,6 +250,7 @@ namespace IxbeLia.MultiClient
             foreach (string raw in names)
             {
                 string name = raw.Trim();
+                if (name.Length > 20) name = name.Substring(0, 20);
                 // Duplicates are skipped ignoring case, including repeats inside the same imported
                 // list, since each added name is checked against the ones that follow.
                 if (name.Length == 0 || set.Members.Any(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase)))
