@@ -41,7 +41,8 @@ namespace IxbeLia.MultiClient
         {
             // Connect blocks and throws if the server cannot be reached, before any thread starts.
             TcpClient tcp = new TcpClient { NoDelay = true };
-            tcp.Connect(host, port);
+            try { tcp.Connect(host, port); }
+            catch { tcp.Close(); throw; }
             Start(tcp, null);
         }
 
@@ -119,7 +120,7 @@ namespace IxbeLia.MultiClient
                     else { _stream.Write(packet, 0, packet.Length); _stream.Flush(); }
                 }
             }
-            catch (Exception ex) { if (!_detaching) Close(ex.Message); }
+            catch (Exception ex) { Close(ex.Message); }
         }
 
         private void EnsureCapacity(int needed)
