@@ -48,6 +48,9 @@ namespace IxbeLia.Music
 
         private static readonly object _sync = new object();
 
+        /// <summary>Set when the files could not be read, so the partial state in memory never overwrites them.</summary>
+        private static bool _loadFailed;
+
         [System.Runtime.InteropServices.DllImport("kernel32.dll", SetLastError = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         private static extern SafeFileHandle CreateFileW(string name, uint access, uint share, System.IntPtr security, uint creation, uint flags, System.IntPtr template);
 
@@ -78,6 +81,7 @@ namespace IxbeLia.Music
                 }
                 catch (Exception ex)
                 {
+                    _loadFailed = true;
                     ClientLog.LogException(ex);
                 }
                 // Key is not serialised, so it must be restored from the dictionary key. A missing
@@ -111,7 +115,7 @@ namespace IxbeLia.Music
                 {
                     // Nothing is saved before the library has loaded, so an empty state never
                     // overwrites the files.
-                    if (_songs == null) return;
+                    if (_songs == null || _loadFailed) return;
                     System.IO.Directory.CreateDirectory(MusicPlayer.MusicFolder);
                     System.IO.File.WriteAllText(LibraryPath, JsonConvert.SerializeObject(_songs, Formatting.Indented));
                     System.IO.File.WriteAllText(PlaylistsPath, JsonConvert.SerializeObject(_lists, Formatting.Indented));
