@@ -554,7 +554,7 @@ namespace IxbeLia.Music
                     }
 
                     if (startNext)
-                        Main.QueueMainThreadAction(delegate { Advance(false); });
+                        Main.QueueMainThreadAction(delegate { if (CurrentTrack == null) Advance(false); });
 
                     if (toFetch != null)
                     {
@@ -832,6 +832,8 @@ namespace IxbeLia.Music
                 // Entries already saved skip the download entirely.
                 if (MusicLibrary.TryGetFile(entry.Id, out savedFile))
                     entry.FilePath = savedFile;
+                if (entry.FilePath == null && !isYoutube && !parts[4].StartsWith("http"))
+                    continue;
                 entries.Add(entry);
             }
 
@@ -859,9 +861,9 @@ namespace IxbeLia.Music
             lock (Sync)
             {
                 _autoplayFetching = true;
-                // File ids start with "file:" and are no YouTube video, so they cannot seed the
-                // mix.
-                seed = _recentIds.LastOrDefault(delegate (string id) { return !id.StartsWith("file:"); });
+                // File ids start with "file:" and other sites' ids carry a "site:" prefix. Neither
+                // is a YouTube video, so they cannot seed the mix.
+                seed = _recentIds.LastOrDefault(delegate (string id) { return !id.StartsWith("file:") && id.IndexOf(':') < 0; });
             }
             try
             {
