@@ -1496,9 +1496,9 @@ public static class MusicPlayerWindow
             {
                 if (MusicDrawing.BareIcon(sb, hid + "rm", new Rectangle(x + 4, icony + 4, 16, 17), MusicDrawing.Tex("Images/MapDeath"), null, "Remove from this playlist")) { MusicLibrary.RemoveFromPlaylist(_playlist, entry.Key); handled = true; }
                 x -= 26;
-                if (entry.Index < entries.Count - 1 && MusicDrawing.BareIcon(sb, hid + "down", new Rectangle(x, icony + 2, 20, 20), MusicDrawing.Tex("Images/UI/TexturePackButtons"), new Rectangle(32, 0, 32, 32), "Move down")) { MusicLibrary.MoveInPlaylist(_playlist, entry.Index, entry.Index + 1); handled = true; }
+                if (i < entries.Count - 1 && MusicDrawing.BareIcon(sb, hid + "down", new Rectangle(x, icony + 2, 20, 20), MusicDrawing.Tex("Images/UI/TexturePackButtons"), new Rectangle(32, 0, 32, 32), "Move down")) { MusicLibrary.MoveInPlaylist(_playlist, entry.Index, entries[i + 1].Index); handled = true; }
                 x -= 24;
-                if (entry.Index > 0 && MusicDrawing.BareIcon(sb, hid + "up", new Rectangle(x, icony + 2, 20, 20), MusicDrawing.Tex("Images/UI/TexturePackButtons"), new Rectangle(0, 0, 32, 32), "Move up")) { MusicLibrary.MoveInPlaylist(_playlist, entry.Index, entry.Index - 1); handled = true; }
+                if (i > 0 && MusicDrawing.BareIcon(sb, hid + "up", new Rectangle(x, icony + 2, 20, 20), MusicDrawing.Tex("Images/UI/TexturePackButtons"), new Rectangle(0, 0, 32, 32), "Move up")) { MusicLibrary.MoveInPlaylist(_playlist, entry.Index, entries[i - 1].Index); handled = true; }
                 x -= 30;
             }
             else if (context == "library")
