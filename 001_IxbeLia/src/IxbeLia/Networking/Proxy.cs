@@ -310,7 +310,7 @@ namespace IxbeLia.Networking
             {
                 LastError = Mode == ProxyMode.Country ? "No working proxy in " + CountryNames.Name(Country) + " yet." : "No working proxy found yet.";
                 // Without fallback, throwing is what keeps the client from connecting directly.
-                if (FallbackDirect) return null; // the caller connects directly; the menu says so
+                if (FallbackDirect) { Active = null; return null; } // the caller connects directly; the menu says so
                 throw new IOException("NorveRo: " + LastError + " Pick another location in the proxy window, or wait a moment while it tests.");
             }
 
