@@ -74,6 +74,9 @@ namespace IxbeLia.Networking
         /// <summary>The local character was copied into the SSC Backups folder already.</summary>
         private static bool _backedUp;
 
+        /// <summary>The last write of the server's character to the local file threw.</summary>
+        private static bool _saveFailed;
+
         /// <summary>How many backups of a character to keep, oldest removed.</summary>
         private const int BackupsKept = 10;
 
@@ -175,6 +178,7 @@ namespace IxbeLia.Networking
             }
             catch (Exception exception)
             {
+                _saveFailed = true;
                 ClientLog.LogException(exception);
             }
             finally
@@ -197,6 +201,7 @@ namespace IxbeLia.Networking
             _loggedIn = true;
             bool previous = Enabled;
             Enabled = true;
+            _saveFailed = false;
             try
             {
                 Player.SavePlayer(Main.ActivePlayerFileData);
@@ -205,6 +210,11 @@ namespace IxbeLia.Networking
             {
                 // The player's setting is restored even if saving throws.
                 Enabled = previous;
+            }
+            if (_saveFailed)
+            {
+                ClientChat.Error("Could not save this server's character to your local file.");
+                return;
             }
             ClientChat.Info("Saved this server's character to your local " + Path.GetFileName(Main.ActivePlayerFileData.Path) + ".");
         }
@@ -218,15 +228,15 @@ namespace IxbeLia.Networking
             // A missing file does not set the flag, so a later save still gets a backup.
             if (_backedUp || !File.Exists(playerFile.Path))
                 return;
-            _backedUp = true;
             string folder = Path.Combine(Main.PlayerPath, "SSC Backups");
             Directory.CreateDirectory(folder);
             string name = Path.GetFileNameWithoutExtension(playerFile.Path);
             // The name carries the time to the second, so two backups in the same second replace
             // each other.
             File.Copy(playerFile.Path, Path.Combine(folder, name + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".plr"), true);
+            _backedUp = true;
             // Sorted newest first by creation time, everything after the first ten is deleted.
-            FileInfo[] older = new DirectoryInfo(folder).GetFiles(name + "_*.plr")
+            FileInfo[] older = new DirectoryInfo(folder).GetFiles(name + "_????-??-??_??-??-??.plr")
                 .OrderByDescending(f => f.CreationTimeUtc).Skip(BackupsKept).ToArray();
             foreach (FileInfo file in older)
             {
