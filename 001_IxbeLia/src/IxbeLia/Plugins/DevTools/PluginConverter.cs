@@ -113,7 +113,7 @@ namespace IxbeLia.Plugins.DevTools
 
                     string plugin = _plugins.FirstOrDefault(p => string.Equals(Path.GetFileNameWithoutExtension(p), reference.Name, StringComparison.OrdinalIgnoreCase));
                     if (plugin != null)
-                        return new PEFile(plugin, PEStreamOptions.Default);
+                        return new PEFile(plugin, PEStreamOptions.PrefetchEntireImage);
 
                     // XNA names are served from the embedded FNA.
                     byte[] warehouse = CodeCompiler.Embedded(IxbeLia.Core.XnaRetarget.IsXnaName(reference.Name) ? "FNA" : reference.Name);
@@ -128,7 +128,7 @@ namespace IxbeLia.Plugins.DevTools
 
                     Assembly loaded = Assembly.LoadWithPartialName(reference.Name);
                     if (loaded != null && !string.IsNullOrEmpty(loaded.Location))
-                        return new PEFile(loaded.Location, PEStreamOptions.Default);
+                        return new PEFile(loaded.Location, PEStreamOptions.PrefetchEntireImage);
                 }
                 catch { }
                 return null;
