@@ -29,6 +29,7 @@ namespace IxbeLia.Plugins.DevTools
         static ScriptOptions _options;
         static IDisposable _loader;
         static bool _busy;
+        static int _generation;
         static string _plugins;
         internal static bool EchoNextToChat;
 
@@ -67,6 +68,7 @@ namespace IxbeLia.Plugins.DevTools
             DropLoader();
             _state = null;
             _options = null;
+            _generation++;
             Console.WriteLine("C# console variables cleared.");
         }
 
@@ -89,6 +91,7 @@ namespace IxbeLia.Plugins.DevTools
             // Captured here so the worker task does not read fields that the game thread may
             // change meanwhile.
             var state = _state;
+            int generation = _generation;
             var options = _options ?? (_options = MakeOptions());
             Task.Run(() =>
             {
@@ -123,7 +126,8 @@ namespace IxbeLia.Plugins.DevTools
                         ScriptState<object> result = (state == null
                             ? script.RunAsync()
                             : script.RunFromAsync(state)).GetAwaiter().GetResult();
-                        _state = result;
+                        if (generation == _generation) _state = result;
+                        else DropLoader();
                         if (result.ReturnValue != null) Write(Describe(result.ReturnValue), new Microsoft.Xna.Framework.Color(140, 220, 255), echo);
                     }
                     catch (Exception e)
