@@ -412,7 +412,11 @@ namespace IxbeLia.Plugins
                 try
                 {
                     File.WriteAllBytes(built2, result.Assembly);
-                    File.WriteAllBytes(Path.ChangeExtension(built2, ".pdb"), result.Symbols);
+                }
+                catch { built2 = null; }
+                try
+                {
+                    if (built2 != null) File.WriteAllBytes(Path.ChangeExtension(built2, ".pdb"), result.Symbols);
                 }
                 catch { /* inspection only */ }
 
