@@ -325,7 +325,7 @@ namespace IxbeLia.Psp {
                     // Stops at the last block, and the rest of the result stays zero.
                     if (block + 1 >= _index.Length) break;
                     byte[] data = Block((int)block);
-                    int skip = (int)(position % _block), take = Math.Min(result.Length - filled, data.Length - skip);
+                    int skip = (int)(position % _block), take = Math.Min(result.Length - filled, Math.Min(data.Length, _block) - skip);
                     if (take <= 0) break;
                     Buffer.BlockCopy(data, skip, result, filled, take);
                     filled += take;
