@@ -42,6 +42,9 @@ namespace IxbeLia.Psp
 			public long PackSize;
 			public bool Supported;
 
+			//Whether the block carries its own checksum.
+			public bool HasDigest;
+
 			//How many files share this block.
 			public int Files = 1;
 		}
@@ -150,6 +153,8 @@ namespace IxbeLia.Psp
 		public SevenZip(string path)
 		{
 			_file = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read, 65536);
+			try
+			{
 
 			//The 7z container begins with the base header and is followed by the offset and length
 			//of the header that places everything inside it.
@@ -176,6 +181,12 @@ namespace IxbeLia.Psp
 			ReadAll(header);
 
 			Parse(header);
+			}
+			catch
+			{
+				_file.Dispose();
+				throw;
+			}
 		}
 
 		public void Dispose()
@@ -410,7 +421,15 @@ namespace IxbeLia.Psp
 			{
 				if (id == 0x0A)
 				{
-					SkipDigests(r, blocks);
+					bool[] defined = r.OptionalBits(blocks);
+					for (int b = 0; b < blocks; b++)
+					{
+						_blocks[b].HasDigest = defined[b];
+						if (defined[b])
+						{
+							r.At += 4;
+						}
+					}
 				}
 				else
 				{
@@ -460,7 +479,10 @@ namespace IxbeLia.Psp
 					int withoutSize = 0;
 					for (int i = 0; i < _blocks.Count; i++)
 					{
-						withoutSize += _blocks[i].Files;
+						if (_blocks[i].Files != 1 || !_blocks[i].HasDigest)
+						{
+							withoutSize += _blocks[i].Files;
+						}
 					}
 					SkipDigests(r, withoutSize);
 				}
