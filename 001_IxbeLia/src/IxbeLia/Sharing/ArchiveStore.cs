@@ -128,7 +128,7 @@ namespace IxbeLia.Sharing
                     if (!Exists(Url(item, file))) Put(item, file, bytes, title, subject, p => job.Progress = p * 0.95f);
                     job.Done = true;
                 }
-                catch (Exception e) { job.Failed = true; job.Error = e.Message; ClientLog.LogOnce(e); }
+                catch (Exception e) { job.Error = e.Message; job.Failed = true; ClientLog.LogOnce(e); }
                 finally { job.Progress = 1f; job.Busy = false; }
             });
             return job;
