@@ -381,7 +381,7 @@ namespace IxbeLia.Sharing
         {
             byte[] blob = ShareKinds.FromHex(body);
             // flags + id + size
-            if (blob == null || blob.Length < 15)
+            if (blob == null || blob.Length < (blob.Length > 0 && (blob[0] & 2) != 0 ? 13 : 15))
                 return null;
             // Bit 1 marks a finished upload whose id list follows; bit 2 marks a pending tag from
             // PendingTag, which holds only flags, id, size and name, so its name starts at byte
