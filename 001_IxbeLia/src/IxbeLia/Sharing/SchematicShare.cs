@@ -300,6 +300,7 @@ namespace IxbeLia.Sharing
 		private static void Upload(Entry e, byte[] bytes)
 		{
 			e.Uploading = true;
+			e.Failed = false;
 			e.Progress = 0;
 			e.Status = "Uploading";
 			Task.Run(() =>
@@ -308,12 +309,13 @@ namespace IxbeLia.Sharing
 				{
 					// Identical content means the same item name, so an existing upload is not
 					// repeated.
-					if (ArchiveStore.Exists(e.Url)) { e.Uploaded = true; return; }
+					if (ArchiveStore.Exists(e.Url)) { e.Uploaded = true; e.Status = ""; return; }
 					ArchiveStore.Put(e.Item, e.FileName, bytes,
 						"IxbeLia schematic: " + e.Name,
 						"terraria;tedit;schematic;ixbelia",
 						p => { e.Progress = p * 0.95f; Version++; });
 					e.Uploaded = true;
+					e.Status = "";
 				}
 				catch (Exception ex)
 				{
