@@ -129,7 +129,7 @@ namespace IxbeLia.Sharing
         {
             Transfer t = Expect(code, kind);
             if (t.Complete || CodeOf(bytes) != code) { return; }
-            t.Bytes = bytes; t.Total = bytes.Length; t.Received = null; t.Failed = false;
+            t.Bytes = bytes; t.Total = bytes.Length; t.Pieces = PiecesOf(bytes.Length); t.Received = null; t.Failed = false;
             Version++;
             if (Completed != null) { Completed(code, kind, bytes); }
         }
