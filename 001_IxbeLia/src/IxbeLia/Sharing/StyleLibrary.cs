@@ -19,12 +19,15 @@ namespace IxbeLia.Sharing
         public static List<StyleLook> Styles { get { Load(); return _styles.ToList(); } }
 
         static List<StyleLook> _styles;
+        static bool _loadFailed;
         static string FilePath { get { return Path.Combine(ClientSettings.IxbeLiaFolder, "Styles.json"); } }
 
         static void Load()
         {
-            if (_styles != null) { return; }
+            if (_styles != null && !_loadFailed) { return; }
+            List<StyleLook> added = _styles ?? new List<StyleLook>();
             _styles = new List<StyleLook>();
+            _loadFailed = false;
             try
             {
                 if (File.Exists(FilePath))
@@ -36,15 +39,19 @@ namespace IxbeLia.Sharing
                     }
                 }
             }
-            catch (Exception ex) { ClientLog.LogException(ex); }
+            catch (Exception ex) { _loadFailed = true; ClientLog.LogOnce(ex); }
+            _styles.InsertRange(0, added.Where(a => !_styles.Any(s => s.Hex() == a.Hex())).ToList());
         }
 
         static void Save()
         {
             try
             {
-                Directory.CreateDirectory(ClientSettings.IxbeLiaFolder);
-                File.WriteAllText(FilePath, JsonConvert.SerializeObject(_styles.Select(s => new Saved { Name = s.Name, Look = s.Hex() }).ToList(), Formatting.Indented));
+                if (!_loadFailed)
+                {
+                    Directory.CreateDirectory(ClientSettings.IxbeLiaFolder);
+                    File.WriteAllText(FilePath, JsonConvert.SerializeObject(_styles.Select(s => new Saved { Name = s.Name, Look = s.Hex() }).ToList(), Formatting.Indented));
+                }
             }
             catch (Exception ex) { ClientLog.LogException(ex); }
             Version++;
