@@ -102,7 +102,7 @@ namespace IxbeLia.Songs
             if(failure!=null) {
                 // An .ogg that Media Foundation rejects is retried through NVorbis. Every other
                 // failure is rethrown.
-                if(Path.GetExtension(path).ToLowerInvariant()==".ogg") { int ogg; return Resample(Vorbis(path, out ogg), ogg, targetRate, startSeconds, durationSeconds); }
+                if(!(failure is OperationCanceledException) && Path.GetExtension(path).ToLowerInvariant()==".ogg") { int ogg; return Resample(Vorbis(path, out ogg), ogg, targetRate, startSeconds, durationSeconds); }
                 throw failure;
             }
             return result;
