@@ -48,7 +48,7 @@ namespace IxbeLia.Songs
         }
 
         /// <summary>The most played instrument of a song (what it is mostly played with).</summary>
-        public static SongInstrument Lead(Song song) => song?.Tracks.OrderByDescending(t => t.Notes.Count).FirstOrDefault()?.Instrument ?? SongInstrument.Harp;
+        public static SongInstrument Lead(Song song) => song?.Tracks.GroupBy(t => t.Instrument).OrderByDescending(g => g.Sum(t => t.Notes.Count)).FirstOrDefault()?.Key ?? SongInstrument.Harp;
 
         public static void Instruments(SpriteBatch sb, Song song, int x, int y, int size, int max = 5)
         {
