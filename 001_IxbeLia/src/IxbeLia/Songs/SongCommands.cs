@@ -66,7 +66,8 @@ namespace IxbeLia.Songs
                         : "Perform for Everyone off: only you hear your songs.");
                     return;
                 case "studio":
-                    StudioCommand(command);
+                    var loaded = SongPlayer.Entry;
+                    if (loaded != null) SongStudio.Open(loaded); else SongStudio.New();
                     return;
             }
 
