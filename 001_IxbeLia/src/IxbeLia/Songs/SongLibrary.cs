@@ -221,7 +221,7 @@ namespace IxbeLia.Songs
         {
             if (entry == null || entry.BuiltIn) return;
             try { if (File.Exists(entry.Path)) File.Delete(entry.Path); }
-            catch (Exception ex) { ClientLog.LogOnce(ex); }
+            catch (Exception ex) { ClientLog.LogOnce(ex); return; }
             All.Remove(entry);
             Version++;
         }
