@@ -50,6 +50,7 @@ namespace IxbeLia.Songs {
         private static double _dragTick;
         private static int _dragKey;
         private static int _moveTicks, _moveKeys;
+        private static bool _copyDrag;
         private static Rectangle _box;
         private static double _cursor;
         private static KeyboardState _prevKeys;
@@ -684,6 +685,7 @@ namespace IxbeLia.Songs {
                 Snapshot();
                 Working.Tracks.Add(new SongTrack { Instrument = current != null ? current.Instrument : SongInstrument.Harp, End = Working.LengthTicks });
                 _track = Working.Tracks.Count - 1;
+                _selected.Clear();
                 CenterRows();
             }
             // Disabled at one track, so a song always keeps at least one track.
@@ -1088,6 +1090,7 @@ namespace IxbeLia.Songs {
                         } else {
                             if (!_selected.Contains(Id(n))) { _selected.Clear(); _selected.Add(Id(n)); }
                             if (ctrl) { Copy(false); Paste(track.Notes.Where(x => _selected.Contains(Id(x))).Min(x => x.Tick)); }
+                            _copyDrag = ctrl;
                             _drag = Drag.Move;
                             _dragTick = n.Tick;
                             _dragKey = n.Key;
@@ -1161,7 +1164,7 @@ namespace IxbeLia.Songs {
                         _drag = Drag.None;
                         if ((dt != 0 || dk != 0) && moved.Count > 0) {
                             Snapshot();
-                            track.Notes.RemoveAll(n => _selected.Contains(Id(n)));
+                            if (!_copyDrag) track.Notes.RemoveAll(n => _selected.Contains(Id(n)));
                             _selected.Clear();
                             foreach (var n in moved) {
                                 var note = new SongNote(n.Tick + dt, n.Key + dk, n.Velocity);
@@ -1170,6 +1173,7 @@ namespace IxbeLia.Songs {
                             }
                         }
                         _moveTicks = _moveKeys = 0;
+                        _copyDrag = false;
                     }
                     break;
                 }
