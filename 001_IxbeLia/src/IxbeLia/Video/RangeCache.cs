@@ -481,6 +481,7 @@ namespace IxbeLia.Video
 			}
 
 			// Only the first couple of megabytes are searched.
+			long limit = Math.Min(_length, 2 * 1024 * 1024);
 			int want = (int)Math.Min(AvailableAt(0), 2 * 1024 * 1024);
 			if (want < 16)
 			{
@@ -504,6 +505,7 @@ namespace IxbeLia.Video
 			// their edts boxes.
 			long at = 0;
 			var found = new List<long>();
+			bool sawMoov = false;
 			while (at + 8 <= copied)
 			{
 				long size = BoxSize(front, at, copied, out int header);
@@ -517,12 +519,13 @@ namespace IxbeLia.Video
 
 				if (type == "moov")
 				{
-					// Returns without setting _patches, so a later read retries, only when the
-					// file read came up short.
-					if (at + size > copied && copied < want)
+					// Returns without setting _patches, so a later read retries, when the
+					// file read came up short or more of the searched front may still arrive.
+					if (at + size > copied && (copied < want || want < limit))
 					{
 						return;
 					}
+					sawMoov = true;
 
 					// The type is reported as "free" rather than the box
 					// being removed, so every byte after it stays where it is.
@@ -540,6 +543,12 @@ namespace IxbeLia.Video
 				}
 
 				at += size;
+			}
+
+			// moov may still lie in the part of the searched front not on disk yet.
+			if (!sawMoov && at < limit && copied < limit)
+			{
+				return;
 			}
 
 			_patches = found;
