@@ -240,10 +240,11 @@ public static class VideoDownloads
 
             string output = Path.Combine(VideoPlayer.VideosFolder, FileName(info.Title) + " [" + info.Id + "].mp4");
 
-            // When the picture format carries its own sound, both inputs read the same cache.
+            // When the picture format carries its own sound, or there is no separate sound stream,
+            // both inputs read the same cache.
             MediaInput picture = new() { Cache = caches[0], ContentType = "video/mp4" },
 
-                       sound = format.HasSound
+                       sound = format.HasSound || caches.Count < 2
                            ? new() { Cache = caches[0], ContentType = "video/mp4" }
                            : new() { Cache = caches[1], ContentType = "audio/mp4" };
 
