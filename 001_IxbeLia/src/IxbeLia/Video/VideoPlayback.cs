@@ -820,6 +820,10 @@ namespace IxbeLia.Video
                         readerDone = false;
                         _audioDone = false;
                         // The clock holds at the target until queued sound starts to play.
+                        lock (_clockLock)
+                        {
+                            _clockFree = false;
+                        }
                         SetClockFromSound(jump, false);
                         // A seek while paused leaves the device paused.
                         if (paused)
@@ -1321,6 +1325,10 @@ namespace IxbeLia.Video
                         stdout = ffmpeg.StandardOutput.BaseStream;
                         eof = false;
                         _audioDone = false;
+                        lock (_clockLock)
+                        {
+                            _clockFree = false;
+                        }
                         SetClockFromSound(from, false);
                         if (paused)
                         {
