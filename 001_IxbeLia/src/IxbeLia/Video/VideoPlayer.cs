@@ -153,7 +153,7 @@ namespace IxbeLia.Video
             // Queued to the main thread and gated by generation, so a stale download never
             // replaces the title of a newer video.
             Main.QueueMainThreadAction(() => { if (generation == _generation) Current = info; }); // the title shows now
-            LoadingWhat = "Downloading from " + SiteName(info) + "...";
+            if (generation == _generation) LoadingWhat = "Downloading from " + SiteName(info) + "...";
             VideoSource.Fetch(info, Quality,
                 bytes => { if (bytes > 0 && generation == _generation) LoadingWhat = "Downloading from " + SiteName(info) + "... " + (bytes / 1048576.0).ToString("0.0", CultureInfo.InvariantCulture) + " MB"; },
                 () => generation != _generation);
@@ -169,9 +169,10 @@ namespace IxbeLia.Video
 
         static void Open(VideoInfo info, TimeSpan start)
         {
-            // The recovery count starts over for each video opened. Restarts through Start keep
-            // it.
-            _recoveries = 0;
+            // The recovery count starts over for each video opened, except when the watchdog
+            // reopens it. Restarts through Start keep it.
+            if (_generation != _recoveryGeneration) _recoveries = 0;
+            StopPlayback(release: false);
             Current = info; Error = null; Ended = false;
             Loading = true;
             LoadingWhat = "Loading...";
@@ -412,6 +413,8 @@ namespace IxbeLia.Video
         }
 
         static int _recoveries;
+        /// <summary>The generation of a reopen started by the watchdog; Open keeps the recovery count for it.</summary>
+        static int _recoveryGeneration = -1;
 
         /// <summary>Some places cut a stream off after a few minutes: go back to the place it stopped at, up to three times.</summary>
         static void WatchStream()
@@ -438,7 +441,7 @@ namespace IxbeLia.Video
             if (broken != null && broken.Contains("Not enough free disk space")) { Fail(broken); return; }
             // Web streams with a broken cache or an expired link go back through Play with the
             // resolve time cleared. Otherwise the same formats restart at the same place.
-            if (!Current.IsLocal && (broken != null || Current.Expired)) { Current.ResolvedUtc = DateTime.MinValue; Play(Current, place); }
+            if (!Current.IsLocal && (broken != null || Current.Expired)) { Current.ResolvedUtc = DateTime.MinValue; Play(Current, place); _recoveryGeneration = _generation; }
             else Start(Current, Current.IsLocal ? 0 : (CurrentHeight > 0 ? CurrentHeight : Quality), place, false); // the same link still works: back to the place it stopped at
         }
 
