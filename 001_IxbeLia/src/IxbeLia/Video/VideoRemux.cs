@@ -139,15 +139,15 @@ namespace IxbeLia.Video
         private static MediaInterop.IMFSourceReader OpenStream(MediaInput input, int stream, MediaInterop.IMFSinkWriter writer, out int index)
         {
             MediaInterop.IMFSourceReader reader = input.CreateReader(null);
-            // Everything is deselected, then only the first stream of the wanted kind is selected.
-            // A file with several tracks contributes just that one.
-            reader.SetStreamSelection(AllStreams, false);
-            MediaInterop.Check(reader.SetStreamSelection(stream, true), stream == FirstVideoStream ? "No picture to save" : "No sound to save");
-
-            MediaInterop.IMFMediaType nativeType;
-            MediaInterop.Check(reader.GetCurrentMediaType(stream, out nativeType), "GetCurrentMediaType");
+            MediaInterop.IMFMediaType nativeType = null;
             try
             {
+                // Everything is deselected, then only the first stream of the wanted kind is selected.
+                // A file with several tracks contributes just that one.
+                reader.SetStreamSelection(AllStreams, false);
+                MediaInterop.Check(reader.SetStreamSelection(stream, true), stream == FirstVideoStream ? "No picture to save" : "No sound to save");
+
+                MediaInterop.Check(reader.GetCurrentMediaType(stream, out nativeType), "GetCurrentMediaType");
                 // Give the writer exactly what the source holds, so it copies with no conversion.
                 MediaInterop.Check(writer.AddStream(nativeType, out index), stream == FirstVideoStream
                     ? "This picture format cannot go into an .mp4"
@@ -156,6 +156,11 @@ namespace IxbeLia.Video
                 // through untouched. A codec the .mp4 container can't hold fails at AddStream with
                 // the messages above.
                 MediaInterop.Check(writer.SetInputMediaType(index, nativeType, IntPtr.Zero), "SetInputMediaType");
+            }
+            catch
+            {
+                MediaInterop.Release(reader);
+                throw;
             }
             finally
             {
