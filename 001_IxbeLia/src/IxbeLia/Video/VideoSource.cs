@@ -4,6 +4,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -227,9 +229,13 @@ namespace IxbeLia.Video
         private static string SafeName(string text)
         {
             // Anything but a letter or digit becomes '_', capped at 60 characters, so
-            // "Youtube-a.b" becomes "Youtube_a_b". A null id gives "x".
+            // "Youtube-a.b" starts "Youtube_a_b". A hash of the whole id follows, so ids that
+            // read alike after that still get their own names. A null id counts as "x".
             char[] safe = (text ?? "x").Select(c => char.IsLetterOrDigit(c) ? c : '_').ToArray();
-            return new string(safe, 0, Math.Min(safe.Length, 60));
+            string hash;
+            using (SHA256 sha = SHA256.Create())
+                hash = BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(text ?? "x"))).Replace("-", "").Substring(0, 16);
+            return new string(safe, 0, Math.Min(safe.Length, 60)) + "-" + hash;
         }
 
         // ----- which formats this particular computer can really get ---------------
