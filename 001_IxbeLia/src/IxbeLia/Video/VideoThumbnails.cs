@@ -103,7 +103,7 @@ internal static class VideoThumbnails
                 if (Main.timeForVisualEffects - entry.Value.LastUsed < 60) continue;
                 // Skips entries whose download has not finished, since removing them would make
                 // the next Get download them again.
-                if (entry.Value.Texture is null && !entry.Value.Failed) continue;
+                if (entry.Value.Texture is null && entry.Value.Data is null && !entry.Value.Failed) continue;
                 entry.Value.Texture?.Dispose();
                 _thumbnails.Remove(entry.Key);
             }
