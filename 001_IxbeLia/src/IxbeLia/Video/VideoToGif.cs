@@ -64,10 +64,10 @@ public static class VideoToGif
             MediaInterop.Check(MediaInterop.MFCreateMediaType(out var output), "MFCreateMediaType");
             output.SetGUID(MediaInterop.MajorType, MediaInterop.MediaTypeVideo);
             output.SetGUID(MediaInterop.Subtype, MediaInterop.VideoFormatRgb32);
-            MediaInterop.Check(
-                reader.SetCurrentMediaType(MediaInterop.MF_SOURCE_READER_FIRST_VIDEO_STREAM, IntPtr.Zero, output),
-                "Windows cannot decode this video (it needs an H.264 or another format Windows plays)");
+            var setType = reader.SetCurrentMediaType(MediaInterop.MF_SOURCE_READER_FIRST_VIDEO_STREAM, IntPtr.Zero, output);
             MediaInterop.Release(output);
+            MediaInterop.Check(setType,
+                "Windows cannot decode this video (it needs an H.264 or another format Windows plays)");
             ReadFormat(reader, out var sourceWidth, out var sourceHeight, out var stride);
 
             // A 90 or 270 tag is kept only for square frames or when the RGB output size differs
