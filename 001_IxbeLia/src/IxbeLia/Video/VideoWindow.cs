@@ -169,10 +169,11 @@ namespace IxbeLia.Video
 
 			_searching = true;
 			_searchedFor = query;
+			int searchId = ++_searchId;
 
-			// Runs on the thread pool once yt-dlp is available. In finally, the list is replaced
-			// as a whole and _searching is cleared even on failure. A failed search therefore ends
-			// in an empty list and "Nothing found".
+			// Runs on the thread pool once yt-dlp is available. In finally, only the latest search
+			// replaces the list as a whole and clears _searching, even on failure. A failed search
+			// therefore ends in an empty list and "Nothing found".
 			YtDlp.EnsureYtDlp( () => Task.Run( () =>
 			{
 				List<VideoInfo> results = new();
@@ -181,8 +182,11 @@ namespace IxbeLia.Video
 				catch( Exception exception ) { ClientLog.LogException( exception ); }
 				finally
 				{
-					_results = results;
-					_searching = false;
+					if( searchId == _searchId )
+					{
+						_results = results;
+						_searching = false;
+					}
 				}
 			} ) );
 		}
@@ -1015,6 +1019,7 @@ namespace IxbeLia.Video
 		private static string _searchedFor = "";
 		private static List<VideoInfo> _results = new();
 		private static bool _searching;
+		private static volatile int _searchId;
 
 		/// <summary>
 		/// One line of any browse list. A Progress of -1 hides the bar, Watched is the fraction
