@@ -73,7 +73,7 @@ namespace IxbeLia.WorldTools
         {
             get
             {
-                return Main.netMode != 1 || (Main.getGoodWorld || Main.remixWorld);
+                return Main.netMode != 1 || (Main.getGoodWorld && Main.remixWorld);
             }
         }
 
