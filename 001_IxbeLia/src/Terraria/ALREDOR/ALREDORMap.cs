@@ -652,7 +652,7 @@ namespace Terraria.ALREDOR
 
             foreach (Area triggerArea in Main.currentMap.areaTriggers)
             {
-                if (triggerArea.containsLocation(xLoc, yLoc))
+                if (triggerArea.containsLocation(xLoc, yLoc) && triggerArea.criteria != null)
                 {
                     triggerArea.criteria();
                 }
@@ -961,7 +961,7 @@ namespace Terraria.ALREDOR
 
                 if (tile_x_ytp1 == null)
                 {
-                    Main.NewText("tile below is null and it's type is: " + tile_x_ytp1.type, 50, 255, 130);
+                    Main.NewText("tile below is null", 50, 255, 130);
                     return false;
                 }
 
@@ -1229,7 +1229,7 @@ namespace Terraria.ALREDOR
 
             for (int i = x - 3; i < x + 3; i++)
             {
-                for (int j = y - 3; j <= y + 1; j++)
+                for (int j = y - 3; j <= y; j++)
                 {
                     if (Main.tile[i, j] == null)
                     {
@@ -1264,7 +1264,7 @@ namespace Terraria.ALREDOR
             {
                 int frameY = 0;
 
-                for (int l = y - 3; l <= y + 1; l++)
+                for (int l = y - 3; l <= y; l++)
                 {
                     Main.tile[k, l].active(true);
                     Main.tile[k, l].frameY = (short)frameY;
@@ -1375,12 +1375,12 @@ namespace Terraria.ALREDOR
                     }
                 }
 
-                if (Main.tile[i, y + 1] == null)
+                if (Main.tile[i, y - 2] == null)
                 {
-                    Main.tile[i, y + 1] = new Tile();
+                    Main.tile[i, y - 2] = new Tile();
                 }
 
-                if (!Main.tile[i, y - 1].nactive() || !Main.tileSolid[(int)Main.tile[i, y - 1].type] || Main.tileSolidTop[(int)Main.tile[i, y - 1].type])
+                if (!Main.tile[i, y - 2].nactive() || !Main.tileSolid[(int)Main.tile[i, y - 2].type] || Main.tileSolidTop[(int)Main.tile[i, y - 2].type])
                 {
                     flag = false;
                 }
@@ -2085,22 +2085,17 @@ namespace Terraria.ALREDOR
             bool flag = false;
             int num = 0;
             int num2 = Main.tile[x, y].frameY / 18;
-
-            while (num2 >= 2)
-            {
-                num2 -= 2;
-                num++;
-            }
+            num = Main.tile[x, y].frameX / 36;
 
             int num3 = y - num2;
-            int num4 = x - Main.tile[x, y].frameX / 18;
+            int num4 = x - Main.tile[x, y].frameX / 18 % 2;
             num2 = num * 36;
 
             for (int i = num4; i < num4 + 2; i++)
             {
                 for (int j = num3; j < num3 + 4; j++)
                 {
-                    if (Main.tile[i, j].type != type || !Main.tile[i, j].active() || Main.tile[i, j].wall <= 0 || Main.tile[i, j].frameY != num2 + (j - num3) * 18 || Main.tile[i, j].frameX != (i - num4) * 18)
+                    if (Main.tile[i, j].type != type || !Main.tile[i, j].active() || Main.tile[i, j].wall <= 0 || Main.tile[i, j].frameY != (j - num3) * 18 || Main.tile[i, j].frameX != num2 + (i - num4) * 18)
                     {
                         flag = true;
                         break;
