@@ -242,7 +242,7 @@ namespace Terraria.ALREDOR.Map
             int roll = Main.rand.Next(0, totalWeight);
             int i = 0;
 
-            while (roll > chestItems[i].weight)
+            while (roll >= chestItems[i].weight)
             {
                 roll -= chestItems[i].weight;
                 i++;
