@@ -134,6 +134,7 @@ namespace Terraria.ALREDOR.Map
                 {
                     RollBasicChest(chestID, index, 0);
                 }
+                index = NextFreeSlot(chestID, index);
 
                 if (roll(50) == 0 && bossItems > 0)
                 {
@@ -183,6 +184,7 @@ namespace Terraria.ALREDOR.Map
                 {
                     RollBasicChest(chestID, index, 0);
                 }
+                index = NextFreeSlot(chestID, index);
 
                 if (roll(5) == 0 && bossItems > 0)
                 {
@@ -329,6 +331,15 @@ namespace Terraria.ALREDOR.Map
             Main.chest[chestID].item[itemIndex].stack = item.getStack();
 
             return ++itemIndex;
+        }
+
+        private static int NextFreeSlot(int chestID, int itemIndex)
+        {
+            while (itemIndex < Main.chest[chestID].item.Length && Main.chest[chestID].item[itemIndex].type != 0)
+            {
+                itemIndex++;
+            }
+            return itemIndex;
         }
 
         static int roll(int x)
