@@ -74,6 +74,9 @@ namespace Terraria.ALREDOR.Map {
                     }                
                 } catch (IOException) {
                     tempName = "woops";
+                    if (!File.Exists(sessionPath)) {
+                        throw;
+                    }
                 }
 
                 map = new ALREDORMap(1, sessionId);
