@@ -880,7 +880,7 @@ namespace Terraria.ALREDOR.Map {
 						}
 					}
 				}
-				float num1255 = Main.maxTilesX / 4200;
+				float num1255 = Main.maxTilesX / 4200f;
 				for (int num1256 = 0; (double)num1256 < 5.0 * num1255; num1256++) {
 					try {
 						WorldGen.Caverer(WorldGen.genRand.Next(100, Main.maxTilesX - 100),
@@ -2373,6 +2373,7 @@ namespace Terraria.ALREDOR.Map {
 		private void FullCrimson(ushort dirt = 0) {
 			AddGenerationPass("Full Crimson", (GenerationProgress progress) => {
 				progress.Message = Lang.gen[72];
+				WorldGen.crimson = true;
 				for (int num = 0; num < Main.maxTilesX * 0.0011; num++) {
 					float num2 = (float)(num / (Main.maxTilesX * 0.001));
 					progress.Set(num2);
