@@ -1564,7 +1564,7 @@ namespace Terraria.ALREDOR.Map
         public static void addFishingAreas()
         {
             List<Int32> fish = new List<int>() { 3861, 2298, 2290, 2297, 2299, 2479, 2481, 2455, 2456, 2487, 2474 };
-            Main.Sivania.AddFishArea(0, 0, (int)Main.rightWorld, (int)Main.worldSurface, fish);
+            Main.OdinsFjord.AddFishArea(0, 0, (int)Main.rightWorld, (int)Main.worldSurface, fish);
         }
 
         /// <summary>
