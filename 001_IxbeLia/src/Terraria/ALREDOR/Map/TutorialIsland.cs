@@ -359,7 +359,7 @@ namespace Terraria.ALREDOR.Map
                     dustType = Main.rand.Next(68, 71);
                     Dust.NewDust(new Vector2((float)((breakable.max.x + i) * 16), (float)((breakable.min.y - i) * 16)), 16, 16, dustType, 0f, 0f, 0, default(Color), 1f);
                 }
-                STWNPC.SpawnObserver(breakable.min.x + 8, breakable.min.y - 8);
+                STWNPC.SpawnObserver(breakable.max.x + 8, breakable.min.y - 8);
             }
             else if (breakable.left)
             {
