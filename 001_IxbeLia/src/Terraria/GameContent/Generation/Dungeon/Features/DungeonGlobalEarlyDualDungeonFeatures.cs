@@ -238,7 +238,8 @@ namespace Terraria.GameContent.Generation.Dungeon.Features
 					// Unlike the later passes, this uses the dictionary's own list instead of a
 					// copy. Every room removed here is also gone when the desert, snow and cavern
 					// passes copy their lists.
-					List<DungeonRoom> rs = rooms[styleData.Style];
+					List<DungeonRoom> rs;
+					rooms.TryGetValue(styleData.Style, out rs);
 					if (rs == null)
 						continue;
 
