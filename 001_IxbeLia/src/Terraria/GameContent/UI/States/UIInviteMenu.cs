@@ -590,7 +590,7 @@ namespace Terraria.GameContent.UI.States
 			}
 			if (evilVariants)
 			{
-				text += (WorldGen.crimson ? "Corruption" : "Crimson");
+				text += (WorldGen.crimson ? "Crimson" : "Corruption");
 			}
 			text += seed;
 			return Main.Assets.Request<Texture2D>(text, AssetRequestMode.ImmediateLoad);
@@ -858,7 +858,7 @@ namespace Terraria.GameContent.UI.States
 			bool canInvite = CanInvite;
 			bool hasServerInfo = HasServerInfo;
 			bool flag = Main.HidePassword && (hasServerInfo || Main.ServerHasPassword);
-			if (!hasServerInfo)
+			if (!canInvite)
 			{
 				num = BackButtonIndex;
 			}
