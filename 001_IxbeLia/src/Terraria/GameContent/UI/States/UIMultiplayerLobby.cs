@@ -300,7 +300,7 @@ namespace Terraria.GameContent.UI.States
                     }
                     else
                     {
-                        for (var i = activeFriendCount - 1; i > newCount; --i)
+                        for (var i = activeFriendCount - 1; i >= newCount; --i)
                         {
                             GetFriendButton(i).Remove();
                         }
@@ -1810,7 +1810,7 @@ namespace Terraria.GameContent.UI.States
 
             if (UILinkPointNavigator.CurrentPoint >= 3004)
             {
-                if (num2 > -1)
+                if (num2 != int.MaxValue)
                 {
                     int num3 = (UILinkPointNavigator.CurrentPoint - 3004) / 6 + num2;
                     int num4 = (UILinkPointNavigator.CurrentPoint - 3004) % 6;
