@@ -832,7 +832,7 @@ namespace Terraria
 				MenuText[21] = "Expert";
 				MenuText[22] = "Created: ";
 				MenuText[23] = "Select World";
-				MenuText[24] = "Hardcore";
+				MenuText[24] = "Expert";
 				
 				AchievLabels[0] = "None";
 				AchievLabels[1] = "Slayer";
@@ -1266,7 +1266,7 @@ namespace Terraria
 
 		public static int ToMeters(double mels)
 		{
-			return (int)Math.Round((double)mels / 0.44704);
+			return (int)Math.Round((double)mels * 0.44704);
 		}
 
 		public static string[] NpcString(string type)
