@@ -171,6 +171,7 @@ namespace Terraria.STW
             HeroMenu.category = 2;
             HeroMenu.activeLore = activeLore;
             HeroMenu.loreBook = loreBook;
+            HeroMenu.loreBookPage = 1;
             for (int i = 0; i < HeroMenu.leftScale.Length; i++)
             {
                 HeroMenu.leftScale[i] = 0f;
@@ -188,6 +189,7 @@ namespace Terraria.STW
             HeroMenu.category = 4;
             HeroMenu.gameTipCategory = gameTipCategory;
             HeroMenu.gameTip = gameTip;
+            HeroMenu.gameTipPage = 1;
             for (int i = 0; i < HeroMenu.leftScale.Length; i++)
             {
                 HeroMenu.leftScale[i] = 0f;
@@ -1038,9 +1040,9 @@ namespace Terraria.STW
                         string Base = STWLang.getQuestLogText(HeroMenu.activeQuest, questStatus, false);
                         // Wraps the text at 360 px, up to 150 lines.
                         string[] lineArray = Utils.WordwrapString(Base, Main.fontMouseText, 360, 150, out int lineAmount);
-                        // Twelve lines per page, rounded up: 25 lines make 3 pages. Zero lines
-                        // make maxPages 0.
-                        maxPages = (int)Math.Ceiling(lineAmount / 12f);
+                        // Twelve lines per page, rounded up: 25 lines make 3 pages. lineAmount is
+                        // the last line's index, so one is added to get the line count.
+                        maxPages = (int)Math.Ceiling((lineAmount + 1) / 12f);
                         Vector2 pageTxt = Utils.DrawBorderString(sb, HeroMenu.questLogPage + "/" + maxPages, rightDown, Color.White, 1f, 0.5f, 0f, -1);
                         GUIHover = new Rectangle((int)rightDown.X - (int)pageTxt.X / 2 - 3, (int)rightDown.Y - (int)pageTxt.Y / 2 + 10, (int)pageTxt.X + 5, (int)pageTxt.Y + 3);
                         if (GUIHover.Contains(new Point(Main.mouseX, Main.mouseY)))
@@ -1270,6 +1272,10 @@ namespace Terraria.STW
                         if (HeroMenu.loreBook == STWLoreBookID.ElysiasNotes)
                         {
                             Utils.DrawBorderString(sb, STWLang.GetLoreBookName(STWLoreBookID.ElysiasNotes), rightText, Color.White, 1.2f, 0.5f, 0f, -1);
+                        }
+                        else if (HeroMenu.loreBook == STWLoreBookID.CaptainsLog)
+                        {
+                            Utils.DrawBorderString(sb, STWLang.GetLoreBookName(STWLoreBookID.CaptainsLog), rightText, Color.White, 1.2f, 0.5f, 0f, -1);
                         }
                     }
                     else if (HeroMenu.activeLore == STWLoreID.TheIceQueen && HeroMenu.loreBook != STWLoreBookID.None)
