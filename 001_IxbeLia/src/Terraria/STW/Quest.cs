@@ -499,7 +499,7 @@ namespace Terraria.STW
                             {
                                 for (int i = 0; i < Main.npc.Length; i++)
                                 {
-                                    if (Main.npc[i].type == 559 || Main.npc[i].type == 558 || Main.npc[i].type == 94)
+                                    if (Main.npc[i].type == 559 || Main.npc[i].type == 560 || Main.npc[i].type == 558 || Main.npc[i].type == 94)
                                     {
                                         Main.npc[i].active = false;
                                     }
