@@ -185,7 +185,7 @@ namespace Terraria.STW
 			else
 			{
 				if(Main.mouseLeftRelease && Main.mouseLeft && Main.mouseItem.type != 0)
-					STWLang.GetChestErrorText(chestID, STWChestError.CANNOT_PLACE, STWLang.itemName(itemID));
+					Main.NewText(STWLang.GetChestErrorText(chestID, STWChestError.CANNOT_PLACE, STWLang.itemName(itemID)), 255, 255, 255);
 				else if(Main.mouseLeftRelease && Main.mouseLeft || Main.mouseRight && Main.mouseRightRelease)
 				{
 					// Quick grab case
