@@ -353,7 +353,7 @@ namespace Terraria.STW
                         break;
                 }
             }
-            return "I don't know where to find them.";
+            return " I don't know where to find them.";
         }
 
         public static void setLang( bool english )
