@@ -513,7 +513,7 @@ namespace Terraria.STW
                 {
                     npc.spriteDirection = npc.direction;
                     float speed = 2.3f;
-                    if (npc.ai[2] != 0 && npc.ai[3] != 0)
+                    if (npc.ai[2] != 0 && npc.ai[3] != 0 && npc.localAI[2] == 0 && npc.localAI[3] == 0)
                     {
                         npc.localAI[2] = npc.ai[2];
                         npc.localAI[3] = npc.ai[3];
