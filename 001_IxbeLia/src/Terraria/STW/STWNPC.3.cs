@@ -39,7 +39,7 @@ namespace Terraria.STW
 
         private static void setVelocity(NPC npc, float speed, float acceleration, float xOffset = 0f, float yOffset = 0f)
         {
-            float dist = distanceToTargetPlayer(npc);
+            float dist = distanceToTargetPlayer(npc, xOffset, yOffset);
             float targetPlayerX = xDistanceToTargetPlayer(npc, xOffset);
             float targetPlayerY = yDistanceToTargetPlayer(npc, yOffset);
             float myVelocity = speed / dist;
@@ -148,7 +148,7 @@ namespace Terraria.STW
                 }
                 hitBox.Y -= height;
                 npc.TweakSwingStats(attackTime * 2, (int)npc.ai[1], npc.spriteDirection, ref hitBox);
-                int plr = Main.myPlayer;
+                int plr = npc.target;
                 STWPlayer player = Main.player[plr];
                 if (hitBox.Intersects(player.Hitbox))
                 {
@@ -195,6 +195,7 @@ namespace Terraria.STW
                             npc.localAI[3] = 0f;
                             npc.direction = ((npc.position.X < Main.player[npc.target].position.X)?1:-1);
                             npc.netUpdate = true;
+                            attackChained = true;
                         }
                         else
                         {
@@ -560,7 +561,7 @@ namespace Terraria.STW
                     npc.netUpdate = true;
                 }
             }
-            if (npc.ai[3] < (float)stuckLimit && (Main.eclipse || !Main.dayTime) && fleesInDaylight(npc))
+            if (npc.ai[3] < (float)stuckLimit && (Main.eclipse || !Main.dayTime || !fleesInDaylight(npc)))
             {
                 npc.TargetClosest(true);
             }
