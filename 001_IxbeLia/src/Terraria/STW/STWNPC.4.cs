@@ -151,7 +151,7 @@ namespace Terraria.STW
         public override void FindFrame()
         {
             base.FindFrame();
-            int frameHeight = 0;
+            int frameHeight = 1;
             int moveState = 0;
 
             if (!Main.dedServ)
@@ -194,7 +194,7 @@ namespace Terraria.STW
 
                 if (ai[1] > 0f)
                 {
-                    if (frame.Y < 4)
+                    if (frame.Y < frameHeight * 4)
                         frameCounter = 0.0;
 
                     frameCounter += 1.0;
