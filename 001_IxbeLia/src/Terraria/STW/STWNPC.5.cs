@@ -298,6 +298,7 @@ namespace Terraria.STW
 			Area a = Main.currentMap.npcAreas[0].Item1;
 			for (j = 0; j < 255; j++)
 			{
+				spawnTime = 0; maxSpawn = 0; count = 0; size = 0;
 				tileX = (int)Main.player[j].position.X / 16;
 				tileY = (int)Main.player[j].position.Y / 16;
 				foreach (var currentArea in Main.currentMap.npcAreas)
@@ -406,6 +407,7 @@ namespace Terraria.STW
 						}
 						break;
 					}
+					attempts++;
 				}
 				if (valid)
 				{
@@ -666,7 +668,7 @@ namespace Terraria.STW
 			}
 			else
 			{
-				return list;
+				return new List<STWQuestID>();
 			}
 		}
 		public override void UpdateNPCSTW()
