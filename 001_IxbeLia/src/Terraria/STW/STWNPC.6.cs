@@ -190,7 +190,7 @@ namespace Terraria.STW
                             if (npc.chatOverhead.pauseTime == 0)
                             {
                                 npc = getNPC(558);
-                                if (npc == null)
+                                if (npc == null || !npc.active)
                                 {
                                     continue;
                                 }
