@@ -322,9 +322,19 @@ namespace Terraria.STW
                 if (this.chemistryLvl < lvl)
                 {
                     CombatText.NewText(new Rectangle(hitboxX, hitboxY - 60, hitboxWidth, hitboxHeight), new Color(245, 148, 10), "Chemistry Level Up!");
-                    if (chemistryLvl % 2 == 1)
+                    for (int gainedLvl = this.chemistryLvl + 1; gainedLvl <= lvl; gainedLvl++)
                     {
-                        this.potionUnlockPoints++;
+                        if (gainedLvl >= 47 && gainedLvl <= 53)
+                        {
+                            if (gainedLvl == 47 || gainedLvl == 50 || gainedLvl == 53)
+                            {
+                                this.potionUnlockPoints++;
+                            }
+                        }
+                        else if (gainedLvl % 2 == 1 && gainedLvl != 99)
+                        {
+                            this.potionUnlockPoints++;
+                        }
                     }
                 }
                 this.chemistryLvl = lvl;
