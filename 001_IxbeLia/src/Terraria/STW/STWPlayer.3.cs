@@ -6,6 +6,7 @@ namespace Terraria.STW
 {
     public partial class STWPlayer : Player
     {
+        private Item gunMeleeItem;
         public override void UpdateArmorSetsSTW(int i)
         {
             if ((head == STWItem.getHeadID(727) && body == STWItem.getBodyID(728) && legs == STWItem.getLegsID(729)))
@@ -241,6 +242,7 @@ namespace Terraria.STW
                 if (!gunMelee)
                 {
                     gunMelee = true;
+                    gunMeleeItem = item;
                     item.noMelee = false;
                     item.useStyle = 1;
                     item.knockBack = 2f;
@@ -293,12 +295,14 @@ namespace Terraria.STW
             if (gunMelee && itemAnimation == 0)
             {
                 gunMelee = false;
-                inventory[selectedItem].noMelee = true;
-                inventory[selectedItem].useStyle = 5;
-                inventory[selectedItem].knockBack = 0f;
-                inventory[selectedItem].shoot = 14;
-                inventory[selectedItem].useAnimation = 15;
-                inventory[selectedItem].useTime = 15;
+                Item gunItem = gunMeleeItem ?? inventory[selectedItem];
+                gunMeleeItem = null;
+                gunItem.noMelee = true;
+                gunItem.useStyle = 5;
+                gunItem.knockBack = 0f;
+                gunItem.shoot = 14;
+                gunItem.useAnimation = 15;
+                gunItem.useTime = 15;
             }
             noRightClick = false;
         }
@@ -313,6 +317,7 @@ namespace Terraria.STW
             if (activeMinion != null)
             {
                 Main.projectile[activeMinion.whoAmI].active = false;
+                activeMinions.Remove(activeMinion);
             }
             activeMinion = m;
             activeMinions.Add(m);
@@ -340,6 +345,7 @@ namespace Terraria.STW
                 {
                     activeMinions.Clear();
                 }
+                activeMinion = null;
                 return;
             }
             for (int i = activeMinions.Count - 1; i >= 0; i--)
@@ -352,6 +358,10 @@ namespace Terraria.STW
                 }
                 else
                 {
+                    if (m == activeMinion)
+                    {
+                        activeMinion = null;
+                    }
                     activeMinions.RemoveAt(i);
                 }
             }
