@@ -458,7 +458,7 @@ namespace Terraria.STW
         {
             int num253 = (int)(position.X + (float)(width / 2) + (float)(8 * direction)) / 16;
             int num254 = (int)(position.Y + 2f) / 16;
-            Lighting.AddLight(num253, num254, 0.42f, 0.3f, 0.15f);
+            Lighting.AddLight(num253, num254, R, G, B);
         }
 
         public override void TorchBurnerSTW(int type)
