@@ -442,6 +442,10 @@ namespace Terraria.STW
             if (this.dJumpEffectCloud)
             {
                 bool flag = HasItemEquipped(ItemID.CloudinaBottle, out itemIndex);
+                if (!flag)
+                {
+                    return;
+                }
 
                 this.armor[itemIndex].charges--;
                 if (this.armor[itemIndex].charges == 0)
