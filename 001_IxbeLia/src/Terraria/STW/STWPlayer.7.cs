@@ -146,7 +146,7 @@ namespace Terraria.STW
 			//split command into NAME[0] [PARAM1] [PARAM2]
 			string[] arrComm = command.Split(' ');
 			//if there are less than 2 parameters, print error
-			if (arrComm.Length < 2 && !arrComm[0].Equals("tele"))
+			if ((arrComm.Length < 2 && !arrComm[0].Equals("tele")) || (arrComm[0].Equals("set") && arrComm.Length < 3 && !arrComm[1].Equals("resetchem")))
 			{
 				Main.NewText("not enough args");
 			}
@@ -235,6 +235,10 @@ namespace Terraria.STW
 					{
 						int time = Int32.Parse(arrComm[2]);
 						Main.time = time;
+					}
+					catch (OverflowException)
+					{
+						Main.NewText(arrComm[2] + " is not a valid time");
 					}
 					catch (FormatException)
 					{
@@ -339,15 +343,15 @@ namespace Terraria.STW
 				else
 				{
 					int x = (int)position.X, y = (int)position.Y;
-					if (Int32.TryParse(arrComm[1], out x) && Int32.TryParse(arrComm[2], out y))
+					if (arrComm.Length > 2 && Int32.TryParse(arrComm[1], out x) && Int32.TryParse(arrComm[2], out y))
 					{
 						bool write = true;
-						if (x < 0 || x > Main.maxTilesX)
+						if (x < 0 || x >= Main.maxTilesX)
 						{
 							Main.NewText("x must be greater than 0 and less than " + Main.maxTilesX);
 							write = false;
 						}
-						if (y < 0 || y > Main.maxTilesY)
+						if (y < 0 || y >= Main.maxTilesY)
 						{
 							Main.NewText("y must be greater than 0 and less than " + Main.maxTilesY);
 							write = false;
@@ -404,7 +408,7 @@ namespace Terraria.STW
 							Int32.TryParse(arrComm[2], out xS);
 						if (arrComm.Length > 3)
 							Int32.TryParse(arrComm[3], out yS);
-						if (idNum >= 0 && (xS != ((int)position.X / 16) || yS != ((int)position.Y / 16)))
+						if (idNum >= 0 && idNum < 41 && (xS != ((int)position.X / 16) || yS != ((int)position.Y / 16)))
 						//if the position is valid and isn't where the player is currently
 						{
 							NPC.NewNPC(xS * 16, yS * 16, idNum + 547); // normal NPC below
@@ -448,7 +452,7 @@ namespace Terraria.STW
 				else
 				{
 					int idx = -1;
-					if (Int32.TryParse(arrComm[1], out idx))
+					if (Int32.TryParse(arrComm[1], out idx) && idx >= 0 && idx < Main.npc.Length)
 					{
 						Main.npc[idx].StrikeNPC(9999999, 0, 0);
 					}
