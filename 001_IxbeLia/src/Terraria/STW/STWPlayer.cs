@@ -260,10 +260,10 @@ namespace Terraria.STW
         {
             bool retVal = true;
             if (tier == 1) { return retVal; }
-            if(!(tier >= 1 && tier <=3)) { retVal = false; }
+            if(!(tier >= 1 && tier <=4)) { retVal = false; }
             for(int i = 0; i < 12 && retVal; i++)
             {
-                retVal = t1PotUnlocked[tier - 1][i];
+                retVal = t1PotUnlocked[tier - 2][i];
             }
             return retVal;
         }
