@@ -41,6 +41,7 @@ namespace Terraria.STW
 				return;
 			
 			this.claimedBy.Add(player);
+			this.lastClaim = DateTime.Today;
 		}
 	}
 }
