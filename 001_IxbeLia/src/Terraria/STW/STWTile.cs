@@ -349,7 +349,7 @@ namespace Terraria.STW {
             Main.tileNoAttach[473] = true;
             Main.tileNoFail[473] = true;
             Main.tileFrameImportant[474] = true; //Red Cosmic Atom
-            Main.tileLavaDeath[472] = true;
+            Main.tileLavaDeath[474] = true;
             Main.tileFrameImportant[475] = true;
             Main.tileSolidTop[475] = true;   //Cobblestone Table
             Main.tileNoAttach[475] = true;
