@@ -42,7 +42,7 @@ namespace Terraria.STW
         tileX = startTileX + STWUtils.Random.Next(tileXRange * -1, tileXRange);
         tileY = startTileY + STWUtils.Random.Next(tileYRange * -1, tileYRange);
         ++num;
-        if (!TilePlacementValid(tileX, tileY) || !TileSolid(tileX, tileY))
+        if (TilePlacementValid(tileX, tileY) && !TileSolid(tileX, tileY))
           break;
       }
     }
