@@ -678,7 +678,7 @@ namespace Terraria.STW
               active && chaseable && lifeMax > 5 &&
               (!dontTakeDamage || ignoreDontTakeDamage) &&
               !friendly && !immortal &&
-              ((immuneToMagic || !minion.magic) && (immuneToMelee || !minion.melee) ? (!immuneToRange && minion.ranged) : true)
+              ((immuneToMagic || !minion.magic) && (immuneToMelee || !minion.melee) ? (minion.ranged ? !immuneToRange : (!minion.magic && !minion.melee)) : true)
               ;
     }
 }
