@@ -56,7 +56,7 @@ namespace Terraria.STW.UI
 
                 Main.instance.GUIBarsDraw();
 
-                if (!Main.questWindow)
+                if (!Main.travelWindow)
                     Main.InGameUI.SetState(null);
 
                 Main.instance.DrawMouseOver();
@@ -68,7 +68,7 @@ namespace Terraria.STW.UI
 
         public static void MouseOver()
         {
-            if (Main.questWindow)
+            if (Main.travelWindow)
             {
                 if (Main.InGameUI.IsElementUnderMouse())
                     Main.mouseText = true;
