@@ -142,7 +142,7 @@ namespace Terraria.STW.UI
 					}
 					if (Position.X > (float)Main.screenWidth - Y)
 					{
-						Position.X = (float)(Main.screenWidth - 460);
+						Position.X = (float)Main.screenWidth - Y;
 					}
 					Utils.DrawBorderStringFourWay(spriteBatch, Main.fontMouseText, text, Position.X, Position.Y, new Color((int)Main.mouseTextColor, (int)Main.mouseTextColor, (int)Main.mouseTextColor, (int)Main.mouseTextColor), Color.Black, Vector2.Zero, 1f);
 					break;
