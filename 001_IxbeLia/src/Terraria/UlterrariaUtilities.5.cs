@@ -309,7 +309,7 @@ namespace Terraria
 				case 3658:
 					for (int i = 0; i < Main.npc.Length; i++)
 					{
-						if (Main.npc[i].type == 18)
+						if (Main.npc[i].active && Main.npc[i].type == 18)
 						{
 							return "The nurse said no.";	
 						}
