@@ -234,7 +234,7 @@ namespace Terraria
                                 Projectile.NewProjectile(npc.Center.X, npc.Center.Y + 3f, -8f, 0f, 654, ringDamage, 4f, Main.myPlayer, 0f, 0f);
                                 Projectile.NewProjectile(npc.Center.X, npc.Center.Y + 3f, -4f, 4f, 654, ringDamage, 4f, Main.myPlayer, 0f, 0f);
                             }
-                            if (npc.ai[9] % 60f == 0f && Main.expertMode)
+                            if (npc.ai[8] % 60f == 0f && Main.expertMode)
                             {
                                 Projectile.NewProjectile(npc.Center.X, npc.Center.Y + 3f, -Main.rand.Next(-7, 7), Main.rand.Next(-7, 2), 656, spreadDamage, 4f, Main.myPlayer, 0f, 0f);
                             }
@@ -401,6 +401,10 @@ namespace Terraria
                                     }
                                 }
                             }
+                        }
+                        else
+                        {
+                            npc.ai[0] = 0f;
                         }
                     }
                 }
@@ -839,7 +843,7 @@ namespace Terraria
                     npc.ai[11] = 1f;
                     npc.ai[18] = 0f;
                 }
-                else if (npc.ai[10] == 1201f)
+                else if (npc.ai[10] == 1200f)
                 {
                     npc.ai[20] = npc.Center.Y - Main.rand.Next(21, 45);
                     npc.ai[21] = npc.ai[20] - Main.rand.Next(100, 300);
