@@ -83,7 +83,7 @@ namespace Terraria
                         float num6 = (float)Math.Sqrt(vector.X * vector.X + vector.Y * vector.Y);
                         if (num6 > num5)
                         {
-                            vector *= num6 / num5;
+                            vector *= num5 / num6;
                         }
                         p.velocity = vector;
                     }
@@ -236,7 +236,7 @@ namespace Terraria
                     {
                         p.velocity.Y = p.velocity.Y * 1.008f;
                         p.tileCollide = true;
-                        p.rotation += p.ai[4] == 0f ? MathHelper.ToDegrees(0.5f) : MathHelper.ToDegrees(-0.5f);
+                        p.rotation += p.ai[4] == 0f ? MathHelper.ToRadians(0.5f) : MathHelper.ToRadians(-0.5f);
                     }
                 }
             }
@@ -251,8 +251,8 @@ namespace Terraria
                 float num1 = (float)(6.283185307179586 / (double)num);
                 float num2 = 40f;
                 p.circularAngle += num1;
-                p.position.X = (float)Math.Cos((double)p.circularAngle) * num2 + Main.player[Main.myPlayer].Center.X - 10f;
-                p.position.Y = (float)Math.Sin((double)p.circularAngle) * num2 + Main.player[Main.myPlayer].Center.Y - 10f;
+                p.position.X = (float)Math.Cos((double)p.circularAngle) * num2 + Main.player[p.owner].Center.X - 10f;
+                p.position.Y = (float)Math.Sin((double)p.circularAngle) * num2 + Main.player[p.owner].Center.Y - 10f;
                 for (int j = 0; j < 8; j++)
                 {
                     int num3 = 0;
@@ -311,21 +311,20 @@ namespace Terraria
                                 num7 = num10;
                                 num3 = i;
                             }
-                            vector.X += Main.npc[i].width;
+                            value.X += Main.npc[i].width;
                             value2 = value - vector;
                             if ((num10 = value2.Length()) <= num6 && num10 < num7)
                             {
                                 num7 = num10;
                                 num3 = i;
                             }
-                            vector.Y -= Main.npc[i].height;
+                            value.Y -= Main.npc[i].height;
                             value2 = value - vector;
                             if ((num10 = value2.Length()) <= num6 && num10 < num7)
                             {
                                 num7 = num10;
                                 num3 = i;
                             }
-                            break;
                         }
                     }
                     if (num3 < Main.npc.Length && Main.npc[num3].active)
@@ -363,13 +362,13 @@ namespace Terraria
                             num13 += 16f;
                             int num16 = (int)(value4.X * num13 / 16f) + num14;
                             int num17 = (int)(value4.Y * num13 / 16f) + num15;
-                            if (!flag && Main.tile[num16, num17].liquid > 0 && !Main.tile[num16, num17].lava())
+                            if (!flag && Main.tile[num16, num17] != null && Main.tile[num16, num17].liquid > 0 && !Main.tile[num16, num17].lava())
                             {
                                 flag = true;
                                 num = num16;
                                 num2 = num17;
                             }
-                            if (Main.tile[num16, num17].active() && Main.tile[num16, num17] != null && Main.tileSolid[(int)Main.tile[num16, num17].type] && !Main.tileSolidTop[(int)Main.tile[num16, num17].type])
+                            if (Main.tile[num16, num17] != null && Main.tile[num16, num17].active() && Main.tileSolid[(int)Main.tile[num16, num17].type] && !Main.tileSolidTop[(int)Main.tile[num16, num17].type])
                             {
                                 p.mainArc[i + 1].X = num16 * 16 + 8;
                                 p.mainArc[i + 1].Y = num17 * 16 + 8;
@@ -421,7 +420,7 @@ namespace Terraria
                                 num13 += 16f;
                                 int num16 = (int)(value4.X * num13 / 16f) + num14;
                                 int num17 = (int)(value4.Y * num13 / 16f) + num15;
-                                if (Main.tile[num16, num17].active() && Main.tile[num16, num17] != null && Main.tileSolid[(int)Main.tile[num16, num17].type] && !Main.tileSolidTop[(int)Main.tile[num16, num17].type])
+                                if (Main.tile[num16, num17] != null && Main.tile[num16, num17].active() && Main.tileSolid[(int)Main.tile[num16, num17].type] && !Main.tileSolidTop[(int)Main.tile[num16, num17].type])
                                 {
                                     p.secondaryArc[i][j + 1].X = num16 * 16 + 8;
                                     p.secondaryArc[i][j + 1].Y = num17 * 16 + 8;
@@ -593,7 +592,7 @@ namespace Terraria
                         Vector2 vector;
                         vector.X = (float)(i * 16);
                         vector.Y = (float)(l * 16);
-                        if ((double)p.position.X + (double)p.width > vector.X && (double)p.position.X < (double)vector.X + 16.0 && (double)p.position.Y + (double)p.height > (double)vector.Y && (double)p.position.Y < (double)vector.Y + 16.0 && Main.myPlayer == p.owner && !Main.tile[i, l].active())
+                        if ((double)p.position.X + (double)p.width > vector.X && (double)p.position.X < (double)vector.X + 16.0 && (double)p.position.Y + (double)p.height > (double)vector.Y && (double)p.position.Y < (double)vector.Y + 16.0 && Main.myPlayer == p.owner && (Main.tile[i, l] == null || !Main.tile[i, l].active()))
                         {
                             if (Main.tile[i, l] == null)
                             {
