@@ -70,7 +70,7 @@ namespace Terraria
 					if(mainPoints[i+1] != new Vector2(0f,0f))
 					{
 						Vector2 v = mainPoints[i] + (mainPoints[i+1]-mainPoints[i])/2;
-						Lighting.AddLight(new Vector2((int)((v.X+8)/16), (int)((v.Y+8)/16)), new Vector3(0.178f, 0.229f, 0.255f));
+						Lighting.AddLight(new Vector2(v.X+8, v.Y+8), new Vector3(0.178f, 0.229f, 0.255f));
 					}
 				}
 				for(int i=0; i<secondaryPoints.Length; i++)
@@ -80,7 +80,7 @@ namespace Terraria
 						if(secondaryPoints[i][j+1] != new Vector2(0f,0f))
 						{
 							Vector2 v = secondaryPoints[i][j] + (secondaryPoints[i][j+1]-secondaryPoints[i][j])/2;
-							Lighting.AddLight(new Vector2((int)((v.X+8)/16), (int)((v.Y+8)/16)), new Vector3(0.178f, 0.229f, 0.255f));
+							Lighting.AddLight(new Vector2(v.X+8, v.Y+8), new Vector3(0.178f, 0.229f, 0.255f));
 						}
 					}
 				}
@@ -155,11 +155,11 @@ namespace Terraria
             int frostDaggers = 0;
             for (int i = 0; i < Main.projectile.Length; i++)
             {
-                if (Main.projectile[i].type == 686) //Fire Dagger
+                if (Main.projectile[i].active && Main.projectile[i].type == 686) //Fire Dagger
                 {
                     fireDaggers++;
                 }
-                if (Main.projectile[i].type == 687) //Frost Dagger
+                if (Main.projectile[i].active && Main.projectile[i].type == 687) //Frost Dagger
                 {
                     frostDaggers++;
                 }
@@ -572,6 +572,8 @@ namespace Terraria
                             catch
                             {
                                 Main.chatText = "";
+                                Main.chatMode = false;
+                                return true;
                             }
                             Main.player[Main.myPlayer].position.X = xtp;
                             Main.player[Main.myPlayer].position.Y = ytp;
