@@ -127,6 +127,8 @@ namespace Terraria
 			IxbeLia.Psp.PspHost.Run(args);
 			if (HostOS.IsUnix && HostOS.IsMono)
 			{
+				// _exit skips runtime shutdown, so buffered output is flushed first.
+				System.Console.Out.Flush();
 				UnixExit(0);
 			}
 		}
