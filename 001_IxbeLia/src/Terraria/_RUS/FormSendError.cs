@@ -38,21 +38,23 @@ namespace Terraria._RUS {
 
         private void ButtonSend_Click(object sender, EventArgs e) {
             try {
-                SmtpClient smtpClient = new SmtpClient("smtp.yandex.ru", 25) {
+                using (SmtpClient smtpClient = new SmtpClient("smtp.yandex.ru", 25) {
                     Credentials = (ICredentialsByHost) new NetworkCredential("bugreport@mail.example", "<SMTP_PASSWORD>"),
                     EnableSsl = true
-                };
-                MailMessage msg = new MailMessage {
+                })
+                using (MailMessage msg = new MailMessage {
                     From = new MailAddress("bugreport@mail.example"),
                     To = {
                         new MailAddress("bugreport@mail.example")
                     },
                     Subject = RussianAssets.RuVer,
                     Body = DateTime.Now.ToString() + "\n" + this.textBox1.Text
-                };
+                }) {
                 if (FormSendError.screen != null)
                     msg.Attachments.Add(FormSendError.screen);
                 smtpClient.Send(msg);
+                }
+                FormSendError.screen = (Attachment) null;
             }
             catch (SmtpException ) {
                 MessageBox.Show("Ошибка!");
@@ -61,6 +63,13 @@ namespace Terraria._RUS {
         }
 
         private void ComboBoxAttach_SelectedIndexChanged(object sender, EventArgs e) {
+            if (FormSendError.screen != null)
+                FormSendError.screen.Dispose();
+            FormSendError.screen = (Attachment) null;
+            Image oldImage = this.PictureBoxAttach.BackgroundImage;
+            this.PictureBoxAttach.BackgroundImage = (Image) null;
+            if (oldImage != null)
+                oldImage.Dispose();
             if (this.ComboBoxAttach.SelectedIndex != 0) {
                 try {
                     string filename = Main.SavePath + Path.DirectorySeparatorChar + "Captures" + Path.DirectorySeparatorChar + (string) this.ComboBoxAttach.SelectedItem;
