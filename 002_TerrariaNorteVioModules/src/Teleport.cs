@@ -54,7 +54,7 @@ namespace Terraria_NorteVio.Modules
                     player.velocity = Vector2.Zero;
                     // Resets the fall start to the new height so a later fall is measured from the
                     // destination, not from the old spot.
-                    player.fallStart = (int)player.position.Y;
+                    player.fallStart = (int)(player.position.Y / 16f);
                 }
             });
         }
