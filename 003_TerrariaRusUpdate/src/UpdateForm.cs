@@ -135,8 +135,9 @@ namespace TerrariaRusUpdate
         {
             if( radioButtonSteam.Checked )
             {
-                string selGV = comboBoxGameVer.SelectedText;
-                string selRV = comboBoxRusVer.SelectedText;
+                string selGV = comboBoxGameVer.Text;
+                string selRV = comboBoxRusVer.Text;
+                labelLastVer.Text = versions.lastSteam;
                 comboBoxGameVer.Items.Clear();
                 comboBoxRusVer.Items.Clear();
                 comboBoxGameVer.Items.Add( "Любая" );
@@ -156,7 +157,7 @@ namespace TerrariaRusUpdate
                 if( comboBoxRusVer.Items.Contains( selRV ) )
                     comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.IndexOf( selRV );
                 else
-                    comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.Count > 0 ? comboBoxRusVer.Items.Count - 1 : 0;
+                    comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.Count - 1;
             }
         }
 
@@ -164,8 +165,9 @@ namespace TerrariaRusUpdate
         {
             if( radioButtonGOG.Checked )
             {
-                string selGV = comboBoxGameVer.SelectedText;
-                string selRV = comboBoxRusVer.SelectedText;
+                string selGV = comboBoxGameVer.Text;
+                string selRV = comboBoxRusVer.Text;
+                labelLastVer.Text = versions.lastGOG;
                 comboBoxGameVer.Items.Clear();
                 comboBoxRusVer.Items.Clear();
                 comboBoxGameVer.Items.Add( "Любая" );
@@ -185,7 +187,7 @@ namespace TerrariaRusUpdate
                 if( comboBoxRusVer.Items.Contains( selRV ) )
                     comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.IndexOf( selRV );
                 else
-                    comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.Count > 0 ? comboBoxRusVer.Items.Count - 1 : 0;
+                    comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.Count - 1;
             }
         }
 
@@ -193,8 +195,9 @@ namespace TerrariaRusUpdate
         {
             if( radioButtonServer.Checked )
             {
-                string selGV = comboBoxGameVer.SelectedText;
-                string selRV = comboBoxRusVer.SelectedText;
+                string selGV = comboBoxGameVer.Text;
+                string selRV = comboBoxRusVer.Text;
+                labelLastVer.Text = versions.lastServer;
                 // The server option can't be toggled while Server is chosen. Leaving Server
                 // re-enables it and forces it back to checked.
                 checkBoxServer.Enabled = false;
@@ -215,7 +218,7 @@ namespace TerrariaRusUpdate
                 if( comboBoxRusVer.Items.Contains( selRV ) )
                     comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.IndexOf( selRV );
                 else
-                    comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.Count > 0 ? comboBoxRusVer.Items.Count - 1 : 0;
+                    comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.Count - 1;
             }
             else
             {
@@ -226,7 +229,7 @@ namespace TerrariaRusUpdate
 
         private void comboBoxGameVer_SelectedIndexChanged( object sender, EventArgs e )
         {
-            string selectedText = comboBoxRusVer.SelectedText;
+            string selectedText = comboBoxRusVer.Text;
             comboBoxRusVer.Items.Clear();
             foreach( var i in versions.versions )
             {
@@ -247,7 +250,7 @@ namespace TerrariaRusUpdate
             if( comboBoxRusVer.Items.Contains( selectedText ) )
                 comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.IndexOf( selectedText );
             else
-                comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.Count > 0 ? comboBoxRusVer.Items.Count - 1 : 0;
+                comboBoxRusVer.SelectedIndex = comboBoxRusVer.Items.Count - 1;
         }
 
         public void AskAutoUpdate()
