@@ -19,6 +19,7 @@ namespace TerrariaRusUpdate
         static Thread thread;
         static List<string> currentFiles = new List<string>();
         static bool cancel = false;
+        static bool downloadFailed = false;
         static ProgressForm progressForm;
 
         public static void UpdateClient(string clientType)
@@ -58,6 +59,7 @@ namespace TerrariaRusUpdate
         {
             cancel = false;
             UpdateForm.instance.Enabled = false;
+            downloadFailed = false;
             progressForm.Show();
             thread = new Thread(() => {
                 FullUpdate(ver, targetVer, clientType, updateServer);
@@ -108,9 +110,11 @@ namespace TerrariaRusUpdate
                     }
                     while (client.IsBusy) // the last file is still downloading
                         Thread.Sleep(50);
-                    if (!cancel)
+                    while (currentFiles.Count > 0) // its completion has not run yet
+                        Thread.Sleep(50);
+                    if (!cancel && !downloadFailed)
                         MessageBox.Show("Русификатор обновлён.");
-                    else
+                    else if (cancel)
                         MessageBox.Show("Обновление отменено.");
                 }
                 else if (!string.IsNullOrEmpty(versionInfo.error))
@@ -182,6 +186,11 @@ namespace TerrariaRusUpdate
         }
         public static void DownloadFileCallback(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null && !e.Cancelled)
+            {
+                downloadFailed = true;
+                Program.DisplayException(e.Error);
+            }
             progressForm.Invoke(new MethodInvoker(() =>
             {
                 if (currentFiles.Count == 0)
