@@ -58,7 +58,8 @@ namespace TerrariaUpdater
 
                 in_work = true;
 
-                GetVersion();
+                if (!GetVersion())
+                    return;
 
 
 
@@ -88,7 +89,7 @@ namespace TerrariaUpdater
 
 
 
-        static void GetVersion()
+        static bool GetVersion()
 
         {
 
@@ -140,6 +141,15 @@ namespace TerrariaUpdater
 
                     in_work = false;
 
+                    if (e.Error != null || e.Cancelled)
+                    {
+                        Console.Clear();
+                        Console.WriteLine("Ошибка обнонвления...");
+                        if (File.Exists("Terraria_new.exe")) File.Delete("Terraria_new.exe");
+                        if (File.Exists("Terraria.exe")) Process.Start("Terraria.exe");
+                        Environment.Exit(1);
+                    }
+
                     Console.SetCursorPosition(0, 0);
 
                     Console.Write("                                                                              ");
@@ -163,6 +173,12 @@ namespace TerrariaUpdater
                 client.DownloadFileAsync(new Uri(Regex.Match(text, @"(?<=<LINKEXE>).*?(?=</LINKEXE>)").Value), "Terraria_new.exe");
 
             }
+            else
+            {
+                if (File.Exists("Terraria.exe")) Process.Start("Terraria.exe");
+                return false;
+            }
+            return true;
 
         }
 
