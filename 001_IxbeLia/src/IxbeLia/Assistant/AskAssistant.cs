@@ -416,7 +416,7 @@ public static class AskAssistant
             case "":
                 // A bare .ask with pictures attached asks about them; with none it explains itself.
                 if (ChatAttachments.ReadyCount > 0)
-                    Ask("", true, null, AttachedPictures());
+                    Ask("", true, null, Busy ? null : AttachedPictures());
                 else ClientChat.Info("Ask me anything: .ask <question>   (attach pictures to ask about them; .ask sources: links of the last answer, .ask forget: start a new conversation). Settings: AI Assistant > Ask.");
 
                 return;
