@@ -96,7 +96,7 @@ namespace IxbeLia.Core
 				+ ClientChat.Tint(" (" + Prefix + "help " + info.Section.Key + ")", Muted));
 		}
 
-		static string Arguments(CommandInfo info) => info.Usage.Length > 0 ? " " + info.Usage : "";
+		static string Arguments(CommandInfo info) => !string.IsNullOrEmpty(info.Usage) ? " " + info.Usage : "";
 
 		static System.Collections.Generic.List<CommandInfo> EntriesOf(CommandSection section)
 		{
