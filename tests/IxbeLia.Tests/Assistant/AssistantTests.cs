@@ -127,6 +127,16 @@ namespace IxbeLia.Tests.Assistant
         }
 
         [Fact]
+        public void ALongSecretMessageGoesOutInLinesTheChatTakes()
+        {
+            string text = string.Join(" ", Enumerable.Repeat("meet me at the dungeon", 4));
+            Services.Say(".secret " + text, "dungeon");
+            var line = ((Terraria.GameContent.UI.Chat.RemadeChatMonitor)Main.chatMonitor).Newest;
+            Assert.True(line.OriginalText.Length <= 120 + ("<" + Main.LocalPlayer.name + "> ").Length, line.OriginalText);
+            Assert.Contains("the dungeon", line.ShownText);
+        }
+
+        [Fact]
         public void TypedLinesComeBackFromTheHistory()
         {
             HeadlessRun.Chat("a line to remember");

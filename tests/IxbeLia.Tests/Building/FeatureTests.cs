@@ -41,6 +41,27 @@ namespace IxbeLia.Tests.Building
             Assert.Equal(design.Mark.Id, me.inventory[0].bellatroMark.Id);
         }
 
+        /// <summary>Pixel art of the player is drawn from a copy: the player, dead and moving, stays so.</summary>
+        [Fact]
+        public void PixelArtOfThePlayerLeavesThePlayerAsItIs()
+        {
+            Build.InWorld();
+            Player me = Main.LocalPlayer;
+            me.dead = true;
+            me.velocity = new Microsoft.Xna.Framework.Vector2(3f, 0f);
+            try
+            {
+                CharacterArt.Capture(me, out _, out _);
+                Assert.True(me.dead);
+                Assert.Equal(3f, me.velocity.X);
+            }
+            finally
+            {
+                me.dead = false;
+                me.velocity = Microsoft.Xna.Framework.Vector2.Zero;
+            }
+        }
+
         /// <summary>.bug sends the report to the webhook (the local stand-in); .report list shows it in My Reports.</summary>
         [Fact]
         public void AReportIsSentAndListed()

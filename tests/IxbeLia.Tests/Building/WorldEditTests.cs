@@ -151,6 +151,25 @@ namespace IxbeLia.Tests.Building
             Assert.True(!Selection.CopiedTiles[1].active() && Selection.CopiedTiles[1].wall == 4 && Selection.CopiedTiles[1].wallColor() == 3);
         }
 
+        /// <summary>.save of a marked area over the world's edge writes every cell, those outside the world empty.</summary>
+        [Fact]
+        public void AMarkedAreaOverTheWorldsEdgeSavesWhole()
+        {
+            Build.InWorld();
+            Stones(0, 60);
+            Selection.SelectionA = new Microsoft.Xna.Framework.Point(-1, 60);
+            Selection.SelectionB = new Microsoft.Xna.Framework.Point(1, 61);
+            Selection.SelectionMode = true;
+            string path = Path.Combine(Main.SavePath, "Schematics", "Edge.TEditSch");
+            Build.Chat(".save Edge");
+            Build.Until(() => File.Exists(path) && !Selection.SavingTEDITSchematic);
+            Selection.SelectionMode = false;
+            var back = SchematicFiles.ReadTiles(path, out _, out int w, out int h);
+            Assert.Equal(6, back.Count);
+            Assert.False(back[0].active());
+            Assert.True(back[2].active() && back[2].type == 1 && back[2].color() == 1);
+        }
+
         /// <summary>A dropped picture (the file-drop path) becomes painted walls armed to paste, each pixel the nearest colour; a click places them.</summary>
         [Fact]
         public void APictureBecomesBlocks()
