@@ -72,7 +72,7 @@ public sealed class AskOptions
     public string ImageNotes;
 }
 
-/// <summary>The engine's helpers for the models' JSON replies (the engine itself is in AskEngine.2.cs).</summary>
+/// <summary>The engine's helpers for the models' JSON replies (the engine itself is in AskEngine.Research.cs).</summary>
 internal static partial class AskEngine
 {
     /// <summary>
