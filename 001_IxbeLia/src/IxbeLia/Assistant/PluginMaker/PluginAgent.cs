@@ -570,7 +570,7 @@ public static partial class PluginAgent
 			return;
 		}
 		// System messages are rebuilt for every message and never stored in _history.
-		JArray jArray = new JArray
+		JArray messages = new JArray
 		{
 			(JObject)new JObject
 			{
@@ -596,15 +596,15 @@ public static partial class PluginAgent
 			Compact();
 			foreach (JObject history in _history)
 			{
-				jArray.Add((JObject)history.DeepClone());
+				messages.Add((JObject)history.DeepClone());
 			}
 		}
-		List<AiModel> list = AiModel.MainChain();
+		List<AiModel> models = AiModel.MainChain();
 		// A quick message in auto mode tries the first router model before the main chain.
 		// Distinct drops it if the chain already contains it.
 		if (route == "quick" && PluginAiSettings.Model == "auto")
 		{
-			list = AiModel.RouterModels().Take(1).Concat(list)
+			models = AiModel.RouterModels().Take(1).Concat(models)
 				.Distinct()
 				.ToList();
 		}
@@ -612,23 +612,23 @@ public static partial class PluginAgent
 		{
 			// When pictures are attached, models that can see are tried first. The relative order
 			// inside each group is kept.
-			list = list.Where((AiModel m) => m.Sees).Concat(list.Where((AiModel m) => !m.Sees)).ToList();
+			models = models.Where((AiModel m) => m.Sees).Concat(models.Where((AiModel m) => !m.Sees)).ToList();
 		}
-		if (list.Count == 0)
+		if (models.Count == 0)
 		{
 			Fail(generation, "No model has a key: add your NVIDIA key in AI Assistant > Connection.", toChat);
 			return;
 		}
 		JArray tools = PluginTools.Schemas();
 		// Quick messages are capped at 8 steps, or fewer when MaxSteps is lower.
-		int num = ((route == "quick") ? Math.Min(8, PluginAiSettings.MaxSteps) : PluginAiSettings.MaxSteps);
+		int maxSteps = ((route == "quick") ? Math.Min(8, PluginAiSettings.MaxSteps) : PluginAiSettings.MaxSteps);
 		// Effort low gives 4096 tokens and high gives 16384. Any other value gives 8192.
 		int maxTokens = ((PluginAiSettings.Effort == "low") ? 4096 : ((PluginAiSettings.Effort == "high") ? 16384 : 8192));
-		int num2 = 0;
-		int num3 = 0;
-		// The loop runs num + 1 times. The last pass sends no tools, so the model has to answer in
+		int modelIndex = 0;
+		int garbled = 0;
+		// The loop runs maxSteps + 1 times. The last pass sends no tools, so the model has to answer in
 		// text. Example: MaxSteps 20 allows 20 tool rounds plus one tool-less call.
-		for (int num4 = 0; num4 <= num; num4++)
+		for (int round = 0; round <= maxSteps; round++)
 		{
 			if (_stop || !Alive(generation))
 			{
@@ -639,24 +639,24 @@ public static partial class PluginAgent
 				});
 				break;
 			}
-			bool flag = num4 == num;
-			JObject jObject = null;
-			// num2 indexes the model chain and num3 counts garbled replies from the current model.
+			bool lastRound = round == maxSteps;
+			JObject response = null;
+			// modelIndex indexes the model chain and garbled counts garbled replies from the current model.
 			// The first garbled reply adds a corrective message to this request only. A second one
 			// moves on to the next model.
-			while (jObject == null)
+			while (response == null)
 			{
-				if (num2 >= list.Count)
+				if (modelIndex >= models.Count)
 				{
 					Fail(generation, "No model could answer right now (all of them failed). Try again in a moment, or pick another model (/model).", toChat);
 					return;
 				}
-				AiModel model = list[num2];
+				AiModel model = models[modelIndex];
 				ModelLabel = model.Label;
 				Version++;
 				try
 				{
-					jObject = AiCall.Send(model, jArray, flag ? null : tools, maxTokens, PluginAiSettings.TimeoutSeconds * 1000, () => _stop || !Alive(generation));
+					response = AiCall.Send(model, messages, lastRound ? null : tools, maxTokens, PluginAiSettings.TimeoutSeconds * 1000, () => _stop || !Alive(generation));
 				}
 				catch (AssistantException ex)
 				{
@@ -670,56 +670,56 @@ public static partial class PluginAgent
 					if (_switchModel)
 					{
 						_switchModel = false;
-						list = AiModel.MainChain();
+						models = AiModel.MainChain();
 						if (images.Count > 0)
 						{
-							list = list.Where((AiModel m) => m.Sees).Concat(list.Where((AiModel m) => !m.Sees)).ToList();
+							models = models.Where((AiModel m) => m.Sees).Concat(models.Where((AiModel m) => !m.Sees)).ToList();
 						}
-						num2 = 0;
-						num3 = 0;
-						if (list.Count > 0)
+						modelIndex = 0;
+						garbled = 0;
+						if (models.Count > 0)
 						{
-							ModelLabel = list[0].Label;
+							ModelLabel = models[0].Label;
 							Add(generation, new Entry
 							{
 								Kind = EntryKind.Note,
-								Text = "Switched to " + list[0].Label + "."
+								Text = "Switched to " + models[0].Label + "."
 							});
 						}
 						continue;
 					}
 					// Any other failure moves on to the next model. The garbled counter restarts
 					// for it.
-					num2++;
-					num3 = 0;
-					string text2 = ((num2 < list.Count) ? (", trying " + list[num2].Label) : "");
+					modelIndex++;
+					garbled = 0;
+					string next = ((modelIndex < models.Count) ? (", trying " + models[modelIndex].Label) : "");
 					Add(generation, new Entry
 					{
 						Kind = EntryKind.Note,
-						Text = ex.Message + text2 + "."
+						Text = ex.Message + next + "."
 					});
 					continue;
 				}
-				if (Broken(jObject))
+				if (Broken(response))
 				{
-					num3++;
-					jObject = null;
-					if (num3 >= 2)
+					garbled++;
+					response = null;
+					if (garbled >= 2)
 					{
-						num2++;
-						num3 = 0;
-						if (num2 < list.Count)
+						modelIndex++;
+						garbled = 0;
+						if (modelIndex < models.Count)
 						{
 							Add(generation, new Entry
 							{
 								Kind = EntryKind.Note,
-								Text = list[num2 - 1].Label + " answered garbled text, trying " + list[num2].Label + "."
+								Text = models[modelIndex - 1].Label + " answered garbled text, trying " + models[modelIndex].Label + "."
 							});
 						}
 					}
 					else
 					{
-						jArray.Add(new JObject
+						messages.Add(new JObject
 						{
 							["role"] = "user",
 							["content"] = "(Your last reply came out as broken tool-call markup. Call the tools through the function calling interface, or answer in plain text.)"
@@ -731,25 +731,25 @@ public static partial class PluginAgent
 			{
 				break;
 			}
-			string reply = Clean((string)jObject["content"]);
-			JArray jArray2 = jObject["tool_calls"] as JArray;
-			JObject jObject2 = new JObject
+			string reply = Clean((string)response["content"]);
+			JArray toolCalls = response["tool_calls"] as JArray;
+			JObject assistantMessage = new JObject
 			{
 				["role"] = "assistant",
 				["content"] = (reply ?? "")
 			};
-			if (jArray2 != null && jArray2.Count > 0)
+			if (toolCalls != null && toolCalls.Count > 0)
 			{
-				for (int k = 0; k < jArray2.Count; k++)
+				for (int k = 0; k < toolCalls.Count; k++)
 				{
-					if ((string)jArray2[k]["id"] == null)
+					if ((string)toolCalls[k]["id"] == null)
 					{
-						jArray2[k]["id"] = "call" + num4 + "_" + k;
+						toolCalls[k]["id"] = "call" + round + "_" + k;
 					}
 				}
-				jObject2["tool_calls"] = jArray2;
+				assistantMessage["tool_calls"] = toolCalls;
 			}
-			jArray.Add(jObject2);
+			messages.Add(assistantMessage);
 			lock (_lock)
 			{
 				// HardStop, New and Resume bump the generation or clear the history. A stale
@@ -758,11 +758,11 @@ public static partial class PluginAgent
 				{
 					break;
 				}
-				_history.Add((JObject)jObject2.DeepClone());
+				_history.Add((JObject)assistantMessage.DeepClone());
 			}
 			// A reply without tool calls is the final answer. Work returns, and Finish runs from
 			// the finally block in Start.
-			if (jArray2 == null || jArray2.Count == 0)
+			if (toolCalls == null || toolCalls.Count == 0)
 			{
 				string answer = (string.IsNullOrWhiteSpace(reply) ? "(no answer)" : reply.Trim());
 				Add(generation, new Entry
@@ -797,7 +797,7 @@ public static partial class PluginAgent
 			}
 			// Stop is checked between tool calls. Calls left unanswered are filled in later by
 			// CloseToolCalls.
-			foreach (JToken item in jArray2)
+			foreach (JToken item in toolCalls)
 			{
 				if (_stop)
 				{
@@ -809,28 +809,28 @@ public static partial class PluginAgent
 				}
 				// The model may omit an id. A fallback id from the step index keeps the tool reply
 				// paired with its call.
-				string text3 = (string)item["id"] ?? ("call" + num4);
-				string text4 = (string)item["function"]?["name"] ?? "";
+				string callId = (string)item["id"] ?? ("call" + round);
+				string toolName = (string)item["function"]?["name"] ?? "";
 				string result;
 				PluginTools.Step step;
 				try
 				{
-					JToken jToken = item["function"]?["arguments"];
+					JToken arguments = item["function"]?["arguments"];
 					// Arguments may arrive as an object or as a JSON string, and a blank string
 					// counts as {}. A parse failure is reported back to the model as a tool
 					// result.
-					JObject input = ((jToken as JObject) ?? JObject.Parse(string.IsNullOrWhiteSpace((string)jToken) ? "{}" : ((string)jToken)));
-					result = PluginTools.Run(text4, input, () => _stop || !Alive(generation), out step);
+					JObject input = ((arguments as JObject) ?? JObject.Parse(string.IsNullOrWhiteSpace((string)arguments) ? "{}" : ((string)arguments)));
+					result = PluginTools.Run(toolName, input, () => _stop || !Alive(generation), out step);
 				}
-				catch (Exception ex2)
+				catch (Exception badJson)
 				{
 					step = new PluginTools.Step
 					{
-						Title = text4,
+						Title = toolName,
 						Failed = true,
 						Detail = "bad arguments"
 					};
-					result = "Error: the arguments are not valid JSON (" + ex2.Message + "). Call the tool again with valid JSON.";
+					result = "Error: the arguments are not valid JSON (" + badJson.Message + "). Call the tool again with valid JSON.";
 				}
 				if (!Alive(generation))
 				{
@@ -857,21 +857,21 @@ public static partial class PluginAgent
 						AskStatus.Detail(line);
 					});
 				}
-				JObject jObject3 = new JObject
+				JObject toolMessage = new JObject
 				{
 					["role"] = "tool",
-					["tool_call_id"] = text3,
-					["name"] = text4,
+					["tool_call_id"] = callId,
+					["name"] = toolName,
 					["content"] = (result ?? "")
 				};
-				jArray.Add(jObject3);
+				messages.Add(toolMessage);
 				lock (_lock)
 				{
 					if (!Alive(generation))
 					{
 						return;
 					}
-					_history.Add((JObject)jObject3.DeepClone());
+					_history.Add((JObject)toolMessage.DeepClone());
 				}
 			}
 		}
