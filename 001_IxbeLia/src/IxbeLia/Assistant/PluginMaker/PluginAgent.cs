@@ -883,8 +883,8 @@ public static partial class PluginAgent
 	/// </summary>
 	private static bool Broken(JObject reply)
 	{
-		JArray jArray = reply["tool_calls"] as JArray;
-		if (jArray != null && jArray.Count > 0)
+		JArray toolCalls = reply["tool_calls"] as JArray;
+		if (toolCalls != null && toolCalls.Count > 0)
 		{
 			return false;
 		}
@@ -906,34 +906,34 @@ public static partial class PluginAgent
 			{
 				continue;
 			}
-			JArray jArray = _history[i]["tool_calls"] as JArray;
-			if (jArray == null)
+			JArray toolCalls = _history[i]["tool_calls"] as JArray;
+			if (toolCalls == null)
 			{
 				continue;
 			}
-			int num = i + 1;
-			while (num < _history.Count && (string)_history[num]["role"] == "tool")
+			int end = i + 1;
+			while (end < _history.Count && (string)_history[end]["role"] == "tool")
 			{
-				num++;
+				end++;
 			}
-			HashSet<string> hashSet = new HashSet<string>();
-			for (int j = i + 1; j < num; j++)
+			HashSet<string> answered = new HashSet<string>();
+			for (int j = i + 1; j < end; j++)
 			{
-				hashSet.Add((string)_history[j]["tool_call_id"] ?? "");
+				answered.Add((string)_history[j]["tool_call_id"] ?? "");
 			}
-			foreach (JToken item in jArray)
+			foreach (JToken item in toolCalls)
 			{
-				string text = (string)item["id"] ?? "";
-				if (!hashSet.Contains(text))
+				string id = (string)item["id"] ?? "";
+				if (!answered.Contains(id))
 				{
-					_history.Insert(num, new JObject
+					_history.Insert(end, new JObject
 					{
 						["role"] = "tool",
-						["tool_call_id"] = text,
+						["tool_call_id"] = id,
 						["name"] = (string)item["function"]?["name"],
 						["content"] = "Stopped by the user before this ran."
 					});
-					num++;
+					end++;
 				}
 			}
 		}
@@ -947,37 +947,37 @@ public static partial class PluginAgent
 	{
 		route = "work";
 		focus = null;
-		List<AiModel> list = AiModel.RouterModels();
+		List<AiModel> models = AiModel.RouterModels();
 		// With a fixed model that is marked Quick, that model does the routing itself.
 		AiModel chosen = ((PluginAiSettings.Model != "auto") ? AiModel.MainChain().FirstOrDefault() : null);
 		if (chosen != null && chosen.Quick)
 		{
-			list = new AiModel[1] { chosen }.Concat(list.Where((AiModel m) => m.Key != chosen.Key)).ToList();
+			models = new AiModel[1] { chosen }.Concat(models.Where((AiModel m) => m.Key != chosen.Key)).ToList();
 		}
-		if (list.Count == 0)
+		if (models.Count == 0)
 		{
 			return;
 		}
-		string text2 = "";
+		string plugins = "";
 		try
 		{
-			text2 = string.Join(", ", Directory.GetDirectories(PluginLoader.SourcesFolder).Select(Path.GetFileName));
+			plugins = string.Join(", ", Directory.GetDirectories(PluginLoader.SourcesFolder).Select(Path.GetFileName));
 		}
 		catch
 		{
 		}
-		string text3;
+		string recent;
 		lock (_lock)
 		{
 			// Takes the last four user or assistant entries before the latest one. Skip(1) drops
 			// the current message, which was already added.
-			text3 = string.Join("\n", _transcript.Where((Entry e) => e.Kind == EntryKind.User || e.Kind == EntryKind.Assistant).Reverse()
+			recent = string.Join("\n", _transcript.Where((Entry e) => e.Kind == EntryKind.User || e.Kind == EntryKind.Assistant).Reverse()
 				.Skip(1)
 				.Take(4)
 				.Reverse()
 				.Select((Entry e) => ((e.Kind == EntryKind.User) ? "User: " : "Agent: ") + Flat(e.Text, 300)));
 		}
-		JArray jArray = new JArray
+		JArray messages = new JArray
 		{
 			(JObject)new JObject
 			{
@@ -987,10 +987,10 @@ public static partial class PluginAgent
 			new JObject
 			{
 				["role"] = "user",
-				["content"] = ("Plugins: " + ((text2.Length > 0) ? text2 : "(none)") + "\nPlugin worked on last: " + (LastPlugin ?? "(none)") + "\nGoal of the conversation: " + ((Goal.Length > 0) ? Goal : "(none)") + "\nRecent conversation:\n" + ((text3.Length > 0) ? text3 : "(none)") + "\n\nLatest message: " + text)
+				["content"] = ("Plugins: " + ((plugins.Length > 0) ? plugins : "(none)") + "\nPlugin worked on last: " + (LastPlugin ?? "(none)") + "\nGoal of the conversation: " + ((Goal.Length > 0) ? Goal : "(none)") + "\nRecent conversation:\n" + ((recent.Length > 0) ? recent : "(none)") + "\n\nLatest message: " + text)
 			}
 		};
-		foreach (AiModel item in list.Take(2))
+		foreach (AiModel model in models.Take(2))
 		{
 			if (_stop || !Alive(generation))
 			{
@@ -998,22 +998,22 @@ public static partial class PluginAgent
 			}
 			try
 			{
-				ModelLabel = ((chosen == null || item == chosen) ? item.Label : (chosen.Label + ", planning with " + item.Label));
-				JObject jObject = GroqClient.ParseJson((string)AiCall.Send(item, jArray, null, 300, 15000, () => _stop || !Alive(generation))["content"]);
-				if (jObject != null)
+				ModelLabel = ((chosen == null || model == chosen) ? model.Label : (chosen.Label + ", planning with " + model.Label));
+				JObject routing = GroqClient.ParseJson((string)AiCall.Send(model, messages, null, 300, 15000, () => _stop || !Alive(generation))["content"]);
+				if (routing != null)
 				{
-					route = (((string)jObject["route"] == "quick") ? "quick" : "work");
-					string text4 = ((string)jObject["plugin"] ?? "").Trim();
+					route = (((string)routing["route"] == "quick") ? "quick" : "work");
+					string plugin = ((string)routing["plugin"] ?? "").Trim();
 					// focus is accepted only when it exactly matches one of the listed folder
 					// names.
-					if (text4.Length > 0 && text2.Split(new string[1] { ", " }, StringSplitOptions.None).Contains(text4))
+					if (plugin.Length > 0 && plugins.Split(new string[1] { ", " }, StringSplitOptions.None).Contains(plugin))
 					{
-						focus = text4;
+						focus = plugin;
 					}
-					string text5 = ((string)jObject["title"] ?? "").Trim();
-					if (text5.Length > 0)
+					string title = ((string)routing["title"] ?? "").Trim();
+					if (title.Length > 0)
 					{
-						TaskTitle = Flat(text5, 60);
+						TaskTitle = Flat(title, 60);
 						// The routed title becomes the conversation title only for the first user
 						// message.
 						if (_turn <= 1)
