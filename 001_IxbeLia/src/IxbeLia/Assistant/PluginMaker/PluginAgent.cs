@@ -1044,8 +1044,8 @@ public static partial class PluginAgent
 	/// </summary>
 	private static void Compact()
 	{
-		int num = _history.FindLastIndex((JObject m) => (string)m["role"] == "user");
-		for (int i = 0; i < num; i++)
+		int lastUser = _history.FindLastIndex((JObject m) => (string)m["role"] == "user");
+		for (int i = 0; i < lastUser; i++)
 		{
 			if ((string)_history[i]["role"] == "user" && _history[i]["content"] is JArray content)
 			{
@@ -1054,26 +1054,26 @@ public static partial class PluginAgent
 		}
 		// Tool outputs outside the last 16 entries and longer than 1500 characters are cut to
 		// their first 400.
-		int num2 = Math.Max(0, _history.Count - 16);
-		for (int j = 0; j < num2; j++)
+		int old = Math.Max(0, _history.Count - 16);
+		for (int j = 0; j < old; j++)
 		{
-			JObject jObject = _history[j];
-			string text = (string)jObject["content"] ?? "";
-			if ((string)jObject["role"] == "tool" && text.Length > 1500)
+			JObject message = _history[j];
+			string output = (string)message["content"] ?? "";
+			if ((string)message["role"] == "tool" && output.Length > 1500)
 			{
-				jObject["content"] = text.Substring(0, 400) + "\n... (old output trimmed; call the tool again if you need it)";
+				message["content"] = output.Substring(0, 400) + "\n... (old output trimmed; call the tool again if you need it)";
 			}
 		}
 		// Above 160 entries, the oldest exchange is dropped up to the next user message, so the
 		// history always starts with a user message. It stops when there is no later user message.
 		while (_history.Count > 160)
 		{
-			int num3 = _history.FindIndex(1, (JObject m) => (string)m["role"] == "user");
-			if (num3 <= 0)
+			int nextUser = _history.FindIndex(1, (JObject m) => (string)m["role"] == "user");
+			if (nextUser <= 0)
 			{
 				break;
 			}
-			_history.RemoveRange(0, num3);
+			_history.RemoveRange(0, nextUser);
 		}
 	}
 
@@ -1086,10 +1086,10 @@ public static partial class PluginAgent
 		{
 			return content;
 		}
-		int num = content.IndexOf("</think>", StringComparison.OrdinalIgnoreCase);
-		if (num >= 0)
+		int thinkEnd = content.IndexOf("</think>", StringComparison.OrdinalIgnoreCase);
+		if (thinkEnd >= 0)
 		{
-			content = content.Substring(num + 8);
+			content = content.Substring(thinkEnd + 8);
 		}
 		return content.Trim();
 	}
@@ -1116,14 +1116,14 @@ public static partial class PluginAgent
 	/// </summary>
 	private static void Print(string answer)
 	{
-		string[] array = AnswerFormat.Clean(answer).Split(new char[1] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+		string[] lines = AnswerFormat.Clean(answer).Split(new char[1] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 		Color answerColor = AskAssistant.AnswerColor;
-		for (int i = 0; i < array.Length && i < 30; i++)
+		for (int i = 0; i < lines.Length && i < 30; i++)
 		{
-			string text = array[i].TrimEnd().Replace("[", "(").Replace("]", ")");
-			Main.NewText(L10n.T(((i == 0) ? ClientChat.Tint("Plugin Maker: ", new Color(150, 220, 255)) : "") + text), answerColor.R, answerColor.G, answerColor.B);
+			string line = lines[i].TrimEnd().Replace("[", "(").Replace("]", ")");
+			Main.NewText(L10n.T(((i == 0) ? ClientChat.Tint("Plugin Maker: ", new Color(150, 220, 255)) : "") + line), answerColor.R, answerColor.G, answerColor.B);
 		}
-		if (array.Length > 30)
+		if (lines.Length > 30)
 		{
 			ClientChat.Info("(the rest is in AI Assistant > Plugin Maker)");
 		}
@@ -1138,8 +1138,8 @@ public static partial class PluginAgent
 	{
 		lock (_lock)
 		{
-			List<FileCheckpoint> list = _conversation.Checkpoints ?? (_conversation.Checkpoints = new List<FileCheckpoint>());
-				if (list.Any((FileCheckpoint c) => c.Turn == _turn && string.Equals(c.Path, path, StringComparison.OrdinalIgnoreCase)))
+			List<FileCheckpoint> checkpoints = _conversation.Checkpoints ?? (_conversation.Checkpoints = new List<FileCheckpoint>());
+				if (checkpoints.Any((FileCheckpoint c) => c.Turn == _turn && string.Equals(c.Path, path, StringComparison.OrdinalIgnoreCase)))
 				{
 					return;
 				}
@@ -1154,7 +1154,7 @@ public static partial class PluginAgent
 			catch
 			{
 			}
-			list.Add(new FileCheckpoint
+			checkpoints.Add(new FileCheckpoint
 			{
 				Turn = _turn,
 				Path = path,
@@ -1171,18 +1171,18 @@ public static partial class PluginAgent
 	private static void Rewind(string args, bool toChat)
 	{
 		int how = 1;
-		bool value = true;
-		string[] array = args.Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-		for (int i = 0; i < array.Length; i++)
+		bool restoreFiles = true;
+		string[] words = args.Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		for (int i = 0; i < words.Length; i++)
 		{
-			string text = array[i];
+			string text = words[i];
 			if (int.TryParse(text, out var result) && result > 0)
 			{
 				how = result;
 			}
 			else if (text.Equals("chat", StringComparison.OrdinalIgnoreCase))
 			{
-				value = false;
+				restoreFiles = false;
 			}
 		}
 		if (Busy)
@@ -1194,10 +1194,10 @@ public static partial class PluginAgent
 		string firstText;
 		lock (_lock)
 		{
-			List<int> list = (from p in _transcript.Select((Entry e, int i) => (e, i))
+			List<int> userEntries = (from p in _transcript.Select((Entry e, int i) => (e, i))
 				where p.e.Kind == EntryKind.User
 				select p.i).ToList();
-			if (list.Count == 0)
+			if (userEntries.Count == 0)
 			{
 				AddLocked(new Entry
 				{
@@ -1206,32 +1206,31 @@ public static partial class PluginAgent
 				});
 				return;
 			}
-			how = Math.Min(how, list.Count);
-			// num is the first turn being undone. Example: with 5 user messages, "/rewind 2" gives
-			// num = 4, restores the checkpoints of turns 4 and 5, and leaves _turn at 3.
-			int num = list.Count - how + 1;
-			int index = list[list.Count - how];
+			how = Math.Min(how, userEntries.Count);
+			// firstTurn is the first turn being undone. Example: with 5 user messages, "/rewind 2" gives
+			// firstTurn = 4, restores the checkpoints of turns 4 and 5, and leaves _turn at 3.
+			int firstTurn = userEntries.Count - how + 1;
+			int index = userEntries[userEntries.Count - how];
 			firstText = _transcript[index].Text;
 			_transcript.RemoveRange(index, _transcript.Count - index);
-			List<int> list2 = (from p in _history.Select((JObject m, int i) => (m, i))
+			List<int> userMessages = (from p in _history.Select((JObject m, int i) => (m, i))
 				where (string)p.m["role"] == "user"
 				select p.i).ToList();
-			if (list2.Count > 0)
+			if (userMessages.Count > 0)
 			{
 				// History can hold fewer user messages than the transcript, so Math.Max keeps the
 				// index in range. The history is then cut at the matching user message counted
 				// from the end.
-				int index2 = list2[Math.Max(0, list2.Count - how)];
-				_history.RemoveRange(index2, _history.Count - index2);
+				int historyIndex = userMessages[Math.Max(0, userMessages.Count - how)];
+				_history.RemoveRange(historyIndex, _history.Count - historyIndex);
 			}
-			int num2 = how;
-			List<FileCheckpoint> list3 = _conversation.Checkpoints ?? new List<FileCheckpoint>();
-			List<FileCheckpoint> list4 = list3.Where((FileCheckpoint c) => c.Turn >= num).ToList();
-			if (value)
+			List<FileCheckpoint> checkpoints = _conversation.Checkpoints ?? new List<FileCheckpoint>();
+			List<FileCheckpoint> undone = checkpoints.Where((FileCheckpoint c) => c.Turn >= firstTurn).ToList();
+			if (restoreFiles)
 			{
 				// Only the earliest checkpoint per path is written back, because that is the
 				// content from before the first undone turn.
-				foreach (IGrouping<string, FileCheckpoint> item in list4.GroupBy((FileCheckpoint c) => c.Path, StringComparer.OrdinalIgnoreCase))
+				foreach (IGrouping<string, FileCheckpoint> item in undone.GroupBy((FileCheckpoint c) => c.Path, StringComparer.OrdinalIgnoreCase))
 				{
 					FileCheckpoint first = item.OrderBy((FileCheckpoint c) => c.Turn).First();
 					try
@@ -1251,10 +1250,10 @@ public static partial class PluginAgent
 						changed.Add(first.Path);
 						// The plugin folder is the first path segment under SourcesFolder. This
 						// comparison uses backslash separators.
-						string text2 = PluginLoader.SourcesFolder.TrimEnd('\\') + "\\";
-						if (first.Path.StartsWith(text2, StringComparison.OrdinalIgnoreCase))
+						string sourcesPrefix = PluginLoader.SourcesFolder.TrimEnd('\\') + "\\";
+						if (first.Path.StartsWith(sourcesPrefix, StringComparison.OrdinalIgnoreCase))
 						{
-							touched.Add(first.Path.Substring(text2.Length).Split('\\')[0]);
+							touched.Add(first.Path.Substring(sourcesPrefix.Length).Split('\\')[0]);
 						}
 					}
 					catch (Exception ex)
@@ -1263,11 +1262,11 @@ public static partial class PluginAgent
 					}
 				}
 			}
-			list3.RemoveAll((FileCheckpoint c) => c.Turn >= num);
-			_turn = num - 1;
+			checkpoints.RemoveAll((FileCheckpoint c) => c.Turn >= firstTurn);
+			_turn = firstTurn - 1;
 			// Holds the text of the earliest removed user message.
 			Rewound = firstText;
-			string text = "Rewound " + num2 + ((num2 == 1) ? " message" : " messages") + ((!value) ? " (files left as they are)" : ((changed.Count > 0) ? (", " + changed.Count + ((changed.Count == 1) ? " file" : " files") + " put back as they were") : ", no files to put back")) + ".";
+			string text = "Rewound " + how + ((how == 1) ? " message" : " messages") + ((!restoreFiles) ? " (files left as they are)" : ((changed.Count > 0) ? (", " + changed.Count + ((changed.Count == 1) ? " file" : " files") + " put back as they were") : ", no files to put back")) + ".";
 			AddLocked(new Entry
 			{
 				Kind = EntryKind.Note,
@@ -1281,16 +1280,16 @@ public static partial class PluginAgent
 			{
 				try
 				{
-					// flag is true when no .cs files remain. The folder is deleted only if it is
+					// noSources is true when no .cs files remain. The folder is deleted only if it is
 					// completely empty. Otherwise the loader rescans, and an enabled plugin that
 					// still has sources is reloaded.
-					bool flag = !Directory.Exists(pluginFolder) || Directory.GetFiles(pluginFolder, "*.cs", SearchOption.AllDirectories).Length == 0;
-					if (flag && Directory.Exists(pluginFolder) && Directory.GetFileSystemEntries(pluginFolder).Length == 0)
+					bool noSources = !Directory.Exists(pluginFolder) || Directory.GetFiles(pluginFolder, "*.cs", SearchOption.AllDirectories).Length == 0;
+					if (noSources && Directory.Exists(pluginFolder) && Directory.GetFileSystemEntries(pluginFolder).Length == 0)
 					{
 						Directory.Delete(pluginFolder);
 					}
 					PluginLoader.Scan();
-					if (!flag)
+					if (!noSources)
 					{
 						PluginEntry pluginEntry = PluginLoader.Entries.FirstOrDefault((PluginEntry e) => string.Equals(e.File.TrimEnd('\\'), pluginFolder, StringComparison.OrdinalIgnoreCase));
 						if (pluginEntry != null && PluginLoader.IsEnabled(pluginEntry))
@@ -1299,9 +1298,9 @@ public static partial class PluginAgent
 						}
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					ClientLog.LogException(ex2);
+					ClientLog.LogException(ex);
 				}
 			});
 		}
@@ -1338,17 +1337,17 @@ public static partial class PluginAgent
 				return;
 			}
 			conversation.Entries = _transcript.ToList();
-			JArray jArray = new JArray();
+			JArray plain = new JArray();
 			foreach (JObject history in _history)
 			{
-				JObject jObject = (JObject)history.DeepClone();
-				if (jObject["content"] is JArray content)
+				JObject message = (JObject)history.DeepClone();
+				if (message["content"] is JArray content)
 				{
-					jObject["content"] = PlainText(content);
+					message["content"] = PlainText(content);
 				}
-				jArray.Add(jObject);
+				plain.Add(message);
 			}
-			conversation.History = jArray.ToString(Formatting.None);
+			conversation.History = plain.ToString(Formatting.None);
 			conversation.Updated = DateTime.Now;
 		}
 		try
@@ -1367,7 +1366,7 @@ public static partial class PluginAgent
 	/// </summary>
 	public static List<Conversation> Saved()
 	{
-		List<Conversation> list = new List<Conversation>();
+		List<Conversation> conversations = new List<Conversation>();
 		try
 		{
 			if (Directory.Exists(ChatsFolder))
@@ -1380,7 +1379,7 @@ public static partial class PluginAgent
 						Conversation conversation = JsonConvert.DeserializeObject<Conversation>(File.ReadAllText(path));
 						if (conversation != null && conversation.Id != null)
 						{
-							list.Add(conversation);
+							conversations.Add(conversation);
 						}
 					}
 					catch
@@ -1393,7 +1392,7 @@ public static partial class PluginAgent
 		{
 			ClientLog.LogException(ex);
 		}
-		return list.OrderByDescending((Conversation c) => c.Updated).ToList();
+		return conversations.OrderByDescending((Conversation c) => c.Updated).ToList();
 	}
 
 	public static void New()
@@ -1440,9 +1439,9 @@ public static partial class PluginAgent
 			{
 				foreach (JToken item in JArray.Parse(c.History ?? "[]"))
 				{
-					if (item is JObject item2)
+					if (item is JObject message)
 					{
-						_history.Add(item2);
+						_history.Add(message);
 					}
 				}
 			}
@@ -1584,10 +1583,10 @@ public static partial class PluginAgent
 	/// </summary>
 	public static bool Slash(string line, bool toChat)
 	{
-		string[] array = line.Trim().Split(new char[1] { ' ' }, 2);
-		string text = array[0].ToLowerInvariant();
-		string args = ((array.Length > 1) ? array[1].Trim() : "");
-		switch (text)
+		string[] parts = line.Trim().Split(new char[1] { ' ' }, 2);
+		string name = parts[0].ToLowerInvariant();
+		string args = ((parts.Length > 1) ? parts[1].Trim() : "");
+		switch (name)
 		{
 		case "/help":
 		case "/?":
@@ -1683,8 +1682,8 @@ public static partial class PluginAgent
 			return true;
 		case "/resume":
 		{
-			List<Conversation> list = Saved().Where((Conversation c) => c.Id != _conversation.Id).ToList();
-			if (list.Count == 0)
+			List<Conversation> others = Saved().Where((Conversation c) => c.Id != _conversation.Id).ToList();
+			if (others.Count == 0)
 			{
 				Note("No saved conversations yet.", toChat);
 				return true;
@@ -1694,12 +1693,12 @@ public static partial class PluginAgent
 			{
 				// A number is 1-based in the list that excludes the current conversation. Anything
 				// else matches by title substring. The listing shows at most 10.
-				c2 = ((!int.TryParse(args, out var result) || result < 1 || result > list.Count) ? list.FirstOrDefault((Conversation c) => (c.Title ?? "").IndexOf(args, StringComparison.OrdinalIgnoreCase) >= 0) : list[result - 1]);
+				c2 = ((!int.TryParse(args, out var result) || result < 1 || result > others.Count) ? others.FirstOrDefault((Conversation c) => (c.Title ?? "").IndexOf(args, StringComparison.OrdinalIgnoreCase) >= 0) : others[result - 1]);
 			}
 			if (c2 == null)
 			{
-				Note("Saved conversations: " + string.Join("   ", from c in list.Take(10)
-					select (list.IndexOf(c) + 1) + ". " + c.Title + " (" + c.Updated.ToString("MMM d HH:mm") + ")") + "   -> /resume <number>", toChat);
+				Note("Saved conversations: " + string.Join("   ", from c in others.Take(10)
+					select (others.IndexOf(c) + 1) + ". " + c.Title + " (" + c.Updated.ToString("MMM d HH:mm") + ")") + "   -> /resume <number>", toChat);
 			}
 			else
 			{
@@ -1713,8 +1712,8 @@ public static partial class PluginAgent
 		}
 		case "/plugins":
 		{
-			string text2 = string.Join(", ", PluginLoader.Entries.Select((PluginEntry e) => e.Key + (PluginLoader.IsEnabled(e) ? " (on)" : "")));
-			Note("Plugins: " + ((text2.Length > 0) ? text2 : "none yet"), toChat);
+			string plugins = string.Join(", ", PluginLoader.Entries.Select((PluginEntry e) => e.Key + (PluginLoader.IsEnabled(e) ? " (on)" : "")));
+			Note("Plugins: " + ((plugins.Length > 0) ? plugins : "none yet"), toChat);
 			return true;
 		}
 		case "/folder":
@@ -1732,7 +1731,7 @@ public static partial class PluginAgent
 			}
 			return true;
 		default:
-			Note("Unknown command " + text + ". /help lists them.", toChat);
+			Note("Unknown command " + name + ". /help lists them.", toChat);
 			return true;
 		}
 	}
@@ -1781,8 +1780,8 @@ public static partial class PluginAgent
 
 	internal static void Command(CommandContext command)
 	{
-		string lowerInvariant = command.Rest.Trim();
-		switch (lowerInvariant.ToLowerInvariant())
+		string rest = command.Rest.Trim();
+		switch (rest.ToLowerInvariant())
 		{
 		// An empty argument sends waiting pictures when chat mode is off. Otherwise it toggles
 		// chat mode.
@@ -1816,7 +1815,7 @@ public static partial class PluginAgent
 		default:
 			// Only the switch compares lowercased text. The message is sent with its original
 			// casing.
-			Send(lowerInvariant, toChat: true, AskAssistant.AttachedPictures());
+			Send(rest, toChat: true, AskAssistant.AttachedPictures());
 			break;
 		}
 	}
