@@ -1688,24 +1688,24 @@ public static partial class PluginAgent
 				Note("No saved conversations yet.", toChat);
 				return true;
 			}
-			Conversation c2 = null;
+			Conversation picked = null;
 			if (args.Length > 0)
 			{
 				// A number is 1-based in the list that excludes the current conversation. Anything
 				// else matches by title substring. The listing shows at most 10.
-				c2 = ((!int.TryParse(args, out var result) || result < 1 || result > others.Count) ? others.FirstOrDefault((Conversation c) => (c.Title ?? "").IndexOf(args, StringComparison.OrdinalIgnoreCase) >= 0) : others[result - 1]);
+				picked = ((!int.TryParse(args, out var result) || result < 1 || result > others.Count) ? others.FirstOrDefault((Conversation c) => (c.Title ?? "").IndexOf(args, StringComparison.OrdinalIgnoreCase) >= 0) : others[result - 1]);
 			}
-			if (c2 == null)
+			if (picked == null)
 			{
 				Note("Saved conversations: " + string.Join("   ", from c in others.Take(10)
 					select (others.IndexOf(c) + 1) + ". " + c.Title + " (" + c.Updated.ToString("MMM d HH:mm") + ")") + "   -> /resume <number>", toChat);
 			}
 			else
 			{
-				Resume(c2);
+				Resume(picked);
 				if (toChat)
 				{
-					ClientChat.Info("Plugin Maker: resumed \"" + c2.Title + "\".");
+					ClientChat.Info("Plugin Maker: resumed \"" + picked.Title + "\".");
 				}
 			}
 			return true;
