@@ -68,35 +68,35 @@ namespace IxbeLia.Building
 						else
 						{
 							ClientChat.Info("Saving T-Edit Schematics...");
-							string text;
+							string path;
 							// A forced path is used once and then cleared, so the next save shows
 							// the dialog again.
 							if (SchematicFiles.ForcedDialogPath != null)
 							{
-								text = SchematicFiles.ForcedDialogPath;
+								path = SchematicFiles.ForcedDialogPath;
 								SchematicFiles.ForcedDialogPath = null;
 							}
 							else
 							{
-								text = FileBrowser.OpenFileSavePanel("Save TEdit Schematic File", "TEditSch");
+								path = FileBrowser.OpenFileSavePanel("Save TEdit Schematic File", "TEditSch");
 							}
 							if (!Directory.Exists(Path.Combine(Main.SavePath, "Schematics")))
 							{
 								Directory.CreateDirectory(Path.Combine(Main.SavePath, "Schematics"));
 							}
-							if (text != null)
+							if (path != null)
 							{
 								// The extension check ignores case, and ".TEditSch" is appended
 								// only when it is missing.
-								if (!text.ToLower().EndsWith(".teditsch"))
+								if (!path.ToLower().EndsWith(".teditsch"))
 								{
-									text += ".TEditSch";
+									path += ".TEditSch";
 								}
-								using (FileStream fileStream = new FileStream(text, FileMode.Create))
+								using (FileStream fileStream = new FileStream(path, FileMode.Create))
 								{
 									using (BinaryWriter binaryWriter = new BinaryWriter(fileStream))
                                     {
-										string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(text);
+										string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path);
 										// When nothing is selected, the size comes from
 										// SchematicSizeX/Y.
 										int width = (!Selection.SelectionMode) ? Selection.SchematicSizeX : (Math.Abs(Selection.SelectionA.X - Selection.SelectionB.X) + 1);
@@ -276,24 +276,24 @@ namespace IxbeLia.Building
 					await Task.Run(delegate ()
 					{
 						ClientChat.Info("Opening T-Edit Schematics...");
-						string text;
+						string path;
 						if (SchematicFiles.ForcedDialogPath != null)
 						{
-							text = SchematicFiles.ForcedDialogPath;
+							path = SchematicFiles.ForcedDialogPath;
 							SchematicFiles.ForcedDialogPath = null;
 						}
 						else
 						{
-							text = FileBrowser.OpenFilePanel("Import TEdit Schematic File", "TEditSch");
+							path = FileBrowser.OpenFilePanel("Import TEdit Schematic File", "TEditSch");
 						}
 						if (!Directory.Exists(Path.Combine(Main.SavePath, "Schematics")))
 						{
 							Directory.CreateDirectory(Path.Combine(Main.SavePath, "Schematics"));
 						}
-						if (text != null)
+						if (path != null)
 						{
 							// Files are rejected by extension alone before any bytes are read.
-							if (!text.ToLower().EndsWith(".teditsch"))
+							if (!path.ToLower().EndsWith(".teditsch"))
 							{
 								ClientChat.Error("This isn't a valid TEdit Schematic file. Schematic files use the .TEditSch extension.");
 								Selection.OpeningTEDITSchematic = false;
@@ -302,7 +302,7 @@ namespace IxbeLia.Building
 							{
 								Selection.PasteDelayCounter = Selection.PasteDelay;
 								bool loaded = false;
-								using (FileStream fileStream = new FileStream(text, FileMode.Open, FileAccess.Read, FileShare.Read))
+								using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
 								{
 									using (BinaryReader binaryReader = new BinaryReader(fileStream))
 									{
@@ -609,41 +609,41 @@ namespace IxbeLia.Building
 		/// <summary>
 		/// Packs one tile into a 16-byte scratch array. Data is written forward from index 4 and
 		/// the header bytes backward from index 3, so the caller writes
-		/// array[headerIndex..dataIndex) as one block with header1 first.
+		/// bytes[headerIndex..dataIndex) as one block with header1 first.
 		/// </summary>
 		public static byte[] StoreSingleTileData(TileCopy tile, BinaryWriter bw, out int dataIndex, out int headerIndex) {
-			byte[] array = new byte[16];
+			byte[] bytes = new byte[16];
 			dataIndex = 4;
 			byte header4 = 0; byte header3 = 0; byte header2 = 0; byte header1 = 0;
 
 			if (tile.active() && tile.type <= TileID.Count && tile.type != 127) {
 				header1 |= 2;
-				array[dataIndex++] = (byte)tile.type;
+				bytes[dataIndex++] = (byte)tile.type;
 				// Types above 255 take a second, high byte flagged by header1 bit 5. For example,
 				// type 300 is written as 44 then 1.
 				if (tile.type > 255) {
-					array[dataIndex++] = (byte)(tile.type >> 8);
+					bytes[dataIndex++] = (byte)(tile.type >> 8);
 					header1 |= 32;
 				}
 				if (Main.tileFrameImportant[(int)tile.type]) {
-					array[dataIndex++] = (byte)(tile.frameX & 0xFF);
-					array[dataIndex++] = (byte)((tile.frameX & 0xFF00) >> 8);
-					array[dataIndex++] = (byte)(tile.frameY & 0xFF);
-					array[dataIndex++] = (byte)((tile.frameY & 0xFF00) >> 8);
+					bytes[dataIndex++] = (byte)(tile.frameX & 0xFF);
+					bytes[dataIndex++] = (byte)((tile.frameX & 0xFF00) >> 8);
+					bytes[dataIndex++] = (byte)(tile.frameY & 0xFF);
+					bytes[dataIndex++] = (byte)((tile.frameY & 0xFF00) >> 8);
 				}
 				if (tile.color() != 0 && tile.color() != 31) {
 					byte color = tile.color();
 					header3 |= 8;
-					array[dataIndex++] = color;
+					bytes[dataIndex++] = color;
 				}
 			}
 			if (tile.wall != 0 && tile.wall <= WallID.Count) {
 				header1 |= 4;
-				array[dataIndex++] = (byte)tile.wall;
+				bytes[dataIndex++] = (byte)tile.wall;
 				if (tile.wallColor() != 0 && tile.wallColor() != 31) {
 					byte wallColor = tile.wallColor();
 					header3 |= 16;
-					array[dataIndex++] = wallColor;
+					bytes[dataIndex++] = wallColor;
 				}
 			}
 			// Liquid bits 3-4 of header1 hold 1 for water, 2 for liquidType 1 and 3 for liquidType
@@ -662,7 +662,7 @@ namespace IxbeLia.Building
 					header3 |= 128;
 					header1 |= 8;
 				}
-				array[dataIndex++] = tile.liquid;
+				bytes[dataIndex++] = tile.liquid;
 			}
 			if (tile.wire()) {
 				header2 |= 2;
@@ -690,7 +690,7 @@ namespace IxbeLia.Building
 			// FetchSingleTileData reads it.
 			if (tile.wall > 255) {
 				header3 |= 64;
-				array[dataIndex++] = (byte)(tile.wall >> 8);
+				bytes[dataIndex++] = (byte)(tile.wall >> 8);
 			}
 			if (tile.invisibleBlock()) {
 				header4 |= 2;
@@ -713,18 +713,18 @@ namespace IxbeLia.Building
 			headerIndex = 3;
 			if (header4 != 0) {
 				header3 |= 1;
-				array[headerIndex--] = header4;
+				bytes[headerIndex--] = header4;
 			}
 			if (header3 != 0) {
 				header2 |= 1;
-				array[headerIndex--] = header3;
+				bytes[headerIndex--] = header3;
 			}
 			if (header2 != 0) {
 				header1 |= 1;
-				array[headerIndex--] = header2;
+				bytes[headerIndex--] = header2;
 			}
-			array[headerIndex] = header1;
-			return array;
+			bytes[headerIndex] = header1;
+			return bytes;
 		}
 
 		/// <summary>
@@ -739,9 +739,9 @@ namespace IxbeLia.Building
 
 						TileCopy copy = Selection.CopiedTiles[tileIndex];
 						int dataIndex; int headerIndex;
-						byte[] array = SchematicFiles.StoreSingleTileData(copy, bw, out dataIndex, out headerIndex);
+						byte[] bytes = SchematicFiles.StoreSingleTileData(copy, bw, out dataIndex, out headerIndex);
 
-						byte header = array[headerIndex];
+						byte header = bytes[headerIndex];
 						short sameCount = 0;
 						int j = tileIndex + 1;
 						// A run only extends down the current column, so it never crosses into the
@@ -756,17 +756,17 @@ namespace IxbeLia.Building
 						// means two bytes, low byte first. A run of 300 is written as 44, 1 with
 						// bit 128 set.
 						if (sameCount > 0) {
-							array[dataIndex++] = (byte)(sameCount & 0xFF); // Low byte of the run length
+							bytes[dataIndex++] = (byte)(sameCount & 0xFF); // Low byte of the run length
 							if (sameCount > 0xFF) {
 								header |= 128; // Run length is stored in two bytes
-								array[dataIndex++] = (byte)((sameCount & 0xFF00) >> 8);
+								bytes[dataIndex++] = (byte)((sameCount & 0xFF00) >> 8);
 							}
 							else {
 								header |= 64; // Run length is stored in one byte
 							}
 						}
-						array[headerIndex] = header;
-						bw.Write(array, headerIndex, dataIndex - headerIndex);
+						bytes[headerIndex] = header;
+						bw.Write(bytes, headerIndex, dataIndex - headerIndex);
 						tileIndex++;
 					}
 				}
