@@ -58,46 +58,46 @@ namespace IxbeLia.ChatImages
 
 		public static ImageFrames Open(byte[] data, int maxWidth, int maxHeight, bool animate)
 		{
-			ImageFrames imageFrames = new ImageFrames();
+			ImageFrames frames = new ImageFrames();
 			try
 			{
-				int num = 1;
+				int frameCount = 1;
 				if (GifDecoder.IsGif(data))
 				{
-					imageFrames._gif = new GifDecoder(data);
-					num = (animate ? imageFrames._gif.FrameCount : 1);
-					imageFrames.SourceWidth = imageFrames._gif.Width;
-					imageFrames.SourceHeight = imageFrames._gif.Height;
+					frames._gif = new GifDecoder(data);
+					frameCount = (animate ? frames._gif.FrameCount : 1);
+					frames.SourceWidth = frames._gif.Width;
+					frames.SourceHeight = frames._gif.Height;
 				}
 				else
 				{
-					imageFrames._still = PictureFiles.ReadPixels(data) ?? throw new InvalidDataException("Not a picture");
-					imageFrames.SourceWidth = imageFrames._still.Width;
-					imageFrames.SourceHeight = imageFrames._still.Height;
+					frames._still = PictureFiles.ReadPixels(data) ?? throw new InvalidDataException("Not a picture");
+					frames.SourceWidth = frames._still.Width;
+					frames.SourceHeight = frames._still.Height;
 				}
 				// Capped at 1, so pictures are shrunk to fit but never enlarged. 800x400 within
 				// 400x400 gives 0.5, so 400x200.
-				double num2 = Math.Min(1.0, Math.Min((double)maxWidth / (double)imageFrames.SourceWidth, (double)maxHeight / (double)imageFrames.SourceHeight));
+				double scale = Math.Min(1.0, Math.Min((double)maxWidth / frames.SourceWidth, (double)maxHeight / frames.SourceHeight));
 				// Keeps at least one pixel when the ratio rounds to zero.
-				imageFrames.Width = Math.Max(1, (int)Math.Round((double)imageFrames.SourceWidth * num2));
-				imageFrames.Height = Math.Max(1, (int)Math.Round((double)imageFrames.SourceHeight * num2));
-				imageFrames.FrameCount = num;
-				if (num > 1)
+				frames.Width = Math.Max(1, (int)Math.Round(frames.SourceWidth * scale));
+				frames.Height = Math.Max(1, (int)Math.Round(frames.SourceHeight * scale));
+				frames.FrameCount = frameCount;
+				if (frameCount > 1)
 				{
-					imageFrames._delays = imageFrames._gif.Delays();
+					frames._delays = frames._gif.Delays();
 				}
-				imageFrames._ready = imageFrames.Decode(0);
-				imageFrames._readyIndex = 0;
+				frames._ready = frames.Decode(0);
+				frames._readyIndex = 0;
 				// With one frame, nothing more will be decoded, so the source is released.
-				if (num <= 1)
+				if (frameCount <= 1)
 				{
-					imageFrames.ReleaseImage();
+					frames.ReleaseImage();
 				}
-				return imageFrames;
+				return frames;
 			}
 			catch
 			{
-				imageFrames.ReleaseImage();
+				frames.ReleaseImage();
 				throw;
 			}
 		}
@@ -172,10 +172,10 @@ namespace IxbeLia.ChatImages
 			}
 			Task.Run(delegate
 			{
-				Color[] array = null;
+				Color[] pixels = null;
 				try
 				{
-					array = Decode(index);
+					pixels = Decode(index);
 				}
 				catch (Exception ex)
 				{
@@ -185,9 +185,9 @@ namespace IxbeLia.ChatImages
 				{
 					_decoding = false;
 					// A result finished after disposal is dropped.
-					if (array != null && !_disposed)
+					if (pixels != null && !_disposed)
 					{
-						_ready = array;
+						_ready = pixels;
 						_readyIndex = index;
 					}
 				}
