@@ -31,16 +31,11 @@ namespace IxbeLia.Building
 			}
 
 			TileObjectData tileData = TileObjectData.GetTileData(tileType, placeStyle);
-			int num = i;
-			int num2 = j;
-			int tileType2 = tileType;
-			int style = placeStyle;
-			int direction2 = direction;
 			bool checkStay = false;
 			int? random = ((forcedRandom != -1) ? new int?(forcedRandom) : null);
 			// PlaceAnywhere applies only in single player.
-			bool flag = Terraria.Main.netMode == 0 && Placement.PlaceAnywhere;
-			if (!TileObject.CanPlace(num, num2, tileType2, style, direction2, out objectData, checkStay, random, flag))
+			bool placeAnywhere = Terraria.Main.netMode == 0 && Placement.PlaceAnywhere;
+			if (!TileObject.CanPlace(i, j, tileType, placeStyle, direction, out objectData, checkStay, random, placeAnywhere))
 			{
 				return null;
 			}
@@ -50,12 +45,12 @@ namespace IxbeLia.Building
 				objectData.random = forcedRandom;
 			}
 
-			ushort tileType3 = (ushort)objectData.type;
-			int num3 = 0;
-			int num4 = 0;
+			ushort placedType = (ushort)objectData.type;
+			int frameX = 0;
+			int frameY = 0;
 			if (tileData.AlternatesCount != 0)
 			{
-				num4 = tileData.AlternatesCount;
+				frameY = tileData.AlternatesCount;
 				// When no alternate is given, direction -1 picks 0 and any other direction picks
 				// 1.
 				int alternates = ((alternate != -1) ? alternate : ((direction == -1) ? 0 : 1));
@@ -67,8 +62,8 @@ namespace IxbeLia.Building
 				tileData = TileObjectData.GetTileData(tileType, placeStyle);
 			}
 
-			int num5 = tileData.CalculatePlacementStyle(objectData.style, objectData.alternate, objectData.random);
-			int num6 = 0;
+			int placementStyle = tileData.CalculatePlacementStyle(objectData.style, objectData.alternate, objectData.random);
+			int styleLine = 0;
 			xCoord = objectData.xCoord;
 			yCoord = objectData.yCoord;
 			// Every covered cell is checked before any is written, so a same-type cell aborts with
@@ -79,7 +74,7 @@ namespace IxbeLia.Building
 				_ = tileData.CoordinatePadding;
 				for (int l = 0; l < tileData.Height; l++)
 				{
-					if (Terraria.Framing.GetTileSafely(xCoord + k, yCoord + l).active() && Terraria.Framing.GetTileSafely(xCoord + k, yCoord + l).type == tileType3)
+					if (Terraria.Framing.GetTileSafely(xCoord + k, yCoord + l).active() && Terraria.Framing.GetTileSafely(xCoord + k, yCoord + l).type == placedType)
 					{
 						return null;
 					}
@@ -88,41 +83,41 @@ namespace IxbeLia.Building
 
 			if (tileData.StyleWrapLimit > 0)
 			{
-				num6 = num5 / tileData.StyleWrapLimit * tileData.StyleLineSkip;
-				num5 %= tileData.StyleWrapLimit;
+				styleLine = placementStyle / tileData.StyleWrapLimit * tileData.StyleLineSkip;
+				placementStyle %= tileData.StyleWrapLimit;
 			}
 
 			if (tileData.StyleHorizontal)
 			{
-				num3 = tileData.CoordinateFullWidth * num5;
-				num4 = tileData.CoordinateFullHeight * num6;
+				frameX = tileData.CoordinateFullWidth * placementStyle;
+				frameY = tileData.CoordinateFullHeight * styleLine;
 			}
 			else
 			{
-				num3 = tileData.CoordinateFullWidth * num6;
-				num4 = tileData.CoordinateFullHeight * num5;
+				frameX = tileData.CoordinateFullWidth * styleLine;
+				frameY = tileData.CoordinateFullHeight * placementStyle;
 			}
 
 			for (int m = 0; m < tileData.Width; m++)
 			{
 				// Each column advances frameX by CoordinateWidth plus padding. For example, 16 + 2
 				// = 18 per column.
-				int num7 = num3 + m * (tileData.CoordinateWidth + tileData.CoordinatePadding);
-				int num8 = num4;
+				int cellFrameX = frameX + m * (tileData.CoordinateWidth + tileData.CoordinatePadding);
+				int cellFrameY = frameY;
 				for (int n = 0; n < tileData.Height; n++)
 				{
 					Tile tile = Terraria.Framing.GetTileSafely(xCoord + m, yCoord + n);
-					if (tile.active() && tile.type == tileType3)
+					if (tile.active() && tile.type == placedType)
 					{
 						return null;
 					}
 
 					tile.active(active: true);
-					tile.frameX = (short)num7;
-					tile.frameY = (short)num8;
-					tile.type = tileType3;
+					tile.frameX = (short)cellFrameX;
+					tile.frameY = (short)cellFrameY;
+					tile.type = placedType;
 					// Each row advances by its own height, so uneven rows frame correctly.
-					num8 += tileData.CoordinateHeights[n] + tileData.CoordinatePadding;
+					cellFrameY += tileData.CoordinateHeights[n] + tileData.CoordinatePadding;
 				}
 			}
 
