@@ -605,18 +605,18 @@ namespace IxbeLia.Building
 		public static byte[] BuildTileFrameImportantBits()
 		{
 			int count = TileID.Count;
-			byte[] array = new byte[(count + 7) / 8];
+			byte[] bits = new byte[(count + 7) / 8];
 			for (int i = 0; i < count; i++)
 			{
 				if (i < Main.tileFrameImportant.Length && Main.tileFrameImportant[i])
 				{
 
 					// % binds tighter than <<, so this is 1 << (i % 8).
-					array[i / 8] |= (byte)(1 << i % 8);
+					bits[i / 8] |= (byte)(1 << i % 8);
 				}
 			}
 
-			return array;
+			return bits;
 		}
 
 		/// <summary>
@@ -648,28 +648,28 @@ namespace IxbeLia.Building
 			int result = 0;
 			Item item = new Item();
 
-			int num = 0;
+			int start = 0;
 			// 214 scans from 0 even though it is above 200.
 			if (tileID == 214)
 			{
-				num = 0;
+				start = 0;
 			}
 			else if (tileID > 300)
 			{
-				num = tileID * 7;
+				start = tileID * 7;
 			}
 			else if (tileID > 200)
 			{
-				num = tileID * 4;
+				start = tileID * 4;
 			}
 			else if (tileID > 100)
 			{
-				num = tileID * 3;
+				start = tileID * 3;
 			}
 
 			// One Item is reused; SetDefaults resets it for each id, which makes a full scan
 			// costly.
-			for (int i = num; i < 5455; i++)
+			for (int i = start; i < 5455; i++)
 			{
 				item.SetDefaults(i);
 				if (item.createTile == tileID)

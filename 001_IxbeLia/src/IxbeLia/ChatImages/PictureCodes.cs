@@ -94,9 +94,9 @@ namespace IxbeLia.ChatImages
 
         public static string Decode(string words)
         {
-            string[] list = (words ?? "").Split(' ');
+            string[] parts = (words ?? "").Split(' ');
             List<int> bytes = new List<int>();
-            foreach (string w in list)
+            foreach (string w in parts)
             {
                 int b;
                 // Any word outside the list makes the whole code plain text. That includes the

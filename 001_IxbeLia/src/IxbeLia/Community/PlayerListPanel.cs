@@ -239,30 +239,30 @@ namespace IxbeLia.Community
             // The shift is width / (5 * zoom) * (zoom / 2), which is width / 10 at any zoom. A
             // 300-pixel-wide text moves left by 30.
             origin.X -= FontAssets.DeathText.Value.MeasureString(T(text)).X / (5f * gameViewMatrix.Zoom.X) * (gameViewMatrix.Zoom.X / 2f);
-            float num = 42f;
+            float lineOffset = 42f;
             // Reversed gravity and other players below full life each push the line further down.
             if (Main.LocalPlayer.gravDir == -1f)
             {
-                num += 24f;
+                lineOffset += 24f;
             }
             if (player.statLife < player.statLifeMax2 && player.whoAmI != Main.myPlayer)
             {
-                num += ((Main.LocalPlayer.gravDir != -1f) ? 16f : 8f);
+                lineOffset += ((Main.LocalPlayer.gravDir != -1f) ? 16f : 8f);
             }
-            Vector2 vector = new Vector2(screenWidth / 2 + screenPosition.X, screenHeight / 2 + screenPosition.Y);
-            Vector2 vector2 = player.BottomLeft;
+            Vector2 screenCenter = new Vector2(screenWidth / 2 + screenPosition.X, screenHeight / 2 + screenPosition.Y);
+            Vector2 bottomLeft = player.BottomLeft;
             // Scales the player's offset from the screen centre by the view zoom. At zoom 1.5, a
             // player 100 pixels right of centre lands 150 pixels right of it.
-            vector2 += (vector2 - vector) * (gameViewMatrix.Zoom - Vector2.One);
+            bottomLeft += (bottomLeft - screenCenter) * (gameViewMatrix.Zoom - Vector2.One);
             Vector2 floatingTextPosition;
-            floatingTextPosition.X = vector2.X + player.width / 2 - origin.X / 2f - screenPosition.X;
-            floatingTextPosition.Y = vector2.Y - origin.Y - 2f + num - screenPosition.Y;
-            Vector2 vector3 = FontAssets.DeathText.Value.MeasureString(T(text)) / 2f;
+            floatingTextPosition.X = bottomLeft.X + player.width / 2 - origin.X / 2f - screenPosition.X;
+            floatingTextPosition.Y = bottomLeft.Y - origin.Y - 2f + lineOffset - screenPosition.Y;
+            Vector2 halfSize = FontAssets.DeathText.Value.MeasureString(T(text)) / 2f;
             // Dividing by the UI scale is done around the text's quarter-size point rather than
             // its corner.
-            floatingTextPosition += vector3 / 2f;
+            floatingTextPosition += halfSize / 2f;
             floatingTextPosition *= 1f / uIScale;
-            floatingTextPosition -= vector3 / 2f;
+            floatingTextPosition -= halfSize / 2f;
             if (Main.LocalPlayer.gravDir == -1f)
             {
                 // With reversed gravity the view is flipped vertically, so the Y position is

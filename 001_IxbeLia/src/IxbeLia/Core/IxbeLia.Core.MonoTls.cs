@@ -36,9 +36,9 @@ public static class MonoTls
 		{
 			SyncRoots();
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			Console.WriteLine("[IxbeLia] Certificates: " + ex2.Message);
+			Console.WriteLine("[IxbeLia] Certificates: " + ex.Message);
 		}
 		try
 		{
@@ -67,19 +67,19 @@ public static class MonoTls
 		// Mono.Security is reached only by reflection, so a missing type throws here and Setup
 		// logs the exception.
 		Assembly assembly = Assembly.Load("Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
-		object value = assembly.GetType("Mono.Security.X509.X509StoreManager", throwOnError: true).GetProperty("NewCurrentUser", BindingFlags.Static | BindingFlags.Public).GetValue(null, null);
-		object value2 = value.GetType().GetProperty("TrustedRoot").GetValue(value, null);
+		object userStores = assembly.GetType("Mono.Security.X509.X509StoreManager", throwOnError: true).GetProperty("NewCurrentUser", BindingFlags.Static | BindingFlags.Public).GetValue(null, null);
+		object trustedRoot = userStores.GetType().GetProperty("TrustedRoot").GetValue(userStores, null);
 		Type type = assembly.GetType("Mono.Security.X509.X509Certificate", throwOnError: true);
-		MethodInfo method = value2.GetType().GetMethod("Import", new Type[1] { type });
-		int num = 0;
+		MethodInfo method = trustedRoot.GetType().GetMethod("Import", new Type[1] { type });
+		int imported = 0;
 		foreach (byte[] item in Certificates(text))
 		{
 			try
 			{
 				// A certificate that fails to parse or import is skipped and does not stop the
 				// rest.
-				method.Invoke(value2, new object[1] { Activator.CreateInstance(type, item) });
-				num++;
+				method.Invoke(trustedRoot, new object[1] { Activator.CreateInstance(type, item) });
+				imported++;
 			}
 			catch
 			{
@@ -87,10 +87,10 @@ public static class MonoTls
 		}
 		// The marker is written only after at least one import succeeds, so a run that imports
 		// nothing is retried on the next start.
-		if (num > 0)
+		if (imported > 0)
 		{
 			Directory.CreateDirectory(TrustFolder);
-			File.WriteAllText(path, num.ToString());
+			File.WriteAllText(path, imported.ToString());
 		}
 	}
 	private static string SystemRoots()
@@ -138,18 +138,18 @@ public static class MonoTls
 			{
 				break;
 			}
-			byte[] array = null;
+			byte[] der = null;
 			try
 			{
-				array = Convert.FromBase64String(pem.Substring(start + "-----BEGIN CERTIFICATE-----".Length, end - start - "-----BEGIN CERTIFICATE-----".Length).Replace("\r", "").Replace("\n", "")
+				der = Convert.FromBase64String(pem.Substring(start + "-----BEGIN CERTIFICATE-----".Length, end - start - "-----BEGIN CERTIFICATE-----".Length).Replace("\r", "").Replace("\n", "")
 					.Trim());
 			}
 			catch
 			{
 			}
-			if (array != null)
+			if (der != null)
 			{
-				yield return array;
+				yield return der;
 			}
 			start = end + "-----END CERTIFICATE-----".Length;
 		}

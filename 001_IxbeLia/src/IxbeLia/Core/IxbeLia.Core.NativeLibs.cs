@@ -96,19 +96,19 @@ public static class NativeLibs
 		{
 			// Writes to a uniquely named temp file first, so a failed write never leaves a partial
 			// library at the final path.
-			string text2 = path + "." + Guid.NewGuid().ToString("N").Substring(0, 8) + ".tmp";
-			File.WriteAllBytes(text2, bytes);
+			string temp = path + "." + Guid.NewGuid().ToString("N").Substring(0, 8) + ".tmp";
+			File.WriteAllBytes(temp, bytes);
 			try
 			{
 				if (File.Exists(path))
 				{
 					File.Delete(path);
 				}
-				File.Move(text2, path);
+				File.Move(temp, path);
 			}
 			catch
 			{
-				File.Delete(text2);
+				File.Delete(temp);
 				// If the replace fails but an older copy still exists, that copy is used. The
 				// exception is rethrown only when no file remains.
 				if (!File.Exists(path))
@@ -217,10 +217,10 @@ public static class NativeLibs
 		{
 			return false;
 		}
-		byte[] array = File.ReadAllBytes(path);
-		for (int i = 0; i < array.Length; i++)
+		byte[] existing = File.ReadAllBytes(path);
+		for (int i = 0; i < existing.Length; i++)
 		{
-			if (array[i] != bytes[i])
+			if (existing[i] != bytes[i])
 			{
 				return false;
 			}
