@@ -97,14 +97,14 @@ namespace IxbeLia.Building {
             int diff = 1000;
             int index = 0;
             for (int x = 0; x < Clrs.Length; x++) {
-                int num = Clrs[x].R - R; if (num < 0) num = -num;
-                int num2 = Clrs[x].G - G; if (num2 < 0) num2 = -num2;
-                int num3 = Clrs[x].B - B; if (num3 < 0) num3 = -num3;
-                int NewDiff = num + num2 + num3;
+                int dr = Clrs[x].R - R; if (dr < 0) dr = -dr;
+                int dg = Clrs[x].G - G; if (dg < 0) dg = -dg;
+                int db = Clrs[x].B - B; if (db < 0) db = -db;
+                int newDiff = dr + dg + db;
 
-                if (NewDiff < diff) {
+                if (newDiff < diff) {
                     index = x;
-                    diff = NewDiff;
+                    diff = newDiff;
                 }
             }
             return Clrs[index];

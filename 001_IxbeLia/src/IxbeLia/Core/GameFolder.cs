@@ -248,10 +248,10 @@ namespace IxbeLia.Core
 
         public List<string> GetAllAssetsStartingWith(string assetNameStart)
         {
-            var list = new List<string>();
+            var found = new List<string>();
             foreach (var asset in _missing)
-                if (asset.StartsWith(assetNameStart, StringComparison.OrdinalIgnoreCase)) list.Add(asset);
-            return list;
+                if (asset.StartsWith(assetNameStart, StringComparison.OrdinalIgnoreCase)) found.Add(asset);
+            return found;
         }
 
         /// <summary>Drawn and blank assets are PNGs; stand-ins answer as the .xnb they stand in for.</summary>

@@ -68,12 +68,12 @@ public static class NamedColors
 
 	public static string ColoredList()
 	{
-		List<string> list = new List<string>();
+		List<string> names = new List<string>();
 		foreach (var (name, color) in All)
 		{
 			// Names are lowercased and each one is tinted with its own colour, in list order.
-			list.Add(ClientChat.Tint(name.ToLowerInvariant(), color));
+			names.Add(ClientChat.Tint(name.ToLowerInvariant(), color));
 		}
-		return string.Join(", ", list);
+		return string.Join(", ", names);
 	}
 }

@@ -79,11 +79,11 @@ public static class Performance
 			_updateIntervalWatch.Start();
 			return;
 		}
-		float num = (float)_updateIntervalWatch.Elapsed.TotalMilliseconds;
+		float elapsed = (float)_updateIntervalWatch.Elapsed.TotalMilliseconds;
 		_updateIntervalWatch.Restart();
-		if (num > 20f)
+		if (elapsed > 20f)
 		{
-			UpdatesAtHighMsThreshold += (int)Math.Min(num / 4f - 4f, 200f);
+			UpdatesAtHighMsThreshold += (int)Math.Min(elapsed / 4f - 4f, 200f);
 			return;
 		}
 		UpdatesAtHighMsThreshold -= 2;

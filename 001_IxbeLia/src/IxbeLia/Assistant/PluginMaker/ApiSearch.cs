@@ -182,16 +182,16 @@ namespace IxbeLia.Assistant.PluginMaker
             }
             // MemberType order groups constructors, then events, fields, methods, properties and
             // nested types.
-            List<MemberInfo> list = members.OrderBy(m => m.MemberType).ThenBy(m => m.Name).ToList();
-            foreach (MemberInfo m in list.Take(400))
+            List<MemberInfo> sorted = members.OrderBy(m => m.MemberType).ThenBy(m => m.Name).ToList();
+            foreach (MemberInfo m in sorted.Take(400))
             {
                 sb.AppendLine("  " + Signature(m, false));
             }
-            if (list.Count > 400)
+            if (sorted.Count > 400)
             {
-                sb.AppendLine("  ... " + (list.Count - 400) + " more: use filter.");
+                sb.AppendLine("  ... " + (sorted.Count - 400) + " more: use filter.");
             }
-            if (list.Count == 0)
+            if (sorted.Count == 0)
             {
                 sb.AppendLine("  (no members" + (string.IsNullOrEmpty(filter) ? "" : " matching '" + filter + "'") + ")");
             }
