@@ -21,17 +21,17 @@ namespace IxbeLia.Building {
             public bool BuildSafe { get; set; }
         }
         public static List<TileWallData> TileWallDataList { get; set; }
-        public static Color[] Clrs { get; set; } = new Color[1];
-        public static List<TileWallData> ClrsTileWallData { get; set; }
+        public static Color[] Palette { get; set; } = new Color[1];
+        public static List<TileWallData> PaletteWalls { get; set; }
 
         /// <summary>Nearest wall and paint for every photo pixel, as a pasteable stencil.</summary>
-        public static async void ConvertPixelArt(PixelImage btm, bool buildSchematic = true) {
+        public static async void ConvertPixelArt(PixelImage image, bool buildSchematic = true) {
             try {
                 await System.Threading.Tasks.Task.Run(() => {
                     Microsoft.Xna.Framework.Color k = Microsoft.Xna.Framework.Color.Lime;
-                    for (int i = 0; i < btm.Width; i++) {
-                        for (int j = 0; j < btm.Height; j++) {
-                            k = DirectColor(btm, i, j, false);
+                    for (int i = 0; i < image.Width; i++) {
+                        for (int j = 0; j < image.Height; j++) {
+                            k = DirectColor(image, i, j, false);
                             if (buildSchematic) {
                                 TileCopy copy = new TileCopy();
                                 if (k.A < 25) {
@@ -43,7 +43,7 @@ namespace IxbeLia.Building {
                                     string hexColor = string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", k.A, k.R, k.G, k.B);
                                     // If several entries share a colour, the first in filtered
                                     // order wins.
-                                    TileWallData match = ClrsTileWallData.FirstOrDefault(t => t.Color.Equals(hexColor, StringComparison.OrdinalIgnoreCase));
+                                    TileWallData match = PaletteWalls.FirstOrDefault(t => t.Color.Equals(hexColor, StringComparison.OrdinalIgnoreCase));
                                     if (match != null) {
                                         copy.wall = (ushort)match.Id;
                                         copy.wallColor((byte)match.Paint);
@@ -60,8 +60,8 @@ namespace IxbeLia.Building {
         }
 
         /// <summary>Nearest palette colour at a pixel, including fully transparent pixels when asked.</summary>
-        private static Microsoft.Xna.Framework.Color DirectColor(PixelImage bmp, int x, int y, bool includeTransparent) {
-            PixelImage pixels = bmp.PeekPixels();
+        private static Microsoft.Xna.Framework.Color DirectColor(PixelImage image, int x, int y, bool includeTransparent) {
+            PixelImage pixels = image.PeekPixels();
             byte[] source = pixels.GetPixelSpan();
             // Rows are addressed by RowBytes, so any padding at the end of a row is skipped.
             int offset = y * pixels.RowBytes + x * 4;
@@ -71,7 +71,7 @@ namespace IxbeLia.Building {
                 // When transparent pixels are included, a fully transparent pixel is matched as
                 // lime. When they are not, it is returned unchanged with alpha 0.
                 if (includeTransparent && pixel.A == 0) pixel = Microsoft.Xna.Framework.Color.Lime;
-                return Clr(new[] { pixel });
+                return Nearest(new[] { pixel });
             }
             return pixel;
         }
@@ -82,24 +82,24 @@ namespace IxbeLia.Building {
         /// start value of 1000 exceeds the largest possible score of 765, and ties keep the earlier
         /// entry.
         /// </summary>
-        public static Microsoft.Xna.Framework.Color Clr(Microsoft.Xna.Framework.Color[] cs) {
+        public static Microsoft.Xna.Framework.Color Nearest(Microsoft.Xna.Framework.Color[] colors) {
             int R = 0;
             int G = 0;
             int B = 0;
-            for (int x = 0; x < cs.Length; x++) {
-                R += cs[x].R;
-                G += cs[x].G;
-                B += cs[x].B;
+            for (int x = 0; x < colors.Length; x++) {
+                R += colors[x].R;
+                G += colors[x].G;
+                B += colors[x].B;
             }
             // Integer division truncates, so averaging 1 and 2 gives 1.
-            R /= cs.Length; G /= cs.Length; B /= cs.Length;
+            R /= colors.Length; G /= colors.Length; B /= colors.Length;
 
             int diff = 1000;
             int index = 0;
-            for (int x = 0; x < Clrs.Length; x++) {
-                int dr = Clrs[x].R - R; if (dr < 0) dr = -dr;
-                int dg = Clrs[x].G - G; if (dg < 0) dg = -dg;
-                int db = Clrs[x].B - B; if (db < 0) db = -db;
+            for (int x = 0; x < Palette.Length; x++) {
+                int dr = Palette[x].R - R; if (dr < 0) dr = -dr;
+                int dg = Palette[x].G - G; if (dg < 0) dg = -dg;
+                int db = Palette[x].B - B; if (db < 0) db = -db;
                 int newDiff = dr + dg + db;
 
                 if (newDiff < diff) {
@@ -107,11 +107,11 @@ namespace IxbeLia.Building {
                     diff = newDiff;
                 }
             }
-            return Clrs[index];
+            return Palette[index];
         }
 
         /// <summary>
-        /// Loads the map colours and keeps only build-safe walls. Clrs[i] and ClrsTileWallData[i]
+        /// Loads the map colours and keeps only build-safe walls. Palette[i] and PaletteWalls[i]
         /// always describe the same entry.
         /// </summary>
         public static async void BuildColorFilter() {
@@ -130,16 +130,16 @@ namespace IxbeLia.Building {
                     .Where(data => ((useTiles && data.Type == "Tile") || (useWalls && data.Type == "Wall")) && (!buildSafe || data.BuildSafe))
                     .ToList();
                 int i = 0;
-                Clrs = new Microsoft.Xna.Framework.Color[filtered.Count];
+                Palette = new Microsoft.Xna.Framework.Color[filtered.Count];
 
                 foreach (TileWallData data in filtered) {
-                    try { Clrs[i] = HexStringToMicrosoftColor_WithAlpha(data.Color); }
-                    catch { Clrs[i] = Microsoft.Xna.Framework.Color.Transparent; }
+                    try { Palette[i] = HexStringToMicrosoftColor_WithAlpha(data.Color); }
+                    catch { Palette[i] = Microsoft.Xna.Framework.Color.Transparent; }
                     i++;
                 }
 
-                // This list is published only after every slot of Clrs is filled.
-                ClrsTileWallData = filtered;
+                // This list is published only after every slot of Palette is filled.
+                PaletteWalls = filtered;
             });
         }
 
