@@ -40,8 +40,7 @@ namespace IxbeLia.Building
         public static Color[] Capture(Player player, out int width, out int height)
         {
             var gd = Main.instance.GraphicsDevice;
-            var real = player;
-            var p = real.SerializedClone();
+            var p = player.SerializedClone();
             p.bellatroAlwaysLit = true;
             p.socialIgnoreLight = true;
             p.direction = 1;
@@ -145,16 +144,16 @@ namespace IxbeLia.Building
                     foreach (var c in cells) if (c.A > 0) opaque++;
                     if (opaque < 2) continue;
                     // most common opaque color (ties → first by scan order); transparent only when 3+ cells are empty
-                    var best2 = Color.Transparent;
+                    var common = Color.Transparent;
                     int bestCount = 0;
                     for (int k = 0; k < 4; k++)
                     {
                         if (cells[k].A == 0) continue;
                         int n = 0;
                         for (int m = 0; m < 4; m++) if (cells[m] == cells[k]) n++;
-                        if (n > bestCount) { bestCount = n; best2 = cells[k]; }
+                        if (n > bestCount) { bestCount = n; common = cells[k]; }
                     }
-                    res[cy * outW + cx] = best2;
+                    res[cy * outW + cx] = common;
                 }
             return res;
         }

@@ -66,11 +66,11 @@ namespace IxbeLia.Core
                 // tells the native side the data ran out.
                 while (done < size)
                 {
-                    int read2 = stream.Read(buffer, 0, Math.Min(buffer.Length, size - done));
-                    if (read2 <= 0)
+                    int got = stream.Read(buffer, 0, Math.Min(buffer.Length, size - done));
+                    if (got <= 0)
                         break;
-                    Marshal.Copy(buffer, 0, data + done, read2);
-                    done += read2;
+                    Marshal.Copy(buffer, 0, data + done, got);
+                    done += got;
                 }
                 return done;
             });
@@ -80,10 +80,10 @@ namespace IxbeLia.Core
                 if (stream.CanSeek) { stream.Seek(n, SeekOrigin.Current); return; }
                 while (n > 0)
                 {
-                    int read2 = stream.Read(buffer, 0, Math.Min(buffer.Length, n));
-                    if (read2 <= 0)
+                    int got = stream.Read(buffer, 0, Math.Min(buffer.Length, n));
+                    if (got <= 0)
                         break;
-                    n -= read2;
+                    n -= got;
                 }
             });
             // For a stream that cannot seek this returns 0 (not at end) every time, so the end

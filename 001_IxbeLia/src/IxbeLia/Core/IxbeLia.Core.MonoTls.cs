@@ -115,9 +115,9 @@ public static class MonoTls
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			string[] files = Directory.GetFiles("/etc/ssl/certs", "*.pem");
-			foreach (string path2 in files)
+			foreach (string file in files)
 			{
-				stringBuilder.Append(File.ReadAllText(path2)).Append('\n');
+				stringBuilder.Append(File.ReadAllText(file)).Append('\n');
 			}
 			return stringBuilder.ToString();
 		}

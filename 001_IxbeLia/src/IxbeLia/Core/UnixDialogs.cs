@@ -56,16 +56,16 @@ namespace IxbeLia.Core
             var native = Nfd(() => nativefiledialog.NFD_SaveDialog(
                 NfdFilter(filters), folder, out var path) == nativefiledialog.nfdresult_t.NFD_OKAY
                 ? new[] { path } : new string[0]);
-            var path2 = native != null
+            var chosen = native != null
                 ? native.FirstOrDefault()
                 : Fallback(title, filters, false, folder, defaultName, true)?.Trim();
-            if (string.IsNullOrEmpty(path2))
+            if (string.IsNullOrEmpty(chosen))
                 return null;
 
             var defaults = filters?.FirstOrDefault(f => !f.AllFiles);
-            if (defaults != null && Path.GetExtension(path2).Length == 0)
-                path2 += "." + defaults.Extensions[0];
-            return path2;
+            if (defaults != null && Path.GetExtension(chosen).Length == 0)
+                chosen += "." + defaults.Extensions[0];
+            return chosen;
         }
 
         private static string[] Nfd(Func<string[]> dialog)
