@@ -109,7 +109,7 @@ namespace IxbeLia.Building
 										binaryWriter.Write(fileNameWithoutExtension);
 										// The version is written again in the trailer, and the two
 										// values must match SchematicVersion.
-										binaryWriter.Write(10326);
+										binaryWriter.Write(SchematicVersion);
 										binaryWriter.Write(tileCount);
 										binaryWriter.Write(TileItemLookup.BuildTileFrameImportantBits());
 										binaryWriter.Write(width);
@@ -120,7 +120,7 @@ namespace IxbeLia.Building
 										binaryWriter.Write(emptyCount);
 										binaryWriter.Write(0);
 										binaryWriter.Write(fileNameWithoutExtension);
-										binaryWriter.Write(10326);
+										binaryWriter.Write(SchematicVersion);
 										binaryWriter.Write(width);
 										binaryWriter.Write(height);
 										ClientChat.Info(string.Format("Saved: {0}  |  Size: [X: {1} Y: {2}]  |  Version: {3}", new object[]
@@ -128,7 +128,7 @@ namespace IxbeLia.Building
 								fileNameWithoutExtension,
 								width,
 								height,
-								10326
+								SchematicVersion
 										}));
 										Selection.SavingTEDITSchematic = false;
 									}
