@@ -319,9 +319,9 @@ namespace IxbeLia.Assistant
 				+ (Enabled ? ". Answering " + (ReplyToEveryone ? "everyone" : "mentions of: " + string.Join(", ", AllNames().Distinct(StringComparer.OrdinalIgnoreCase))) : ""));
 		}
 
-		public static bool HandleCommand(string text, string chatText, string[] array)
+		public static bool HandleCommand(string name, string chatText, string[] parts)
 		{
-			if (text != "ai" && text != "afk") // .afk works too
+			if (name != "ai" && name != "afk") // .afk works too
 			{
 				return false;
 			}
