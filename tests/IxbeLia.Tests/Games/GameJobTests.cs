@@ -126,6 +126,26 @@ namespace IxbeLia.Tests.Games
             Assert.Equal(0, Play.Blocks(t => t == 265 || t == 266 || t == 267));
         }
 
+        /// <summary>Snake art started again: in place its frame stands whole, at another spot the field before is taken away.</summary>
+        [Fact]
+        public void SnakeArtStartedAgainReplacesTheFieldBefore()
+        {
+            Play.InWorld();
+            Play.Chat(".snakeart 20 10");
+            Play.Until(() => Play.Blocks(t => t == 267) == 64);
+            Play.Chat(".snakeart 20 10");
+            Play.For(1);
+            Assert.Equal(64, Play.Blocks(t => t == 267));
+            Main.screenPosition.X += 60 * 16;
+            Play.Chat(".snakeart 20 10");
+            Play.For(1);
+            Assert.Equal(64, Play.Blocks(t => t == 267));
+            Main.screenPosition.X -= 60 * 16;
+            Assert.Equal(0, Play.Blocks(t => t == 265 || t == 266 || t == 267));
+            Play.Chat(".snakeart clear");
+            Play.For(1);
+        }
+
         [Fact]
         public void ArtAtTheWorldsEdgeIsRefusedAndLeavesNothingToClear()
         {
