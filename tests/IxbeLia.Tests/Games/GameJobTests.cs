@@ -186,6 +186,27 @@ namespace IxbeLia.Tests.Games
             Assert.Equal(0, Play.Blocks(t => t == 350));
         }
 
+        /// <summary>The Hub's Breakout button while a field stands elsewhere takes that field away and builds the new one.</summary>
+        [Fact]
+        public void BreakoutStartedAgainElsewhereTakesTheOldFieldAway()
+        {
+            Play.InWorld();
+            Play.Chat(".breakout");
+            Play.Until(() => Play.Blocks(t => t == 350) > 0);
+            Play.For(1);
+            int walls = Play.Blocks(t => t == 350);
+            Main.LocalPlayer.position.X += 80 * 16;
+            BreakoutArt.StartNearYou();
+            Play.Until(() => Play.Blocks(t => t == 350) == 0, 10);
+            Assert.Equal(0, Play.Blocks(t => t == 350));
+            Main.screenPosition.X += 80 * 16;
+            Main.screenPosition.Y -= 18 * 16;
+            Play.For(1);
+            Assert.Equal(walls, Play.Blocks(t => t == 350));
+            Play.Chat(".breakout clear");
+            Play.For(1);
+        }
+
         [Fact]
         public void PingPongAgainstTheComputerIsPlayedOnATableOfBlocks()
         {
