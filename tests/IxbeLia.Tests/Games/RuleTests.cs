@@ -217,6 +217,21 @@ namespace IxbeLia.Tests.Games
             Assert.Equal(1010, s.Stack);
         }
 
+        /// <summary>A winning horse pays the stake times the odds shown, to the chip: 100 at 2.3 is 230.</summary>
+        [Fact]
+        public void HorseRaceWinsPayTheOddsShown()
+        {
+            for (int seed = 0; seed < 20; seed++)
+            {
+                var race = new HorseRace(seed);
+                race.Run(seed);
+                int winner = race.Order[0];
+                decimal odds = decimal.Parse(race.OddsWin[winner].ToString("0.0", System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture);
+                for (int stake = 1; stake <= 100; stake++)
+                    Assert.Equal((long)(stake * odds), race.Payout(HorseRace.Key(winner, HorseRace.Win), stake));
+            }
+        }
+
         [Fact]
         public void BlackjackSplitsAPairOnceIntoTwoHands()
         {
