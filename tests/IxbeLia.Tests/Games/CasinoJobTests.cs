@@ -75,6 +75,27 @@ namespace IxbeLia.Tests.Games
             CasinoNet.Close();
         }
 
+        /// <summary>More chips asked for than the wallet has free, when the house's gift cannot cover them all: the seat gets what left the wallet.</summary>
+        [Fact]
+        public void ChipsAddedAtTheSeatAreTheChipsTakenFromTheWallet()
+        {
+            Play.InWorld();
+            Assert.True(CasinoNet.HostBlackjack(10, 500, false));
+            // A wallet run 100 below nothing by earlier losses.
+            long lost = CasinoWallet.FromGames + CasinoWallet.PokerNet + CasinoWallet.BlackjackNet + CasinoWallet.BetsChips + CasinoWallet.Gifts + 100;
+            CasinoWallet.PokerNet -= lost;
+            try
+            {
+                CasinoNet.AddChips(1000);
+                Assert.Equal(CasinoWallet.OnTable, CasinoNet.Blackjack.Seats[CasinoNet.MySeat].Stack);
+            }
+            finally
+            {
+                CasinoWallet.PokerNet += lost;
+                CasinoNet.Close();
+            }
+        }
+
         [Fact]
         public void SlotMachineSpinIsPaidByItsLines()
         {
