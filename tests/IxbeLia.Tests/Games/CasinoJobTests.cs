@@ -164,5 +164,15 @@ namespace IxbeLia.Tests.Games
             Assert.Equal(CasinoWallet.Total - CasinoWallet.OnTable, CasinoWallet.Free);
             BetsWindow.Test("leave");
         }
+
+        /// <summary>A Roulette win on number 1 right after another report waits out the quiet period like any win but a slot Jackpot.</summary>
+        [Fact]
+        public void ARouletteWinOnNumberOneSoonAfterAnotherIsNotToldAgain()
+        {
+            Play.InWorld();
+            CasinoNews.Won(CasinoGame.Poker, 8290);
+            CasinoNews.Won(CasinoGame.Roulette, 5000, 1);
+            Assert.DoesNotContain("on number 1!", CasinoNews.LastLine);
+        }
     }
 }
