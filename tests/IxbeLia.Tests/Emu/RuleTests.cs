@@ -25,6 +25,16 @@ namespace IxbeLia.Tests.Emu
             Assert.True(Lz77.Compress(new byte[4096]).Length < 600);
         }
 
+        /// <summary>The outline keeps its own colour in the palette when it merges with a protected colour, as the builder's parts are drawn with it.</summary>
+        [Fact]
+        public void QuantizedPaletteKeepsTheOutlineColour()
+        {
+            Rgb hair = new Rgb(32, 32, 32), white = new Rgb(248, 248, 248);
+            var picture = new[,] { { new Rgba(hair), new Rgba(TrainerColors.Outline), new Rgba(white) } };
+            var (palette, _) = TrainerCompose.Quantize(new System.Collections.Generic.List<Rgba[,]> { picture }, new[] { hair }, 2);
+            Assert.Contains(TrainerColors.Outline, palette);
+        }
+
         /// <summary>A DS header is told by its own checksum, so a Game Boy Advance ROM or a damaged header isn't taken for one.</summary>
         [Fact]
         public void DsHeadersAreToldByTheirChecksum()
