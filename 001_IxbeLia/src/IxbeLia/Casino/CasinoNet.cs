@@ -275,10 +275,10 @@ namespace IxbeLia.Casino
 				return;
 			}
 			// The hand number travels with the action so the host can drop an action meant for a
-			// hand that is already over (664). Blackjack Ready is the exception (670).
+			// hand that is already over. Blackjack Ready is the exception.
 			ushort hand = Poker != null ? Poker.HandNo : (Blackjack == null ? (ushort)0 : Blackjack.RoundNo);
 			// Payload layout: hand (2 bytes), action (1), amount (4). After the 3-byte header,
-			// that makes the 10 bytes checked at 657.
+			// that makes the 10 bytes the host checks for.
 			byte[] data = new byte[7];
 			BitConverter.GetBytes(hand).CopyTo(data, 0);
 			data[2] = action;
@@ -450,7 +450,7 @@ namespace IxbeLia.Casino
 					var state = Message(State, Game, TableId, Poker.Write());
 					foreach (int to in Members()) PipeNet.SendTo(to, Channel, state);
 					// Hole cards go out once per hand, once the deal is done, and only to other
-					// players dealt in. The host's own cards are read directly at 406.
+					// players dealt in. The host's own cards are read directly.
 					if (_sentHoles != Poker.HandNo && Poker.Phase > PokerPhase.Waiting && Poker.Phase <= PokerPhase.River)
 					{
 						_sentHoles = Poker.HandNo;
@@ -459,7 +459,7 @@ namespace IxbeLia.Casino
 							var s = Poker.Seats[i];
 							if (s.Kind != SeatKind.Player || s.Player == Me || !s.Dealt) continue;
 							var hole = Poker.Hole(i);
-							// The hand number is sent low byte first, matching the read at 649.
+							// The hand number is sent low byte first, matching the read of Private.
 							PipeNet.SendTo(s.Player, Channel, Message(Private, Game, TableId, new[] { (byte)(Poker.HandNo & 0xFF), (byte)(Poker.HandNo >> 8), hole[0], hole[1] }));
 						}
 					}
@@ -673,7 +673,7 @@ namespace IxbeLia.Casino
 					{
 						_lastHeard = Now;
 						// Being welcomed clears the pending buy-in, which stops the 12-second
-						// give-up at 736.
+						// give-up in OnState.
 						_joinChips = 0;
 						ClientChat.Info(L10n.F("You sat at {0}'s {1} table.", GameLobby.Name(from), GameName(game)));
 					}
