@@ -328,11 +328,11 @@ namespace IxbeLia.Casino
             long total = 0, best = 0;
             foreach (KeyValuePair<ulong, int> p in Mine)
             {
-                long p2 = Game == CasinoGame.Roulette
+                long payout = Game == CasinoGame.Roulette
                     ? Roulette.Payout(p.Key, p.Value, Outcome)
                     : (Race?.Payout(p.Key, p.Value) ?? 0);
-                total += p2;
-                if (p2 > best) best = p2;
+                total += payout;
+                if (payout > best) best = payout;
             }
             LastStake = stake;
             LastPayout = total;
