@@ -295,7 +295,7 @@ namespace IxbeLia.Casino {
                     _autoAt = Now + (pay > 0 ? 1.6 : 0.6);
                     if (pay > 0) SoundEngine.PlaySound(SoundID.CoinPickup);
                     // Reported only on a net gain; the last argument is 1 for three sevens.
-                    if (pay > SlotBet) CasinoNews.Won(CasinoGame.Slots, pay - SlotBet, _wins.Any(w => w.Symbol == 8 && w.Count == 3) ? 1 : 0);
+                    if (pay > SlotBet) CasinoNews.Won(CasinoGame.Slots, pay - SlotBet, _wins.Any(w => w.Symbol == 8 && w.Count == 3) ? CasinoNews.Jackpot : 0);
                 }
             } else if (_auto && Page == CasinoGame.Slots && Now >= _autoAt) Spin();
         }

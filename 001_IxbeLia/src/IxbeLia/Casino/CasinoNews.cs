@@ -174,7 +174,7 @@ public static class CasinoNews
     public static void Won(CasinoGame game, long amount, int detail = 0)
     {
         // Below 2500 chips, only a slot Jackpot (detail 1) is told.
-        if (amount < Big && !(game == CasinoGame.Slots && detail == 1)) return;
+        if (amount < Big && !(game == CasinoGame.Slots && detail == Jackpot)) return;
         // Within 20 seconds of the last report only a Jackpot gets through. The stamp moves only
         // when a line is actually told.
         if (Now - _lastTold < Quiet && !(game == CasinoGame.Slots && detail == Jackpot)) return;
@@ -228,7 +228,7 @@ public static class CasinoNews
                 break;
             case CasinoGame.Slots:
                 item = LuckIcon;
-                line = detail == 1
+                line = detail == Jackpot
                     ? L10n.F("JACKPOT! {0} won {1} chips on the slot machine!", who, chips)
                     : L10n.F("{0} won {1} chips on the slot machine!", who, chips);
                 break;
