@@ -155,7 +155,7 @@ namespace IxbeLia.Casino
             // first.
             if (KindOf(key) == Win)
                 return Order[0] == horse ? amount * (long)Math.Round(OddsWin[horse] * 10) / 10 : 0;
-            // Floor rounds toward the house: a stake of 7 at odds 1.55 returns 10, not 10.85.
+            // Rounding down favours the house: a stake of 7 at odds 1.5 returns 10, not 10.5.
             return (Order[0] == horse || Order[1] == horse) ? amount * (long)Math.Round(OddsTopTwo[horse] * 10) / 10 : 0;
         }
     }
