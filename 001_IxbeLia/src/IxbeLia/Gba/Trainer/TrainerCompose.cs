@@ -318,13 +318,13 @@ namespace IxbeLia.Gba.Trainer
                 Cluster keep = A.Fixed ? A : B.Fixed ? B : (A.Guard > B.Guard ? A : (B.Guard > A.Guard ? B : null));
                 // The merged cluster takes the stronger guard and stays fixed if either part was,
                 // so later merges still respect both.
-                var nc = new Cluster { W = A.W + B.W, Members = A.Members.Concat(B.Members).ToList(), Guard = Math.Max(A.Guard, B.Guard), Fixed = A.Fixed || B.Fixed };
-                if (keep != null) { nc.R = keep.R; nc.G = keep.G; nc.B = keep.B; }
-                else { nc.R = (A.R * A.W + B.R * B.W) / (A.W + B.W); nc.G = (A.G * A.W + B.G * B.W) / (A.W + B.W); nc.B = (A.B * A.W + B.B * B.W) / (A.W + B.W); }
+                var merged = new Cluster { W = A.W + B.W, Members = A.Members.Concat(B.Members).ToList(), Guard = Math.Max(A.Guard, B.Guard), Fixed = A.Fixed || B.Fixed };
+                if (keep != null) { merged.R = keep.R; merged.G = keep.G; merged.B = keep.B; }
+                else { merged.R = (A.R * A.W + B.R * B.W) / (A.W + B.W); merged.G = (A.G * A.W + B.G * B.W) / (A.W + B.W); merged.B = (A.B * A.W + B.B * B.W) / (A.W + B.W); }
                 // bj is always greater than bi, so it is removed first; removing bi first would
                 // shift bj down by one. The merged cluster goes to the end, which matters for
                 // later ties.
-                clusters.RemoveAt(bj); clusters.RemoveAt(bi); clusters.Add(nc);
+                clusters.RemoveAt(bj); clusters.RemoveAt(bi); clusters.Add(merged);
             }
 
             // Deterministic palette order: fixed first, then lighter first, then
