@@ -406,8 +406,8 @@ namespace IxbeLia.Casino {
             string text = L10n.T(_wins.Any(w => w.Symbol == 8 && w.Count == 3) ? "JACKPOT!" : _lastWin >= SlotBet * 20 ? "BIG WIN!" : "NICE WIN!");
             float pop = GameArt.EaseBack(GameArt.Clamp01((Now - _winAt) / 0.3));
             float scale = 1.25f * pop;
-            float w2 = MusicDrawing.Measure(text, scale);
-            var r = new Rectangle((int)(center.X - w2 / 2 - 20), (int)center.Y - 24, (int)w2 + 40, 48);
+            float width = MusicDrawing.Measure(text, scale);
+            var r = new Rectangle((int)(center.X - width / 2 - 20), (int)center.Y - 24, (int)width + 40, 48);
             GameOverlay.MenuPanel(sb, r, new Color(90, 20, 40) * 0.96f, Gold);
             MusicDrawing.RawText(sb, text, r.X + 20, r.Y + 10, Color.Lerp(Gold, Color.White, GameArt.Pulse(0.4)), scale);
         }

@@ -1211,7 +1211,7 @@ public static class CasinoWindow
             if (seat.Dealt && t.Phase != PokerPhase.Waiting)
             {
                 Vector2 at = Hole(s);
-                float s2 = mine ? 1.55f : 0.8f;
+                float cardScale = mine ? 1.55f : 0.8f;
 
                 for (int i = 0; i < 2; i++)
                 {
@@ -1238,10 +1238,10 @@ public static class CasinoWindow
                     }
 
                     // Mine spread wide, the others' close together.
-                    Vector2 size = CasinoArt.CardSize(s2);
+                    Vector2 size = CasinoArt.CardSize(cardScale);
                     // My second card also drops 4 px, so the pair fans.
                     Vector2 p = at + new Vector2(i * (mine ? 40f : 16f), mine ? i * 4f : 0f) - size / 2;
-                    CasinoArt.Card(sb, p, s2, face, down, seat.Folded ? 0.45f : 1f, down ? FlipOf(slot) : 1f, down && Lit(t, face));
+                    CasinoArt.Card(sb, p, cardScale, face, down, seat.Folded ? 0.45f : 1f, down ? FlipOf(slot) : 1f, down && Lit(t, face));
                 }
             }
 

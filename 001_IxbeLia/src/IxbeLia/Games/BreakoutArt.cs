@@ -350,15 +350,15 @@ namespace IxbeLia.Games
         {
             // The distance of the column from the wall's centre line: 7.5 for column 0 and 0.5 for
             // column 7.
-            double c2 = half - 0.5 - c;
+            double fromCentre = half - 0.5 - c;
             switch (pattern)
             {
                 case 0: return true;
                 case 1: return _rng.NextDouble() < 0.58;
                 // Row 0 keeps only the centre pair, and each row down widens by 0.9 columns on
                 // each side.
-                case 2: return c2 <= r * 0.9 + 0.6;
-                case 3: return c2 / half + Math.Abs(r - (rows - 1) / 2.0) / (rows / 2.0) <= 1.05;
+                case 2: return fromCentre <= r * 0.9 + 0.6;
+                case 3: return fromCentre / half + Math.Abs(r - (rows - 1) / 2.0) / (rows / 2.0) <= 1.05;
                 case 4: return (c + r) % 2 == 0;
                 case 5: return c % 3 != 1 || r % 3 == 0;
                 case 6: return Math.Min(Math.Min(c, r), rows - 1 - r) % 2 == 0;

@@ -286,8 +286,8 @@ public static class PspWindow
             // The hint fades over its last half second. At 3.0 s it is at full alpha, at 3.25 s
             // half, and at 3.5 s it is gone. While paused it stays fully shown.
             float alpha = paused ? 1f : GameArt.Clamp01((3.5 - phase) / 0.5);
-            float w1 = MusicDrawing.Measure(note, 0.74f);
-            Rectangle chip = new(screenW / 2 - (int)w1 / 2 - 14, 18, (int)w1 + 28, 30);
+            float noteWidth = MusicDrawing.Measure(note, 0.74f);
+            Rectangle chip = new(screenW / 2 - (int)noteWidth / 2 - 14, 18, (int)noteWidth + 28, 30);
             MusicDrawing.Box(sb, chip, Color.Black * 0.7f * alpha);
             MusicDrawing.RawText(sb, note, chip.X + 14, chip.Y + 6,
                 MusicPlayerWindow.AccentColor * alpha, 0.74f, 0f);
