@@ -88,11 +88,12 @@ namespace IxbeLia.Casino
                 double total = bag.Sum(h => Chance[h]);
                 // taken starts as the last horse so that a pick left above zero by rounding still
                 // takes one.
-                double pick = rng.NextDouble() * total, taken = bag[bag.Count - 1];
+                double pick = rng.NextDouble() * total;
+                int taken = bag[bag.Count - 1];
                 foreach (int h in bag) { pick -= Chance[h]; if (pick <= 0) { taken = h; break; } }
                 // List<int>.Remove removes by value, here a horse number, not by index.
-                bag.Remove((int)taken);
-                order.Add((int)taken);
+                bag.Remove(taken);
+                order.Add(taken);
             }
             Order = order.ToArray();
 
