@@ -81,8 +81,7 @@ namespace IxbeLia.Psp {
                 }
             };
             process.Start();
-            var r = new PspRemote(link, process) { _volume = volume };
-            return r;
+            return new PspRemote(link, process) { _volume = volume };
         }
 
         // ------------------------------------------------------------------ From this program.
