@@ -188,11 +188,11 @@ namespace IxbeLia.Games
             {
                 var previous = _seen.TryGetValue(game, out var s) ? s : new Dictionary<ulong, int>();
                 var moves = new Dictionary<ulong, int>();
-                var now2 = new Dictionary<ulong, int>();
+                var ranks = new Dictionary<ulong, int>();
                 var ranking = Ranking(game);
                 for (var i = 0; i < ranking.Count; i++)
                 {
-                    now2[ranking[i].Id] = i + 1;
+                    ranks[ranking[i].Id] = i + 1;
                     // Previous rank minus current: was #5, now #2 gives +3; was #2, now #5 gives
                     // -3. Anyone absent from the last look gets int.MaxValue.
                     moves[ranking[i].Id] = previous.TryGetValue(ranking[i].Id, out var was) ? was - (i + 1) : int.MaxValue;
@@ -202,7 +202,7 @@ namespace IxbeLia.Games
                 _moves[game] = moves;
                 // The ranks just shown become the baseline for the next rebuild, and they are
                 // saved with the boards so the baseline survives a restart.
-                _seen[game] = now2;
+                _seen[game] = ranks;
                 _saveAt = GameArt.Now + 2;
             }
             return _moves[game];

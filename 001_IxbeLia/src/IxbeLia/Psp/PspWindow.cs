@@ -1646,8 +1646,8 @@ public static class PspWindow
         int barW = (width - 48) / 3;
         int by = card.Bottom - 74;
         Rectangle resume = new(card.X + 12, by, barW, 30);
-        Rectangle save2 = new(resume.Right + 12, by, barW, 30);
-        Rectangle more = new(save2.Right + 12, by, barW, 30);
+        Rectangle loadGame = new(resume.Right + 12, by, barW, 30);
+        Rectangle more = new(loadGame.Right + 12, by, barW, 30);
         // With a resume point the row is Continue, Load game and Power on. Without one, the third
         // place stays empty.
         if (resuming)
@@ -1664,7 +1664,7 @@ public static class PspWindow
             _focused = true;
             PspGame.Start(false);
         }
-        if (MusicDrawing.TextButton(sb, "psp:loadgame", save2, "Load game", MusicPlayerWindow.PanelColor,
+        if (MusicDrawing.TextButton(sb, "psp:loadgame", loadGame, "Load game", MusicPlayerWindow.PanelColor,
             "Your saved games (slots)", true)) _page = Page.Saves;
 
         if (resuming && MusicDrawing.TextButton(sb, "psp:boot", more, "Power on", MusicPlayerWindow.PanelColor,
@@ -1673,8 +1673,8 @@ public static class PspWindow
             _focused = true;
             PspGame.Start(false);
         }
-        int barW2 = (width - 36) / 2;
-        if (MusicDrawing.TextButton(sb, "psp:games3", new Rectangle(card.Center.X - barW2 / 2, card.Bottom - 38, barW2, 26),
+        int gamesW = (width - 36) / 2;
+        if (MusicDrawing.TextButton(sb, "psp:games3", new Rectangle(card.Center.X - gamesW / 2, card.Bottom - 38, gamesW, 26),
             "Games...", MusicPlayerWindow.PanelColor, "Your games: switch or add more", true)) _page = Page.Games;
     }
 

@@ -1037,7 +1037,7 @@ namespace IxbeLia.Psp
 					//A packed chunk: how many bytes it decodes to, and how many packed bytes
 					//carry them.
 					int unpackSize = ((control & 0x1F) << 16 | Byte() << 8 | Byte()) + 1;
-					int pack2 = (Byte() << 8 | Byte()) + 1;
+					int packSize = (Byte() << 8 | Byte()) + 1;
 
 					//Bits 5 and 6 say what to reset: the state, the properties with it, or the
 					//dictionary with both.
@@ -1059,10 +1059,10 @@ namespace IxbeLia.Psp
 					{
 						ResetState();
 					}
-					Bytes(pack, pack2);
+					Bytes(pack, packSize);
 					_in = pack;
 					_inAt = 0;
-					_inEnd = pack2;
+					_inEnd = packSize;
 					InitRange();
 
 					Run(unpackSize);
@@ -1374,10 +1374,10 @@ namespace IxbeLia.Psp
 							}
 
 							int count = (int)Math.Min(length + 2, size);
-							int back2 = pos - (int)r0 - 1;
-							if (back2 < 0)
+							int fromPos = pos - (int)r0 - 1;
+							if (fromPos < 0)
 							{
-								back2 += dictSize;
+								fromPos += dictSize;
 							}
 							size -= count;
 							processed += count;
@@ -1387,19 +1387,19 @@ namespace IxbeLia.Psp
 							//stop at either end.
 							while (count > 0)
 							{
-								int chunk = Math.Min(count, Math.Min(dictSize - pos, dictSize - back2));
-								byte* source = window + pos;
-								byte* from = window + back2;
+								int chunk = Math.Min(count, Math.Min(dictSize - pos, dictSize - fromPos));
+								byte* to = window + pos;
+								byte* from = window + fromPos;
 								for (int i = 0; i < chunk; i++)
 								{
-									source[i] = from[i];
+									to[i] = from[i];
 								}
 								pos += chunk;
-								back2 += chunk;
+								fromPos += chunk;
 								count -= chunk;
-								if (back2 == dictSize)
+								if (fromPos == dictSize)
 								{
-									back2 = 0;
+									fromPos = 0;
 								}
 
 								if (pos == dictSize)
