@@ -82,7 +82,7 @@ public static class CasinoWindow
         Ensure();
         // A play is counted only when the window goes from closed to open.
         if (!_open)
-            Games.GamePlays.Count("casino");
+            Games.GamePlays.Count(Games.GamePlays.Casino);
 
         _open = true;
         CasinoWallet.Load();

@@ -144,7 +144,7 @@ namespace IxbeLia.Games {
             if (Main.gameMenu) return;
             Ensure();
             // Counted only when the window goes from closed to open.
-            if (!_open) GamePlays.Count("snake");
+            if (!_open) GamePlays.Count(GamePlays.Snake);
             _open = true; _minimized = false;
             // Only the first open sets up a board. After that, the last round stays as it was
             // left.

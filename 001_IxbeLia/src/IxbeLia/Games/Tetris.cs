@@ -47,7 +47,7 @@ public static class Tetris
         // A play is only counted when the window goes from closed to open. Calling Open on an
         // already open window does not count again.
         if (!_open)
-            GamePlays.Count("tetris");
+            GamePlays.Count(GamePlays.Tetris);
         _open = true;
         _minimized = false;
         MusicPlayerWindow.BringSurfaceToFront(_panel.Layer);

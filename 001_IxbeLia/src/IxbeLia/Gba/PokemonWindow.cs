@@ -657,7 +657,7 @@ namespace IxbeLia.Gba {
             if (Main.gameMenu) return;
             Ensure();
             // Counted only when the window opens, not when an open one is opened again.
-            if (!_open) GamePlays.Count("gba");
+            if (!_open) GamePlays.Count(GamePlays.Gba);
             _open = true;
             Minimized = false;
             _focused = true;

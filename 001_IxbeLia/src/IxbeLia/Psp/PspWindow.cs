@@ -83,7 +83,7 @@ public static class PspWindow
         if (Main.gameMenu) return;
         Ensure();
         // Counts a play only when the window goes from closed to open, not on repeated opens.
-        if (!_open) GamePlays.Count("gba");
+        if (!_open) GamePlays.Count(GamePlays.Gba);
 
         _open = true;
         Minimized = false;
