@@ -51,6 +51,7 @@ namespace IxbeLia.Hub
         public static bool IgnoreUntilRelease;
 
         private static readonly Dictionary<string, float> _anim = new Dictionary<string, float>();
+        private static readonly RasterizerState ScissorRasterizer = new RasterizerState { CullMode = CullMode.None, ScissorTestEnable = true };
         private static bool _drawingPopup;
 
         public static void Begin(bool mouseAllowed = true)
@@ -203,7 +204,7 @@ namespace IxbeLia.Hub
             sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, Main.SamplerStateForCursor,
                 DepthStencilState.None,
                 scissor
-                    ? new RasterizerState { CullMode = CullMode.None, ScissorTestEnable = true }
+                    ? ScissorRasterizer
                     : RasterizerState.CullCounterClockwise,
                 null, Matrix);
         }
@@ -220,7 +221,7 @@ namespace IxbeLia.Hub
             sb.End();
             sb.GraphicsDevice.ScissorRectangle = box;
             sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, Main.SamplerStateForCursor,
-                DepthStencilState.None, new RasterizerState { CullMode = CullMode.None, ScissorTestEnable = true },
+                DepthStencilState.None, ScissorRasterizer,
                 null, Matrix);
             // Clip stays in hub coordinates for In and Visible. Only the scissor uses screen
             // pixels.
