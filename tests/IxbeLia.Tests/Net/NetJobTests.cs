@@ -437,6 +437,30 @@ namespace IxbeLia.Tests.Net
         }
 
         [Fact]
+        public void KeepSscBackupsLeaveAnotherCharactersBackups()
+        {
+            using (var server = Online.Server(s => s.ServerSideCharacters = true))
+            {
+                string path = Path.Combine(Main.PlayerPath, "Kept.plr");
+                string folder = Directory.CreateDirectory(Path.Combine(Main.PlayerPath, "SSC Backups")).FullName;
+                string[] theirs = Enumerable.Range(1, 10).Select(d => Path.Combine(folder, "Kept_Two_2020-01-" + d.ToString("00") + "_00-00-00.plr")).ToArray();
+                foreach (string file in theirs)
+                    File.WriteAllText(file, "");
+                var me = new Player { name = "Kept" };
+                Main.ActivePlayerFileData = new PlayerFileData(path, false) { Name = me.name, Player = me };
+                Player.SavePlayer(Main.ActivePlayerFileData);
+                Online.Join(server);
+                Online.Say(".ssc on", () => Main.LocalPlayer.inventory[11].type == 12);
+                Online.Say(".ssc save");
+                Assert.All(theirs, file => Assert.True(File.Exists(file), file));
+                Online.Say(".ssc off");
+                Online.AtMenu();
+                foreach (string file in theirs)
+                    File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void TileRateHoldsTilePacketsPastTheRate()
         {
             using (var server = Online.Server())
@@ -547,6 +571,15 @@ namespace IxbeLia.Tests.Net
                 Assert.Equal(new[] { "Crew1", "Crew2" }, server.Players().OrderBy(n => n));
                 BotSets.Delete(set);
             }
+        }
+
+        [Fact]
+        public void NumberedMembersOfALongBaseNameGetNamesOfTheirOwn()
+        {
+            BotSet set = BotSets.Create();
+            BotSets.AddNumbered(set, "TwentyLettersLongNam", 2);
+            Assert.Equal(new[] { "TwentyLettersLongNa1", "TwentyLettersLongNa2" }, set.Members.Select(m => m.Name));
+            BotSets.Delete(set);
         }
 
         [Fact]
