@@ -346,6 +346,8 @@ namespace IxbeLia.Menu
             {
                 return;
             }
+            int slot = 0;
+            Item held = null;
             try
             {
                 //Keep another player's animation state from leaking.
@@ -365,8 +367,8 @@ namespace IxbeLia.Menu
                 p.bellatroAlwaysLit = true;
                 // The held item is swapped for an empty Item only for the length of the draw and
                 // put back right after.
-                int slot = p.selectedItem;
-                Item held = p.inventory[slot];
+                slot = p.selectedItem;
+                held = p.inventory[slot];
                 p.inventory[slot] = new Item();
 
                 sb.End();
@@ -387,6 +389,8 @@ namespace IxbeLia.Menu
             }
             finally
             {
+                if (held != null)
+                    p.inventory[slot] = held;
                 //Put the batch back the way the window expects it.
                 sb.End();
                 sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, Main.SamplerStateForCursor, DepthStencilState.None,
