@@ -372,9 +372,9 @@ namespace IxbeLia.WorldTools
                             // The index of the 134 spawned here is passed as an ai value to both
                             // 139s. Their last ai value, -1 and 1, is the only difference between
                             // the two calls.
-                            int num6 = NPC.NewNPC(NPC.GetBossSpawnSource(Main.myPlayer), (int)center.X, (int)center.Y, 134, 1);
-                            NPC.NewNPC(NPC.GetBossSpawnSource(Main.myPlayer), (int)center.X, (int)center.Y, 139, 1, 0f, 0f, num6, -1f);
-                            NPC.NewNPC(NPC.GetBossSpawnSource(Main.myPlayer), (int)center.X, (int)center.Y, 139, 1, 0f, 0f, num6, 1f);
+                            int destroyer = NPC.NewNPC(NPC.GetBossSpawnSource(Main.myPlayer), (int)center.X, (int)center.Y, 134, 1);
+                            NPC.NewNPC(NPC.GetBossSpawnSource(Main.myPlayer), (int)center.X, (int)center.Y, 139, 1, 0f, 0f, destroyer, -1f);
+                            NPC.NewNPC(NPC.GetBossSpawnSource(Main.myPlayer), (int)center.X, (int)center.Y, 139, 1, 0f, 0f, destroyer, 1f);
                         }
 
                         break;
