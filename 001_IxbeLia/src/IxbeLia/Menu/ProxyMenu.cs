@@ -259,35 +259,35 @@ namespace IxbeLia.Menu
         {
             int width = Main.instance.GraphicsDevice.Viewport.Width;
             Viewport viewport = Main.instance.GraphicsDevice.Viewport;
-            float num = (float)width / Main.UIScale / HubInput.Scale;
-            float num2 = (float)viewport.Height / Main.UIScale / HubInput.Scale;
+            float screenWidth = width / Main.UIScale / HubInput.Scale;
+            float screenHeight = viewport.Height / Main.UIScale / HubInput.Scale;
             // Sizes are in unscaled UI units. Width is screen minus 60, clamped to 640..1040;
             // height is screen minus 110, clamped to 420..680. E.g. 1920x1080 at scale 1 gives
             // 1040x680 placed at (440, 210).
-            int num3 = (int)MathHelper.Clamp(num - 60f, 640f, 1040f);
-            int num4 = (int)MathHelper.Clamp(num2 - 110f, 420f, 680f);
-            Rectangle rectangle = new Rectangle((int)(num - (float)num3) / 2, (int)Math.Max(20f, (num2 - (float)num4) / 2f + 10f), num3, num4);
-            HubKit.Fill(sb, new Rectangle(-10, -10, (int)num + 20, (int)num2 + 20), Color.Black * (0.35f * _fade));
-            HubKit.Panel(sb, rectangle, Theme.Window * Math.Max(0.92f, HubPrefs.Opacity), Color.Black);
-            if (HubInput.In(rectangle))
+            int windowWidth = (int)MathHelper.Clamp(screenWidth - 60f, 640f, 1040f);
+            int windowHeight = (int)MathHelper.Clamp(screenHeight - 110f, 420f, 680f);
+            Rectangle window = new Rectangle((int)(screenWidth - windowWidth) / 2, (int)Math.Max(20f, (screenHeight - windowHeight) / 2f + 10f), windowWidth, windowHeight);
+            HubKit.Fill(sb, new Rectangle(-10, -10, (int)screenWidth + 20, (int)screenHeight + 20), Color.Black * (0.35f * _fade));
+            HubKit.Panel(sb, window, Theme.Window * Math.Max(0.92f, HubPrefs.Opacity), Color.Black);
+            if (HubInput.In(window))
             {
                 HubInput.Hover("px:window");
             }
-            Rectangle rectangle2 = new Rectangle(rectangle.X + 16, rectangle.Y + 10, rectangle.Width - 32, 50);
-            HubIcon.Item(156).Draw(sb, new Rectangle(rectangle2.X, rectangle2.Y + 6, 36, 36));
-            HubKit.Title(sb, "Proxy", rectangle2.X + 48, rectangle2.Y + 2, 300f, 0.62f, Color.White);
-            HubKit.Text(sb, "Hide your IP from the servers you join: pick a country, like a VPN.", rectangle2.X + 50, rectangle2.Y + 30, Theme.Muted, 0.7f, rectangle2.Width - 100);
-            HubIcon texture = HubIcon.Texture("Images/UI/SearchCancel");
-            if (HubKit.IconButton(sb, "px:close", new Rectangle(rectangle2.Right - 32, rectangle2.Y + 8, 32, 32), texture, "Close (Esc)"))
+            Rectangle header = new Rectangle(window.X + 16, window.Y + 10, window.Width - 32, 50);
+            HubIcon.Item(156).Draw(sb, new Rectangle(header.X, header.Y + 6, 36, 36));
+            HubKit.Title(sb, "Proxy", header.X + 48, header.Y + 2, 300f, 0.62f, Color.White);
+            HubKit.Text(sb, "Hide your IP from the servers you join: pick a country, like a VPN.", header.X + 50, header.Y + 30, Theme.Muted, 0.7f, header.Width - 100);
+            HubIcon closeIcon = HubIcon.Texture("Images/UI/SearchCancel");
+            if (HubKit.IconButton(sb, "px:close", new Rectangle(header.Right - 32, header.Y + 8, 32, 32), closeIcon, "Close (Esc)"))
             {
                 Close();
                 return;
             }
-            HubKit.Line(sb, rectangle.X + 12, rectangle2.Bottom + 4, rectangle.Width - 24, Theme.Muted * 0.18f);
-            int num5 = rectangle2.Bottom + 12;
+            HubKit.Line(sb, window.X + 12, header.Bottom + 4, window.Width - 24, Theme.Muted * 0.18f);
+            int bodyTop = header.Bottom + 12;
             // The left hero column is 320 wide on windows at least 880 wide, otherwise 290.
-            int num6 = ((rectangle.Width >= 880) ? 320 : 290);
-            Rectangle rectangle3 = new Rectangle(rectangle.X + 12, num5, num6, rectangle.Bottom - num5 - 12);
+            int heroWidth = ((window.Width >= 880) ? 320 : 290);
+            Rectangle hero = new Rectangle(window.X + 12, bodyTop, heroWidth, window.Bottom - bodyTop - 12);
             // Lets HubProxy switch back to the Locations tab with scroll reset.
             Action show = delegate
             {
@@ -295,66 +295,64 @@ namespace IxbeLia.Menu
                 _scroll = 0f;
             };
             HubProxy.ShowLocations = show;
-            HubProxy.DrawHero(sb, rectangle3);
-            Rectangle rectangle4 = new Rectangle(rectangle3.Right + 12, num5, rectangle.Right - rectangle3.Right - 24, rectangle3.Height);
-            Rectangle rectangle5 = new Rectangle(rectangle4.X, rectangle4.Y, rectangle4.Width, 38);
-            int num7 = rectangle5.X;
+            HubProxy.DrawHero(sb, hero);
+            Rectangle column = new Rectangle(hero.Right + 12, bodyTop, window.Right - hero.Right - 24, hero.Height);
+            Rectangle tabsRow = new Rectangle(column.X, column.Y, column.Width, 38);
+            int tabX = tabsRow.X;
             for (int i = 0; i < Tabs.Length; i++)
             {
-                int num8 = (int)HubKit.Measure(Tabs[i], 0.8f) + 54;
-                Rectangle rectangle6 = new Rectangle(num7, rectangle5.Y, num8, rectangle5.Height);
-                bool flag = _tab == i;
-                bool flag2 = HubInput.In(rectangle6);
+                int pillWidth = (int)HubKit.Measure(Tabs[i], 0.8f) + 54;
+                Rectangle pill = new Rectangle(tabX, tabsRow.Y, pillWidth, tabsRow.Height);
+                bool selected = _tab == i;
+                bool inside = HubInput.In(pill);
                 // Changing the tab resets scroll and plays the sound only when the tab actually
                 // changes.
-                if (flag2 && HubInput.Hover("px:tab:" + i) && !flag)
+                if (inside && HubInput.Hover("px:tab:" + i) && !selected)
                 {
                     _tab = i;
                     _scroll = 0f;
                     HubInput.Sound(12);
                 }
-                float num9 = HubInput.Anim("px:tab:" + i, flag2 || flag);
-                HubKit.Box(sb, rectangle6, (flag ? Color.Lerp(Theme.Slot, Theme.Accent, 0.35f) : Color.Lerp(Theme.Card, Theme.CardHover, num9)) * 0.95f);
-                HubIcon.Item(TabIcons[i]).Draw(sb, new Rectangle(rectangle6.X + 10, rectangle6.Y + 9, 20, 20));
-                HubKit.Text(sb, Tabs[i], rectangle6.X + 36, rectangle6.Y + 10, flag ? Color.White : Theme.Text, 0.8f);
-                num7 += num8 + 6;
+                float hover = HubInput.Anim("px:tab:" + i, inside || selected);
+                HubKit.Box(sb, pill, (selected ? Color.Lerp(Theme.Slot, Theme.Accent, 0.35f) : Color.Lerp(Theme.Card, Theme.CardHover, hover)) * 0.95f);
+                HubIcon.Item(TabIcons[i]).Draw(sb, new Rectangle(pill.X + 10, pill.Y + 9, 20, 20));
+                HubKit.Text(sb, Tabs[i], pill.X + 36, pill.Y + 10, selected ? Color.White : Theme.Text, 0.8f);
+                tabX += pillWidth + 6;
             }
-            Rectangle rectangle7 = new Rectangle(rectangle4.X, rectangle5.Bottom + 8, rectangle4.Width - 16, rectangle4.Bottom - rectangle5.Bottom - 8);
-            float num10 = (float)rectangle7.Height;
+            Rectangle content = new Rectangle(column.X, tabsRow.Bottom + 8, column.Width - 16, column.Bottom - tabsRow.Bottom - 8);
+            float viewHeight = content.Height;
             // Uses the content height from the previous frame, because this frame's height is only
             // known after drawing.
-            float num11 = Math.Max(0f, _contentHeight - num10);
-            if (HubInput.Wheel != 0 && HubInput.In(new Rectangle(rectangle7.X, rectangle7.Y, rectangle7.Width + 16, rectangle7.Height)))
+            float maxScroll = Math.Max(0f, _contentHeight - viewHeight);
+            if (HubInput.Wheel != 0 && HubInput.In(new Rectangle(content.X, content.Y, content.Width + 16, content.Height)))
             {
                 // Each wheel unit scrolls 0.4 px, so 120 units move 48 px. The hit area includes
                 // the 16 px scrollbar strip.
-                _scroll -= (float)HubInput.Wheel * 0.4f;
+                _scroll -= HubInput.Wheel * 0.4f;
             }
-            _scroll = MathHelper.Clamp(_scroll, 0f, num11);
-            HubInput.BeginClip(sb, rectangle7);
-            int num12 = rectangle7.Y - (int)_scroll;
-            int num13 = _tab;
-            int num14;
-            if (num13 == 1)
+            _scroll = MathHelper.Clamp(_scroll, 0f, maxScroll);
+            HubInput.BeginClip(sb, content);
+            int body = content.Y - (int)_scroll;
+            int height;
+            if (_tab == 1)
             {
-                num14 = HubProxy.DrawMine(sb, rectangle7.X, num12, rectangle7.Width - 4);
+                height = HubProxy.DrawMine(sb, content.X, body, content.Width - 4);
             }
-            else if (num13 == 2)
+            else if (_tab == 2)
             {
-                num14 = HubProxy.DrawSettings(sb, rectangle7.X, num12, rectangle7.Width - 4);
+                height = HubProxy.DrawSettings(sb, content.X, body, content.Width - 4);
             }
             else
             {
-                num14 = HubProxy.DrawLocations(sb, rectangle7.X, num12, rectangle7.Width - 4);
+                height = HubProxy.DrawLocations(sb, content.X, body, content.Width - 4);
             }
-            int num15 = num14;
             HubInput.EndClip(sb);
             // The drawn height plus a 10 px margin limits scrolling on the next frame.
-            _contentHeight = (float)(num15 + 10);
+            _contentHeight = height + 10;
             // The scrollbar appears only when the content overflows the area.
-            if (_contentHeight > num10)
+            if (_contentHeight > viewHeight)
             {
-                _scroll = HubKit.Scrollbar(sb, "px:scroll", new Rectangle(rectangle7.Right + 4, rectangle7.Y, 12, rectangle7.Height), _scroll, _contentHeight, num10, ref _scrollDrag, ref _scrollFrom);
+                _scroll = HubKit.Scrollbar(sb, "px:scroll", new Rectangle(content.Right + 4, content.Y, 12, content.Height), _scroll, _contentHeight, viewHeight, ref _scrollDrag, ref _scrollFrom);
             }
         }
 
