@@ -38,44 +38,43 @@ namespace IxbeLia.Menu
 
         protected override void DrawSelf(SpriteBatch spriteBatch)
         {
-            float num = 6;
+            float textOffset = 6;
             base.DrawSelf(spriteBatch);
             CalculatedStyle dimensions = base.GetDimensions();
-            float num2 = dimensions.Width + 1f;
+            float panelWidth = dimensions.Width + 1f;
             Vector2 position = new Vector2(dimensions.X, dimensions.Y);
             // True while PlayerInput.ListeningTrigger names this row. The label is then drawn gold
             // and the value is never greyed out.
-            bool num3 = PlayerInput.ListeningTrigger == _name;
-            Vector2 baseScale = default(Vector2);
-            baseScale = new Vector2(0.8f);
-            Color color = num3 ? Color.Gold : (base.IsMouseHovering ? Color.White : Color.Silver);
+            bool listening = PlayerInput.ListeningTrigger == _name;
+            Vector2 baseScale = new Vector2(0.8f);
+            Color color = listening ? Color.Gold : (base.IsMouseHovering ? Color.White : Color.Silver);
             color = Color.Lerp(color, Color.White, base.IsMouseHovering ? 0.5f : 0f);
             // Panel tint: disabled uses the darkest multiplier (140), hover uses the full Color,
             // and any other state uses 180.
-            Color color2 =
+            Color panelColor =
                 DisableCondition() ? Color.MultiplyRGBA(new Color(140, 140, 140)) :
                 base.IsMouseHovering ? Color : Color.MultiplyRGBA(new Color(180, 180, 180));
 
-            Vector2 position2 = position;
-            Utils.DrawSettingsPanel(spriteBatch, position2, num2, color2);
-            position2.X += 8f;
-            position2.Y += 2f + num;
-            ChatManager.DrawColorCodedStringWithShadow(spriteBatch, FontAssets.ItemStack.Value, L10n.T(_name), position2, color, 0f, Vector2.Zero, baseScale, num2);
-            position2.X -= 17f;
+            Vector2 drawAt = position;
+            Utils.DrawSettingsPanel(spriteBatch, drawAt, panelWidth, panelColor);
+            drawAt.X += 8f;
+            drawAt.Y += 2f + textOffset;
+            ChatManager.DrawColorCodedStringWithShadow(spriteBatch, FontAssets.ItemStack.Value, L10n.T(_name), drawAt, color, 0f, Vector2.Zero, baseScale, panelWidth);
+            drawAt.X -= 17f;
             string displayValue = DisplayValue(out bool missing);
             // An empty value is drawn as a dark grey placeholder, except while this row is
             // listening for input.
-            if (missing && !num3)
+            if (missing && !listening)
             {
                 color = new Color(80, 80, 80);
             }
             Vector2 stringSize = ChatManager.GetStringSize(FontAssets.ItemStack.Value, L10n.T(displayValue), baseScale);
             // The value is right-aligned so its text ends 10 px inside the right edge.
-            position2 = new Vector2(dimensions.X + dimensions.Width - stringSize.X - 10, dimensions.Y + 2f + num);
+            drawAt = new Vector2(dimensions.X + dimensions.Width - stringSize.X - 10, dimensions.Y + 2f + textOffset);
             // GlyphsScale is a shared static. It is shrunk only for the value text and reset
             // straight after, so text drawn later keeps full-size glyphs.
             GlyphTagHandler.GlyphsScale = 0.85f;
-            ChatManager.DrawColorCodedStringWithShadow(spriteBatch, FontAssets.ItemStack.Value, L10n.T(displayValue), position2, color, 0f, Vector2.Zero, baseScale, num2);
+            ChatManager.DrawColorCodedStringWithShadow(spriteBatch, FontAssets.ItemStack.Value, L10n.T(displayValue), drawAt, color, 0f, Vector2.Zero, baseScale, panelWidth);
             GlyphTagHandler.GlyphsScale = 1f;
         }
 

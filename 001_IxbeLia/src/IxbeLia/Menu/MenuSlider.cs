@@ -60,11 +60,11 @@ namespace IxbeLia.Menu
 
         protected override void DrawSelf(SpriteBatch spriteBatch)
         {
-            float num = 6f;
+            float textOffset = 6f;
             base.DrawSelf(spriteBatch);
             // 0 means no slider is locked, 1 means this slider holds the lock, and 2 means another
             // one does. DrawValueBar takes this state.
-            int num2 = 0;
+            int lockState = 0;
             // Cleared on every draw, so only a slider that claims it below this frame keeps
             // rightHover.
             IngameOptions.rightHover = -1;
@@ -75,46 +75,45 @@ namespace IxbeLia.Menu
             }
             if (IngameOptions.rightLock == _sliderIDInPage)
             {
-                num2 = 1;
+                lockState = 1;
             }
             else if (IngameOptions.rightLock != -1)
             {
-                num2 = 2;
+                lockState = 2;
             }
 
             CalculatedStyle dimensions = base.GetDimensions();
 
-            float num3 = dimensions.Width + 1f;
+            float panelWidth = dimensions.Width + 1f;
             Vector2 position = new Vector2(dimensions.X, dimensions.Y);
             bool isMouseHovering = base.IsMouseHovering;
             // While a drag is on, the locked slider stays highlighted after the mouse leaves it,
             // and all other sliders lose their highlight.
-            if (num2 == 1)
+            if (lockState == 1)
             {
                 isMouseHovering = true;
             }
-            if (num2 == 2)
+            if (lockState == 2)
             {
                 isMouseHovering = false;
             }
-            Vector2 baseScale = default(Vector2);
-            baseScale = new Vector2(0.8f);
+            Vector2 baseScale = new Vector2(0.8f);
             Color color = isMouseHovering ? Color.White : Color.Silver;
             color = Color.Lerp(color, Color.White, isMouseHovering ? 0.5f : 0f);
-            Color color2 = isMouseHovering ? Color : Color.MultiplyRGBA(new Color(180, 180, 180));
+            Color panelColor = isMouseHovering ? Color : Color.MultiplyRGBA(new Color(180, 180, 180));
 
-            Vector2 position2 = position;
-            Utils.DrawSettingsPanel(spriteBatch, position2, num3, color2);
-            position2.X += 8f;
-            position2.Y += 2f + num;
-            ChatManager.DrawColorCodedStringWithShadow(spriteBatch, FontAssets.ItemStack.Value, L10n.T(_TextDisplayFunction()), position2, color, 0f, Vector2.Zero, baseScale, num3);
-            position2.X -= 17f;
+            Vector2 drawAt = position;
+            Utils.DrawSettingsPanel(spriteBatch, drawAt, panelWidth, panelColor);
+            drawAt.X += 8f;
+            drawAt.Y += 2f + textOffset;
+            ChatManager.DrawColorCodedStringWithShadow(spriteBatch, FontAssets.ItemStack.Value, L10n.T(_TextDisplayFunction()), drawAt, color, 0f, Vector2.Zero, baseScale, panelWidth);
+            drawAt.X -= 17f;
             Utils.Frame(TextureAssets.ColorBar, 1, 1, 0, 0, 0, 0);
-            position2 = new Vector2(dimensions.X + dimensions.Width - 10, dimensions.Y + 10f + num);
+            drawAt = new Vector2(dimensions.X + dimensions.Width - 10, dimensions.Y + 10f + textOffset);
             // DrawValueBar reads valuePosition, so it is set first. The bar's right end sits 10 px
             // inside the row.
-            IngameOptions.valuePosition = position2;
-            float num4 = IngameOptions.DrawValueBar(spriteBatch, 1f, GetStatusFunction(), num2, null);
+            IngameOptions.valuePosition = drawAt;
+            float barValue = IngameOptions.DrawValueBar(spriteBatch, 1f, GetStatusFunction(), lockState, null);
             if (IngameOptions.inBar || IngameOptions.rightLock == _sliderIDInPage)
             {
                 Perc = GetStatusFunction();
@@ -125,7 +124,7 @@ namespace IxbeLia.Menu
                 if (PlayerInput.Triggers.Current.MouseLeft && !PlayerInput.UsingGamepad && IngameOptions.rightLock == _sliderIDInPage && !Main.grabbingMap)
                 {
                     CheatPanel.DraggingSlider = true;
-                    _SlideKeyboardAction(num4);
+                    _SlideKeyboardAction(barValue);
                 }
             }
             // The first hovered slider takes the lock when none is held, and keeps it until the

@@ -44,37 +44,32 @@ namespace IxbeLia.Menu
 
         protected override void DrawSelf(SpriteBatch spriteBatch)
         {
-            float num = 6f;
+            float textOffset = 6f;
             base.DrawSelf(spriteBatch);
             CalculatedStyle dimensions = base.GetDimensions();
-            float num2 = dimensions.Width + 1f;
+            float panelWidth = dimensions.Width + 1f;
             Vector2 position = new Vector2(dimensions.X, dimensions.Y);
-            Vector2 baseScale = default(Vector2);
-            baseScale = new Vector2(0.8f);
+            Vector2 baseScale = new Vector2(0.8f);
             Color color = IsMouseHovering ? Color.White : Color.Silver;
             // Lerp with weight 0 keeps the colour, so disabled text gets no hover brightening.
             color = DisableCondition() ? Color.Lerp(color, new Color(160, 160, 160), 0) : Color.Lerp(color, Color.White, IsMouseHovering ? 0.5f : 0f);
-            Color color2 =
+            Color panelColor =
                 DisableCondition() ? _color.MultiplyRGBA(new Color(140, 140, 140)) :
                 IsMouseHovering ? _color : _color.MultiplyRGBA(new Color(180, 180, 180));
 
-            Vector2 position2 = position;
-            Utils.DrawSettingsPanel(spriteBatch, position2, num2, color2);
-            position2.X += 8f;
-            position2.Y += 2f + num;
-            ChatManager.DrawColorCodedStringWithShadow(spriteBatch, FontAssets.ItemStack.Value, L10n.T(_TextDisplayFunction()), position2, color, 0f, Vector2.Zero, baseScale, num2);
-            position2.X -= 17f;
-            Rectangle rectangle = default(Rectangle);
+            Vector2 drawAt = position;
+            Utils.DrawSettingsPanel(spriteBatch, drawAt, panelWidth, panelColor);
+            drawAt.X += 8f;
+            drawAt.Y += 2f + textOffset;
+            ChatManager.DrawColorCodedStringWithShadow(spriteBatch, FontAssets.ItemStack.Value, L10n.T(_TextDisplayFunction()), drawAt, color, 0f, Vector2.Zero, baseScale, panelWidth);
+            drawAt.X -= 17f;
             // The texture holds two frames side by side with a 2 px gap, and the "on" frame starts
             // after that gap. For a 42 px wide texture, each frame is 20 px wide, "off" starts at
             // x=0 and "on" at x=22.
-            rectangle = new Rectangle((_IsOnFunction() ? (Utils.Width(_toggleTexture) - 2) / 2 + 2 : 0), 0, (Utils.Width(_toggleTexture) - 2) / 2, Utils.Height(_toggleTexture));
-            Vector2 vector = default(Vector2);
-            vector = new Vector2(rectangle.Width, 0f);
-            Vector2 position3 = default(Vector2);
+            Rectangle frame = new Rectangle((_IsOnFunction() ? (Utils.Width(_toggleTexture) - 2) / 2 + 2 : 0), 0, (Utils.Width(_toggleTexture) - 2) / 2, Utils.Height(_toggleTexture));
             // The switch is right-aligned 10 px inside the row edge.
-            position3 = new Vector2(dimensions.X + dimensions.Width - vector.X - 10f, dimensions.Y + 2f + num);
-            spriteBatch.Draw(_toggleTexture.Value, position3, rectangle, Color.White, 0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0f);
+            Vector2 switchPosition = new Vector2(dimensions.X + dimensions.Width - frame.Width - 10f, dimensions.Y + 2f + textOffset);
+            spriteBatch.Draw(_toggleTexture.Value, switchPosition, frame, Color.White, 0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0f);
         }
     }
 }
