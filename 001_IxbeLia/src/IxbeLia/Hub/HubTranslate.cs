@@ -50,37 +50,37 @@ namespace IxbeLia.Hub
 		/// </summary>
 		public static int DrawOutgoing(SpriteBatch sb, int x, int y, int width)
 		{
-			int num = y;
+			int top = y;
 			y += Header(sb, "Translate what I write", "What you type is translated before it is sent. Server commands (/), client commands (" + ChatCommands.CommandSpecifier.ToString() + "), links and anything in brackets like [i:58] or [c/FF66FF:text] go out exactly as you wrote them.", x, y, width);
 			// Swapping is offered only when a real source language is set. Auto is not in the
 			// target list, so it can never become the target.
-			bool from = Community.ChatTranslate.From != Community.ChatLanguages.Auto;
-			if (Status(sb, "tr:out", x, y, width, Community.ChatTranslate.Enabled, "your messages", "messages go as typed", Community.ChatTranslate.From, Community.ChatTranslate.To, from ? "Swap the two languages" : "Pick the language you write in to swap", from, delegate
+			bool hasSource = Community.ChatTranslate.From != Community.ChatLanguages.Auto;
+			if (Status(sb, "tr:out", x, y, width, Community.ChatTranslate.Enabled, "your messages", "messages go as typed", Community.ChatTranslate.From, Community.ChatTranslate.To, hasSource ? "Swap the two languages" : "Pick the language you write in to swap", hasSource, delegate
 			{
 				Community.ChatTranslate.Enabled = !Community.ChatTranslate.Enabled;
 			}))
 			{
-				Community.ChatLanguage from2 = Community.ChatTranslate.From;
+				Community.ChatLanguage oldFrom = Community.ChatTranslate.From;
 				Community.ChatTranslate.From = Community.ChatTranslate.To;
-				Community.ChatTranslate.To = from2;
+				Community.ChatTranslate.To = oldFrom;
 				// Status does not save after a swap, so the swap is saved here.
 				ClientSettings.Save();
 			}
 			// StatusHeight must match the fixed 64 px card height in Status.
 			y += StatusHeight + 14;
 			y += Label(sb, "I write in", null, x, y);
-			y += Grid(sb, "tr:from", new Community.ChatLanguage[1] { Community.ChatLanguages.Auto }.Concat(Community.ChatLanguages.All), Community.ChatTranslate.From, x, y, width, PickFrom) + 12;
+			y += Grid(sb, "tr:hasSource", new Community.ChatLanguage[1] { Community.ChatLanguages.Auto }.Concat(Community.ChatLanguages.All), Community.ChatTranslate.From, x, y, width, PickFrom) + 12;
 			y += Label(sb, "Send my messages in", null, x, y);
 			y += Grid(sb, "tr:to", Community.ChatLanguages.All, Community.ChatTranslate.To, x, y, width, PickTo) + 14;
 			y += DrawTry(sb, x, y, width) + 10;
 			y += DrawService(sb, x, y, width) + 10;
-			y += Footer(sb, "If a translation fails, the message is sent as you typed it. Command: .translate <from> <to>", x, y, width);
-			return y - num;
+			y += Footer(sb, "If a translation fails, the message is sent as you typed it. Command: .translate <hasSource> <to>", x, y, width);
+			return y - top;
 		}
 
 		public static int DrawIncoming(SpriteBatch sb, int x, int y, int width)
 		{
-			int num = y;
+			int top = y;
 			y += Header(sb, "Translate the chat", "Messages that arrive are shown in your language and look just as they came: names, items and colors stay. They wait a moment so they appear already translated.", x, y, width);
 			// The return value is ignored. Without a swap tooltip no swap button is drawn. Auto
 			// here only makes the card read "Any language".
@@ -133,24 +133,24 @@ namespace IxbeLia.Hub
 			}) + 10;
 			y += DrawService(sb, x, y, width) + 10;
 			y += Footer(sb, "Right click copies a message as it came; Ctrl + right click translates it. Command: .translate in <language> (and players, server, client or mine to pick what is translated).", x, y, width);
-			return y - num;
+			return y - top;
 		}
 
 		private static int DrawService(SpriteBatch sb, int x, int y, int width)
 		{
-			int num = y;
+			int top = y;
 			y += Label(sb, "Translation service", "the other one is used if it fails", x, y);
 			// Buttons share the width with 8 px gaps; for width 400 each is (400 - 8) / 2 = 196.
-			int num2 = (width - (Services.Length - 1) * 8) / Services.Length;
+			int buttonWidth = (width - (Services.Length - 1) * 8) / Services.Length;
 			for (int i = 0; i < Services.Length; i++)
 			{
-				Community.TranslationService translationService = Services[i];
-				bool num3 = Community.Translator.Service == translationService;
-				string tooltip = ((translationService == Community.TranslationService.Google) ? "Google Translate: fast and natural, no quota to watch." : ("MyMemory: free daily quota per install (" + Community.TranslatorAccounts.Email + "); another one is used when it runs out."));
+				Community.TranslationService service = Services[i];
+				bool current = Community.Translator.Service == service;
+				string tooltip = ((service == Community.TranslationService.Google) ? "Google Translate: fast and natural, no quota to watch." : ("MyMemory: free daily quota per install (" + Community.TranslatorAccounts.Email + "); another one is used when it runs out."));
 				// Clicking the service already in use changes nothing and plays no sound.
-				if (HubKit.Button(sb, "tr:service:" + i, new Rectangle(x + i * (num2 + 8), y, num2, 32), Community.Translator.NameOf(translationService), num3 ? Color.Lerp(Theme.Slot, Theme.Accent, 0.45f) : Theme.Slot, tooltip, true, HubIcon.Item(4766)) && !num3)
+				if (HubKit.Button(sb, "tr:service:" + i, new Rectangle(x + i * (buttonWidth + 8), y, buttonWidth, 32), Community.Translator.NameOf(service), current ? Color.Lerp(Theme.Slot, Theme.Accent, 0.45f) : Theme.Slot, tooltip, true, HubIcon.Item(4766)) && !current)
 				{
-					Community.Translator.Service = translationService;
+					Community.Translator.Service = service;
 					ClientSettings.Save();
 					HubInput.Sound();
 				}
@@ -158,20 +158,20 @@ namespace IxbeLia.Hub
 			y += 38;
 			HubKit.Text(sb, Languages.L10n.F("Translations go through {0}; {1} is used if it fails.", Community.Translator.NameOf(Community.Translator.Service), Community.Translator.NameOf(Community.Translator.Fallback)), x, y, Theme.Muted, 0.66f, 0f);
 			// 38 px of buttons plus 18 px for the status line below them.
-			return y + 18 - num;
+			return y + 18 - top;
 		}
 
 		private static int Header(SpriteBatch sb, string title, string text, int x, int y, int width)
 		{
 			HubIcon.Item(4766).Draw(sb, new Rectangle(x + 2, y + 2, 22, 22), Color.White, 2f, 0f);
 			HubKit.Text(sb, title, x + 30, y + 4, Theme.Accent, 0.92f, 0f);
-			string[] array = HubKit.Wrap(text, width - 34, 0.72f, 3);
-			for (int i = 0; i < array.Length; i++)
+			string[] lines = HubKit.Wrap(text, width - 34, 0.72f, 3);
+			for (int i = 0; i < lines.Length; i++)
 			{
-				HubKit.Text(sb, array[i], x + 30, y + 28 + i * 18, Theme.Muted, 0.72f, 0f);
+				HubKit.Text(sb, lines[i], x + 30, y + 28 + i * 18, Theme.Muted, 0.72f, 0f);
 			}
 			// Header height is 36 px plus 18 px per wrapped line (at most 3), plus 6.
-			return 36 + array.Length * 18 + 6;
+			return 36 + lines.Length * 18 + 6;
 		}
 
 		private static int Label(SpriteBatch sb, string text, string note, int x, int y)
@@ -189,13 +189,13 @@ namespace IxbeLia.Hub
 		{
 			HubKit.Line(sb, x, y, width, Theme.Muted * 0.25f);
 			y += 10;
-			string[] array = HubKit.Wrap(text, width, 0.66f, 4);
-			for (int i = 0; i < array.Length; i++)
+			string[] lines = HubKit.Wrap(text, width, 0.66f, 4);
+			for (int i = 0; i < lines.Length; i++)
 			{
-				HubKit.Text(sb, array[i], x, y + i * 16, Theme.Muted * 0.9f, 0.66f, 0f);
+				HubKit.Text(sb, lines[i], x, y + i * 16, Theme.Muted * 0.9f, 0.66f, 0f);
 			}
 			// Footer height is 10 px above the text, 16 px per line (at most 4), and 6 below.
-			return 10 + array.Length * 16 + 6;
+			return 10 + lines.Length * 16 + 6;
 		}
 
 		/// <summary>
@@ -205,67 +205,67 @@ namespace IxbeLia.Hub
 		/// </summary>
 		private static bool Status(SpriteBatch sb, string id, int x, int y, int width, bool on, string onText, string offText, Community.ChatLanguage from, Community.ChatLanguage to, string swapTooltip, bool canSwap, Action toggle)
 		{
-			Rectangle rectangle = new Rectangle(x, y, width, 64);
-			HubKit.Box(sb, rectangle, Color.Lerp(Theme.Card, Theme.Accent, on ? 0.12f : 0f) * HubPrefs.Opacity);
-			Rectangle rectangle2 = new Rectangle(x + 12, y + 12, 200, 40);
-			bool num = HubInput.In(rectangle2);
-			if (num && HubInput.Hover(id + ":toggle", on ? "Turn it off" : "Turn it on"))
+			Rectangle card = new Rectangle(x, y, width, StatusHeight);
+			HubKit.Box(sb, card, Color.Lerp(Theme.Card, Theme.Accent, on ? 0.12f : 0f) * HubPrefs.Opacity);
+			Rectangle toggleArea = new Rectangle(x + 12, y + 12, 200, 40);
+			bool overToggle = HubInput.In(toggleArea);
+			if (overToggle && HubInput.Hover(id + ":toggle", on ? "Turn it off" : "Turn it on"))
 			{
 				toggle();
 				ClientSettings.Save();
 				HubInput.Sound();
 			}
-			HubKit.Switch(sb, id + ":toggle", new Rectangle(rectangle2.X, rectangle2.Y + 8, 48, 24), on, num);
-			HubKit.Text(sb, on ? "Translating" : "Off", rectangle2.X + 58, rectangle2.Y + 4, on ? Theme.On : Theme.Muted, 0.86f, 0f);
-			HubKit.Text(sb, on ? onText : offText, rectangle2.X + 58, rectangle2.Y + 22, Theme.Muted, 0.66f, 0f);
+			HubKit.Switch(sb, id + ":toggle", new Rectangle(toggleArea.X, toggleArea.Y + 8, 48, 24), on, overToggle);
+			HubKit.Text(sb, on ? "Translating" : "Off", toggleArea.X + 58, toggleArea.Y + 4, on ? Theme.On : Theme.Muted, 0.86f, 0f);
+			HubKit.Text(sb, on ? onText : offText, toggleArea.X + 58, toggleArea.Y + 22, Theme.Muted, 0.66f, 0f);
 			bool result = false;
-			int num2 = rectangle.Right - 10;
+			int pairRight = card.Right - 10;
 			if (swapTooltip != null)
 			{
-				int num3 = 84;
-				Rectangle rectangle3 = new Rectangle(rectangle.Right - num3 - 12, y + 16, num3, 32);
+				int swapWidth = 84;
+				Rectangle swapButton = new Rectangle(card.Right - swapWidth - 12, y + 16, swapWidth, 32);
 				// canSwap is checked again here, so a click on a disabled button never swaps.
-				if (HubKit.Button(sb, id + ":swap", rectangle3, "Swap", Theme.Slot, swapTooltip, canSwap) && canSwap)
+				if (HubKit.Button(sb, id + ":swap", swapButton, "Swap", Theme.Slot, swapTooltip, canSwap) && canSwap)
 				{
 					result = true;
 					HubInput.Sound();
 				}
-				num2 = rectangle3.X - 10;
+				pairRight = swapButton.X - 10;
 			}
-			int num4 = rectangle2.Right + 10;
+			int pairLeft = toggleArea.Right + 10;
 			// The language pair is drawn only when more than 120 px remain between the switch area
 			// and the swap button (or the right edge). With x = 0 and width = 600 that space is
 			// 494 - 222 = 272.
-			if (num2 - num4 > 120)
+			if (pairRight - pairLeft > 120)
 			{
-				string text = ((from == Community.ChatLanguages.Auto) ? "Any language" : from.Name);
-				float num5 = HubKit.Measure(text, 0.84f);
-				float num6 = HubKit.Measure(to.Name, 0.84f);
-				float num7 = HubKit.Measure("to", 0.7f);
+				string fromName = ((from == Community.ChatLanguages.Auto) ? "Any language" : from.Name);
+				float fromWidth = HubKit.Measure(fromName, 0.84f);
+				float toWidth = HubKit.Measure(to.Name, 0.84f);
+				float toWordWidth = HubKit.Measure("to", 0.7f);
 				// Full row: flag 30 + gap 6, source name, 14, "to", 14, flag and gap 36, target
 				// name. It is centred when it fits.
-				float num8 = 36f + num5 + 14f + num7 + 14f + 36f + num6;
-				int num9 = y + 32;
-				if (num8 <= (float)(num2 - num4))
+				float rowWidth = 36f + fromWidth + 14f + toWordWidth + 14f + 36f + toWidth;
+				int middleY = y + 32;
+				if (rowWidth <= pairRight - pairLeft)
 				{
-					int num10 = num4 + (int)(((float)(num2 - num4) - num8) / 2f);
-					HubFlags.Draw(sb, from.Code, new Rectangle(num10, num9 - 10, 30, 20));
-					HubKit.Text(sb, text, num10 + 36, num9 - 9, Theme.Text, 0.84f, 0f);
-					num10 += 36 + (int)num5 + 14;
-					HubKit.Text(sb, "to", num10, num9 - 7, Theme.Accent, 0.7f, 0f);
-					num10 += (int)num7 + 14;
-					HubFlags.Draw(sb, to.Code, new Rectangle(num10, num9 - 10, 30, 20));
-					HubKit.Text(sb, to.Name, num10 + 36, num9 - 9, Theme.Text, 0.84f, 0f);
+					int at = pairLeft + (int)((pairRight - pairLeft - rowWidth) / 2f);
+					HubFlags.Draw(sb, from.Code, new Rectangle(at, middleY - 10, 30, 20));
+					HubKit.Text(sb, fromName, at + 36, middleY - 9, Theme.Text, 0.84f, 0f);
+					at += 36 + (int)fromWidth + 14;
+					HubKit.Text(sb, "to", at, middleY - 7, Theme.Accent, 0.7f, 0f);
+					at += (int)toWordWidth + 14;
+					HubFlags.Draw(sb, to.Code, new Rectangle(at, middleY - 10, 30, 20));
+					HubKit.Text(sb, to.Name, at + 36, middleY - 9, Theme.Text, 0.84f, 0f);
 				}
 				else
 				{
 					// Compact row: a 30 px flag, "to" at +40, and the second flag at 44 + width of
 					// "to", so it ends at 74 + that width. Math.Max keeps it from starting left of
 					// the switch area when even this does not fit.
-					int num11 = num4 + (int)Math.Max(0f, ((float)(num2 - num4) - (74f + num7)) / 2f);
-					HubFlags.Draw(sb, from.Code, new Rectangle(num11, num9 - 10, 30, 20));
-					HubKit.Text(sb, "to", num11 + 40, num9 - 7, Theme.Accent, 0.7f, 0f);
-					HubFlags.Draw(sb, to.Code, new Rectangle(num11 + 44 + (int)num7, num9 - 10, 30, 20));
+					int at = pairLeft + (int)Math.Max(0f, (pairRight - pairLeft - (74f + toWordWidth)) / 2f);
+					HubFlags.Draw(sb, from.Code, new Rectangle(at, middleY - 10, 30, 20));
+					HubKit.Text(sb, "to", at + 40, middleY - 7, Theme.Accent, 0.7f, 0f);
+					HubFlags.Draw(sb, to.Code, new Rectangle(at + 44 + (int)toWordWidth, middleY - 10, 30, 20));
 				}
 			}
 			return result;
@@ -275,41 +275,41 @@ namespace IxbeLia.Hub
 		{
 			// Options use two columns from 560 px of width. The row pitch of 66 is a 58 px card
 			// plus an 8 px gap.
-			int num = ((width >= 560) ? 2 : 1);
-			int width2 = (width - (num - 1) * 8) / num;
+			int columns = ((width >= 560) ? 2 : 1);
+			int cardWidth = (width - (columns - 1) * 8) / columns;
 			for (int i = 0; i < options.Length; i++)
 			{
 				Option option = options[i];
-				Rectangle rectangle = new Rectangle(x + i % num * (width2 + 8), y + i / num * 66, width2, 58);
+				Rectangle card = new Rectangle(x + i % columns * (cardWidth + 8), y + i / columns * 66, cardWidth, 58);
 				// Cards out of view are skipped before their setting is read, so they cannot be
 				// toggled.
-				if (!HubInput.Visible(rectangle))
+				if (!HubInput.Visible(card))
 				{
 					continue;
 				}
-				bool flag = option.Get();
-				bool num2 = HubInput.In(rectangle);
-				if (num2 && HubInput.Hover(option.Id))
+				bool on = option.Get();
+				bool over = HubInput.In(card);
+				if (over && HubInput.Hover(option.Id))
 				{
-					flag = !flag;
-					option.Set(flag);
+					on = !on;
+					option.Set(on);
 					ClientSettings.Save();
 					HubInput.Sound();
 				}
-				float num3 = HubInput.Anim(option.Id, num2);
-				HubKit.Box(sb, rectangle, Color.Lerp(Theme.Card, Theme.CardHover, num3) * HubPrefs.Opacity);
-				HubIcon.Item(option.Icon).Draw(sb, new Rectangle(rectangle.X + 10, rectangle.Y + 17, 24, 24), Color.White * (flag ? 1f : 0.55f), 2f, 0f);
-				int num4 = rectangle.Width - 44 - 66;
-				HubKit.Text(sb, option.Title, rectangle.X + 44, rectangle.Y + 9, flag ? Theme.Text : Theme.Muted, 0.8f, num4);
-				string[] array = HubKit.Wrap(option.Text, num4, 0.62f, 2);
-				for (int j = 0; j < array.Length; j++)
+				float hover = HubInput.Anim(option.Id, over);
+				HubKit.Box(sb, card, Color.Lerp(Theme.Card, Theme.CardHover, hover) * HubPrefs.Opacity);
+				HubIcon.Item(option.Icon).Draw(sb, new Rectangle(card.X + 10, card.Y + 17, 24, 24), Color.White * (on ? 1f : 0.55f), 2f, 0f);
+				int textWidth = card.Width - 44 - 66;
+				HubKit.Text(sb, option.Title, card.X + 44, card.Y + 9, on ? Theme.Text : Theme.Muted, 0.8f, textWidth);
+				string[] lines = HubKit.Wrap(option.Text, textWidth, 0.62f, 2);
+				for (int j = 0; j < lines.Length; j++)
 				{
-					HubKit.Text(sb, array[j], rectangle.X + 44, rectangle.Y + 27 + j * 14, Theme.Muted, 0.62f);
+					HubKit.Text(sb, lines[j], card.X + 44, card.Y + 27 + j * 14, Theme.Muted, 0.62f);
 				}
-				HubKit.Switch(sb, option.Id + ":sw", new Rectangle(rectangle.Right - 58, rectangle.Y + 17, 46, 24), flag, num2);
+				HubKit.Switch(sb, option.Id + ":sw", new Rectangle(card.Right - 58, card.Y + 17, 46, 24), on, over);
 			}
-			int num5 = (options.Length + num - 1) / num;
-			return num5 * 58 + Math.Max(0, num5 - 1) * 8;
+			int rows = (options.Length + columns - 1) / columns;
+			return rows * 58 + Math.Max(0, rows - 1) * 8;
 		}
 
 		private static int Grid(SpriteBatch sb, string id, IEnumerable<Community.ChatLanguage> languages, Community.ChatLanguage selected, int x, int y, int width, Action<Community.ChatLanguage> pick)
@@ -317,44 +317,44 @@ namespace IxbeLia.Hub
 			// n tiles of at least 158 px with 8 px gaps fit when n * 166 <= width + 8. For width
 			// 500 that gives 3 columns of (500 - 16) / 3 = 161 px, with at least one column
 			// always.
-			int num = Math.Max(1, (width + 8) / 166);
-			int width2 = (width - (num - 1) * 8) / num;
-			int num2 = 0;
+			int columns = Math.Max(1, (width + 8) / 166);
+			int cellWidth = (width - (columns - 1) * 8) / columns;
+			int count = 0;
 			foreach (Community.ChatLanguage language in languages)
 			{
-				Rectangle rectangle = new Rectangle(x + num2 % num * (width2 + 8), y + num2 / num * 44, width2, 36);
+				Rectangle tile = new Rectangle(x + count % columns * (cellWidth + 8), y + count / columns * 44, cellWidth, TileHeight);
 				// The counter also advances for tiles that are scrolled out of view, so positions
 				// and the returned height do not depend on scrolling.
-				num2++;
-				if (!HubInput.Visible(rectangle))
+				count++;
+				if (!HubInput.Visible(tile))
 				{
 					continue;
 				}
-				bool num3 = language == selected;
-				bool num4 = HubInput.In(rectangle);
+				bool chosen = language == selected;
+				bool over = HubInput.In(tile);
 				string tooltip = ((language == Community.ChatLanguages.Auto) ? "Detect the language of each message" : ((language == Community.ChatLanguages.Game) ? "Follow the game's language (Settings > Language)" : (language.Label + " (" + language.Code + ")")));
 				// Clicking the tile that is already selected does nothing.
-				if (num4 && HubInput.Hover(id + ":" + language.Code, tooltip) && !num3)
+				if (over && HubInput.Hover(id + ":" + language.Code, tooltip) && !chosen)
 				{
 					pick(language);
 					HubInput.Sound();
 				}
-				float num5 = HubInput.Anim(id + ":" + language.Code, num4 || num3);
-				Color color = (num3 ? Color.Lerp(Theme.Slot, Theme.Accent, 0.35f) : Color.Lerp(Theme.Card, Theme.CardHover, num5));
-				HubKit.Box(sb, rectangle, color * HubPrefs.Opacity);
-				if (num3)
+				float hover = HubInput.Anim(id + ":" + language.Code, over || chosen);
+				Color color = (chosen ? Color.Lerp(Theme.Slot, Theme.Accent, 0.35f) : Color.Lerp(Theme.Card, Theme.CardHover, hover));
+				HubKit.Box(sb, tile, color * HubPrefs.Opacity);
+				if (chosen)
 				{
-					HubKit.Fill(sb, new Rectangle(rectangle.X + 6, rectangle.Bottom - 4, rectangle.Width - 12, 2), Theme.Accent);
+					HubKit.Fill(sb, new Rectangle(tile.X + 6, tile.Bottom - 4, tile.Width - 12, 2), Theme.Accent);
 				}
-				HubFlags.Draw(sb, language.Code, new Rectangle(rectangle.X + 9, rectangle.Y + 8, 30, 20), (num3 || num4) ? 1f : 0.85f);
-				string text = ((language == Community.ChatLanguages.Auto) ? "Detect" : ((language == Community.ChatLanguages.Game) ? "Game" : language.Name));
-				HubKit.Text(sb, text, rectangle.X + 47, rectangle.Y + 6, num3 ? Color.White : Theme.Text, 0.78f, rectangle.Width - 54);
-				string text2 = ((language == Community.ChatLanguages.Auto) ? "auto" : ((language == Community.ChatLanguages.Game) ? ("now " + Community.ChatLanguages.GameLanguage.Name) : ((language.Native != null && language.Native != language.Name) ? (language.Native + " (" + language.Code + ")") : language.Code)));
-				HubKit.Text(sb, text2, rectangle.X + 47, rectangle.Y + 21, Theme.Muted, 0.6f, rectangle.Width - 54);
+				HubFlags.Draw(sb, language.Code, new Rectangle(tile.X + 9, tile.Y + 8, 30, 20), (chosen || over) ? 1f : 0.85f);
+				string name = ((language == Community.ChatLanguages.Auto) ? "Detect" : ((language == Community.ChatLanguages.Game) ? "Game" : language.Name));
+				HubKit.Text(sb, name, tile.X + 47, tile.Y + 6, chosen ? Color.White : Theme.Text, 0.78f, tile.Width - 54);
+				string detail = ((language == Community.ChatLanguages.Auto) ? "auto" : ((language == Community.ChatLanguages.Game) ? ("now " + Community.ChatLanguages.GameLanguage.Name) : ((language.Native != null && language.Native != language.Name) ? (language.Native + " (" + language.Code + ")") : language.Code)));
+				HubKit.Text(sb, detail, tile.X + 47, tile.Y + 21, Theme.Muted, 0.6f, tile.Width - 54);
 			}
-			int num6 = (num2 + num - 1) / num;
+			int rows = (count + columns - 1) / columns;
 			// Rows are 36 px with 8 px between them. An empty list gives 0.
-			return num6 * 36 + Math.Max(0, num6 - 1) * 8;
+			return rows * TileHeight + Math.Max(0, rows - 1) * 8;
 		}
 
 		private static void PickFrom(Community.ChatLanguage language)
@@ -384,18 +384,18 @@ namespace IxbeLia.Hub
 
 		private static int DrawTry(SpriteBatch sb, int x, int y, int width)
 		{
-			int num = y;
+			int top = y;
 			HubKit.Text(sb, "Try it", x, y, Theme.Text, 0.82f);
 			HubKit.Text(sb, "(only you see this)", x + HubKit.Measure("Try it", 0.82f) + 8f, y + 3, Theme.Muted, 0.66f);
 			y += 24;
-			int num2 = 110;
-			Rectangle rectangle = new Rectangle(x, y, Math.Max(120, width - num2 - 8), 32);
-			_sample = HubKit.Field(sb, "tr:sample", rectangle, _sample, "Hola [i:58] como andas?", 200, HubIcon.Item(171));
+			int buttonWidth = 110;
+			Rectangle field = new Rectangle(x, y, Math.Max(120, width - buttonWidth - 8), 32);
+			_sample = HubKit.Field(sb, "tr:sample", field, _sample, "Hola [i:58] como andas?", 200, HubIcon.Item(171));
 			// Enter in the focused sample field acts like the button. Both go through the same
 			// not-busy, non-blank check.
-			bool flag = HubInput.Focus == "tr:sample" && Main.inputTextEnter;
-			bool flag2 = !_busy && !string.IsNullOrWhiteSpace(_sample);
-			if ((HubKit.Button(sb, "tr:try", new Rectangle(rectangle.Right + 8, y, num2, 32), _busy ? "Translating" : "Translate", Theme.On * 0.6f, null, flag2) || flag) && flag2)
+			bool entered = HubInput.Focus == "tr:sample" && Main.inputTextEnter;
+			bool canTry = !_busy && !string.IsNullOrWhiteSpace(_sample);
+			if ((HubKit.Button(sb, "tr:try", new Rectangle(field.Right + 8, y, buttonWidth, 32), _busy ? "Translating" : "Translate", Theme.On * 0.6f, null, canTry) || entered) && canTry)
 			{
 				// _busy blocks further requests until the callback runs. _result is cleared so the
 				// previous result box disappears while waiting.
@@ -416,25 +416,25 @@ namespace IxbeLia.Hub
 			{
 				// The result is capped at 4 wrapped lines. The box grows by 20 px per line plus 14
 				// px of padding.
-				string[] array = HubKit.Wrap(_resultIsError ? ("Could not translate: " + _result) : _result, width - 12, 0.78f, 4);
-				Rectangle rectangle2 = new Rectangle(x, y, width, 14 + array.Length * 20);
-				HubKit.Box(sb, rectangle2, Theme.Card * HubPrefs.Opacity);
-				for (int i = 0; i < array.Length; i++)
+				string[] lines = HubKit.Wrap(_resultIsError ? ("Could not translate: " + _result) : _result, width - 12, 0.78f, 4);
+				Rectangle box = new Rectangle(x, y, width, 14 + lines.Length * 20);
+				HubKit.Box(sb, box, Theme.Card * HubPrefs.Opacity);
+				for (int i = 0; i < lines.Length; i++)
 				{
 					if (_resultIsError)
 					{
-						HubKit.Text(sb, array[i], x + 10, y + 8 + i * 20, Theme.Danger, 0.78f);
+						HubKit.Text(sb, lines[i], x + 10, y + 8 + i * 20, Theme.Danger, 0.78f);
 					}
 					else
 					{
 						// Successful output is drawn as rich text so bracket tags such as [i:58]
 						// render. Errors are drawn as plain text in the danger colour.
-						HubKit.RichText(sb, array[i], x + 10, y + 8 + i * 20, Theme.Text, 0.78f);
+						HubKit.RichText(sb, lines[i], x + 10, y + 8 + i * 20, Theme.Text, 0.78f);
 					}
 				}
-				y += rectangle2.Height + 4;
+				y += box.Height + 4;
 			}
-			return y - num;
+			return y - top;
 		}
 
 		/// <summary>
