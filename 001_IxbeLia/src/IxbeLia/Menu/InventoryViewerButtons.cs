@@ -363,19 +363,19 @@ namespace IxbeLia.Menu
         /// </summary>
         public static Asset<Texture2D> BiomeBackground(Player p)
         {
-            Asset<Texture2D> texture2D = TextureAssets.MapBGs[0];
-            int num = -1;
+            Asset<Texture2D> background = TextureAssets.MapBGs[0];
+            int mapBackground = -1;
             if (p.ZoneUnderworldHeight)
             {
-                num = 2;
+                mapBackground = 2;
             }
             else if (p.ZoneDungeon)
             {
-                num = 4;
+                mapBackground = 4;
             }
             else if (p.ZoneLihzhardTemple)
             {
-                num = 13;
+                mapBackground = 13;
             }
             else if (p.ZoneDirtLayerHeight || p.ZoneRockLayerHeight)
             {
@@ -383,70 +383,70 @@ namespace IxbeLia.Menu
                 // hive.
                 if (p.ZoneHive)
                 {
-                    num = 15;
+                    mapBackground = 15;
                 }
                 if (p.ZoneGranite)
                 {
-                    num = 16;
+                    mapBackground = 16;
                 }
                 if (p.ZoneMarble)
                 {
-                    num = 17;
+                    mapBackground = 17;
                 }
                 else if (!p.ZoneHive && !p.ZoneGranite && !p.ZoneMarble)
                 {
                     // Glowshroom comes first, then corruption, crimson and hallow, each with
                     // desert and snow variants. After those come snow, jungle and desert, and then
                     // the dirt or rock layer.
-                    num = p.ZoneGlowshroom ? 20 : p.ZoneCorrupt ? p.ZoneDesert ? 39 : !p.ZoneSnow ? 22 : 33 : p.ZoneCrimson ? p.ZoneDesert ? 40 : !p.ZoneSnow ? 23 : 34 : p.ZoneHallow ? p.ZoneDesert ? 41 : !p.ZoneSnow ? 21 : 35 : p.ZoneSnow ? 3 : p.ZoneJungle ? 12 : p.ZoneDesert ? 14 : !p.ZoneRockLayerHeight ? 1 : 31;
+                    mapBackground = p.ZoneGlowshroom ? 20 : p.ZoneCorrupt ? p.ZoneDesert ? 39 : !p.ZoneSnow ? 22 : 33 : p.ZoneCrimson ? p.ZoneDesert ? 40 : !p.ZoneSnow ? 23 : 34 : p.ZoneHallow ? p.ZoneDesert ? 41 : !p.ZoneSnow ? 21 : 35 : p.ZoneSnow ? 3 : p.ZoneJungle ? 12 : p.ZoneDesert ? 14 : !p.ZoneRockLayerHeight ? 1 : 31;
                 }
             }
             else if (p.ZoneGlowshroom)
             {
-                num = 19;
+                mapBackground = 19;
             }
             else if (p.ZoneSkyHeight)
             {
-                num = 32;
+                mapBackground = 32;
             }
             else if (p.ZoneCorrupt)
             {
-                num = !p.ZoneDesert ? 5 : 36;
+                mapBackground = !p.ZoneDesert ? 5 : 36;
             }
             else if (p.ZoneCrimson)
             {
-                num = !p.ZoneDesert ? 6 : 37;
+                mapBackground = !p.ZoneDesert ? 6 : 37;
             }
             else if (p.ZoneHallow)
             {
-                num = !p.ZoneDesert ? 7 : 38;
+                mapBackground = !p.ZoneDesert ? 7 : 38;
             }
             else if (p.ZoneBeach)
             {
-                num = 10;
+                mapBackground = 10;
             }
             else if (p.ZoneSnow)
             {
-                num = 11;
+                mapBackground = 11;
             }
             else if (p.ZoneJungle)
             {
-                num = 8;
+                mapBackground = 8;
             }
             else if (p.ZoneDesert)
             {
-                num = 9;
+                mapBackground = 9;
             }
             else if (p.ZoneGraveyard)
             {
-                num = 26;
+                mapBackground = 26;
             }
             // An index outside MapBGs keeps the default.
-            if (num > -1 && num < TextureAssets.MapBGs.Length)
+            if (mapBackground > -1 && mapBackground < TextureAssets.MapBGs.Length)
             {
-                texture2D = TextureAssets.MapBGs[num];
+                background = TextureAssets.MapBGs[mapBackground];
             }
-            return texture2D;
+            return background;
         }
     }
 }

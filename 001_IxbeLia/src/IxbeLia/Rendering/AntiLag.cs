@@ -240,12 +240,12 @@ namespace IxbeLia.Rendering
 
       internal static void ParticleLimiterCommand(CommandContext command)
       {
-         int num;
-         if (command.Parts.Length > 1 && int.TryParse(command.Parts[1], out num))
+         int limit;
+         if (command.Parts.Length > 1 && int.TryParse(command.Parts[1], out limit))
          {
             // The limit is clamped to 50–6000: "20" becomes 50 and "10000" becomes 6000. A valid
             // number always enables the limiter.
-            ParticleLimit = Utils.Clamp(num, 50, 6000);
+            ParticleLimit = Utils.Clamp(limit, 50, 6000);
             ParticleLimiter = true;
          }
          else ParticleLimiter = !ParticleLimiter;
@@ -257,12 +257,12 @@ namespace IxbeLia.Rendering
       {
          if (command.Parts.Length > 1)
          {
-            int num;
+            int percent;
             // A trailing percent sign is allowed, so "75%" sets 75. Out-of-range or non-numeric
             // input leaves DustLevel unchanged.
-            if (int.TryParse(command.Parts[1].TrimEnd('%'), out num) && num >= 0 && num <= 100)
+            if (int.TryParse(command.Parts[1].TrimEnd('%'), out percent) && percent >= 0 && percent <= 100)
             {
-               DustLevel = num;
+               DustLevel = percent;
                ClientChat.Info("Dust level changed to " + DustLevel + "%");
             }
             else

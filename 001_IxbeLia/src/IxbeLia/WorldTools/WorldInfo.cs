@@ -218,7 +218,7 @@ namespace IxbeLia.WorldTools
             // Builds a rank from GameMode: 1 → 2, 2 → 3, anything else → 1. getGoodWorld adds one,
             // so Master with getGoodWorld gives 4 (Legendary), and Classic with getGoodWorld is
             // labelled Expert.
-            int num = Main.GameMode switch
+            int rank = Main.GameMode switch
             {
                 1 => 2,
                 2 => 3,
@@ -226,17 +226,16 @@ namespace IxbeLia.WorldTools
             };
             if (Main.getGoodWorld)
             {
-                num++;
+                rank++;
             }
 
-            string textValue = num switch
+            return rank switch
             {
                 2 => Language.GetTextValue("Terraria.UI.Expert"),
                 3 => Language.GetTextValue("Terraria.UI.Master"),
                 4 => Language.GetTextValue("Terraria.UI.Legendary"),
                 _ => Language.GetTextValue("Terraria.UI.Normal"),
             };
-            return textValue;
         }
 
         public static string WorldPurityStatus()
@@ -354,7 +353,7 @@ namespace IxbeLia.WorldTools
             // sent.
             if (Main.netMode != 1)
             {
-                int num;
+                int spawned;
                 switch (type)
                 {
                     case -2:
@@ -388,15 +387,15 @@ namespace IxbeLia.WorldTools
                     case 370:
                         // The +100 puts 370 back at screen-center height instead of 100 px above
                         // it.
-                        num = NPC.NewNPC(NPC.GetBossSpawnSource(Main.myPlayer), (int)spawnPoint.X, (int)spawnPoint.Y + 100, 370);
-                        Main.NewText(L10n.T(Language.GetTextValue("Announcement.HasAwoken", Main.npc[num].TypeName)), 175, 75);
+                        spawned = NPC.NewNPC(NPC.GetBossSpawnSource(Main.myPlayer), (int)spawnPoint.X, (int)spawnPoint.Y + 100, 370);
+                        Main.NewText(L10n.T(Language.GetTextValue("Announcement.HasAwoken", Main.npc[spawned].TypeName)), 175, 75);
                         break;
                     case 439:
-                        num = NPC.NewNPC(NPC.GetBossSpawnSource(Main.myPlayer), (int)spawnPoint.X, (int)spawnPoint.Y, 439);
+                        spawned = NPC.NewNPC(NPC.GetBossSpawnSource(Main.myPlayer), (int)spawnPoint.X, (int)spawnPoint.Y, 439);
                         // The NPC faces against the player's direction, i.e. back toward the
                         // player it spawned in front of.
-                        Main.npc[num].direction = Main.npc[num].spriteDirection = ((localPlayer.direction <= 0) ? 1 : (-1));
-                        Main.NewText(L10n.T(Language.GetTextValue("Announcement.HasAwoken", Main.npc[num].TypeName)), 175, 75);
+                        Main.npc[spawned].direction = Main.npc[spawned].spriteDirection = ((localPlayer.direction <= 0) ? 1 : (-1));
+                        Main.NewText(L10n.T(Language.GetTextValue("Announcement.HasAwoken", Main.npc[spawned].TypeName)), 175, 75);
                         break;
                     case 636:
                         NPC.SpawnBoss((int)spawnPoint.X, (int)spawnPoint.Y, type, Main.myPlayer);
