@@ -611,13 +611,13 @@ namespace IxbeLia.Hub
             // shot pattern
             y = Section(sb, "Shot pattern", "Shoots like the weapon you pick (its real code). The preview shows one use.", x, y, width);
             var patterns = new List<Choice>();
-            for (int b2 = 0; b2 < 94; b2++)
+            for (int behavior = 0; behavior < ShootBehaviors.Count; behavior++)
             {
-                int source = ShootBehaviors.Source(b2);
-                string name = ShootBehaviors.Name(b2);
-                HubIcon icon = source > 0 ? HubIcon.Item(source) : HubIcon.Item(b2 == 0 ? 40 : 1345);
+                int source = ShootBehaviors.Source(behavior);
+                string name = ShootBehaviors.Name(behavior);
+                HubIcon icon = source > 0 ? HubIcon.Item(source) : HubIcon.Item(behavior == 0 ? 40 : 1345);
                 string label = source > 0 ? L10n.F("{0} (like {1})", name, Lang.GetItemNameValue(source)) : name;
-                patterns.Add(new Choice(b2, icon, label));
+                patterns.Add(new Choice(behavior, icon, label));
             }
             y = Icons(sb, "pattern", patterns, item.itemShootBehavior, x, y, width, v => { item.itemShootBehavior = v; });
             return y;
