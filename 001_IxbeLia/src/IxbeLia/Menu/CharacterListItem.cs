@@ -404,7 +404,7 @@ namespace IxbeLia.Menu
 			CloneFromIndex();
 			UpdateBackgroundColor();
 			var color = (!IsActive) ? Color.DarkGray : (IsServerSlot ? Color.DeepPink : Color.White);
-			var color2 = IsActive ? Color.White : Color.DarkGray;
+			var iconColor = IsActive ? Color.White : Color.DarkGray;
 			var s = GetNamePrefix() + ((OurPlayer.name.Length > 0) ? OurPlayer.name : (IsActive ? "(No Name)" : ""));
 			Utils.DrawBorderString(spriteBatch, L10n.T(s), new Vector2(left + 6f, dimensions.Y - 2f), color);
 			// The divider stretches from the end of the preview to the panel's outer right edge;
@@ -413,22 +413,22 @@ namespace IxbeLia.Menu
 			var position = new Vector2(left + 6f, innerDimensions.Y + 29f);
 			// Panel widths are widened or narrowed for languages whose labels need different
 			// space.
-			var num = 215f;
+			var statsWidth = 215f;
 			if (GameCulture.FromCultureName(GameCulture.CultureName.Chinese).IsActive)
 			{
-				num = 270f;
+				statsWidth = 270f;
 			}
-			var position2 = position;
-			DrawPanel(spriteBatch, position2, num);
-			spriteBatch.Draw(TextureAssets.Heart.Value, position2 + new Vector2(5f, 2f), color2);
-			position2.X += 10f + TextureAssets.Heart.Width();
-			Utils.DrawBorderString(spriteBatch, L10n.T((IsServerSlot ? "∞" : OurPlayer.statLifeMax2.ToString()) + Language.GetTextValue("GameUI.PlayerLifeMax")), position2 + new Vector2(0f, 3f), color);
-			position2.X += 85f;
-			spriteBatch.Draw(TextureAssets.Mana.Value, position2 + new Vector2(5f, 2f), color2);
-			position2.X += 8f + TextureAssets.Mana.Width();
-			Utils.DrawBorderString(spriteBatch, L10n.T((IsServerSlot ? "∞" : OurPlayer.statManaMax2.ToString()) + Language.GetTextValue("GameUI.PlayerManaMax")), position2 + new Vector2(0f, 3f), color);
-			position.X += num + 5f;
-			var position3 = position;
+			var statsAt = position;
+			DrawPanel(spriteBatch, statsAt, statsWidth);
+			spriteBatch.Draw(TextureAssets.Heart.Value, statsAt + new Vector2(5f, 2f), iconColor);
+			statsAt.X += 10f + TextureAssets.Heart.Width();
+			Utils.DrawBorderString(spriteBatch, L10n.T((IsServerSlot ? "∞" : OurPlayer.statLifeMax2.ToString()) + Language.GetTextValue("GameUI.PlayerLifeMax")), statsAt + new Vector2(0f, 3f), color);
+			statsAt.X += 85f;
+			spriteBatch.Draw(TextureAssets.Mana.Value, statsAt + new Vector2(5f, 2f), iconColor);
+			statsAt.X += 8f + TextureAssets.Mana.Width();
+			Utils.DrawBorderString(spriteBatch, L10n.T((IsServerSlot ? "∞" : OurPlayer.statManaMax2.ToString()) + Language.GetTextValue("GameUI.PlayerManaMax")), statsAt + new Vector2(0f, 3f), color);
+			position.X += statsWidth + 5f;
+			var difficultyAt = position;
 			var width = 140f;
 			if (GameCulture.FromCultureName(GameCulture.CultureName.Chinese).IsActive)
 			{
@@ -438,24 +438,24 @@ namespace IxbeLia.Menu
 			{
 				width = 160f;
 			}
-			DrawPanel(spriteBatch, position3, width);
-			var s2 = "";
+			DrawPanel(spriteBatch, difficultyAt, width);
+			var difficultyText = "";
 			var baseColor = Color.White;
 			switch (OurPlayer.difficulty)
 			{
 				case 0:
-					s2 = Language.GetTextValue("UI.Softcore");
+					difficultyText = Language.GetTextValue("UI.Softcore");
 					break;
 				case 1:
-					s2 = Language.GetTextValue("UI.Mediumcore");
+					difficultyText = Language.GetTextValue("UI.Mediumcore");
 					baseColor = Main.mcColor;
 					break;
 				case 2:
-					s2 = Language.GetTextValue("UI.Hardcore");
+					difficultyText = Language.GetTextValue("UI.Hardcore");
 					baseColor = Main.hcColor;
 					break;
 				case 3:
-					s2 = Language.GetTextValue("UI.Creative");
+					difficultyText = Language.GetTextValue("UI.Creative");
 					baseColor = Main.creativeModeColor;
 					break;
 			}
@@ -463,7 +463,7 @@ namespace IxbeLia.Menu
 			// A difficulty outside 0..3 leaves empty white text.
 			if (IsServerSlot)
 			{
-				s2 = "Operator";
+				difficultyText = "Operator";
 				baseColor = Color.Purple;
 			}
 			if (!IsActive)
@@ -472,15 +472,15 @@ namespace IxbeLia.Menu
 			}
 			// This centers the text: half the panel width minus half the text width. With a 140
 			// panel and 60px of text, the offset is 40.
-			position3 += new Vector2(width * 0.5f - FontAssets.MouseText.Value.MeasureString(L10n.T(s2)).X * 0.5f, 3f);
-			Utils.DrawBorderString(spriteBatch, L10n.T(s2), position3, baseColor);
+			difficultyAt += new Vector2(width * 0.5f - FontAssets.MouseText.Value.MeasureString(L10n.T(difficultyText)).X * 0.5f, 3f);
+			Utils.DrawBorderString(spriteBatch, L10n.T(difficultyText), difficultyAt, baseColor);
 			position.X += width + 5f;
 			var pos = position;
 			// The last panel takes whatever width is left up to the inner right edge.
-			var width2 = innerDimensions.X + innerDimensions.Width - pos.X;
-			DrawPanel(spriteBatch, pos, width2);
+			var indexWidth = innerDimensions.X + innerDimensions.Width - pos.X;
+			DrawPanel(spriteBatch, pos, indexWidth);
 			var text = "Index " + PlayerIndex;
-			pos += new Vector2(width2 * 0.5f - FontAssets.MouseText.Value.MeasureString(L10n.T(text)).X * 0.5f, 3f);
+			pos += new Vector2(indexWidth * 0.5f - FontAssets.MouseText.Value.MeasureString(L10n.T(text)).X * 0.5f, 3f);
 			Utils.DrawBorderString(spriteBatch, L10n.T(text), pos, color);
 		}
 
