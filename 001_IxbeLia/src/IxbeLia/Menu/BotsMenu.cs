@@ -271,7 +271,7 @@ namespace IxbeLia.Menu
             _scroll = MathHelper.Clamp(_scroll, 0f, maxScroll);
             HubInput.BeginClip(sb, content);
             int body = content.Y - (int)_scroll;
-            int endY = _tab switch
+            int drawnHeight = _tab switch
             {
                 1 => HubBots.DrawNew(sb, content.X, body, content.Width - 4),
                 2 => HubBots.DrawSaved(sb, content.X, body, content.Width - 4),
@@ -281,7 +281,7 @@ namespace IxbeLia.Menu
                 _ => HubBots.DrawSessions(sb, content.X, body, content.Width - 4),
             };
             HubInput.EndClip(sb);
-            _contentHeight = endY + 10;
+            _contentHeight = drawnHeight + 10;
             if (_contentHeight > viewport)
                 _scroll = HubKit.Scrollbar(sb, "bm:scroll", new Rectangle(content.Right + 4, content.Y, 12, content.Height),
                     _scroll, _contentHeight, viewport, ref _scrollDrag, ref _scrollFrom);
