@@ -128,9 +128,9 @@ namespace IxbeLia.Hub
             if (!button) return false;
 
             // The 16px icon sits 24px in from the chip's right edge.
-            Rectangle x2 = new Rectangle(box.Right - 24, box.Y + 7, 16, 16);
+            Rectangle iconBox = new Rectangle(box.Right - 24, box.Y + 7, 16, 16);
             HubIcon icon = HubIcon.Texture(keep ? "Images/UI/ButtonFavoriteInactive" : "Images/UI/SearchCancel");
-            return HubKit.BareIcon(sb, id, x2, icon, tooltip, Color.White, 2f);
+            return HubKit.BareIcon(sb, id, iconBox, icon, tooltip, Color.White, 2f);
         }
 
         static string _typed = "";

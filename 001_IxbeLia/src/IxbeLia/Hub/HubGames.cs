@@ -209,10 +209,10 @@ namespace IxbeLia.Hub
                     // The button reads "Invited..." only on the row and game of the waiting
                     // invitation.
                     bool awaiting = GameLobby.Outgoing != null && GameLobby.Outgoing.To == who && GameLobby.Outgoing.Game == game;
-                    string id2 = "games:invite:" + game.Id + ":" + who;
+                    string inviteId = "games:invite:" + game.Id + ":" + who;
                     // An invite button is enabled only when no single-player invitation is waiting
                     // and you are not in an online match.
-                    if (HubKit.Button(sb, id2, new Rectangle(bx, row.Y + 7, w, 30), awaiting ? "Invited..." : game.Name, Theme.Slot, L10n.F("Invite to {0}", L10n.T(game.Name)), !waiting && !GameLobby.InOnlineMatch, HubIcon.Game(game)))
+                    if (HubKit.Button(sb, inviteId, new Rectangle(bx, row.Y + 7, w, 30), awaiting ? "Invited..." : game.Name, Theme.Slot, L10n.F("Invite to {0}", L10n.T(game.Name)), !waiting && !GameLobby.InOnlineMatch, HubIcon.Game(game)))
                         GameLobby.InvitePlayer(game, who);
                     bx += w + 4;
                 }

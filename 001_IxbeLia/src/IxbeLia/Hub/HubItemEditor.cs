@@ -1186,8 +1186,8 @@ namespace IxbeLia.Hub
             // Whole steps only, up to three times. For example, a 12x12 crop in a 40-wide box gets
             // w = 36 and s = 3, so it is drawn at 3. A 10x14 crop gets s = 2.57, so it is drawn at
             // 2. Only crops larger than the box are scaled by a fraction.
-            float inst2 = s >= 1f ? Math.Min(3f, (float)Math.Floor(s)) : s;
-            sb.Draw(tex, center, crop, Color.White, 0f, new Vector2(crop.Width, crop.Height) / 2f, inst2, SpriteEffects.None, 0f);
+            float drawScale = s >= 1f ? Math.Min(3f, (float)Math.Floor(s)) : s;
+            sb.Draw(tex, center, crop, Color.White, 0f, new Vector2(crop.Width, crop.Height) / 2f, drawScale, SpriteEffects.None, 0f);
         }
 
         private static void DrawProjectile(SpriteBatch sb, int type, Rectangle box)
@@ -1220,12 +1220,12 @@ namespace IxbeLia.Hub
             int npc = ProjectileSourceNpc(type);
             if (npc > 0)
             {
-                var art2 = TextureAssets.Npc[npc];
-                if (!art2.IsLoaded) { Main.instance.LoadNPC(npc); return; }
+                var npcArt = TextureAssets.Npc[npc];
+                if (!npcArt.IsLoaded) { Main.instance.LoadNPC(npc); return; }
                 // NPC looks are keyed by the negated NPC id, so they share the cache with
                 // projectile looks without clashing.
-                var look = LookOf(-npc, art2, Main.npcFrameCount[npc]);
-                if (look != null && look.Good) { DrawSprite(sb, art2.Value, look.Crop, box, false); return; }
+                var look = LookOf(-npc, npcArt, Main.npcFrameCount[npc]);
+                if (look != null && look.Good) { DrawSprite(sb, npcArt.Value, look.Crop, box, false); return; }
             }
             if (own.Good) DrawSprite(sb, art.Value, own.Crop, box, true);
             else HubKit.Text(sb, "?", box.Center.X - 4, box.Center.Y - 9, Theme.Muted, 0.8f);
@@ -1381,10 +1381,10 @@ namespace IxbeLia.Hub
             _pickerScroll = HubKit.Scrollbar(sb, "itemed:pickbar", new Rectangle(area.Right - 12, area.Y + 6, 10, area.Height - 12),
                 _pickerScroll, total, inner.Height, ref _pickerDrag, ref _pickerDragFrom);
 
-            bool oldClip = HubInput.Clipping; var oldClip2 = HubInput.Clip;
+            bool oldClip = HubInput.Clipping; var oldClipArea = HubInput.Clip;
             // Clipping is limited to this grid and to any clip already active, and the outer clip
             // is restored afterwards.
-            HubInput.BeginClip(sb, oldClip ? Rectangle.Intersect(inner, oldClip2) : inner);
+            HubInput.BeginClip(sb, oldClip ? Rectangle.Intersect(inner, oldClipArea) : inner);
             // Only the rows in view, plus one partly shown row, are drawn.
             int first = (int)(_pickerScroll / square), last = Math.Min(rows - 1, first + inner.Height / square + 1);
             for (int row = first; row <= last; row++)
@@ -1403,7 +1403,7 @@ namespace IxbeLia.Hub
                     if (hover && HubInput.Hover("itemed:pick:" + entry.Id, entry.Name + "  #" + entry.Id)) Picked(entry.Id);
                 }
             HubInput.EndClip(sb);
-            if (oldClip) HubInput.BeginClip(sb, oldClip2);
+            if (oldClip) HubInput.BeginClip(sb, oldClipArea);
             HubKit.RawText(sb, L10n.F("{0} found", entries.Count), x, area.Bottom + 4, Theme.Muted, 0.6f);
             return area.Bottom + 24;
         }
@@ -1568,11 +1568,11 @@ namespace IxbeLia.Hub
                 HubIcon.Item(icon).Draw(sb, new Rectangle(row.X + 7, row.Y + 7, 20, 20), Color.White);
             }
             int cx = compact ? row.X : row.X + 32;
-            int label1 = compact ? 56 : Math.Min(170, (int)(width * 0.36f));
-            HubKit.Text(sb, label, cx, row.Y + 9, Theme.Muted, 0.6f, label1);
-            if (hint != null) HubKit.RawText(sb, hint, cx, row.Y + 22, Theme.Accent * 0.9f, 0.48f, label1);
+            int labelWidth = compact ? 56 : Math.Min(170, (int)(width * 0.36f));
+            HubKit.Text(sb, label, cx, row.Y + 9, Theme.Muted, 0.6f, labelWidth);
+            if (hint != null) HubKit.RawText(sb, hint, cx, row.Y + 22, Theme.Accent * 0.9f, 0.48f, labelWidth);
 
-            var track = new Rectangle(cx + label1 + 6, row.Y + 7, row.Right - (cx + label1 + 6) - 74 - 14, 20);
+            var track = new Rectangle(cx + labelWidth + 6, row.Y + 7, row.Right - (cx + labelWidth + 6) - 74 - 14, 20);
             // The divisor is at least 1e-6, so a zero-width range gives no division by zero.
             // Values outside min..max pin the handle to an end without changing the value.
             float frac = (float)((Math.Min(max, Math.Max(min, value)) - min) / Math.Max(1e-6, max - min));
@@ -1596,12 +1596,12 @@ namespace IxbeLia.Hub
             string typed = HubInput.Focus == typeId && _typing.TryGetValue(typeId, out var letters) ? letters : Format(value, decimals);
             string now = HubKit.Field(sb, typeId, new Rectangle(row.Right - 74 - 6, row.Y + 3, 74, 28), typed, "", 9);
             if (HubInput.Focus == typeId) _typing[typeId] = now;
-            else if (_typing.TryGetValue(typeId, out string letters2))
+            else if (_typing.TryGetValue(typeId, out string lastTyped))
             {
                 _typing.Remove(typeId);
                 // A comma is read as a decimal point, so "1,5" gives 1.5. Text that fails to parse
                 // is dropped and the item is left unchanged.
-                if (target != null && double.TryParse(letters2.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double v))
+                if (target != null && double.TryParse(lastTyped.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double v))
                 {
                     // Typed values have no upper slider limit, only hardMax. The lower bound is
                     // min or 0, whichever is smaller: damage gets 0, reach gets -10. Use and

@@ -313,8 +313,8 @@ namespace IxbeLia.Hub
 
             y = stage.Bottom + 8;
             HubKit.RawText(sb, last.Name, x, y, Color.White, 0.76f, width * 0.6f);
-            string size2 = L10n.F("{0} x {1} blocks", last.Width, last.Height);
-            HubKit.RawText(sb, size2, x + width - HubKit.Measure(size2, 0.72f), y, Theme.Accent, 0.72f);
+            string sizeText = L10n.F("{0} x {1} blocks", last.Width, last.Height);
+            HubKit.RawText(sb, sizeText, x + width - HubKit.Measure(sizeText, 0.72f), y, Theme.Accent, 0.72f);
             y += 22;
             string stats = L10n.F("{0} walls, {1} blocks · {2} kinds · {3} paints · made in {4} s",
                 last.Walls, last.Blocks, last.Kinds, last.Paints, last.Seconds.ToString("0.0", CultureInfo.InvariantCulture));

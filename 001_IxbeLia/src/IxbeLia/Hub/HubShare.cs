@@ -239,9 +239,9 @@ public static partial class HubShare
 			// A file that can't be read shows as 0 B.
 			try { size = new FileInfo(path).Length; } catch { }
 			// Sizes are whole kilobytes, rounded down: 1536 bytes shows as 1 KB.
-			string size2 = size >= 1024 ? (size / 1024) + " KB" : size + " B";
+			string sizeText = size >= 1024 ? (size / 1024) + " KB" : size + " B";
 
-			Lines(sb, row, face.Right + 10, Path.GetFileNameWithoutExtension(path), size2 + "   " + File.GetLastWriteTime(path).ToString("g"), buttonsWidth);
+			Lines(sb, row, face.Right + 10, Path.GetFileNameWithoutExtension(path), sizeText + "   " + File.GetLastWriteTime(path).ToString("g"), buttonsWidth);
 
 			int pressed = Buttons(sb, "share:sch:" + path.GetHashCode(), row,
 				("Paste", Green, "Loads it to paste, like dropping it on the game.", inWorld),

@@ -338,16 +338,16 @@ namespace IxbeLia.Hub
             for (int i = 0; i < KindNames.Length; i++)
             {
                 string label = L10n.T(KindNames[i]);
-                int width2 = (int)HubKit.Measure(label, 0.78f) + 50;
+                int buttonWidth = (int)HubKit.Measure(label, 0.78f) + 50;
                 bool selected = (int)_kind == i;
-                if (HubKit.Button(sb, "spriteart:kind:" + i, new Rectangle(kindX, y, width2, 30), label,
+                if (HubKit.Button(sb, "spriteart:kind:" + i, new Rectangle(kindX, y, buttonWidth, 30), label,
                     selected ? Color.Lerp(Theme.Slot, Theme.Accent, 0.45f) : Theme.Slot, null, true, HubIcon.Item(KindIcons[i])))
                 {
                     _kind = (Kind)i;
                     // A new kind drops the pick, since its type number belongs to the old kind.
                     _picked = null;
                 }
-                kindX += width2 + 5;
+                kindX += buttonWidth + 5;
             }
 
             List<Sprite> results = Results();
