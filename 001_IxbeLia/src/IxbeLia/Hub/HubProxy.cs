@@ -561,11 +561,11 @@ namespace IxbeLia.Hub
 
             // Buttons.
             int bw = Math.Min(200, (width - 16) / 3);
-            var list = new Rectangle(x, y, bw, 32);
+            var refreshButton = new Rectangle(x, y, bw, 32);
             // The reload button is disabled only while Activity starts with "Downloading", so it
             // depends on that exact wording from ProxyPool.
             bool busy = ProxyPool.Activity != null && ProxyPool.Activity.StartsWith("Downloading");
-            if (HubKit.Button(sb, "px:refresh", list, "Reload the lists", Theme.On * 0.55f, "Downloads every list again and tests what is new", !busy, HubIcon.Item(509)))
+            if (HubKit.Button(sb, "px:refresh", refreshButton, "Reload the lists", Theme.On * 0.55f, "Downloads every list again and tests what is new", !busy, HubIcon.Item(509)))
             { ProxyPool.Refresh(); HubInput.Sound(12); }
             if (HubKit.Button(sb, "px:retest", new Rectangle(x + bw + 8, y, bw, 32), "Test the good ones", Theme.Slot, "Tests the working proxies again now", true, HubIcon.Item(3099)))
             { ProxyPool.RetestWorking(); HubInput.Sound(12); }

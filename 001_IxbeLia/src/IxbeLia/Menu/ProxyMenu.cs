@@ -211,8 +211,7 @@ namespace IxbeLia.Menu
         {
             // Runs even while closed, so ProxyPool always knows whether a multiplayer client game
             // is running.
-            bool flag = !Main.gameMenu && Main.netMode == 1;
-            ProxyPool.PlayingOnline = flag;
+            ProxyPool.PlayingOnline = !Main.gameMenu && Main.netMode == 1;
             if (!IsOpen)
             {
                 return;
