@@ -206,7 +206,7 @@ namespace Terraria.STW.UI
 					}
 					if (vector.X > (float)Main.screenWidth - x)
 					{
-						vector.X = (float)(Main.screenWidth - 460);
+						vector.X = (float)Main.screenWidth - x;
 					}
 					Utils.DrawBorderStringFourWay(spriteBatch, Main.fontMouseText, text, vector.X, vector.Y, new Color((int)Main.mouseTextColor, (int)Main.mouseTextColor, (int)Main.mouseTextColor, (int)Main.mouseTextColor), Color.Black, Vector2.Zero, 1f);
 					break;
