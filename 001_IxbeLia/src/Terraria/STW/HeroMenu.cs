@@ -1298,7 +1298,7 @@ namespace Terraria.STW
                         int maxPages = 1;
                         string Base = STWLang.GetLoreBookText(HeroMenu.activeLore, HeroMenu.loreBook);
                         string[] lineArray = Utils.WordwrapString(Base, Main.fontMouseText, 360, 150, out int lineAmount);
-                        maxPages = (int)Math.Ceiling(lineAmount / 12f);
+                        maxPages = (int)Math.Ceiling((lineAmount + 1) / 12f);
                         Vector2 pageTxt = Utils.DrawBorderString(sb, HeroMenu.loreBookPage + "/" + maxPages, rightDown, Color.White, 1f, 0.5f, 0f, -1);
                         GUIHover = new Rectangle((int)rightDown.X - (int)pageTxt.X / 2 - 3, (int)rightDown.Y - (int)pageTxt.Y / 2 + 10, (int)pageTxt.X + 5, (int)pageTxt.Y + 3);
                         if (GUIHover.Contains(new Point(Main.mouseX, Main.mouseY)))
@@ -1725,7 +1725,7 @@ namespace Terraria.STW
                         int maxPages = 1;
                         string Base = STWLang.GetGameTipText(HeroMenu.gameTipCategory, HeroMenu.gameTip);
                         string[] lineArray = Utils.WordwrapString(Base, Main.fontMouseText, 360, 150, out int lineAmount);
-                        maxPages = (int)Math.Ceiling(lineAmount / 12f);
+                        maxPages = (int)Math.Ceiling((lineAmount + 1) / 12f);
                         Vector2 pageTxt = Utils.DrawBorderString(sb, HeroMenu.gameTipPage + "/" + maxPages, rightDown, Color.White, 1f, 0.5f, 0f, -1);
                         GUIHover = new Rectangle((int)rightDown.X - (int)pageTxt.X / 2 - 3, (int)rightDown.Y - (int)pageTxt.Y / 2 + 10, (int)pageTxt.X + 5, (int)pageTxt.Y + 3);
                         if (GUIHover.Contains(new Point(Main.mouseX, Main.mouseY)))
