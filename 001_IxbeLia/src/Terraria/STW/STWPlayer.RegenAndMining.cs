@@ -137,61 +137,61 @@ namespace Terraria.STW
                 base.lifeRegen++;
                 base.lifeRegenTime++;
             }
-            float num = 0f;
+            float regenBonus = 0f;
             if (base.lifeRegenTime >= 300)
             {
-                num += 1f;
+                regenBonus += 1f;
             }
             if (base.lifeRegenTime >= 600)
             {
-                num += 1f;
+                regenBonus += 1f;
             }
             if (base.lifeRegenTime >= 900)
             {
-                num += 1f;
+                regenBonus += 1f;
             }
             if (base.lifeRegenTime >= 1200)
             {
-                num += 1f;
+                regenBonus += 1f;
             }
             if (base.lifeRegenTime >= 1500)
             {
-                num += 1f;
+                regenBonus += 1f;
             }
             if (base.lifeRegenTime >= 1800)
             {
-                num += 1f;
+                regenBonus += 1f;
             }
             if (base.lifeRegenTime >= 2400)
             {
-                num += 1f;
+                regenBonus += 1f;
             }
             if (base.lifeRegenTime >= 3000)
             {
-                num += 1f;
+                regenBonus += 1f;
             }
             if (base.lifeRegenTime >= 3600)
             {
-                num += 1f;
+                regenBonus += 1f;
                 base.lifeRegenTime = 3600;
             }
             if ((base.velocity.X != 0f) && (base.grappling[0] <= 0))
             {
-                num *= 0.5f;
+                regenBonus *= 0.5f;
             }
             else
             {
-                num *= 1.25f;
+                regenBonus *= 1.25f;
             }
             if ((base.whoAmI == Main.myPlayer) && Main.campfire)
             {
-                num *= 1.1f;
+                regenBonus *= 1.1f;
             }
-            float num2 = (((float)base.statLifeMax2) / 400f);
-            num2 *= 0.85f;
-            num2 += 0.15f;
-            num *= num2;
-            base.lifeRegen += (int)Math.Round((double)(double)num);
+            float maxLifeScale = (((float)base.statLifeMax2) / 400f);
+            maxLifeScale *= 0.85f;
+            maxLifeScale += 0.15f;
+            regenBonus *= maxLifeScale;
+            base.lifeRegen += (int)Math.Round((double)regenBonus);
             base.lifeRegenCount += base.lifeRegen;
             while (base.lifeRegenCount >= 120)
             {
@@ -264,11 +264,11 @@ namespace Terraria.STW
                 //Nebula Armor Mana thing
                 if (nebulaLevelMana > 0)
                 {
-                    int num = 6;
+                    int manaPerPoint = 6;
                     nebulaManaCounter += nebulaLevelMana;
-                    if (nebulaManaCounter >= num)
+                    if (nebulaManaCounter >= manaPerPoint)
                     {
-                        nebulaManaCounter -= num;
+                        nebulaManaCounter -= manaPerPoint;
                         statMana++;
                         if (statMana >= statManaMax2)
                         {
@@ -320,30 +320,30 @@ namespace Terraria.STW
                     {
                         base.manaRegen += this.statManaMax2 / 4;
                     }
-                    float num2 = (((float)base.statMana) / ((float)this.statManaMax2)) * 0.8f;
-                    num2 += 0.2f;
+                    float manaScale = (((float)base.statMana) / ((float)this.statManaMax2)) * 0.8f;
+                    manaScale += 0.2f;
                     if (base.manaRegenBuff)
                     {
                         switch (this.manaRegenBuffMagnitude)
                         {
                             case 0:
-                                num2 += 0.25f;
+                                manaScale += 0.25f;
                                 break;
 
                             case 1:
-                                num2 += 0.5f;
+                                manaScale += 0.5f;
                                 break;
 
                             case 2:
-                                num2 += 1f;
+                                manaScale += 1f;
                                 break;
 
                             case 3:
-                                num2 += 1.5f;
+                                manaScale += 1.5f;
                                 break;
                         }
                     }
-                    base.manaRegen = (int)((base.manaRegen * num2) * 1.15);
+                    base.manaRegen = (int)((base.manaRegen * manaScale) * 1.15);
                     if (base.manaRegen < 1)
                     {
                         base.manaRegen = 1;
@@ -356,24 +356,24 @@ namespace Terraria.STW
                 base.manaRegenCount += base.manaRegen;
                 while (base.manaRegenCount >= 120)
                 {
-                    bool flag = false;
+                    bool manaGained = false;
                     base.manaRegenCount -= 120;
                     if (base.statMana < this.statManaMax2)
                     {
                         base.statMana++;
-                        flag = true;
+                        manaGained = true;
                     }
                     if (base.statMana >= this.statManaMax2)
                     {
-                        if ((base.whoAmI == Main.myPlayer) && flag)
+                        if ((base.whoAmI == Main.myPlayer) && manaGained)
                         {
                             Main.PlaySound(0x19, -1, -1, 1);
-                            for (int num4 = 0; num4 < 5; num4++)
+                            for (int i = 0; i < 5; i++)
                             {
-                                int num5 = Dust.NewDust(base.position, base.width, base.height, 0x2d, 0f, 0f, 0xff, new Color(), ((float)Main.rand.Next(20, 0x1a)) * 0.1f);
-                                Main.dust[num5].noLight = true;
-                                Main.dust[num5].noGravity = true;
-                                Main.dust[num5].velocity *= 0.5f;
+                                int dustIndex = Dust.NewDust(base.position, base.width, base.height, 0x2d, 0f, 0f, 0xff, new Color(), ((float)Main.rand.Next(20, 0x1a)) * 0.1f);
+                                Main.dust[dustIndex].noLight = true;
+                                Main.dust[dustIndex].noGravity = true;
+                                Main.dust[dustIndex].velocity *= 0.5f;
                             }
                         }
                         base.statMana = this.statManaMax2;
@@ -421,15 +421,15 @@ namespace Terraria.STW
                 float xStart = position.X;
                 float yStart = position.Y - (float)Main.rand.Next(500, 800);
                 Vector2 value = new Vector2(xStart, yStart);
-                float num1 = position.X + (width / 2) - value.X;
-                float num2 = position.Y + (height / 2) - value.Y;
-                num1 = num1 + Main.rand.Next(-100, 101);
-                int num3 = 23;
-                float num4 = (float)Math.Sqrt(num1 * num1 + num2 * num2);
-                num4 = num3 / num4;
-                num1 = num1 * num4;
-                num2 = num2 * num4;
-                int index = Projectile.NewProjectile(xStart, yStart, num1, num2, 135, 30, 2f, whoAmI, 0.0f, 0.0f);
+                float velX = position.X + (width / 2) - value.X;
+                float velY = position.Y + (height / 2) - value.Y;
+                velX = velX + Main.rand.Next(-100, 101);
+                int speed = 23;
+                float speedScale = (float)Math.Sqrt(velX * velX + velY * velY);
+                speedScale = speed / speedScale;
+                velX = velX * speedScale;
+                velY = velY * speedScale;
+                int index = Projectile.NewProjectile(xStart, yStart, velX, velY, 135, 30, 2f, whoAmI, 0.0f, 0.0f);
                 Main.projectile[index].ai[1] = position.Y;
                 Main.projectile[index].tileCollide = false;
             }
@@ -456,9 +456,9 @@ namespace Terraria.STW
         #region Torch Burning
         public override void GiveLightRadiusSTW(float R, float G, float B)
         {
-            int num253 = (int)(position.X + (float)(width / 2) + (float)(8 * direction)) / 16;
-            int num254 = (int)(position.Y + 2f) / 16;
-            Lighting.AddLight(num253, num254, R, G, B);
+            int tileX = (int)(position.X + (float)(width / 2) + (float)(8 * direction)) / 16;
+            int tileY = (int)(position.Y + 2f) / 16;
+            Lighting.AddLight(tileX, tileY, R, G, B);
         }
 
         public override void TorchBurnerSTW(int type)
@@ -806,14 +806,14 @@ namespace Terraria.STW
          {
              if (inventory[selectedItem].magic == true && MeteorSetMagic == true)
              {
-                 Vector2 vel = new Vector2(position.X + width * 0.5f, position.Y + height * 0.5f);
-                 float num243 = Main.mouseX + Main.screenPosition.X - vel.X;
-                 float num244 = Main.mouseY + Main.screenPosition.Y - vel.Y;
-                 float num245 = (float)Math.Sqrt((double)(num243 * num243 + num244 * num244));
-                 num245 = inventory[selectedItem].shootSpeed / num245;
-                 num243 *= num245;
-                 num244 *= num245;
-                 int index = Projectile.NewProjectile(vel.X, vel.Y, num243, num244, inventory[selectedItem].shoot, inventory[selectedItem].damage / 3, 1f, whoAmI, 0.0f, 0.0f);
+                 Vector2 origin = new Vector2(position.X + width * 0.5f, position.Y + height * 0.5f);
+                 float velX = Main.mouseX + Main.screenPosition.X - origin.X;
+                 float velY = Main.mouseY + Main.screenPosition.Y - origin.Y;
+                 float speedScale = (float)Math.Sqrt((double)(velX * velX + velY * velY));
+                 speedScale = inventory[selectedItem].shootSpeed / speedScale;
+                 velX *= speedScale;
+                 velY *= speedScale;
+                 int index = Projectile.NewProjectile(origin.X, origin.Y, velX, velY, inventory[selectedItem].shoot, inventory[selectedItem].damage / 3, 1f, whoAmI, 0.0f, 0.0f);
              }
          }
          #endregion
@@ -952,86 +952,86 @@ namespace Terraria.STW
 
          public override int DamageTileSTW(Tile tile, int power)
          {
-             int num;
+             int damage;
              if (tile.type == 7 || tile.type == 166)
              {
-                 num = (int)Math.Ceiling(power * XP.OreHPMod(5));
+                 damage = (int)Math.Ceiling(power * XP.OreHPMod(5));
              }
              else
              {
                  if (tile.type == 6 || tile.type == 167)
                  {
-                     num = (int)Math.Ceiling(power * XP.OreHPMod(9));
+                     damage = (int)Math.Ceiling(power * XP.OreHPMod(9));
                  }
                  else
                  {
                      if (tile.type == 9 || tile.type == 168)
                      {
-                         num = (int)Math.Ceiling(power * XP.OreHPMod(12));
+                         damage = (int)Math.Ceiling(power * XP.OreHPMod(12));
                      }
                      else
                      {
                          if (tile.type == 8 || tile.type == 169)
                          {
-                             num = (int)Math.Ceiling(power * XP.OreHPMod(18));
+                             damage = (int)Math.Ceiling(power * XP.OreHPMod(18));
                          }
                          else
                          {
                              if (tile.type == 22 || tile.type == 204)
                              {
-                                 num = (int)Math.Ceiling(power * XP.OreHPMod(30));
+                                 damage = (int)Math.Ceiling(power * XP.OreHPMod(30));
                              }
                              else
                              {
                                  if (tile.type == 37)
                                  {
-                                     num = (int)Math.Ceiling(power * XP.OreHPMod(48));
+                                     damage = (int)Math.Ceiling(power * XP.OreHPMod(48));
                                  }
                                  else
                                  {
                                      if (tile.type == 56)
                                      {
-                                         num = (int)Math.Ceiling(power * XP.OreHPMod(78));
+                                         damage = (int)Math.Ceiling(power * XP.OreHPMod(78));
                                      }
                                      else
                                      {
                                          if (tile.type == 58)
                                          {
-                                             num = (int)Math.Ceiling(power * XP.OreHPMod(126));
+                                             damage = (int)Math.Ceiling(power * XP.OreHPMod(126));
                                          }
                                          else
                                          {
                                              if (tile.type == 107 || tile.type == 221)
                                              {
-                                                 num = (int)Math.Ceiling(power * XP.OreHPMod(204));
+                                                 damage = (int)Math.Ceiling(power * XP.OreHPMod(204));
                                              }
                                              else
                                              {
                                                  if (tile.type == 108 || tile.type == 222)
                                                  {
-                                                     num = (int)Math.Ceiling(power * XP.OreHPMod(330));
+                                                     damage = (int)Math.Ceiling(power * XP.OreHPMod(330));
                                                  }
                                                  else
                                                  {
                                                      if (tile.type == 111 || tile.type == 223)
                                                      {
-                                                         num = (int)Math.Ceiling(power * XP.OreHPMod(432));
+                                                         damage = (int)Math.Ceiling(power * XP.OreHPMod(432));
                                                      }
                                                      else
                                                      {
                                                          if (tile.type == 527)
                                                          {
-                                                             num = (int)Math.Ceiling(power * XP.OreHPMod(597));
+                                                             damage = (int)Math.Ceiling(power * XP.OreHPMod(597));
                                                          }
                                                          else
                                                          {
                                                              if (tile.type == 211)
                                                              {
-                                                                 num = (int)Math.Ceiling(power * XP.OreHPMod(813));
+                                                                 damage = (int)Math.Ceiling(power * XP.OreHPMod(813));
                                                              }
                                                              else
                                                              {
-                                                                 num = power;
+                                                                 damage = power;
                                                              }
                                                          }
                                                      }
@@ -1045,7 +1045,7 @@ namespace Terraria.STW
                      }
                  }
              }
-             return num;
+             return damage;
          }
          #endregion
      }
