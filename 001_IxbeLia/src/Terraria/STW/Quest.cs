@@ -524,10 +524,10 @@ namespace Terraria.STW
             }
         }
         
-        public static void startQuestChatOptions(STWQuestID questID, short questStep, int num2, int num14, Color textColor, int type)
+        public static void startQuestChatOptions(STWQuestID questID, short questStep, int chatLines, int optionX, Color textColor, int type)
         {
-            Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 235, Main.questOption1, "Yes", textColor);
-            Main.questOption2 = STWGUI.DrawQuestOptions(num2, num14, 285, Main.questOption2, "No", textColor);
+            Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 235, Main.questOption1, "Yes", textColor);
+            Main.questOption2 = STWGUI.DrawQuestOptions(chatLines, optionX, 285, Main.questOption2, "No", textColor);
             if (Main.mouseLeft && Main.mouseLeftRelease)
             {
                 if (Main.questOption1)
@@ -553,7 +553,7 @@ namespace Terraria.STW
             }
         }
 
-        public static void updateQuestChatOptions(Main mainInstance, STWQuestID questID, short questStep, int num2, int num14, Color textColor, int type)
+        public static void updateQuestChatOptions(Main mainInstance, STWQuestID questID, short questStep, int chatLines, int optionX, Color textColor, int type)
         {
             switch (questID)
             {
@@ -561,13 +561,13 @@ namespace Terraria.STW
                     switch (questStep)
                     {
                         case 0:
-                            Quest.startQuestChatOptions(questID, questStep, num2, num14, textColor, type);
+                            Quest.startQuestChatOptions(questID, questStep, chatLines, optionX, textColor, type);
                         break;
                         case 3:
                             int mushroomIndex = Main.player[Main.myPlayer].FindItem(3897);
                             if(mushroomIndex != -1)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 90, Main.questOption1, "Give Mushroom", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 90, Main.questOption1, "Give Mushroom", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     Main.player[Main.myPlayer].inventory[mushroomIndex].stack -= 1;
@@ -582,7 +582,7 @@ namespace Terraria.STW
                             }
                         break;
                         case 4:
-                            Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 120, Main.questOption1, "Claim Reward", textColor);
+                            Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 120, Main.questOption1, "Claim Reward", textColor);
                             if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                             {
                                 Main.player[Main.myPlayer].statLifeMax += 5;
@@ -613,11 +613,11 @@ namespace Terraria.STW
 				switch (questStep)
 					{
 						case 0:
-		                    Quest.startQuestChatOptions(questID, questStep, num2, num14, textColor, type);
+		                    Quest.startQuestChatOptions(questID, questStep, chatLines, optionX, textColor, type);
 		                break;
 						case 2:
 							// If you found a frozen viking
-							 Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "I found him frozen", textColor);
+							 Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "I found him frozen", textColor);
 							// Submit
 							if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
 							 {
@@ -628,7 +628,7 @@ namespace Terraria.STW
 						break;
 						case 3:
 							// If Kim was entombed within an ice rune
-							Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 20, Main.questOption1, "He was encased in ice!", textColor);
+							Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 20, Main.questOption1, "He was encased in ice!", textColor);
 							// Submit
 							if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
 							 {
@@ -640,7 +640,7 @@ namespace Terraria.STW
 						case 4:
 							if (Main.player[Main.myPlayer].questDataMap[STWQuestID.FrozenMirror][8]==1)
 							{
-								Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, -25, Main.questOption1, "I need some Viking Silver", textColor);	
+								Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, -25, Main.questOption1, "I need some Viking Silver", textColor);	
 								// Submit
 								if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
 								 {
@@ -652,7 +652,7 @@ namespace Terraria.STW
 						break;
 						case 7:
 							// For if it was an Ice Imp
-							 Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "It was an Ice Imp!", textColor);
+							 Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "It was an Ice Imp!", textColor);
 							// Submit
 							if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
 							 {
@@ -663,7 +663,7 @@ namespace Terraria.STW
 						break;
 						case 8:
 							// For getting the crystal
-							Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, -50, Main.questOption1, "He dropped this Ice Crystal", textColor);
+							Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, -50, Main.questOption1, "He dropped this Ice Crystal", textColor);
 							// Submit
 							if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
 							 {
@@ -673,7 +673,7 @@ namespace Terraria.STW
 							}
 						break;
 						case 9:
-							 Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 130, Main.questOption1, "Claim Reward", textColor);
+							 Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 130, Main.questOption1, "Claim Reward", textColor);
 							// Submit
 							if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
 							 {
@@ -696,12 +696,12 @@ namespace Terraria.STW
                     switch (questStep)
                     {
                         case 0:
-                            Quest.startQuestChatOptions(questID, questStep, num2, num14, textColor, type);
+                            Quest.startQuestChatOptions(questID, questStep, chatLines, optionX, textColor, type);
                         break;
                         case 1:
                             if(Main.player[Main.myPlayer].questDataMap[STWQuestID.MinecartMadness][0] == 0 && Main.player[Main.myPlayer].questDataMap[STWQuestID.MinecartMadness][1] == 0 && Main.player[Main.myPlayer].questDataMap[STWQuestID.MinecartMadness][2] == 0)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 130, Main.questOption1, "All Done!", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 130, Main.questOption1, "All Done!", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -711,7 +711,7 @@ namespace Terraria.STW
                             }
                         break;
                         case 2:
-                            Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 130, Main.questOption1, "Claim Reward", textColor);
+                            Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 130, Main.questOption1, "Claim Reward", textColor);
                             if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                             {
                                 Main.player[Main.myPlayer].statLifeMax += 5;
@@ -734,7 +734,7 @@ namespace Terraria.STW
                         case 0:
                             if (type != 555 && type != 554 && type != 561)
                             {
-                                Quest.startQuestChatOptions(questID, questStep, num2, num14, textColor, type);
+                                Quest.startQuestChatOptions(questID, questStep, chatLines, optionX, textColor, type);
                             }
                         break;
                         case 2:
@@ -743,7 +743,7 @@ namespace Terraria.STW
                                 int deliveryIndex = -1;
                                 if (Main.player[Main.myPlayer].HasItem(4038) || Main.player[Main.myPlayer].trashItem.type == 4038 || Main.player[Main.myPlayer].HasItemEquipped(4038, out deliveryIndex))
                                 {
-                                    Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "Get Delivery Item", textColor);
+                                    Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "Get Delivery Item", textColor);
                                     if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                     {
                                         questStep++;
@@ -759,7 +759,7 @@ namespace Terraria.STW
                             {
                                 if (!(Main.player[Main.myPlayer].HasItem(4039) || Main.player[Main.myPlayer].trashItem.type == 4039))
                                 {
-                                    Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "Get Delivery Item", textColor);
+                                    Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "Get Delivery Item", textColor);
                                     if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                     {
                                         Main.npcChatText = "Did you loose them? Be more careful.\n";
@@ -773,7 +773,7 @@ namespace Terraria.STW
                                 int osimodixanIndex = Main.player[Main.myPlayer].FindItem(4039);
                                 if (osimodixanIndex != -1)
                                 {
-                                    Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 130, Main.questOption1, "Pancake Time!", textColor);
+                                    Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 130, Main.questOption1, "Pancake Time!", textColor);
                                     if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                     {
                                         Main.player[Main.myPlayer].inventory[osimodixanIndex].stack -= 1;
@@ -791,7 +791,7 @@ namespace Terraria.STW
                         case 4:
                             if (type == 555)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "Claim Reward", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "Claim Reward", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -803,7 +803,7 @@ namespace Terraria.STW
                         case 5:
                             if (type == 555)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "Get Delivery Item", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "Get Delivery Item", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -818,7 +818,7 @@ namespace Terraria.STW
                             {
                                 if (!(Main.player[Main.myPlayer].HasItem(4040) || Main.player[Main.myPlayer].trashItem.type == 4040))
                                 {
-                                    Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "Get Delivery Item", textColor);
+                                    Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "Get Delivery Item", textColor);
                                     if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                     {
                                         Main.npcChatText = "That syrup takes awhile to make! Try not to loose it again.\n";
@@ -832,7 +832,7 @@ namespace Terraria.STW
                                 int reffiyrupIndex = Main.player[Main.myPlayer].FindItem(4040);
                                 if (reffiyrupIndex != -1)
                                 {
-                                    Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "Syrup and yes....", textColor);
+                                    Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "Syrup and yes....", textColor);
                                     if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                     {
                                         Main.player[Main.myPlayer].inventory[reffiyrupIndex].stack -= 1;
@@ -850,7 +850,7 @@ namespace Terraria.STW
                         case 7:
                             if (type == 554)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "I won't let you down!", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "I won't let you down!", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -865,7 +865,7 @@ namespace Terraria.STW
                             {
                                 if (!(Main.player[Main.myPlayer].HasItem(4041) || Main.player[Main.myPlayer].trashItem.type == 4041))
                                 {
-                                    Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "I lost the letter...", textColor);
+                                    Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "I lost the letter...", textColor);
                                     if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                     {
                                         Main.npcChatText = "You lost the letter?! Don't lose it again or that won't be the only thing you'll lose!\n";
@@ -879,7 +879,7 @@ namespace Terraria.STW
                                 int letterIndex = Main.player[Main.myPlayer].FindItem(4041);
                                 if (letterIndex != -1)
                                 {
-                                    Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 15, Main.questOption1, "A letter from Captain Idla", textColor);
+                                    Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 15, Main.questOption1, "A letter from Captain Idla", textColor);
                                     if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                     {
                                         Main.player[Main.myPlayer].inventory[letterIndex].stack -= 1;
@@ -897,7 +897,7 @@ namespace Terraria.STW
                         case 9:
                             if (type == 561)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 130, Main.questOption1, "Cthulhu?!", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 130, Main.questOption1, "Cthulhu?!", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -909,7 +909,7 @@ namespace Terraria.STW
                         case 10:
                             if (type == 561)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 120, Main.questOption1, "I can help!", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 120, Main.questOption1, "I can help!", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -921,7 +921,7 @@ namespace Terraria.STW
                         case 11:
                             if (type == 561)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 68, Main.questOption1, "Accept Terms", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 68, Main.questOption1, "Accept Terms", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     Main.player[Main.myPlayer].statLifeMax += 5;
@@ -945,10 +945,10 @@ namespace Terraria.STW
                     switch (questStep)
                     {
 						case 0:
-		                    Quest.startQuestChatOptions(questID, questStep, num2, num14, textColor, type);
+		                    Quest.startQuestChatOptions(questID, questStep, chatLines, optionX, textColor, type);
 		                    break;
                         case 1:
-                            Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 130, Main.questOption1, "I will help", textColor);
+                            Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 130, Main.questOption1, "I will help", textColor);
                             if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                             {
                                 questStep++;
@@ -959,7 +959,7 @@ namespace Terraria.STW
                         case 2:
                             if (Main.worldID == 1250247972)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 200, Main.questOption1, "Next", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 200, Main.questOption1, "Next", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -971,7 +971,7 @@ namespace Terraria.STW
                         case 3:
                             if (Main.worldID == 1250247972)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 200, Main.questOption1, "Next", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 200, Main.questOption1, "Next", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -983,7 +983,7 @@ namespace Terraria.STW
                         case 4:
                             if (Main.worldID == 1250247972)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 200, Main.questOption1, "Next", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 200, Main.questOption1, "Next", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -995,7 +995,7 @@ namespace Terraria.STW
                         case 5:
                             if (Main.worldID == 1250247972)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 200, Main.questOption1, "Next", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 200, Main.questOption1, "Next", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1007,7 +1007,7 @@ namespace Terraria.STW
                         case 6:
                             if (Main.worldID == 1250247972)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 50, Main.questOption1, "I've got your back", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 50, Main.questOption1, "I've got your back", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1019,7 +1019,7 @@ namespace Terraria.STW
                         case 8:
                             if (Main.worldID == 1250247972)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 200, Main.questOption1, "Next", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 200, Main.questOption1, "Next", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1031,7 +1031,7 @@ namespace Terraria.STW
                         case 9:
                             if (Main.worldID == 1250247972)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 200, Main.questOption1, "Next", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 200, Main.questOption1, "Next", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1048,7 +1048,7 @@ namespace Terraria.STW
                         case 7:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "My ship crashed.", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "My ship crashed.", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1060,7 +1060,7 @@ namespace Terraria.STW
                         case 8:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, -69, Main.questOption1, "Everyone I've found was dead.", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, -69, Main.questOption1, "Everyone I've found was dead.", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1072,7 +1072,7 @@ namespace Terraria.STW
                         case 9:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, -69, Main.questOption1, "What's that supposed to mean?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, -69, Main.questOption1, "What's that supposed to mean?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1084,7 +1084,7 @@ namespace Terraria.STW
                         case 10:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 180, Main.questOption1, "Mages?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 180, Main.questOption1, "Mages?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1096,7 +1096,7 @@ namespace Terraria.STW
                         case 11:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "Are they still here?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "Are they still here?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1108,7 +1108,7 @@ namespace Terraria.STW
                         case 12:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, -93, Main.questOption1, "You think because of the crystal?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, -93, Main.questOption1, "You think because of the crystal?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1120,7 +1120,7 @@ namespace Terraria.STW
                         case 13:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 7, Main.questOption1, "I'll help you, for the crew.", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 7, Main.questOption1, "I'll help you, for the crew.", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1132,7 +1132,7 @@ namespace Terraria.STW
                         case 14:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 180, Main.questOption1, "Go on.", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 180, Main.questOption1, "Go on.", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1144,7 +1144,7 @@ namespace Terraria.STW
                         case 15:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 180, Main.questOption1, "Take", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 180, Main.questOption1, "Take", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1163,7 +1163,7 @@ namespace Terraria.STW
                         case 16:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 80, Main.questOption1, "What ingredients?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 80, Main.questOption1, "What ingredients?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1175,7 +1175,7 @@ namespace Terraria.STW
                         case 17:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 75, Main.questOption1, "Okay, what else?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 75, Main.questOption1, "Okay, what else?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1187,7 +1187,7 @@ namespace Terraria.STW
                         case 18:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 150, Main.questOption1, "Aro-What?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 150, Main.questOption1, "Aro-What?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1201,7 +1201,7 @@ namespace Terraria.STW
                         case 19:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 65, Main.questOption1, "Alright, what else?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 65, Main.questOption1, "Alright, what else?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1213,7 +1213,7 @@ namespace Terraria.STW
                         case 20:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 85, Main.questOption1, "Yeah I think.", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 85, Main.questOption1, "Yeah I think.", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1227,7 +1227,7 @@ namespace Terraria.STW
                             {
                                 if (!Main.player[Main.myPlayer].HasItem(3069) || !Main.player[Main.myPlayer].HasItem(2289) || (!Main.player[Main.myPlayer].HasItem(2002) && !Main.player[Main.myPlayer].HasItem(4119)))
                                 {
-                                    Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "I've lost something.", textColor);
+                                    Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "I've lost something.", textColor);
                                     if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                     {
                                         Main.npcChatText = "Alright, try to be more careful.\n";
@@ -1247,7 +1247,7 @@ namespace Terraria.STW
                                 }
                                 else if(Main.player[Main.myPlayer].HasItem(502) && Main.player[Main.myPlayer].HasItem(23) && Main.player[Main.myPlayer].HasItem(4119))
                                 {
-                                    Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 20, Main.questOption1, "I've got everything!", textColor);
+                                    Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 20, Main.questOption1, "I've got everything!", textColor);
                                     if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                     {
                                         int index = Main.player[Main.myPlayer].FindItem(502);
@@ -1290,7 +1290,7 @@ namespace Terraria.STW
                                 int arrowStackIndex = Main.player[Main.myPlayer].FindItem(40);
                                 if (!Main.player[Main.myPlayer].HasItem(28) || !Main.player[Main.myPlayer].HasItem(110) || (arrowStackIndex == -1 || Main.player[Main.myPlayer].inventory[arrowStackIndex].stack < 25))
                                 {
-                                    Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "Take supplies", textColor);
+                                    Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "Take supplies", textColor);
                                     if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                     {
                                         Main.npcChatText = "Sure thing... If you think you need more arrows just craft them.\n";
@@ -1318,7 +1318,7 @@ namespace Terraria.STW
                                 {
                                     if(!Main.player[Main.myPlayer].HasItem(3069))
                                     {
-                                        Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "I've lost the wand.", textColor);
+                                        Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "I've lost the wand.", textColor);
                                         if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                         {
                                             Main.npcChatText = "Alright, try to be more careful.\n";
@@ -1330,7 +1330,7 @@ namespace Terraria.STW
                                     }
                                     else
                                     {
-                                        Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "I've got some", textColor);
+                                        Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "I've got some", textColor);
                                         if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                         {
                                             Main.npcChatText = "Okay... If you need some just let me know.\n";
@@ -1342,7 +1342,7 @@ namespace Terraria.STW
                         case 24:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, -133, Main.questOption1, "Where did that monster come from?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, -133, Main.questOption1, "Where did that monster come from?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1354,7 +1354,7 @@ namespace Terraria.STW
                         case 25:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 63, Main.questOption1, "An Observer?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 63, Main.questOption1, "An Observer?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1366,7 +1366,7 @@ namespace Terraria.STW
                         case 26:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 35, Main.questOption1, "Why do they scout?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 35, Main.questOption1, "Why do they scout?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1378,7 +1378,7 @@ namespace Terraria.STW
                         case 27:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 103, Main.questOption1, "But why?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 103, Main.questOption1, "But why?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1390,7 +1390,7 @@ namespace Terraria.STW
                         case 28:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 50, Main.questOption1, "What about you?", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 50, Main.questOption1, "What about you?", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1402,7 +1402,7 @@ namespace Terraria.STW
                         case 29:
                             if (type == 571)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 10, Main.questOption1, "I'll start my adventure!", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 10, Main.questOption1, "I'll start my adventure!", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     Main.player[Main.myPlayer].statLifeMax += 5;
@@ -1425,7 +1425,7 @@ namespace Terraria.STW
                     switch (questStep)
                     {
                         case 0:
-                            startQuestChatOptions(questID, questStep, num2, num14, textColor, type);
+                            startQuestChatOptions(questID, questStep, chatLines, optionX, textColor, type);
                             break;
                         case 1:
                             if(Main.player[Main.myPlayer].questDataMap[STWQuestID.AGhoulishTask][0] == 1
@@ -1433,7 +1433,7 @@ namespace Terraria.STW
                                 && Main.player[Main.myPlayer].questDataMap[STWQuestID.AGhoulishTask][2] == 1
                                 && Main.player[Main.myPlayer].questDataMap[STWQuestID.AGhoulishTask][3] == 1)
                             {
-                                Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 66, Main.questOption1, "I've finished the task", textColor);
+                                Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 66, Main.questOption1, "I've finished the task", textColor);
                                 if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                                 {
                                     questStep++;
@@ -1443,7 +1443,7 @@ namespace Terraria.STW
                             }
                             break;
                         case 2:
-                            Main.questOption1 = STWGUI.DrawQuestOptions(num2, num14, 160, Main.questOption1, "Will do sir!", textColor);
+                            Main.questOption1 = STWGUI.DrawQuestOptions(chatLines, optionX, 160, Main.questOption1, "Will do sir!", textColor);
                             if (Main.mouseLeft && Main.mouseLeftRelease && Main.questOption1)
                             {
                                 Main.player[Main.myPlayer].statLifeMax += 5;

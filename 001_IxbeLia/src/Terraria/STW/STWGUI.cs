@@ -1409,12 +1409,12 @@ namespace Terraria.STW
             return questChatText;
         }
 
-        public static bool DrawQuestOptions(int x, int y, int xOffset, bool chatFocus, string questText, Color textColor)
+        public static bool DrawQuestOptions(int chatLines, int optionX, int xOffset, bool chatFocus, string questText, Color textColor)
         {
             if (questText != "")
             {
-                int mouseTextLocX = y + (int)Main.fontMouseText.MeasureString(questText).X + xOffset;
-                int mouseTextLocY = 130 + (x * 30);
+                int mouseTextLocX = optionX + (int)Main.fontMouseText.MeasureString(questText).X + xOffset;
+                int mouseTextLocY = 130 + (chatLines * 30);
                 float optionScale = 0.9f;
 
                 if (Main.mouseX > mouseTextLocX && Main.mouseX < mouseTextLocX + Main.fontMouseText.MeasureString(questText).X && Main.mouseY > mouseTextLocY && Main.mouseY < mouseTextLocY + Main.fontMouseText.MeasureString(questText).Y)
