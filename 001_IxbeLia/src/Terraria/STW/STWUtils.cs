@@ -61,84 +61,84 @@ namespace Terraria.STW
 
     public static int modifyDamage1(int damage, Skill skill)
     {
-      float num1 = (float) damage;
-      float num2 = num1 * 2f / 5f;
-      float num3 = num1 * 4f / 5f;
-      int num4 = 0;
+      float baseDamage = (float) damage;
+      float levelPart = baseDamage * 2f / 5f;
+      float fixedPart = baseDamage * 4f / 5f;
+      int skillLvl = 0;
       int lvl = Main.player[Main.myPlayer].inventory[Main.player[Main.myPlayer].selectedItem].craftingLvl;
       if (lvl < 1)
         lvl = damage;
       switch (skill)
       {
         case Skill.Melee:
-          num4 = (int) Main.player[Main.myPlayer].meleeLvl;
+          skillLvl = Main.player[Main.myPlayer].meleeLvl;
           break;
         case Skill.Range:
-          num4 = (int) Main.player[Main.myPlayer].rangeLvl;
+          skillLvl = Main.player[Main.myPlayer].rangeLvl;
           break;
         case Skill.Magic:
-          num4 = (int) Main.player[Main.myPlayer].magicLvl;
+          skillLvl = Main.player[Main.myPlayer].magicLvl;
           break;
       }
-      float num5 = (float) Math.Log((double) lvl) + 0.4f;
-      float num6 = (float) -1 * num5 / (float) lvl * (float) num4;
-      float num7 = (float) -1 * (float) lvl * (float) Math.Exp((double) num6);
-      float num8 = num2 * (float) Math.Exp((double) num7) + num3;
-      return (int) num8;
+      float rate = (float) Math.Log((double) lvl) + 0.4f;
+      float innerExponent = (float) -1 * rate / (float) lvl * (float) skillLvl;
+      float outerExponent = (float) -1 * (float) lvl * (float) Math.Exp((double) innerExponent);
+      float result = levelPart * (float) Math.Exp((double) outerExponent) + fixedPart;
+      return (int) result;
     }
 
     public static int modifyDamage2(Item item)
     {
-      int num1 = 0;
-      int num2 = (int) item.craftingLvl;
-      int num3 = (int) item.damage;
+      int skillLvl = 0;
+      int itemLvl = (int) item.craftingLvl;
+      int baseDamage = (int) item.damage;
       Skill skillType = STWItem.getSkillType(item);
       switch (skillType)
       {
         case Skill.Melee:
-          num1 = (int) Main.player[Main.myPlayer].meleeLvl;
+          skillLvl = Main.player[Main.myPlayer].meleeLvl;
           break;
         case Skill.Range:
-          num1 = (int) Main.player[Main.myPlayer].rangeLvl;
+          skillLvl = Main.player[Main.myPlayer].rangeLvl;
           break;
         case Skill.Magic:
-          num1 = (int) Main.player[Main.myPlayer].magicLvl;
+          skillLvl = Main.player[Main.myPlayer].magicLvl;
           break;
       }
-      int num4 = num1 - num2;
-      if (num4 < -10)
-        num4 = -10;
-      else if (num4 > 20)
-        num4 = 20;
-      float num5 = 1f + (float) num4 * 1.5f / 100f;
-      float num6 = (float) num3 * num5 + 0.25f;
-      return (int) num6;
+      int lvlDiff = skillLvl - itemLvl;
+      if (lvlDiff < -10)
+        lvlDiff = -10;
+      else if (lvlDiff > 20)
+        lvlDiff = 20;
+      float damageMult = 1f + (float) lvlDiff * 1.5f / 100f;
+      float result = (float) baseDamage * damageMult + 0.25f;
+      return (int) result;
     }
 
     public static float getDamageMod(Item item)
     {
-      int num1 = 0;
-      int num2 = (int) item.craftingLvl;
+      int skillLvl = 0;
+      int itemLvl = (int) item.craftingLvl;
       Skill skillType = STWItem.getSkillType(item);
       switch (skillType)
       {
         case Skill.Melee:
-          num1 = (int) Main.player[Main.myPlayer].meleeLvl;
+          skillLvl = Main.player[Main.myPlayer].meleeLvl;
           break;
         case Skill.Range:
-          num1 = (int) Main.player[Main.myPlayer].rangeLvl;
+          skillLvl = Main.player[Main.myPlayer].rangeLvl;
           break;
         case Skill.Magic:
-          num1 = (int) Main.player[Main.myPlayer].magicLvl;
+          skillLvl = Main.player[Main.myPlayer].magicLvl;
           break;
       }
-      int num3 = num1 - num2;
-      if (num3 < -10)
-        num3 = -10;
-      else if (num3 > 20)
-        num3 = 20;
-      float num4 = 1.5f * (float) num3;
-      return num4;
+      int lvlDiff = skillLvl - itemLvl;
+      if (lvlDiff < -10)
+        lvlDiff = -10;
+      else if (lvlDiff > 20)
+        lvlDiff = 20;
+      float damageMod = 1.5f * (float) lvlDiff;
+      return damageMod;
     }
 
     public static bool CollidingEllipse(Microsoft.Xna.Framework.Rectangle myRect, Microsoft.Xna.Framework.Rectangle targetEllipse)
@@ -178,10 +178,10 @@ namespace Terraria.STW
 
     public static float DistanceBetweenEntities(Entity entity1, Entity entity2)
     {
-      Vector2 vector2 = new Vector2(entity1.position.X + (float) entity1.width * 0.5f, entity1.position.Y + (float) entity1.height * 0.5f);
-      float num1 = (float) (entity2.position.X + (float) (entity2.width / 2)) - vector2.X;
-      float num2 = (float) (entity2.position.Y + (float) (entity2.height / 2)) - vector2.Y;
-      return (float) Math.Sqrt((double) (num1 * num1 + num2 * num2));
+      Vector2 center1 = new Vector2(entity1.position.X + (float) entity1.width * 0.5f, entity1.position.Y + (float) entity1.height * 0.5f);
+      float dx = (float) (entity2.position.X + (float) (entity2.width / 2)) - center1.X;
+      float dy = (float) (entity2.position.Y + (float) (entity2.height / 2)) - center1.Y;
+      return (float) Math.Sqrt((double) (dx * dx + dy * dy));
     }
 
     public static int DirectionToEntity(Entity baseEntity, Entity target)
@@ -211,15 +211,15 @@ namespace Terraria.STW
     {
       int length = choices.Length;
       int max = (int) Math.Pow(2.0, (double) length) - 1;
-      int num1 = (int) Math.Pow(2.0, (double) (length - 1));
-      int num2;
-      for (num2 = 0; Main.rand.Next(max) >= num1; ++num2)
+      int threshold = (int) Math.Pow(2.0, (double) (length - 1));
+      int index;
+      for (index = 0; Main.rand.Next(max) >= threshold; ++index)
       {
         --length;
         max = (int) Math.Pow(2.0, (double) length) - 1;
-        num1 = (int) Math.Pow(2.0, (double) (length - 1));
+        threshold = (int) Math.Pow(2.0, (double) (length - 1));
       }
-      return choices[num2];
+      return choices[index];
     }
 
     public static bool SavePlayerJSON(STWPlayer player, string path)
