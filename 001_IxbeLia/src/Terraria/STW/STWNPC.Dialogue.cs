@@ -69,7 +69,7 @@ namespace Terraria.STW
             Main.PlaySound(12, -1, -1, 1);
             // This is read before the timer is zeroed below, because the all-three bonus adds it.
             // A timer of 1200 gives 120.
-            int num = Main.player[Main.myPlayer].fishingTimer / 10;
+            int timeBonus = Main.player[Main.myPlayer].fishingTimer / 10;
             if (!Main.player[Main.myPlayer].onChallenge)
             {
                 Main.player[Main.myPlayer].setFishingChallenge();
@@ -77,32 +77,32 @@ namespace Terraria.STW
             }
             else
             {
-                int num2 = 0;
+                int invIndex = 0;
                 // Removes one of each target fish the player holds and sets that slot to -1. A
                 // slot holding -1 is what counts as caught.
                 for (int j = 0; j < 3; j++)
                 {
-                    num2 = Main.player[Main.myPlayer].FindItem(Main.player[Main.myPlayer].fishChallenge[j]);
-                    if (num2 != -1)
+                    invIndex = Main.player[Main.myPlayer].FindItem(Main.player[Main.myPlayer].fishChallenge[j]);
+                    if (invIndex != -1)
                     {
-                        Main.player[Main.myPlayer].inventory[num2].stack--;
+                        Main.player[Main.myPlayer].inventory[invIndex].stack--;
                         // An emptied stack is replaced with a fresh Item so no zero-count item
                         // stays in the slot.
-                        if (Main.player[Main.myPlayer].inventory[num2].stack <= 0)
+                        if (Main.player[Main.myPlayer].inventory[invIndex].stack <= 0)
                         {
-                            Main.player[Main.myPlayer].inventory[num2] = new Item();
+                            Main.player[Main.myPlayer].inventory[invIndex] = new Item();
                         }
                         Main.PlaySound(24, -1, -1, 1);
                         Main.NewText("Congratulations, you have caught and turned in a " + STWItem.getItemName(Main.player[Main.myPlayer].fishChallenge[j]), 255, 255, 255, false);
                         Main.player[Main.myPlayer].fishChallenge[j] = -1;
                     }
                 }
-                int num3 = 0;
+                int fishCaught = 0;
                 for (int k = 0; k < 3; k++)
                 {
                     if (Main.player[Main.myPlayer].fishChallenge[k] == -1)
                     {
-                        num3++;
+                        fishCaught++;
                     }
                 }
                 if (Main.player[Main.myPlayer].fishingTimer > 0)
@@ -121,40 +121,40 @@ namespace Terraria.STW
                 }
                 // The status report above and this ending can both run in one call when the last
                 // fish is turned in with time left.
-                if (num3 == 3 || Main.player[Main.myPlayer].fishingTimer == 0)
+                if (fishCaught == 3 || Main.player[Main.myPlayer].fishingTimer == 0)
                 {
                     Main.player[Main.myPlayer].onChallenge = false;
                     Main.player[Main.myPlayer].fishingTimer = 0;
                     // Copies zeros into the three slots, so after the challenge they no longer
                     // read as -1.
-                    int[] array = new int[3];
-                    Array.Copy(array, Main.player[Main.myPlayer].fishChallenge, 3);
+                    int[] noFish = new int[3];
+                    Array.Copy(noFish, Main.player[Main.myPlayer].fishChallenge, 3);
                     Main.player[Main.myPlayer].fishChallenge2.Clear();
                     Main.PlaySound(24, -1, -1, 1);
                     // Experience grows with level and fish count: level 4 with 2 fish gives 200.
                     // Zero fish awards nothing.
-                    int num4 = Main.player[Main.myPlayer].fishingLvl * 25 * num3;
-                    if (num3 == 0)
+                    int fishingXP = Main.player[Main.myPlayer].fishingLvl * 25 * fishCaught;
+                    if (fishCaught == 0)
                     {
                         Main.NewText("You didn't catch any fish! Better luck next time!", 255, 255, 255, false);
                     }
-                    else if (num3 == 1)
+                    else if (fishCaught == 1)
                     {
                         Main.NewText("You caught 1 of 3 fish! Try harder next time for a better reward!", 255, 255, 255, false);
-                        Main.player[Main.myPlayer].UpdateExperience(Skill.Fishing, num4);
+                        Main.player[Main.myPlayer].UpdateExperience(Skill.Fishing, fishingXP);
                     }
-                    else if (num3 == 2)
+                    else if (fishCaught == 2)
                     {
                         Main.NewText("You caught 2 of 3 fish! Catch all 3 for the best reward!", 255, 255, 255, false);
-                        Main.player[Main.myPlayer].UpdateExperience(Skill.Fishing, num4);
+                        Main.player[Main.myPlayer].UpdateExperience(Skill.Fishing, fishingXP);
                     }
-                    else if (num3 == 3)
+                    else if (fishCaught == 3)
                     {
                         Main.NewText("You caught all 3 fish! You gain a huge bonus for your Master Baiting!", 255, 255, 255, false);
                         // With all three fish, level 4 gives 300, times 1.5 is 450, and adding the
                         // saved timer share of 120 makes 570.
-                        num4 = (int)((float)num4 * 1.5f) + num;
-                        Main.player[Main.myPlayer].UpdateExperience(Skill.Fishing, num4);
+                        fishingXP = (int)((float)fishingXP * 1.5f) + timeBonus;
+                        Main.player[Main.myPlayer].UpdateExperience(Skill.Fishing, fishingXP);
                     }
                 }
             }
