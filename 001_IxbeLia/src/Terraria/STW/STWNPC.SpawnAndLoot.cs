@@ -270,7 +270,7 @@ namespace Terraria.STW
 				int tileX;
 				int tileY;
 				STWUtils.GetRandomClearTileWithInRange(startTileX, startTileY, tileXRange, tileYRange, out tileX, out tileY);
-				int num = NPC.NewNPC(tileX * 16, tileY * 16, type);
+				NPC.NewNPC(tileX * 16, tileY * 16, type);
 			}
 		}
 
@@ -413,18 +413,18 @@ namespace Terraria.STW
 				{
 					if (spawnGoblin)
 					{
-						int num = NPC.NewNPC(spawnX * 16, spawnY * 16, STWMap.GetGoblinType());
+						NPC.NewNPC(spawnX * 16, spawnY * 16, STWMap.GetGoblinType());
 						Main.NewText("A Biome Goblin has spawned! Kill it to gain access to an instance world!", 255, 255, 255);
 						ResetGoblinTimer();
 						spawnGoblin = false;
 					}
 					else
 					{
-						int num = NPC.NewNPC(spawnX * 16, spawnY * 16, type);
+						int npcIndex = NPC.NewNPC(spawnX * 16, spawnY * 16, type);
 						a.spawnCount++;
 						a.spawnList.Add(type);
-						a.npcList.Add(num);
-						Main.npc[num].spawnArea = a;
+						a.npcList.Add(npcIndex);
+						Main.npc[npcIndex].spawnArea = a;
 					}
 				}
 			}
@@ -570,9 +570,9 @@ namespace Terraria.STW
 			{
 				int xPos = (int)npc.Center.X + 6;
 				int yPos = (int)npc.Center.Y + 31;
-				int num = NPC.NewNPC(xPos, yPos, GetGoblinPortal(npc.type));
-				Main.npc[num].direction = npc.direction;
-				Main.npc[num].spriteDirection = Main.npc[num].direction;
+				int portalIndex = NPC.NewNPC(xPos, yPos, GetGoblinPortal(npc.type));
+				Main.npc[portalIndex].direction = npc.direction;
+				Main.npc[portalIndex].spriteDirection = Main.npc[portalIndex].direction;
 			}
 			else if (npc.type == 551)
 			{
@@ -620,7 +620,7 @@ namespace Terraria.STW
 
 		private static bool NPCSpawnRequirements(int x, int y, int npcID, Area spawnArea)
 		{
-			bool flag = true;
+			bool canSpawn = true;
 			switch (npcID)
 			{
 				case 556:
@@ -628,7 +628,7 @@ namespace Terraria.STW
 					{
 						if (Main.tile[x, y - 1].wall != 183 && Main.tile[x, y - 1].wall != 35)
 						{
-							flag = false;
+							canSpawn = false;
 						}
 						break;
 					}
@@ -636,7 +636,7 @@ namespace Terraria.STW
 					{
 						if (Main.tile[x, y - 1].wall != 147 || Main.tile[x, y].type != 273 || Main.tile[x, y + 1].type != 152)
 						{
-							flag = false;
+							canSpawn = false;
 						}
 						break;
 					}
@@ -649,14 +649,14 @@ namespace Terraria.STW
 							&& Main.tile[x + 1, y].wall == 185 && (Main.tile[x + 1, y].wall != 185 || Main.tile[x + 1, y].wallColor() == 29)
 							&& Main.tile[x, y - 1].wall == 185 && (Main.tile[x, y - 1].wall != 185 || Main.tile[x, y - 1].wallColor() == 29)
 							&& Main.tile[x, y + 1].wall == 185 && (Main.tile[x, y + 1].wall != 185 || Main.tile[x, y + 1].wallColor() == 29)))
-							flag = false;
+							canSpawn = false;
 						else
-							flag = true;
+							canSpawn = true;
 						break;
 					}
 					break;
 			}
-			return flag;
+			return canSpawn;
 		}
 
 		public List<STWQuestID> GetQuests()
