@@ -221,8 +221,8 @@ namespace Terraria.STW
                 TeleportCasterAI(npc, 200f, 1, 1, 3);
                 if (STWUtils.DistanceBetweenEntities(npc, Main.player[npc.target]) < 80f)
                 {
-                    Vector2 vector = Main.player[npc.target].Center - npc.Center;
-                    float rotation = (float)Math.Atan2((double)vector.Y, (double)vector.X);
+                    Vector2 toPlayer = Main.player[npc.target].Center - npc.Center;
+                    float rotation = (float)Math.Atan2((double)toPlayer.Y, (double)toPlayer.X);
                     Vector2 projVector = new Vector2(6, 0).RotatedBy((double)rotation, default(Vector2));
                     Projectile.NewProjectile(npc.Center.X, npc.Center.Y, projVector.X, projVector.Y, 654, 5, 7f, 255);
                 }
@@ -333,9 +333,9 @@ namespace Terraria.STW
                             }
                             if (npc.ai[1]++ % 180 == 0 && npc.ai[2] <= 3)
                             {
-                                float sendVec = npc.Center.X;
-                                float sendVec2 = npc.Center.Y;
-                                int lantern = NPC.NewNPC((int)sendVec, (int)sendVec2, 574, 0, 0f, 0f, 0f, 0f, 255);
+                                float spawnX = npc.Center.X;
+                                float spawnY = npc.Center.Y;
+                                int lantern = NPC.NewNPC((int)spawnX, (int)spawnY, 574, 0, 0f, 0f, 0f, 0f, 255);
                                 Main.npc[lantern].velocity = new Vector2((float)Main.rand.Next(-30, 31) * 0.1f, (float)Main.rand.Next(-30, 31) * 0.1f);
                                 Main.npc[lantern].netUpdate = true;
                                 npc.ai[2] += 1;
@@ -347,13 +347,13 @@ namespace Terraria.STW
                             npc.immuneToMelee = true;
                             npc.immuneToMagic = true;
                             npc.immuneToRange = false;
-                            float sendVec = npc.Center.X;
-                            float sendVec2 = npc.Center.Y;
+                            float spawnX = npc.Center.X;
+                            float spawnY = npc.Center.Y;
                             float speed = 4;
                             float inertia = 0.25f;
-                            Vector2 vector8 = new Vector2(npc.Center.X, npc.Center.Y);
-                            float targetPlayerVecX = Main.player[npc.target].Center.X - vector8.X;
-                            float targetPlayerVecY = Main.player[npc.target].Center.Y - vector8.Y - 200;
+                            Vector2 npcCenter = new Vector2(npc.Center.X, npc.Center.Y);
+                            float targetPlayerVecX = Main.player[npc.target].Center.X - npcCenter.X;
+                            float targetPlayerVecY = Main.player[npc.target].Center.Y - npcCenter.Y - 200;
                             float targetPlayerVecLength = (float)Math.Sqrt((targetPlayerVecX * targetPlayerVecX) + (targetPlayerVecY * targetPlayerVecY));
                             if (targetPlayerVecLength < 20)
                             {
@@ -400,7 +400,7 @@ namespace Terraria.STW
                             }
                             if (npc.ai[1]++ % 180 == 0)
                             {
-                                Projectile.NewProjectile(sendVec, sendVec2, npc.velocity.X, 4, 96, 5, 0f, 255, 0f, 0f);
+                                Projectile.NewProjectile(spawnX, spawnY, npc.velocity.X, 4, 96, 5, 0f, 255, 0f, 0f);
                             }
                             if (npc.life <= 50)
                             {
@@ -414,15 +414,15 @@ namespace Terraria.STW
                             npc.immuneToMagic = true;
                             npc.immuneToRange = true;
                             npc.TargetClosest(true);
-                            float sendVec = npc.Center.X;
-                            float sendVec2 = npc.Center.Y;
+                            float spawnX = npc.Center.X;
+                            float spawnY = npc.Center.Y;
                             if (npc.localAI[2] == 0)
                             {
                                 float speed = 4;
                                 float inertia = 0.25f;
-                                Vector2 vector8 = new Vector2(npc.Center.X, npc.Center.Y);
-                                float targetPlayerVecX = Main.player[npc.target].Center.X - vector8.X - (200 * npc.localAI[3]);
-                                float targetPlayerVecY = Main.player[npc.target].Center.Y - vector8.Y - 200;
+                                Vector2 npcCenter = new Vector2(npc.Center.X, npc.Center.Y);
+                                float targetPlayerVecX = Main.player[npc.target].Center.X - npcCenter.X - (200 * npc.localAI[3]);
+                                float targetPlayerVecY = Main.player[npc.target].Center.Y - npcCenter.Y - 200;
                                 float targetPlayerVecLength = (float)Math.Sqrt((double)((targetPlayerVecX * targetPlayerVecX) + (targetPlayerVecY * targetPlayerVecY)));
                                 if (targetPlayerVecLength < 20)
                                 {
@@ -652,9 +652,9 @@ namespace Terraria.STW
                             int chance = Main.rand.Next(1000);
                             if (chance == 999)
                             {
-                                float sendVec = npc.Center.X;
-                                float sendVec2 = npc.Center.Y;
-                                int spawned = NPC.NewNPC((int)sendVec, (int)sendVec2, 150, 0, 0f, 0f, 0f, 0f, 255);
+                                float spawnX = npc.Center.X;
+                                float spawnY = npc.Center.Y;
+                                int spawned = NPC.NewNPC((int)spawnX, (int)spawnY, 150, 0, 0f, 0f, 0f, 0f, 255);
                                 if (Main.rand.Next(100) == 0)
                                 {
                                     Main.npc[spawned].displayName = "Billy";
@@ -671,9 +671,9 @@ namespace Terraria.STW
                         {
                             if (npc.target >= 0)
                             {
-                                Vector2 vector8 = new Vector2(npc.position.X + (npc.width * 0.5f), npc.position.Y + (npc.height * 0.5f));
-                                float targetX = Main.player[npc.target].position.X + (Main.player[npc.target].width * 0.5f) - vector8.X;
-                                float targetY = Main.player[npc.target].position.Y - vector8.Y;
+                                Vector2 npcCenter = new Vector2(npc.position.X + (npc.width * 0.5f), npc.position.Y + (npc.height * 0.5f));
+                                float targetX = Main.player[npc.target].position.X + (Main.player[npc.target].width * 0.5f) - npcCenter.X;
+                                float targetY = Main.player[npc.target].position.Y - npcCenter.Y;
                                 float targetVecLength = (float)Math.Sqrt((targetX * targetX) + (targetY * targetY));
                                 if ((targetVecLength < 200) && (Collision.CanHit(npc.position, npc.width, npc.height, Main.player[npc.target].position, Main.player[npc.target].width, Main.player[npc.target].height)))
                                 {
