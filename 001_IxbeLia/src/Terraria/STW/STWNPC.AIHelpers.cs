@@ -738,12 +738,12 @@ namespace Terraria.STW
 
         private static bool doTeleportCasterTeleValidations(NPC npc, int x, int y)
         {
-            bool flag = true;
-            if (npc.type == 550 && (object)Main.currentMap == (object)Main.OdinsFjord && (Main.tile[x, y].type != 19 || Main.tile[x, y].frameY != 432))
+            bool valid = true;
+            if (npc.type == 550 && Main.currentMap == Main.OdinsFjord && (Main.tile[x, y].type != 19 || Main.tile[x, y].frameY != 432))
             {
-                flag = false;
+                valid = false;
             }
-            return flag;
+            return valid;
         }
 
         private static void handleTeleportCasterIdle(NPC npc)

@@ -288,17 +288,17 @@ namespace Terraria.STW
 				else
 				{
 					int item = 0;
-					int num = 1;
+					int count = 1;
 					if (Int32.TryParse(arrComm[1], out item))
 					{
 						if (arrComm.Length > 2)
 						{
-							if (!Int32.TryParse(arrComm[2], out num))
+							if (!Int32.TryParse(arrComm[2], out count))
 							{
-								num = 1;
+								count = 1;
 							}
 						}
-						Item.NewItem((int)position.X, (int)position.Y, 0, 0, item, num);
+						Item.NewItem((int)position.X, (int)position.Y, 0, 0, item, count);
 					}
 				}
 			}
@@ -311,20 +311,20 @@ namespace Terraria.STW
 				else
 				{
 					int item = 0;
-					int num = 1;
+					int count = 1;
 					if (Int32.TryParse(arrComm[1], out item))
 					{
 						if (arrComm.Length > 2)
 						{
-							if (!Int32.TryParse(arrComm[2], out num))
+							if (!Int32.TryParse(arrComm[2], out count))
 							{
-								num = 1;
+								count = 1;
 							}
 						}
 						if (item > 422)
 						{ //if we need the new items
 							item = item + 3797;
-							Item.NewItem((int)position.X, (int)position.Y, 0, 0, item, num);
+							Item.NewItem((int)position.X, (int)position.Y, 0, 0, item, count);
 						}
 					}
 				}

@@ -343,14 +343,14 @@ namespace Terraria.STW
                     x += 2;
                 }
 
-                int num = Main.tile[Player.tileTargetX, Player.tileTargetY].frameY / 18;
-                int num2 = 0;
-                while (num > 1)
+                int frameRow = Main.tile[Player.tileTargetX, Player.tileTargetY].frameY / 18;
+                int bedStyle = 0;
+                while (frameRow > 1)
                 {
-                    num -= 2;
-                    num2++;
+                    frameRow -= 2;
+                    bedStyle++;
                 }
-                y -= num;
+                y -= frameRow;
                 y += 2;
                 FindSpawn();
 
@@ -441,8 +441,8 @@ namespace Terraria.STW
 
             if (this.dJumpEffectCloud)
             {
-                bool flag = HasItemEquipped(ItemID.CloudinaBottle, out itemIndex);
-                if (!flag)
+                bool hasCloudBottle = HasItemEquipped(ItemID.CloudinaBottle, out itemIndex);
+                if (!hasCloudBottle)
                 {
                     return;
                 }

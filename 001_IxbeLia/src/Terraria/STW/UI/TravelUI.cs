@@ -198,17 +198,17 @@ namespace Terraria.STW.UI
 						text = "None";
 						break;
 					}
-					float x = Main.fontMouseText.MeasureString(text).X;
-					Vector2 vector = new Vector2((float)Main.mouseX, (float)Main.mouseY) + new Vector2(16f);
-					if (vector.Y > (float)(Main.screenHeight - 30))
+					float textWidth = Main.fontMouseText.MeasureString(text).X;
+					Vector2 position = new Vector2((float)Main.mouseX, (float)Main.mouseY) + new Vector2(16f);
+					if (position.Y > (float)(Main.screenHeight - 30))
 					{
-						vector.Y = (float)(Main.screenHeight - 30);
+						position.Y = (float)(Main.screenHeight - 30);
 					}
-					if (vector.X > (float)Main.screenWidth - x)
+					if (position.X > (float)Main.screenWidth - textWidth)
 					{
-						vector.X = (float)Main.screenWidth - x;
+						position.X = (float)Main.screenWidth - textWidth;
 					}
-					Utils.DrawBorderStringFourWay(spriteBatch, Main.fontMouseText, text, vector.X, vector.Y, new Color((int)Main.mouseTextColor, (int)Main.mouseTextColor, (int)Main.mouseTextColor, (int)Main.mouseTextColor), Color.Black, Vector2.Zero, 1f);
+					Utils.DrawBorderStringFourWay(spriteBatch, Main.fontMouseText, text, position.X, position.Y, new Color((int)Main.mouseTextColor, (int)Main.mouseTextColor, (int)Main.mouseTextColor, (int)Main.mouseTextColor), Color.Black, Vector2.Zero, 1f);
 					break;
 				}
 			}

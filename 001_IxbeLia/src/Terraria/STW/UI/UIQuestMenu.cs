@@ -134,15 +134,15 @@ namespace Terraria.STW.UI
 						text = "None";
 						break;
 					}
-					float Y = Main.fontMouseText.MeasureString(text).X;
+					float textWidth = Main.fontMouseText.MeasureString(text).X;
 					Vector2 Position = new Vector2((float)Main.mouseX, (float)Main.mouseY) + new Vector2(16f);
 					if (Position.Y > (float)(Main.screenHeight - 30))
 					{
 						Position.Y = (float)(Main.screenHeight - 30);
 					}
-					if (Position.X > (float)Main.screenWidth - Y)
+					if (Position.X > (float)Main.screenWidth - textWidth)
 					{
-						Position.X = (float)Main.screenWidth - Y;
+						Position.X = (float)Main.screenWidth - textWidth;
 					}
 					Utils.DrawBorderStringFourWay(spriteBatch, Main.fontMouseText, text, Position.X, Position.Y, new Color((int)Main.mouseTextColor, (int)Main.mouseTextColor, (int)Main.mouseTextColor, (int)Main.mouseTextColor), Color.Black, Vector2.Zero, 1f);
 					break;
