@@ -677,12 +677,12 @@ namespace Terraria.STW
 
                 if (GUIHover.Contains(new Point(Main.mouseX, Main.mouseY)))
                 {
-                    string Text3;
+                    string nextPointText;
 
                     if (sp.chemistryUnlocked)
                     {
                         int lvl = sp.chemistryLvl;
-                        Text3 = "Next Point earned at Chemistry lvl: ";
+                        nextPointText = "Next Point earned at Chemistry lvl: ";
                         // Chemistry points come at odd levels, except that the band 47 to 52 pays
                         // out at 50 and 53 instead of 49 and 51. So 47, 48 and 49 all show 50, and
                         // 50, 51 and 52 all show 53.
@@ -713,14 +713,14 @@ namespace Terraria.STW
                             lvl += 2;
                         }
 
-                        Text3 += lvl;
+                        nextPointText += lvl;
                     }
                     else
                     {
-                        Text3 = "Speak to the Guide to unlock your first potions.";
+                        nextPointText = "Speak to the Guide to unlock your first potions.";
                     }
 
-                    STWGUI.setMouseText(Text3, mainInstance);
+                    STWGUI.setMouseText(nextPointText, mainInstance);
                 }
 
                 // Tiers are drawn from 4 down to 1 and rows from 11 down to 0. When hit boxes

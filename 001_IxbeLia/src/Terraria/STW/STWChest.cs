@@ -77,14 +77,14 @@ namespace Terraria.STW
 			else if(Main.chest[Main.player[Main.myPlayer].chest].chestId == STWChestID.GoldenArk)
 			{
 				// Golden ark chest
-				int index1 = Main.player[Main.myPlayer].FindItem(31);
-				// HasItemEquipped below writes its slot into index1 and index2, so the messages
-				// further down re-run FindItem to tell a carried copy from an equipped one.
-				int index2 = Main.player[Main.myPlayer].FindItem(53);
+				int bottleIndex = Main.player[Main.myPlayer].FindItem(31);
+				// HasItemEquipped below writes its slot into bottleIndex and cloudBottleIndex, so the
+				// messages further down re-run FindItem to tell a carried copy from an equipped one.
+				int cloudBottleIndex = Main.player[Main.myPlayer].FindItem(53);
 				if((Main.mouseLeftRelease && Main.mouseLeft || Main.mouseRight && Main.mouseRightRelease) &&
-					Main.mouseItem.type == 0 && index1 <= -1 && Main.player[Main.myPlayer].trashItem.type != 31 && 
-					index2 <= -1 && Main.player[Main.myPlayer].trashItem.type != 53 &&
-					!Main.player[Main.myPlayer].HasItemEquipped(53, out index2) && !Main.player[Main.myPlayer].HasItemEquipped(31, out index1))
+					Main.mouseItem.type == 0 && bottleIndex <= -1 && Main.player[Main.myPlayer].trashItem.type != 31 && 
+					cloudBottleIndex <= -1 && Main.player[Main.myPlayer].trashItem.type != 53 &&
+					!Main.player[Main.myPlayer].HasItemEquipped(53, out cloudBottleIndex) && !Main.player[Main.myPlayer].HasItemEquipped(31, out bottleIndex))
 				{
 					// You have the permission!
 					canGrab = true;
@@ -107,14 +107,14 @@ namespace Terraria.STW
 						Main.NewText("A magical force prevents you from placing any items in the chest.", 255, 255, 255);
 					else if((Main.mouseLeftRelease && Main.mouseLeft || Main.mouseRight && Main.mouseRightRelease))
 					{
-						if(index1 > -1)
+						if(bottleIndex > -1)
 						{
 							if(Main.player[Main.myPlayer].FindItem(31) > -1)
 								Main.NewText("Since you have a Bottle in your Inventory, a magical force prevents you from grabbing another.", 255, 255, 255);
 							else
 								Main.NewText("Since you have a Bottle equipped, a magical force prevents you from grabbing a Bottle.", 255, 255, 255);
 						}
-						if(index2 > -1)
+						if(cloudBottleIndex > -1)
 						{
 							if(Main.player[Main.myPlayer].FindItem(53) > -1)
 								Main.NewText("Since you have a Cloud in a Bottle in your Inventory, a magical force prevents you from grabbing a Bottle.", 255, 255, 255);
