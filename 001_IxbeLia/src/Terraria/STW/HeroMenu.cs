@@ -506,15 +506,15 @@ namespace Terraria.STW
             }
 
             // RightSide
-            int n2 = 0;
+            int rowCount = 0;
 
-            // n2 is the number of right-hand rows used for spacing: 12 chemistry icons per tier,
-            // or 8 rows for the text lists.
+            // rowCount is the number of right-hand rows used for spacing: 12 chemistry icons per
+            // tier, or 8 rows for the text lists.
             switch (HeroMenu.category)
             {
                 case 0: // Chemistry
                 {
-                    n2 = 12;
+                    rowCount = 12;
                     // The right-hand range is only 0.001 wide with a 0.001 step. So an entry
                     // reaches its maximum in one frame, and the colour ratio (scale - min) / (max
                     // - min) jumps straight from 0 to 1. Right-side entries therefore switch
@@ -527,7 +527,7 @@ namespace Terraria.STW
 
                 case 1: // Quests
                 {
-                    n2 = 8;
+                    rowCount = 8;
                     minScale = 1f;
                     maxScale = 1.001f;
                     speedScale = .001f;
@@ -536,7 +536,7 @@ namespace Terraria.STW
 
                 case 2: // Lore
                 {
-                    n2 = 8;
+                    rowCount = 8;
                     minScale = 1f;
                     maxScale = 1.001f;
                     speedScale = .001f;
@@ -545,7 +545,7 @@ namespace Terraria.STW
 
                 case 3: // Beta
                 {
-                    n2 = 8;
+                    rowCount = 8;
                     minScale = 1f;
                     maxScale = 1.001f;
                     speedScale = .001f;
@@ -554,7 +554,7 @@ namespace Terraria.STW
 
                 case 4: // Game Tips
                 {
-                    n2 = 8;
+                    rowCount = 8;
                     minScale = 1f;
                     maxScale = 1.001f;
                     speedScale = .001f;
@@ -564,9 +564,9 @@ namespace Terraria.STW
             }
             // The right-side lists are centred three quarters of the way across the panel.
             Vector2 rightAnchor = new Vector2(VectorPos.X + VectorSize.X * 3 / 4, VectorPos.Y + Right * 5 / 2 + 10);
-            // Row spacing divides the usable 420 px height into n2 + 1 gaps: about 32.3 px for
-            // chemistry and about 46.7 px for the lists.
-            Vector2 rightOffset = new Vector2(0, VectorSize.Y - Right * 3) / (n2 + 1);
+            // Row spacing divides the usable 420 px height into rowCount + 1 gaps: about 32.3 px
+            // for chemistry and about 46.7 px for the lists.
+            Vector2 rightOffset = new Vector2(0, VectorSize.Y - Right * 3) / (rowCount + 1);
 
             // The bound is hard-coded at 14, so rightScale must keep at least 14 entries.
             for (int i = 0; i < 14; i++)
@@ -667,9 +667,9 @@ namespace Terraria.STW
                 rightText.Y += VectorSize.Y - Right * 3 - 10;
                 rightText.X -= 10;
 
-                string Text = "Unlock Points: " + sp.potionUnlockPoints;
+                string pointsText = "Unlock Points: " + sp.potionUnlockPoints;
 
-                Utils.DrawBorderString(sb, Text, rightText, Color.White, 1f, 0.5f, 0f, -1);
+                Utils.DrawBorderString(sb, pointsText, rightText, Color.White, 1f, 0.5f, 0f, -1);
 
                 // Hover area of about 145 x 19 px around the points line. Hovering it shows when
                 // the next point comes.
@@ -728,192 +728,192 @@ namespace Terraria.STW
                 // hover.
                 for (int i = 4; i >= 1; i--)
                 {
-                    for (int j = (int)n2 - 1; j >= 0; j--)
+                    for (int j = rowCount - 1; j >= 0; j--)
                     {
                         // Icons are stored as one flat run of 12 per tier: tier 2, row 3 is 3 + 12
                         // = 15. chemistryIconTexture and chemToolTip must both hold at least 48
                         // entries in this order.
-                        Texture2D Chem = Main.chemistryIconTexture[j + (i - 1) * 12];
+                        Texture2D chemIcon = Main.chemistryIconTexture[j + (i - 1) * 12];
 
-                        if (HeroMenu.DrawChemistryIcon(sb, Chem, i, j, rightAnchor, rightOffset, HeroMenu.chemScale[i - 1][j], (HeroMenu.chemScale[i - 1][j] - minScale) / (maxScale - minScale), default(Color)))
+                        if (HeroMenu.DrawChemistryIcon(sb, chemIcon, i, j, rightAnchor, rightOffset, HeroMenu.chemScale[i - 1][j], (HeroMenu.chemScale[i - 1][j] - minScale) / (maxScale - minScale), default(Color)))
                         {
                             HeroMenu.chemHover = i - 1;
                             HeroMenu.rightHover = j;
-                            String temptxt = STWLang.chemToolTip[j + (i - 1) * 12];
+                            String potionTooltip = STWLang.chemToolTip[j + (i - 1) * 12];
 
                             if (sp.t1PotUnlocked[i - 1][j])
                             {
-                                temptxt += "\nPotion Recipe Learned";
+                                potionTooltip += "\nPotion Recipe Learned";
                             }
                             else if (i == 1 || sp.canUnlockPotion(i))
                             {
-                                temptxt += "\nClick To Learn Recipe";
+                                potionTooltip += "\nClick To Learn Recipe";
                                 if (Main.mouseLeftRelease && Main.mouseLeft)
                                 {
                                     // Clicking with no points left does nothing, but the "Click To
                                     // Learn Recipe" tooltip still shows.
                                     if (sp.potionUnlockPoints > 0)
                                     {
-                                        short sid = 0;
+                                        short potionID = 0;
                                         sp.potionUnlockPoints--;
                                         sp.t1PotUnlocked[i - 1][j] = true;
                                         // This switch covers every flat slot from 0 to 47. A new
-                                        // icon slot needs its own case here, or sid stays 0 and
-                                        // that entry is what gets marked and sent.
+                                        // icon slot needs its own case here, or potionID stays 0
+                                        // and that entry is what gets marked and sent.
                                         switch (j + (i - 1) * 12)
                                         {
                                             case 0:
-                                                sid = 3816;
+                                                potionID = 3816;
                                                 break;
                                             case 1:
-                                                sid = 3819;
+                                                potionID = 3819;
                                                 break;
                                             case 2:
-                                                sid = 3822;
+                                                potionID = 3822;
                                                 break;
                                             case 3:
-                                                sid = 3825;
+                                                potionID = 3825;
                                                 break;
                                             case 4:
-                                                sid = 3828;
+                                                potionID = 3828;
                                                 break;
                                             case 5:
-                                                sid = 3831;
+                                                potionID = 3831;
                                                 break;
                                             case 6:
-                                                sid = 3834;
+                                                potionID = 3834;
                                                 break;
                                             case 7:
-                                                sid = 3837;
+                                                potionID = 3837;
                                                 break;
                                             case 8:
-                                                sid = 3840;
+                                                potionID = 3840;
                                                 break;
                                             case 9:
-                                                sid = 3843;
+                                                potionID = 3843;
                                                 break;
                                             case 10:
-                                                sid = 3846;
+                                                potionID = 3846;
                                                 break;
                                             case 11:
-                                                sid = 3849;
+                                                potionID = 3849;
                                                 break;
                                             case 12:
-                                                sid = 2344;
+                                                potionID = 2344;
                                                 break;
                                             case 13:
-                                                sid = 303;
+                                                potionID = 303;
                                                 break;
                                             case 14:
-                                                sid = 2346;
+                                                potionID = 2346;
                                                 break;
                                             case 15:
-                                                sid = 292;
+                                                potionID = 292;
                                                 break;
                                             case 16:
-                                                sid = 2345;
+                                                potionID = 2345;
                                                 break;
                                             case 17:
-                                                sid = 294;
+                                                potionID = 294;
                                                 break;
                                             case 18:
-                                                sid = 293;
+                                                potionID = 293;
                                                 break;
                                             case 19:
-                                                sid = 2347;
+                                                potionID = 2347;
                                                 break;
                                             case 20:
-                                                sid = 289;
+                                                potionID = 289;
                                                 break;
                                             case 21:
-                                                sid = 290;
+                                                potionID = 290;
                                                 break;
                                             case 22:
-                                                sid = 2359;
+                                                potionID = 2359;
                                                 break;
                                             case 23:
-                                                sid = 2349;
+                                                potionID = 2349;
                                                 break;
                                             case 24:
-                                                sid = 3817;
+                                                potionID = 3817;
                                                 break;
                                             case 25:
-                                                sid = 3820;
+                                                potionID = 3820;
                                                 break;
                                             case 26:
-                                                sid = 3823;
+                                                potionID = 3823;
                                                 break;
                                             case 27:
-                                                sid = 3826;
+                                                potionID = 3826;
                                                 break;
                                             case 28:
-                                                sid = 3829;
+                                                potionID = 3829;
                                                 break;
                                             case 29:
-                                                sid = 3832;
+                                                potionID = 3832;
                                                 break;
                                             case 30:
-                                                sid = 3835;
+                                                potionID = 3835;
                                                 break;
                                             case 31:
-                                                sid = 3838;
+                                                potionID = 3838;
                                                 break;
                                             case 32:
-                                                sid = 3841;
+                                                potionID = 3841;
                                                 break;
                                             case 33:
-                                                sid = 3844;
+                                                potionID = 3844;
                                                 break;
                                             case 34:
-                                                sid = 3847;
+                                                potionID = 3847;
                                                 break;
                                             case 35:
-                                                sid = 3850;
+                                                potionID = 3850;
                                                 break;
                                             case 36:
-                                                sid = 3818;
+                                                potionID = 3818;
                                                 break;
                                             case 37:
-                                                sid = 3821;
+                                                potionID = 3821;
                                                 break;
                                             case 38:
-                                                sid = 3824;
+                                                potionID = 3824;
                                                 break;
                                             case 39:
-                                                sid = 3827;
+                                                potionID = 3827;
                                                 break;
                                             case 40:
-                                                sid = 3830;
+                                                potionID = 3830;
                                                 break;
                                             case 41:
-                                                sid = 3833;
+                                                potionID = 3833;
                                                 break;
                                             case 42:
-                                                sid = 3836;
+                                                potionID = 3836;
                                                 break;
                                             case 43:
-                                                sid = 3839;
+                                                potionID = 3839;
                                                 break;
                                             case 44:
-                                                sid = 3842;
+                                                potionID = 3842;
                                                 break;
                                             case 45:
-                                                sid = 3845;
+                                                potionID = 3845;
                                                 break;
                                             case 46:
-                                                sid = 3848;
+                                                potionID = 3848;
                                                 break;
                                             case 47:
-                                                sid = 3851;
+                                                potionID = 3851;
                                                 break;
                                         }
 
                                         // The learned map, the XP map and the network message are
                                         // all keyed by the item type chosen above, not by the icon
                                         // slot.
-                                        sp.potionUnlockedMap[sid] = true;
-                                        sp.updatePotionXPMap(sid);
-                                        NetMessage.SendData(67, -1, -1, "", -1, (int)sid);
+                                        sp.potionUnlockedMap[potionID] = true;
+                                        sp.updatePotionXPMap(potionID);
+                                        NetMessage.SendData(67, -1, -1, "", -1, (int)potionID);
                                     }
                                 }
                             }
@@ -921,10 +921,10 @@ namespace Terraria.STW
                             {
                                 // The tooltip names the tier below as the one to complete: tier 3
                                 // asks for all Tier 2 potions.
-                                temptxt += "\nUnlock all Tier " + (i - 1) + " potions to unlock this tier";
+                                potionTooltip += "\nUnlock all Tier " + (i - 1) + " potions to unlock this tier";
                             }
 
-                            STWGUI.setMouseText(temptxt, mainInstance);
+                            STWGUI.setMouseText(potionTooltip, mainInstance);
                         }
                     }
                 }
