@@ -1003,8 +1003,8 @@ namespace Terraria.STW
                 {
                     // Blends the shared mouse text brightness two thirds of the way towards full
                     // white: 190 gives (380 + 255) / 3 = 211.
-                    int tempint = ((Main.mouseTextColor * 2) + 255) / 3;
-                    Color mouseTextColor = new Color(tempint, tempint, tempint, tempint);
+                    int shade = ((Main.mouseTextColor * 2) + 255) / 3;
+                    Color mouseTextColor = new Color(shade, shade, shade, shade);
                     Vector2 rightText2 = rightText;
                     rightText2.X -= 175;
                     rightText2.Y += 40;
@@ -1092,18 +1092,18 @@ namespace Terraria.STW
                         // page 1 gives 0 and page 3 gives 24. The loop counts down to zero, so
                         // questLogPage must be at least 1 here. The pager below only decrements
                         // above 1.
-                        int p = -12;
-                        for (int temp = HeroMenu.questLogPage; temp != 0; temp--)
+                        int firstLine = -12;
+                        for (int pagesLeft = HeroMenu.questLogPage; pagesLeft != 0; pagesLeft--)
                         {
-                            p += 12;
+                            firstLine += 12;
                         }
 
                         bool endLine = false;
                         // Draws at most 12 wrapped lines per page, each row 30 px lower than the
                         // last, and treats lineAmount as an inclusive upper index into lineArray.
-                        for (int i = p; i <= lineAmount && i < p + 12; i++)
+                        for (int i = firstLine; i <= lineAmount && i < firstLine + 12; i++)
                         {
-                            int dist = (i - p) * 30;
+                            int dist = (i - firstLine) * 30;
                             if (endLine)
                             {
                                 dist -= 30;
@@ -1262,8 +1262,8 @@ namespace Terraria.STW
 
                     // Shared setup for the book view. It runs even while a lore's book list is
                     // showing, but draws nothing until a book is chosen.
-                    int tempint = ((Main.mouseTextColor * 2) + 255) / 3;
-                    Color mouseTextColor = new Color(tempint, tempint, tempint, tempint);
+                    int shade = ((Main.mouseTextColor * 2) + 255) / 3;
+                    Color mouseTextColor = new Color(shade, shade, shade, shade);
                     Vector2 rightText2 = rightText;
                     rightText2.X -= 175;
                     rightText2.Y += 40;
@@ -1340,16 +1340,16 @@ namespace Terraria.STW
                             rightDown.X -= 170;
                         }
 
-                        int p = -12;
-                        for (int temp = HeroMenu.loreBookPage; temp != 0; temp--)
+                        int firstLine = -12;
+                        for (int pagesLeft = HeroMenu.loreBookPage; pagesLeft != 0; pagesLeft--)
                         {
-                            p += 12;
+                            firstLine += 12;
                         }
 
                         bool endLine = false;
-                        for (int i = p; i <= lineAmount && i < p + 12; i++)
+                        for (int i = firstLine; i <= lineAmount && i < firstLine + 12; i++)
                         {
-                            int dist = (i - p) * 30;
+                            int dist = (i - firstLine) * 30;
                             if (endLine)
                             {
                                 dist -= 30;
@@ -1647,8 +1647,8 @@ namespace Terraria.STW
                         i++;
                     }
 
-                    int tempint = ((Main.mouseTextColor * 2) + 255) / 3;
-                    Color mouseTextColor = new Color(tempint, tempint, tempint, tempint);
+                    int shade = ((Main.mouseTextColor * 2) + 255) / 3;
+                    Color mouseTextColor = new Color(shade, shade, shade, shade);
                     Vector2 rightText2 = rightText;
                     rightText2.X -= 175;
                     rightText2.Y += 40;
@@ -1767,16 +1767,16 @@ namespace Terraria.STW
                             rightDown.X -= 170;
                         }
 
-                        int p = -12;
-                        for (int temp = HeroMenu.gameTipPage; temp != 0; temp--)
+                        int firstLine = -12;
+                        for (int pagesLeft = HeroMenu.gameTipPage; pagesLeft != 0; pagesLeft--)
                         {
-                            p += 12;
+                            firstLine += 12;
                         }
 
                         bool endLine = false;
-                        for (int i = p; i <= lineAmount && i < p + 12; i++)
+                        for (int i = firstLine; i <= lineAmount && i < firstLine + 12; i++)
                         {
-                            int dist = (i - p) * 30;
+                            int dist = (i - firstLine) * 30;
                             if (endLine)
                             {
                                 dist -= 30;
@@ -2000,15 +2000,15 @@ namespace Terraria.STW
         /// </summary>
         public static float DrawValueBar(SpriteBatch sb, float scale, float perc)
         {
-            Texture2D temp = Main.colorBarTexture;
+            Texture2D barTexture = Main.colorBarTexture;
 
-            Vector2 tSize = new Vector2(temp.Width, temp.Height) * scale;
+            Vector2 tSize = new Vector2(barTexture.Width, barTexture.Height) * scale;
             // The bar is placed so that it ends where valuePosition stood, by moving the pen left
             // by the bar's width.
             valuePosition.X -= (int)(tSize.X);
 
             Rectangle bar = new Rectangle((int)valuePosition.X, (int)valuePosition.Y - (int)tSize.Y / 2, (int)tSize.X, (int)tSize.Y);
-            sb.Draw(temp, bar, Color.White);
+            sb.Draw(barTexture, bar, Color.White);
 
             int allAmount = 167;
             float drawX = bar.X + 5 * scale;
