@@ -98,55 +98,55 @@ namespace Terraria.STW
 
 		public static void setItemRarity(Item item)
 		{
-			int num = 0;
+			int rarity = 0;
 			if (item.craftingLvl > 0)
 			{
 				switch (item.craftingLvl)
 				{
 				case 1:
-					num = XP.itemRarity(5);
+					rarity = XP.itemRarity(5);
 					break;
 				case 8:
-					num = XP.itemRarity(9);
+					rarity = XP.itemRarity(9);
 					break;
 				case 15:
-					num = XP.itemRarity(12);
+					rarity = XP.itemRarity(12);
 					break;
 				case 20:
-					num = XP.itemRarity(18);
+					rarity = XP.itemRarity(18);
 					break;
 				case 25:
-					num = XP.itemRarity(30);
+					rarity = XP.itemRarity(30);
 					break;
 				case 30:
-					num = XP.itemRarity(48);
+					rarity = XP.itemRarity(48);
 					break;
 				case 35:
-					num = XP.itemRarity(78);
+					rarity = XP.itemRarity(78);
 					break;
 				case 40:
-					num = XP.itemRarity(126);
+					rarity = XP.itemRarity(126);
 					break;
 				case 50:
-					num = XP.itemRarity(204);
+					rarity = XP.itemRarity(204);
 					break;
 				case 60:
-					num = XP.itemRarity(330);
+					rarity = XP.itemRarity(330);
 					break;
 				case 70:
-					num = XP.itemRarity(432);
+					rarity = XP.itemRarity(432);
 					break;
 				case 75:
-					num = XP.itemRarity(597);
+					rarity = XP.itemRarity(597);
 					break;
 				case 80:
-					num = XP.itemRarity(813);
+					rarity = XP.itemRarity(813);
 					break;
 				case 85:
-					num = XP.itemRarity(1112);
+					rarity = XP.itemRarity(1112);
 					break;
 				case 90:
-					num = XP.itemRarity(1518);
+					rarity = XP.itemRarity(1518);
 					break;
 				}
 			}
@@ -155,28 +155,28 @@ namespace Terraria.STW
 				switch (item.chemistryLvl)
 				{
 				case 1:
-					num = XP.itemRarity(5);
+					rarity = XP.itemRarity(5);
 					break;
 				case 25:
-					num = XP.itemRarity(30);
+					rarity = XP.itemRarity(30);
 					break;
 				case 50:
-					num = XP.itemRarity(204);
+					rarity = XP.itemRarity(204);
 					break;
 				case 75:
-					num = XP.itemRarity(597);
+					rarity = XP.itemRarity(597);
 					break;
 				}
 			}
 			if (item.questItemSTW)
 			{
-				num = -11;
+				rarity = -11;
 			}
 			if (item.questItem)
 			{
-				num = -12;
+				rarity = -12;
 			}
-			item.rare = num;
+			item.rare = rarity;
 		}
 
 		public static Microsoft.Xna.Framework.Color STWColorItemText(int rare)

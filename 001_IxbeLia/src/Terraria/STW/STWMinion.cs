@@ -199,8 +199,8 @@ namespace Terraria.STW
             bool left = false;
             bool right = false;
             bool forjump = false;
-            int num;
-            int index;
+            int tileX;
+            int tileY;
 
             if (Main.player[minion.owner].position.X + Main.player[minion.owner].width / 2 < minion.position.X + minion.width / 2 - distance)
             {
@@ -252,20 +252,20 @@ namespace Terraria.STW
 
             if (left || right)
             {
-                num = (int)(minion.position.X + minion.width / 2) / 16;
-                index = (int)(minion.position.Y + minion.height / 2) / 16;
+                tileX = (int)(minion.position.X + minion.width / 2) / 16;
+                tileY = (int)(minion.position.Y + minion.height / 2) / 16;
 
                 if (left)
                 {
-                    num--;
+                    tileX--;
                 }
                 if (right)
                 {
-                    num++;
+                    tileX++;
                 }
-                num += (int)minion.velocity.X;
+                tileX += (int)minion.velocity.X;
 
-                if (WorldGen.SolidTile(num, index))
+                if (WorldGen.SolidTile(tileX, tileY))
                 {
                     forjump = true;
                 }
@@ -277,40 +277,40 @@ namespace Terraria.STW
             {
                 if (forjump)
                 {
-                    num = (int)(minion.position.X + minion.width / 2) / 16;
-                    index = (int)(minion.position.Y + minion.height) / 16 + 1;
+                    tileX = (int)(minion.position.X + minion.width / 2) / 16;
+                    tileY = (int)(minion.position.Y + minion.height) / 16 + 1;
 
-                    if (WorldGen.SolidTile(num, index) || Main.tile[num, index].halfBrick() || Main.tile[num, index].slope() > 0)
+                    if (WorldGen.SolidTile(tileX, tileY) || Main.tile[tileX, tileY].halfBrick() || Main.tile[tileX, tileY].slope() > 0)
                     {
                         try
                         {
-                            num = (int)(minion.position.X + minion.width / 2) / 16;
-                            index = (int)(minion.position.Y + minion.height / 2) / 16;
+                            tileX = (int)(minion.position.X + minion.width / 2) / 16;
+                            tileY = (int)(minion.position.Y + minion.height / 2) / 16;
 
                             if (left)
                             {
-                                num--;
+                                tileX--;
                             }
                             if (right)
                             {
-                                num++;
+                                tileX++;
                             }
 
-                            num += (int)minion.velocity.X;
+                            tileX += (int)minion.velocity.X;
 
-                            if (!WorldGen.SolidTile(num, index - 1) && !WorldGen.SolidTile(num, index - 2))
+                            if (!WorldGen.SolidTile(tileX, tileY - 1) && !WorldGen.SolidTile(tileX, tileY - 2))
                             {
                                 minion.velocity.Y = -5.1f;
                             }
-                            else if (!WorldGen.SolidTile(num, index - 2))
+                            else if (!WorldGen.SolidTile(tileX, tileY - 2))
                             {
                                 minion.velocity.Y = -7.1f;
                             }
-                            else if (WorldGen.SolidTile(num, index - 5))
+                            else if (WorldGen.SolidTile(tileX, tileY - 5))
                             {
                                 minion.velocity.Y = -11.1f;
                             }
-                            else if (WorldGen.SolidTile(num, index - 4))
+                            else if (WorldGen.SolidTile(tileX, tileY - 4))
                             {
                                 minion.velocity.Y = -10.1f;
                             }

@@ -1053,21 +1053,21 @@ namespace Terraria.STW
             // addCopper is the result for every item type, not just 53. It starts false, so any
             // branch that fails its check returns false.
             bool addCopper = false;
-            // flag is reused as the scratch result of each check, so its value at any point means
-            // only the most recent test.
-            bool flag = Main.enableCrafting;
+            // canCraft is reused as the scratch result of each check, so its value at any point
+            // means only the most recent test.
+            bool canCraft = Main.enableCrafting;
             int itemType = Main.recipe[recipeIndex].createItem.type;
-            if (!flag)
+            if (!canCraft)
             {
-                // A level equal to the item's craftingLvl passes. Below it, flag is false, the
+                // A level equal to the item's craftingLvl passes. Below it, canCraft is false, the
                 // whole chain is skipped, and addCopper returns false.
-                flag = Main.player[Main.myPlayer].craftingLvl >= Main.recipe[recipeIndex].createItem.craftingLvl;
-                if (flag)
+                canCraft = Main.player[Main.myPlayer].craftingLvl >= Main.recipe[recipeIndex].createItem.craftingLvl;
+                if (canCraft)
                 {
                     // Item 53 needs the player to be in one world and inside one of the eight
                     // areas below.
-                    flag = itemType == 53;
-                    if (flag)
+                    canCraft = itemType == 53;
+                    if (canCraft)
                     {
                         // Position is in pixels and a tile is 16 pixels wide. For example, X =
                         // 42560 gives tile column 2660, which lies in the first area's range of
@@ -1079,112 +1079,112 @@ namespace Terraria.STW
                         // The map name must match this literal exactly, including the leading
                         // backslash. Under any other name, item 53 can never be crafted at this
                         // level check.
-                        flag = Main.currentMap.MAP_NAME == "\\Sivania 1.7.wld";
-                        if (flag)
+                        canCraft = Main.currentMap.MAP_NAME == "\\Sivania 1.7.wld";
+                        if (canCraft)
                         {
                             // The area checks are independent. Any hit sets addCopper, and a later
                             // miss never clears it, so one matching area is enough.
-                            flag = playerLoc.isInArea(copperObelisk);
-                            if (flag)
+                            canCraft = playerLoc.isInArea(copperObelisk);
+                            if (canCraft)
                                 addCopper = true;
 
                             copperObelisk = new Area(2707, 1165, 2711, 1171, "");
-                            flag = playerLoc.isInArea(copperObelisk);
-                            if (flag)
+                            canCraft = playerLoc.isInArea(copperObelisk);
+                            if (canCraft)
                                 addCopper = true;
 
                             copperObelisk = new Area(3044, 1133, 3048, 1139, "");
-                            flag = playerLoc.isInArea(copperObelisk);
-                            if (flag)
+                            canCraft = playerLoc.isInArea(copperObelisk);
+                            if (canCraft)
                                 addCopper = true;
 
                             copperObelisk = new Area(2781, 1097, 2785, 1103, "");
-                            flag = playerLoc.isInArea(copperObelisk);
-                            if (flag)
+                            canCraft = playerLoc.isInArea(copperObelisk);
+                            if (canCraft)
                                 addCopper = true;
 
                             copperObelisk = new Area(2807, 1062, 2811, 1068, "");
-                            flag = playerLoc.isInArea(copperObelisk);
-                            if (flag)
+                            canCraft = playerLoc.isInArea(copperObelisk);
+                            if (canCraft)
                                 addCopper = true;
 
                             copperObelisk = new Area(2977, 967, 2981, 973, "");
-                            flag = playerLoc.isInArea(copperObelisk);
-                            if (flag)
+                            canCraft = playerLoc.isInArea(copperObelisk);
+                            if (canCraft)
                                 addCopper = true;
 
                             copperObelisk = new Area(2829, 1021, 2833, 1027, "");
-                            flag = playerLoc.isInArea(copperObelisk);
-                            if (flag)
+                            canCraft = playerLoc.isInArea(copperObelisk);
+                            if (canCraft)
                                 addCopper = true;
 
                             copperObelisk = new Area(2859, 989, 2863, 995, "");
-                            flag = playerLoc.isInArea(copperObelisk);
-                            if (flag)
+                            canCraft = playerLoc.isInArea(copperObelisk);
+                            if (canCraft)
                                 addCopper = true;
                         }
                     }
                     else
                     {
-                        flag = itemType == 480;
-                        if (flag)
+                        canCraft = itemType == 480;
+                        if (canCraft)
                         {
                             // The && short-circuits, so questDataMap for this quest is read only
                             // when its status is at least 1. Item 480 uses data slot 2.
-                            flag = Main.player[Main.myPlayer].questStatusMap[STWQuestID.MinecartMadness] >= 1 && Main.player[Main.myPlayer].questDataMap[STWQuestID.MinecartMadness][2] > 0;
-                            if (flag)
+                            canCraft = Main.player[Main.myPlayer].questStatusMap[STWQuestID.MinecartMadness] >= 1 && Main.player[Main.myPlayer].questDataMap[STWQuestID.MinecartMadness][2] > 0;
+                            if (canCraft)
                                 addCopper = true;
                         }
                         else
                         {
-                            flag = itemType == 2340;
-                            if (flag)
+                            canCraft = itemType == 2340;
+                            if (canCraft)
                             {
                                 // Same quest as item 480 but data slot 0, so the two items unlock
                                 // separately.
-                                flag = Main.player[Main.myPlayer].questStatusMap[STWQuestID.MinecartMadness] >= 1 && Main.player[Main.myPlayer].questDataMap[STWQuestID.MinecartMadness][0] > 0;
-                                if (flag)
+                                canCraft = Main.player[Main.myPlayer].questStatusMap[STWQuestID.MinecartMadness] >= 1 && Main.player[Main.myPlayer].questDataMap[STWQuestID.MinecartMadness][0] > 0;
+                                if (canCraft)
                                     addCopper = true;
                             }
                             else
                             {
-                                flag = itemType == 4177;
-                                if (flag)
+                                canCraft = itemType == 4177;
+                                if (canCraft)
                                 {
                                     // Needs both a quest status of at least 5 and data slot 8
                                     // equal to exactly 1.
-                                    flag = Main.player[Main.myPlayer].questStatusMap[STWQuestID.FrozenMirror] >= 5 && Main.player[Main.myPlayer].questDataMap[STWQuestID.FrozenMirror][8] == 1;
-                                    if (flag)
+                                    canCraft = Main.player[Main.myPlayer].questStatusMap[STWQuestID.FrozenMirror] >= 5 && Main.player[Main.myPlayer].questDataMap[STWQuestID.FrozenMirror][8] == 1;
+                                    if (canCraft)
                                         addCopper = true;
                                 }
                                 else
                                 {
-                                    flag = itemType == 4182;
-                                    if (flag)
+                                    canCraft = itemType == 4182;
+                                    if (canCraft)
                                     {
                                         // Items 4182, 4183 and 3199 unlock only at status exactly
                                         // 999. Any other status, higher or lower, keeps them
                                         // locked.
-                                        flag = Main.player[Main.myPlayer].questStatusMap[STWQuestID.FrozenMirror] == 999;
-                                        if (flag)
+                                        canCraft = Main.player[Main.myPlayer].questStatusMap[STWQuestID.FrozenMirror] == 999;
+                                        if (canCraft)
                                             addCopper = true;
                                     }
                                     else
                                     {
-                                        flag = itemType == 4183;
-                                        if (flag)
+                                        canCraft = itemType == 4183;
+                                        if (canCraft)
                                         {
-                                            flag = Main.player[Main.myPlayer].questStatusMap[STWQuestID.FrozenMirror] == 999;
-                                            if (flag)
+                                            canCraft = Main.player[Main.myPlayer].questStatusMap[STWQuestID.FrozenMirror] == 999;
+                                            if (canCraft)
                                                 addCopper = true;
                                         }
                                         else
                                         {
-                                            flag = itemType == 3199;
-                                            if (flag)
+                                            canCraft = itemType == 3199;
+                                            if (canCraft)
                                             {
-                                                flag = Main.player[Main.myPlayer].questStatusMap[STWQuestID.FrozenMirror] == 999;
-                                                if (flag)
+                                                canCraft = Main.player[Main.myPlayer].questStatusMap[STWQuestID.FrozenMirror] == 999;
+                                                if (canCraft)
                                                     addCopper = true;
                                             }
                                             else
@@ -1199,7 +1199,7 @@ namespace Terraria.STW
                 return addCopper;
             }
             // Reached only when Main.enableCrafting is true.
-            return flag;
+            return canCraft;
         }
 
         /// <summary>
