@@ -17,82 +17,82 @@ namespace Terraria.STW
             {
                 // Fixed at full strength; a lower value would scale every reduction below down.
                 float percentWorldHellish = 1f;
-                int num16 = (int)Main.bgColor.R;
-                int num17 = (int)Main.bgColor.G;
-                int num18 = (int)Main.bgColor.B;
+                int r = (int)Main.bgColor.R;
+                int g = (int)Main.bgColor.G;
+                int b = (int)Main.bgColor.B;
                 // Each channel loses a scaled amount and is floored at 15; red's cut here is
                 // scaled by the green channel. A bgColor of (255,255,255) becomes (185,145,105).
-                int num19 = (int)(70f * percentWorldHellish * ((float)Main.bgColor.G / 255f));
-                int num20 = (int)(110f * percentWorldHellish * ((float)Main.bgColor.G / 255f));
-                int num21 = (int)(150f * percentWorldHellish * ((float)Main.bgColor.B / 255f));
-                num16 -= num19;
+                int rCut = (int)(70f * percentWorldHellish * ((float)Main.bgColor.G / 255f));
+                int gCut = (int)(110f * percentWorldHellish * ((float)Main.bgColor.G / 255f));
+                int bCut = (int)(150f * percentWorldHellish * ((float)Main.bgColor.B / 255f));
+                r -= rCut;
                 // The floor of 15 keeps each value in byte range, and values only fall, so the
                 // byte casts below cannot wrap.
-                if (num16 < 15)
+                if (r < 15)
                 {
-                    num16 = 15;
+                    r = 15;
                 }
-                num17 -= num20;
-                if (num17 < 15)
+                g -= gCut;
+                if (g < 15)
                 {
-                    num17 = 15;
+                    g = 15;
                 }
-                num18 -= num21;
-                if (num18 < 15)
+                b -= bCut;
+                if (b < 15)
                 {
-                    num18 = 15;
+                    b = 15;
                 }
-                Main.bgColor.R = (byte)num16;
-                Main.bgColor.G = (byte)num17;
-                Main.bgColor.B = (byte)num18;
+                Main.bgColor.R = (byte)r;
+                Main.bgColor.G = (byte)g;
+                Main.bgColor.B = (byte)b;
                 // white's red is only floored, never reduced: (255,255,255) becomes (255,165,145).
-                num20 = (int)(90f * percentWorldHellish * ((float)white.G / 255f));
-                num21 = (int)(110f * percentWorldHellish * ((float)white.B / 255f));
-                num16 = (int)white.R;
-                num17 = (int)white.G;
-                num18 = (int)white.B;
-                num17 -= num20;
-                num18 -= num21;
-                if (num16 < 15)
+                gCut = (int)(90f * percentWorldHellish * ((float)white.G / 255f));
+                bCut = (int)(110f * percentWorldHellish * ((float)white.B / 255f));
+                r = (int)white.R;
+                g = (int)white.G;
+                b = (int)white.B;
+                g -= gCut;
+                b -= bCut;
+                if (r < 15)
                 {
-                    num16 = 15;
+                    r = 15;
                 }
-                if (num17 < 15)
+                if (g < 15)
                 {
-                    num17 = 15;
+                    g = 15;
                 }
-                if (num18 < 15)
+                if (b < 15)
                 {
-                    num18 = 15;
+                    b = 15;
                 }
-                white.R = (byte)num16;
-                white.G = (byte)num17;
-                white.B = (byte)num18;
+                white.R = (byte)r;
+                white.G = (byte)g;
+                white.B = (byte)b;
                 // white2 of (255,255,255) becomes (155,135,75).
-                num19 = (int)(100f * percentWorldHellish * ((float)white2.R / 255f));
-                num20 = (int)(120f * percentWorldHellish * ((float)white2.G / 255f));
-                num21 = (int)(180f * percentWorldHellish * ((float)white2.B / 255f));
-                num16 = (int)white2.R;
-                num17 = (int)white2.G;
-                num18 = (int)white2.B;
-                num16 -= num19;
-                num17 -= num20;
-                num18 -= num21;
-                if (num16 < 15)
+                rCut = (int)(100f * percentWorldHellish * ((float)white2.R / 255f));
+                gCut = (int)(120f * percentWorldHellish * ((float)white2.G / 255f));
+                bCut = (int)(180f * percentWorldHellish * ((float)white2.B / 255f));
+                r = (int)white2.R;
+                g = (int)white2.G;
+                b = (int)white2.B;
+                r -= rCut;
+                g -= gCut;
+                b -= bCut;
+                if (r < 15)
                 {
-                    num16 = 15;
+                    r = 15;
                 }
-                if (num17 < 15)
+                if (g < 15)
                 {
-                    num17 = 15;
+                    g = 15;
                 }
-                if (num18 < 15)
+                if (b < 15)
                 {
-                    num18 = 15;
+                    b = 15;
                 }
-                white2.R = (byte)num16;
-                white2.G = (byte)num17;
-                white2.B = (byte)num18;
+                white2.R = (byte)r;
+                white2.G = (byte)g;
+                white2.B = (byte)b;
             }
 
             whites[0] = white;
