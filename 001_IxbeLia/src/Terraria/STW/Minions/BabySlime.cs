@@ -21,70 +21,69 @@ namespace Terraria.STW.Minions
 
         public static bool BabySlimeAI(Projectile minion)
         {
-            bool attackedNPC = false;
-            bool hitNPC = false;
-            int num = 10;
-            int num4 = 40 * (minion.minionPos + 1) * Main.player[minion.owner].direction;
-            if (Main.player[minion.owner].position.X + (float)(Main.player[minion.owner].width / 2) < minion.position.X + (float)(minion.width / 2) - (float)num + (float)num4)
+            bool moveLeft = false;
+            bool moveRight = false;
+            int margin = 10;
+            int slotOffset = 40 * (minion.minionPos + 1) * Main.player[minion.owner].direction;
+            if (Main.player[minion.owner].position.X + (float)(Main.player[minion.owner].width / 2) < minion.position.X + (float)(minion.width / 2) - (float)margin + (float)slotOffset)
             {
-                attackedNPC = true;
+                moveLeft = true;
             }
-            else if (Main.player[minion.owner].position.X + (float)(Main.player[minion.owner].width / 2) > minion.position.X + (float)(minion.width / 2) + (float)num + (float)num4)
+            else if (Main.player[minion.owner].position.X + (float)(Main.player[minion.owner].width / 2) > minion.position.X + (float)(minion.width / 2) + (float)margin + (float)slotOffset)
             {
-                hitNPC = true;
+                moveRight = true;
             }
             if (minion.ai[1] == 0f)
             {
-                int num5 = 500;
-                num5 += 40 * minion.minionPos;
+                int snapDistance = 500;
+                snapDistance += 40 * minion.minionPos;
                 if (minion.localAI[0] > 0f)
                 {
-                    num5 += 600;
+                    snapDistance += 600;
                 }
-                STWMinion.SnapToOwner(minion, num5);
+                STWMinion.SnapToOwner(minion, snapDistance);
             }
             if (minion.ai[0] != 0f)
             {
-                float num6 = 0.2f;
-                int num7 = 200;
+                float acceleration = 0.2f;
+                int landDistance = 200;
                 minion.tileCollide = false;
-                Vector2 value = new Vector2(minion.position.X + (float)minion.width * 0.5f, minion.position.Y + (float)minion.height * 0.5f);
-                float num8 = (float)(Main.player[minion.owner].position.X + Main.player[minion.owner].width / 2) - value.X;
-                num8 -= (float)(40 * Main.player[minion.owner].direction);
-                float num9 = 700f;
-                bool flag = false;
-                int num10 = -1;
+                Vector2 center = new Vector2(minion.position.X + (float)minion.width * 0.5f, minion.position.Y + (float)minion.height * 0.5f);
+                float toOwnerX = (float)(Main.player[minion.owner].position.X + Main.player[minion.owner].width / 2) - center.X;
+                toOwnerX -= (float)(40 * Main.player[minion.owner].direction);
+                float targetRange = 700f;
+                bool foundTarget = false;
+                int targetIndex = -1;
                 for (int i = 0; i < 200; i++)
                 {
                     if (Main.npc[i].CanBeChasedBy(minion, false))
                     {
                         float npcX = Main.npc[i].position.X + (float)(Main.npc[i].width / 2);
                         float npcY = Main.npc[i].position.Y + (float)(Main.npc[i].height / 2);
-                        float num13 = Math.Abs((float)(Main.player[minion.owner].position.X + (float)(Main.player[minion.owner].width / 2) - npcX)) + Math.Abs((float)(Main.player[minion.owner].position.Y + (float)(Main.player[minion.owner].height / 2) - npcY));
-                        if (num13 < num9)
+                        float ownerToNpc = Math.Abs((float)(Main.player[minion.owner].position.X + (float)(Main.player[minion.owner].width / 2) - npcX)) + Math.Abs((float)(Main.player[minion.owner].position.Y + (float)(Main.player[minion.owner].height / 2) - npcY));
+                        if (ownerToNpc < targetRange)
                         {
                             if (Collision.CanHit(minion.position, minion.width, minion.height, Main.npc[i].position, Main.npc[i].width, Main.npc[i].height))
                             {
-                                num10 = i;
+                                targetIndex = i;
                             }
-                            flag = true;
+                            foundTarget = true;
                             break;
                         }
                     }
                 }
-                if (!flag)
+                if (!foundTarget)
                 {
-                    num8 -= (float)(40 * minion.minionPos * Main.player[minion.owner].direction);
+                    toOwnerX -= (float)(40 * minion.minionPos * Main.player[minion.owner].direction);
                 }
-                if (flag && num10 >= 0)
+                if (foundTarget && targetIndex >= 0)
                 {
                     minion.ai[0] = 0f;
                 }
-                float num14 = (float)(Main.player[minion.owner].position.Y + (float)(Main.player[minion.owner].height / 2) - value.Y);
-                float num15 = (float)Math.Sqrt((double)(num8 * num8 + num14 * num14));
-                float num16 = 10f;
-                float num17 = num15;
-                if (!(!(num15 < (float)num7) || Main.player[minion.owner].velocity.Y != 0f || minion.position.Y + (float)minion.height > Main.player[minion.owner].position.Y + (float)Main.player[minion.owner].height || Collision.SolidCollision(minion.position, minion.width, minion.height)))
+                float toOwnerY = (float)(Main.player[minion.owner].position.Y + (float)(Main.player[minion.owner].height / 2) - center.Y);
+                float distance = (float)Math.Sqrt((double)(toOwnerX * toOwnerX + toOwnerY * toOwnerY));
+                float speed = 10f;
+                if (!(!(distance < (float)landDistance) || Main.player[minion.owner].velocity.Y != 0f || minion.position.Y + (float)minion.height > Main.player[minion.owner].position.Y + (float)Main.player[minion.owner].height || Collision.SolidCollision(minion.position, minion.width, minion.height)))
                 {
                     minion.ai[0] = 0f;
                     if (minion.velocity.Y < -6f)
@@ -92,57 +91,56 @@ namespace Terraria.STW.Minions
                         minion.velocity.Y = -6f;
                     }
                 }
-                if (num15 < 60f)
+                if (distance < 60f)
                 {
-                    num8 = minion.velocity.X;
-                    num14 = minion.velocity.Y;
+                    toOwnerX = minion.velocity.X;
+                    toOwnerY = minion.velocity.Y;
                 }
                 else
                 {
-                    num15 = num16 / num15;
-                    num8 *= num15;
-                    num14 *= num15;
+                    distance = speed / distance;
+                    toOwnerX *= distance;
+                    toOwnerY *= distance;
                 }
-                if (minion.velocity.X < num8)
+                if (minion.velocity.X < toOwnerX)
                 {
-                    minion.velocity.X = minion.velocity.X + num6;
+                    minion.velocity.X = minion.velocity.X + acceleration;
                     if (minion.velocity.X < 0f)
                     {
-                        minion.velocity.X = minion.velocity.X + num6 * 1.5f;
+                        minion.velocity.X = minion.velocity.X + acceleration * 1.5f;
                     }
                 }
-                if (minion.velocity.X > num8)
+                if (minion.velocity.X > toOwnerX)
                 {
-                    minion.velocity.X = minion.velocity.X - num6;
+                    minion.velocity.X = minion.velocity.X - acceleration;
                     if (minion.velocity.X > 0f)
                     {
-                        minion.velocity.X = minion.velocity.X - num6 * 1.5f;
+                        minion.velocity.X = minion.velocity.X - acceleration * 1.5f;
                     }
                 }
-                if (minion.velocity.Y < num14)
+                if (minion.velocity.Y < toOwnerY)
                 {
-                    minion.velocity.Y = minion.velocity.Y + num6;
+                    minion.velocity.Y = minion.velocity.Y + acceleration;
                     if (minion.velocity.Y < 0f)
                     {
-                        minion.velocity.Y = minion.velocity.Y + num6 * 1.5f;
+                        minion.velocity.Y = minion.velocity.Y + acceleration * 1.5f;
                     }
                 }
-                if (minion.velocity.Y > num14)
+                if (minion.velocity.Y > toOwnerY)
                 {
-                    minion.velocity.Y = minion.velocity.Y - num6;
+                    minion.velocity.Y = minion.velocity.Y - acceleration;
                     if (minion.velocity.Y > 0f)
                     {
-                        minion.velocity.Y = minion.velocity.Y - num6 * 1.5f;
+                        minion.velocity.Y = minion.velocity.Y - acceleration * 1.5f;
                     }
                 }
             }
             else
             {
-                bool flag5 = false;
-                Vector2 vector3 = Vector2.Zero;
-                bool flag6 = false;
-                int num21 = 40 * minion.minionPos;
-                int num22 = 60;
+                bool hasTarget = false;
+                Vector2 toTarget = Vector2.Zero;
+                int slotDistance = 40 * minion.minionPos;
+                int attackTime = 60;
                 minion.localAI[0] -= 1f;
                 if (minion.localAI[0] < 0f)
                 {
@@ -154,114 +152,114 @@ namespace Terraria.STW.Minions
                 }
                 else
                 {
-                    float num23 = minion.position.X;
-                    float num24 = minion.position.Y;
-                    float num25 = 100000f;
-                    float num26 = num25;
-                    int num27 = -1;
+                    float targetX = minion.position.X;
+                    float targetY = minion.position.Y;
+                    float targetDistance = 100000f;
+                    float closestDistance = targetDistance;
+                    int chaseIndex = -1;
                     for (int j = 0; j < 200; j++)
                     {
                         if (Main.npc[j].CanBeChasedBy(minion, false))
                         {
-                            float num28 = Main.npc[j].position.X + (float)(Main.npc[j].width / 2);
-                            float num29 = Main.npc[j].position.Y + (float)(Main.npc[j].height / 2);
-                            float num30 = Math.Abs(minion.position.X + (float)(minion.width / 2) - num28) + Math.Abs(minion.position.Y + (float)(minion.height / 2) - num29);
-                            if (num30 < num25)
+                            float centerX = Main.npc[j].position.X + (float)(Main.npc[j].width / 2);
+                            float centerY = Main.npc[j].position.Y + (float)(Main.npc[j].height / 2);
+                            float minionToNpc = Math.Abs(minion.position.X + (float)(minion.width / 2) - centerX) + Math.Abs(minion.position.Y + (float)(minion.height / 2) - centerY);
+                            if (minionToNpc < targetDistance)
                             {
-                                if (num27 == -1 && num30 <= num26)
+                                if (chaseIndex == -1 && minionToNpc <= closestDistance)
                                 {
-                                    num26 = num30;
-                                    num23 = num28;
-                                    num24 = num29;
+                                    closestDistance = minionToNpc;
+                                    targetX = centerX;
+                                    targetY = centerY;
                                 }
                                 if (Collision.CanHit(minion.position, minion.width, minion.height, Main.npc[j].position, Main.npc[j].width, Main.npc[j].height))
                                 {
-                                    num25 = num30;
-                                    num23 = num28;
-                                    num24 = num29;
-                                    num27 = j;
+                                    targetDistance = minionToNpc;
+                                    targetX = centerX;
+                                    targetY = centerY;
+                                    chaseIndex = j;
                                 }
                             }
                         }
                     }
-                    if (num27 == -1 && num26 < num25)
+                    if (chaseIndex == -1 && closestDistance < targetDistance)
                     {
-                        num25 = num26;
+                        targetDistance = closestDistance;
                     }
-                    if (num27 >= 0)
+                    if (chaseIndex >= 0)
                     {
-                        flag5 = true;
-                        vector3 = new Vector2(num23, num24) - minion.Center;
+                        hasTarget = true;
+                        toTarget = new Vector2(targetX, targetY) - minion.Center;
                     }
-                    float num31 = 300f;
+                    float sightRange = 300f;
                     if ((double)minion.position.Y > Main.worldSurface * 16.0)
                     {
-                        num31 = 150f;
+                        sightRange = 150f;
                     }
-                    if (num25 < num31 + num21 && num27 == -1)
+                    if (targetDistance < sightRange + slotDistance && chaseIndex == -1)
                     {
-                        float num32 = num23 - (minion.position.X + (float)(minion.width / 2));
-                        if (num32 < -5f)
+                        float dx = targetX - (minion.position.X + (float)(minion.width / 2));
+                        if (dx < -5f)
                         {
-                            attackedNPC = true;
-                            hitNPC = false;
+                            moveLeft = true;
+                            moveRight = false;
                         }
-                        else if (num32 > 5f)
+                        else if (dx > 5f)
                         {
-                            hitNPC = true;
-                            attackedNPC = false;
+                            moveRight = true;
+                            moveLeft = false;
                         }
                     }
-                    bool flag7 = false;
-                    if (num27 >= 0 && num25 < 800f + num21)
+                    bool stopAttacking = false;
+                    if (chaseIndex >= 0 && targetDistance < 800f + slotDistance)
                     {
                         minion.friendly = true;
-                        minion.localAI[0] = num22;
-                        float num33 = num23 - (minion.position.X + (float)(minion.width / 2));
-                        if (num33 < -10f)
+                        minion.localAI[0] = attackTime;
+                        float dxTarget = targetX - (minion.position.X + (float)(minion.width / 2));
+                        if (dxTarget < -10f)
                         {
-                            attackedNPC = true;
-                            hitNPC = false;
+                            moveLeft = true;
+                            moveRight = false;
                         }
-                        else if (num33 > 10f)
+                        else if (dxTarget > 10f)
                         {
-                            hitNPC = true;
-                            attackedNPC = false;
+                            moveRight = true;
+                            moveLeft = false;
                         }
-                        if (num24 < minion.Center.Y - 100f && num33 > -50f && num33 < 50f && minion.velocity.Y == 0f)
+                        if (targetY < minion.Center.Y - 100f && dxTarget > -50f && dxTarget < 50f && minion.velocity.Y == 0f)
                         {
-                            float num37 = Math.Abs(num24 - minion.Center.Y);
-                            if (num37 < 120f)
+                            float heightAbove = Math.Abs(targetY - minion.Center.Y);
+                            if (heightAbove < 120f)
                             {
                                 minion.velocity.Y = -10f;
                             }
-                            else if (num37 < 210f)
+                            else if (heightAbove < 210f)
                             {
                                 minion.velocity.Y = -13f;
                             }
-                            else if (num37 < 270f)
+                            else if (heightAbove < 270f)
                             {
                                 minion.velocity.Y = -15f;
                             }
-                            else if (num37 < 310f)
+                            else if (heightAbove < 310f)
                             {
                                 minion.velocity.Y = -17f;
                             }
-                            else if (num37 < 380f)
+                            else if (heightAbove < 380f)
                             {
                                 minion.velocity.Y = -18f;
                             }
                         }
-                        if (flag7)
+                        if (stopAttacking)
                         {
                             minion.friendly = false;
                             if (minion.velocity.X < 0f)
                             {
-                                attackedNPC = true;
+                                moveLeft = true;
                             }
                             else if (minion.velocity.X > 0f)
                             {
-                                hitNPC = true;
+                                moveRight = true;
                             }
                         }
                     }
