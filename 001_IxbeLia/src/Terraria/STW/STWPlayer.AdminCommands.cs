@@ -107,11 +107,11 @@ namespace Terraria.STW
 			if (item.type == 4120)
 			{
 				Main.NewText("You drink the potion... At least it tasted better than it smelled.");
-				short temp = questStatusMap[STWQuestID.TutorialTroubles];
-				if (temp == 22)
+				short tutorialStep = questStatusMap[STWQuestID.TutorialTroubles];
+				if (tutorialStep == 22)
 				{
-					temp++;
-					Main.player[Main.myPlayer].updateQuestData(STWQuestID.TutorialTroubles, temp);
+					tutorialStep++;
+					Main.player[Main.myPlayer].updateQuestData(STWQuestID.TutorialTroubles, tutorialStep);
 				}
 				itemTime = item.useTime;
 				//not a consumable since this item isn't used up, don't need to set stack to 0

@@ -30,10 +30,10 @@ namespace Terraria.STW
       out int tileX,
       out int tileY)
     {
-      int num = 0;
+      int attempts = 0;
       while (true)
       {
-        if (num == 100)
+        if (attempts == 100)
         {
           tileX = startTileX;
           tileY = startTileY;
@@ -41,7 +41,7 @@ namespace Terraria.STW
         }
         tileX = startTileX + STWUtils.Random.Next(tileXRange * -1, tileXRange);
         tileY = startTileY + STWUtils.Random.Next(tileYRange * -1, tileYRange);
-        ++num;
+        ++attempts;
         if (TilePlacementValid(tileX, tileY) && !TileSolid(tileX, tileY))
           break;
       }
