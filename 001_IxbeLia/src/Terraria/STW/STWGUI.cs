@@ -55,10 +55,10 @@ namespace Terraria.STW
 
         public static void drawPatronCount()
         {
-            Quest.OverheadMessage questExclimation;
-            questExclimation = new Quest.OverheadMessage(Patron.patronSteamIds.Count.ToString(), new Color(151, 106, 75));
+            Quest.OverheadMessage patronCountText;
+            patronCountText = new Quest.OverheadMessage(Patron.patronSteamIds.Count.ToString(), new Color(151, 106, 75));
 
-            Vector2 messageSize2 = questExclimation.messageSize;
+            Vector2 messageSize2 = patronCountText.messageSize;
             Vector2 messagePosition2;
             messagePosition2.X = 97899f - messageSize2.X / 2f;
             messagePosition2.Y = 9618f - messageSize2.Y - 2f;
@@ -66,7 +66,7 @@ namespace Terraria.STW
 
             int hoveredSnippet2 = 0;
             messagePosition2 = messagePosition2.Floor();
-            ChatManager.DrawColorCodedStringWithShadow(Main.spriteBatch, Main.fontMouseText, questExclimation.snippets, messagePosition2 - Main.screenPosition, 0f, new Vector2(2f, 2f), Vector2.One, out hoveredSnippet2);
+            ChatManager.DrawColorCodedStringWithShadow(Main.spriteBatch, Main.fontMouseText, patronCountText.snippets, messagePosition2 - Main.screenPosition, 0f, new Vector2(2f, 2f), Vector2.One, out hoveredSnippet2);
         }
 
         public static void drawQuestIndications()

@@ -178,7 +178,7 @@ namespace Terraria.STW
                 {
                     if (!attackChained)
                     {
-                        float pointPoisitionX = (float)attackTime;
+                        float chainAttackTime = (float)attackTime;
                         int targetInReach = -1;
 
                         Vector2 diff = npc.Center - Main.player[npc.target].Center;
@@ -190,7 +190,7 @@ namespace Terraria.STW
                         if (targetInReach != -1)
                         {
                             npc.ai[0] = 15f;
-                            npc.ai[1] = pointPoisitionX;
+                            npc.ai[1] = chainAttackTime;
                             npc.ai[2] = 0f;
                             npc.localAI[3] = 0f;
                             npc.direction = ((npc.position.X < Main.player[npc.target].position.X)?1:-1);
