@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using IxbeLia.Assistant;
 using IxbeLia.Core;
 using IxbeLia.Gameplay;
@@ -11,7 +12,10 @@ using IxbeLia.Tests.Core;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Terraria;
+using Terraria.GameContent.UI.Elements;
+using Terraria.GameContent.UI.States;
 using Terraria.UI;
+using Terraria.UI.Gamepad;
 using Xunit;
 
 namespace IxbeLia.Tests.Menu
@@ -216,6 +220,33 @@ namespace IxbeLia.Tests.Menu
                 ClientSettings.Store.Put("LobbySectionOrder", null);
             }
             Assert.True(LobbySections.Compare(8, 2) < 0);
+        }
+
+        [Fact]
+        public void TheLobbyHostTabWithNoWorldsTakesTheGamepadBackToItsButtons()
+        {
+            Directory.CreateDirectory(Main.WorldPath);
+            string[] worlds = Directory.GetFiles(Main.WorldPath, "*.wld");
+            foreach (string world in worlds)
+                File.Move(world, world + ".aside");
+            try
+            {
+                Net.Online.AtMenu();
+                Main.OpenMPLobbyUI();
+                Net.Online.Frame();
+                var lobby = Assert.IsType<UIMultiplayerLobby>(Main.MenuUI.CurrentState);
+                Net.Online.Click(Net.Online.All(lobby).OfType<GroupOptionButton<UIMultiplayerLobby.CatergorySelection>>()
+                    .First(b => b.OptionValue == UIMultiplayerLobby.CatergorySelection.Host));
+                UILinkPointNavigator.ChangePoint(3005);
+                Net.Online.Frame();
+                Assert.Equal(3003, UILinkPointNavigator.CurrentPoint);
+            }
+            finally
+            {
+                Net.Online.AtMenu();
+                foreach (string world in worlds)
+                    File.Move(world + ".aside", world);
+            }
         }
     }
 }
