@@ -26,24 +26,24 @@ namespace Terraria
 
 		private static bool ConsoleCtrlCheck(CtrlTypes ctrlType)
 		{
-			bool flag = false;
+			bool shutDown = false;
 			switch (ctrlType)
 			{
 			case CtrlTypes.CTRL_C_EVENT:
-				flag = true;
+				shutDown = true;
 				break;
 			case CtrlTypes.CTRL_BREAK_EVENT:
-				flag = true;
+				shutDown = true;
 				break;
 			case CtrlTypes.CTRL_CLOSE_EVENT:
-				flag = true;
+				shutDown = true;
 				break;
 			case CtrlTypes.CTRL_LOGOFF_EVENT:
 			case CtrlTypes.CTRL_SHUTDOWN_EVENT:
-				flag = true;
+				shutDown = true;
 				break;
 			}
-			if (flag)
+			if (shutDown)
 			{
 				Terraria.Social.SocialAPI.Shutdown();
 			}
@@ -55,7 +55,7 @@ namespace Terraria
 		private static void Main(string[] args)
 		{
 			Engine.Decide(args);
-			System.Collections.Generic.Dictionary<string, System.Reflection.Assembly> dictionary = new System.Collections.Generic.Dictionary<string, System.Reflection.Assembly>(System.StringComparer.OrdinalIgnoreCase);
+			System.Collections.Generic.Dictionary<string, System.Reflection.Assembly> loadedAssemblies = new System.Collections.Generic.Dictionary<string, System.Reflection.Assembly>(System.StringComparer.OrdinalIgnoreCase);
 			// The resolver is hooked before Start or RunPspHost runs, because those methods pull
 			// in types from embedded assemblies, and that can only happen once resolution is in
 			// place.
@@ -88,27 +88,27 @@ namespace Terraria
 				}
 				// Each byte load creates a new assembly, so the cache keeps one instance per name
 				// across threads.
-				lock (dictionary)
+				lock (loadedAssemblies)
 				{
-					if (dictionary.TryGetValue(name, out var value))
+					if (loadedAssemblies.TryGetValue(name, out var cached))
 					{
 						// A cached copy older than the requested version fails the request rather
 						// than binding a lower version.
-						if (assemblyName.Version != null && value.GetName().Version < assemblyName.Version)
+						if (assemblyName.Version != null && cached.GetName().Version < assemblyName.Version)
 						{
 							return null;
 						}
-						return value;
+						return cached;
 					}
 					// In XNA mode, FNA and ReLogic load their Xna variant. For example, "ReLogic"
 					// becomes "ReLogicXna.dll".
-					string text = FindLibrary(name + ((Engine.IsXna && (string.Equals(name, "FNA", System.StringComparison.OrdinalIgnoreCase) || string.Equals(name, "ReLogic", System.StringComparison.OrdinalIgnoreCase))) ? "Xna.dll" : ".dll"));
-					if (text == null)
+					string resourceName = FindLibrary(name + ((Engine.IsXna && (string.Equals(name, "FNA", System.StringComparison.OrdinalIgnoreCase) || string.Equals(name, "ReLogic", System.StringComparison.OrdinalIgnoreCase))) ? "Xna.dll" : ".dll"));
+					if (resourceName == null)
 					{
 						return null;
 					}
-					System.Reflection.Assembly assembly = System.Reflection.Assembly.Load(Embedded.Bytes(text));
-					dictionary[name] = assembly;
+					System.Reflection.Assembly assembly = System.Reflection.Assembly.Load(Embedded.Bytes(resourceName));
+					loadedAssemblies[name] = assembly;
 					return assembly;
 				}
 			};
