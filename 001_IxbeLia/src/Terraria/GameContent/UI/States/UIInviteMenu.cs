@@ -76,19 +76,19 @@ namespace Terraria.GameContent.UI.States
 
 		private void UpdateGlitchAnimation(UIElement affectedElement)
 		{
-			int num = 3;
-			int num2 = 3;
+			int minWait = 3;
+			int maxWait = 3;
 			// The frame counter waits between 3 and 3 ticks, which is always 3 ticks, on frames 1
 			// to 15. On frame 0 it waits a random 15 to 120 ticks, so each cycle pauses on its
 			// first frame.
 			if (_glitchFrame == 0)
 			{
-				num = 15;
-				num2 = 120;
+				minWait = 15;
+				maxWait = 120;
 			}
-			// Random.Next excludes its upper bound, so the + 1 makes num2 inclusive. The threshold
+			// Random.Next excludes its upper bound, so the + 1 makes maxWait inclusive. The threshold
 			// is drawn again on every tick, not once per frame.
-			if (++_glitchFrameCounter >= Main.rand.Next(num, num2 + 1))
+			if (++_glitchFrameCounter >= Main.rand.Next(minWait, maxWait + 1))
 			{
 				_glitchFrameCounter = 0;
 				_glitchFrame = (_glitchFrame + 1) % 16;
@@ -232,11 +232,11 @@ namespace Terraria.GameContent.UI.States
 			}
 			// This condition is repeated in Draw and in SetupGamepadPoints. All three must stay
 			// the same, or a hidden button would keep its tooltip or gamepad point.
-			bool flag = Main.HidePassword && (hasServerInfo || Main.ServerHasPassword);
-			if (hidePasswords != flag)
+			bool showVisibilityButton = Main.HidePassword && (hasServerInfo || Main.ServerHasPassword);
+			if (hidePasswords != showVisibilityButton)
 			{
-				hidePasswords = flag;
-				if (flag)
+				hidePasswords = showVisibilityButton;
+				if (showVisibilityButton)
 				{
 					_frame.Append(_visButton);
 				}
@@ -245,7 +245,7 @@ namespace Terraria.GameContent.UI.States
 					_frame.RemoveChild(_visButton);
 				}
 			}
-			if (flag)
+			if (showVisibilityButton)
 			{
 				if (hasServerInfo)
 				{
@@ -264,12 +264,12 @@ namespace Terraria.GameContent.UI.States
 		public void RefreshServerText()
 		{
 			CachedString = string.Empty;
-			bool flag = false;
-			bool flag2 = false;
+			bool showAddress = false;
+			bool noAddress = false;
 			if (Main.netMode == 1)
 			{
-				flag = NetClient_DisplayPortMapping();
-				flag2 = !flag;
+				showAddress = NetClient_DisplayPortMapping();
+				noAddress = !showAddress;
 			}
 			if (CanInvite)
 			{
@@ -277,9 +277,9 @@ namespace Terraria.GameContent.UI.States
 			}
 			// Only the host can open ports and broadcast, so the UPnP and LAN lines depend on
 			// this.
-			bool flag3 = Main.countsAsHostForGameplay[Main.myPlayer];
+			bool isHost = Main.countsAsHostForGameplay[Main.myPlayer];
 			bool flag4 = false;
-			if (flag)
+			if (showAddress)
 			{
 				// A newline is added only between lines, so the text never starts with an empty
 				// line.
@@ -287,26 +287,26 @@ namespace Terraria.GameContent.UI.States
 				{
 					CachedString += "\n";
 				}
-				string text = GetServerAddress();
-				string text2 = GetServerPort().ToString();
+				string address = GetServerAddress();
+				string port = GetServerPort().ToString();
 				if (!ShowIPs)
 				{
-					string text3 = string.Empty;
-					for (int i = 0; i < text.Length; i++)
+					string masked = string.Empty;
+					for (int i = 0; i < address.Length; i++)
 					{
-						text3 += "*";
+						masked += "*";
 					}
-					text = text3;
-					text3 = string.Empty;
-					for (int j = 0; j < text2.Length; j++)
+					address = masked;
+					masked = string.Empty;
+					for (int j = 0; j < port.Length; j++)
 					{
-						text3 += "*";
+						masked += "*";
 					}
-					text2 = text3;
+					port = masked;
 				}
-				CachedString += Language.GetTextValue("Crossplay.RemoteServerIPText", text, text2);
+				CachedString += Language.GetTextValue("Crossplay.RemoteServerIPText", address, port);
 			}
-			else if (Netplay.UseUPNP & flag2 & flag3)
+			else if (Netplay.UseUPNP & noAddress & isHost)
 			{
 				if (!flag4)
 				{
@@ -317,7 +317,7 @@ namespace Terraria.GameContent.UI.States
 					CachedString += Language.GetTextValue("Crossplay.RemoteServerNoIP");
 				}
 			}
-			else if (Netplay.UseUPNP & flag3 && !flag4)
+			else if (Netplay.UseUPNP & isHost && !flag4)
 			{
 				if (!string.IsNullOrEmpty(CachedString))
 				{
@@ -325,7 +325,7 @@ namespace Terraria.GameContent.UI.States
 				}
 				CachedString += Language.GetTextValue("Crossplay.RemoteServerRefreshUPNP");
 			}
-			if (flag3 || Main.LocalModeServer)
+			if (isHost || Main.LocalModeServer)
 			{
 				if (!string.IsNullOrEmpty(CachedString))
 				{
@@ -342,17 +342,17 @@ namespace Terraria.GameContent.UI.States
 			{
 				CachedString += "\n";
 			}
-			string text4 = Netplay.ServerPassword;
+			string password = Netplay.ServerPassword;
 			if (!ShowIPs)
 			{
-				string text5 = string.Empty;
-				for (int k = 0; k < text4.Length; k++)
+				string maskedPassword = string.Empty;
+				for (int k = 0; k < password.Length; k++)
 				{
-					text5 += "*";
+					maskedPassword += "*";
 				}
-				text4 = text5;
+				password = maskedPassword;
 			}
-			CachedString += Language.GetTextValue("Crossplay.RemoteServerPassword", text4);
+			CachedString += Language.GetTextValue("Crossplay.RemoteServerPassword", password);
 		}
 
 		private void UpdateText()
@@ -363,15 +363,15 @@ namespace Terraria.GameContent.UI.States
 		{
 			RefreshServerText();
 			_descriptionText.SetText(CachedString);
-			float num = 104f;
+			float headerHeight = 104f;
 			if (HasServerInfo || Main.ServerHasPassword)
 			{
-				num = 124f;
+				headerHeight = 124f;
 			}
 			// Total height = 110 for the button row + the description height capped at 160 + the
 			// header. The header is 124 when the copy or visibility buttons are present, otherwise
 			// 104. For example, 60 px of text with a password gives 110 + 60 + 124 = 294.
-			_outerContainer.Height.Set(110f + Math.Min(_descriptionText.MinHeight.Pixels, 160f) + num, 0f);
+			_outerContainer.Height.Set(110f + Math.Min(_descriptionText.MinHeight.Pixels, 160f) + headerHeight, 0f);
 		}
 
 		public override void OnActivate()
@@ -382,78 +382,78 @@ namespace Terraria.GameContent.UI.States
 			InitializePage();
 			UpdateTextAndResize();
 			_worldName.SetText(Main.worldName);
-			string text = string.Empty;
-			string text2;
+			string sizeText = string.Empty;
+			string label;
 			Color color;
 			// Only these exact widths get a size name. Any other width shows as unknown.
 			switch (Main.maxTilesX)
 			{
 			case 1750:
-				text2 = Language.GetTextValue("UI.WorldSizeTiny");
+				label = Language.GetTextValue("UI.WorldSizeTiny");
 				break;
 			case 4200:
-				text2 = Language.GetTextValue("UI.WorldSizeSmall");
+				label = Language.GetTextValue("UI.WorldSizeSmall");
 				break;
 			case 6400:
-				text2 = Language.GetTextValue("UI.WorldSizeMedium");
+				label = Language.GetTextValue("UI.WorldSizeMedium");
 				break;
 			case 8400:
-				text2 = Language.GetTextValue("UI.WorldSizeLarge");
+				label = Language.GetTextValue("UI.WorldSizeLarge");
 				break;
 			default:
-				text2 = Language.GetTextValue("UI.WorldSizeUnknown");
+				label = Language.GetTextValue("UI.WorldSizeUnknown");
 				break;
 			}
-			text = text2;
-			text2 = "";
+			sizeText = label;
+			label = "";
 			color = Color.White;
 			if (Main.GameMode == 3)
 			{
-				text2 = Language.GetTextValue("UI.Creative");
+				label = Language.GetTextValue("UI.Creative");
 				color = new Color(255, 131, 193);
 			}
 			else
 			{
-				int num = 1;
+				int difficulty = 1;
 				switch (Main.GameMode)
 				{
 				case 1:
-					num = 2;
+					difficulty = 2;
 					break;
 				case 2:
-					num = 3;
+					difficulty = 3;
 					break;
 				}
 				if (Main.getGoodWorld)
 				{
-					num++;
+					difficulty++;
 				}
 				// Step from GameMode: 0 gives 1, 1 gives 2, 2 gives 3, and getGoodWorld adds one
 				// more. For example, GameMode 2 with getGoodWorld gives 4 (Legendary), and
 				// GameMode 0 with getGoodWorld shows Expert. GameMode 3 is handled above and never
 				// gets this step.
-				switch (num)
+				switch (difficulty)
 				{
 				case 2:
-					text2 = Language.GetTextValue("UI.Expert");
+					label = Language.GetTextValue("UI.Expert");
 					color = new Color(255, 153, 0);
 					break;
 				case 3:
-					text2 = Language.GetTextValue("UI.Master");
+					label = Language.GetTextValue("UI.Master");
 					color = new Color(255, 38, 26);
 					break;
 				case 4:
-					text2 = Language.GetTextValue("UI.Legendary");
+					label = Language.GetTextValue("UI.Legendary");
 					color = new Color(50, 205, 50);
 					break;
 				default:
-					text2 = Language.GetTextValue("UI.Normal");
+					label = Language.GetTextValue("UI.Normal");
 					break;
 				}
 			}
-			_worldMode.SetText(text2);
+			_worldMode.SetText(label);
 			_worldMode.TextColor = color;
-			_worldSize.SetText(text);
+			_worldSize.SetText(sizeText);
 			_playerCount.SetText(GetActivePlayerCount().ToString() + "/" + Main.maxNetPlayers.ToString());
 			// The gamepad cursor starts on Invite when the platform allows invites, otherwise on
 			// Back.
@@ -472,16 +472,16 @@ namespace Terraria.GameContent.UI.States
 
 		public int GetActivePlayerCount()
 		{
-			int num = 0;
+			int count = 0;
 			// Scans all 255 player slots and skips null entries.
 			for (int i = 0; i < 255; i++)
 			{
 				if (Main.player[i] != null && Main.player[i].active)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		private void OpenInviteOverlay()
@@ -496,19 +496,19 @@ namespace Terraria.GameContent.UI.States
 			// masked. It does nothing when there is no server info to share.
 			if (HasServerInfo)
 			{
-				string text = string.Empty;
-				string text2 = GetServerAddress();
-				string text3 = GetServerPort().ToString();
+				string invite = string.Empty;
+				string address = GetServerAddress();
+				string port = GetServerPort().ToString();
 				if (Main.ServerHasPassword)
 				{
-					text = LanguageManager.Instance.GetTextValue("Crossplay.InviteRemoteServerIPTextPassword", text2, text3, Netplay.ServerPassword);
+					invite = LanguageManager.Instance.GetTextValue("Crossplay.InviteRemoteServerIPTextPassword", address, port, Netplay.ServerPassword);
 				}
 				else
 				{
-					text = LanguageManager.Instance.GetTextValue("Crossplay.InviteRemoteServerIPText", text2, text3);
+					invite = LanguageManager.Instance.GetTextValue("Crossplay.InviteRemoteServerIPText", address, port);
 				}
 				SoundEngine.PlaySound(12, -1, -1, 1);
-				Platform.Get<IClipboard>().Value = text;
+				Platform.Get<IClipboard>().Value = invite;
 			}
 		}
 
@@ -516,24 +516,24 @@ namespace Terraria.GameContent.UI.States
 		{
 			_dividerTexture = Main.Assets.Request<Texture2D>("Images/UI/Divider", AssetRequestMode.ImmediateLoad);
 			_innerPanelTexture = Main.Assets.Request<Texture2D>("Images/UI/InnerPanelBackground", AssetRequestMode.ImmediateLoad);
-			UIElement uIElement = new UIElement();
-			uIElement.Width = StyleDimension.FromPixels(500f);
-			uIElement.Height.Set(374f, 0f);
-			uIElement.HAlign = 0.5f;
-			uIElement.VAlign = 0.5f;
-			_outerContainer = uIElement;
-			UIPanel uIPanel = new UIPanel();
-			uIPanel.Width.Set(0f, 1f);
-			uIPanel.Height.Set(-110f, 1f);
-			uIPanel.BackgroundColor = new Color(33, 43, 79) * 0.8f;
-			uIPanel.SetPadding(8f);
-			_container = uIPanel;
-			uIElement.Append(uIPanel);
+			UIElement outerContainer = new UIElement();
+			outerContainer.Width = StyleDimension.FromPixels(500f);
+			outerContainer.Height.Set(374f, 0f);
+			outerContainer.HAlign = 0.5f;
+			outerContainer.VAlign = 0.5f;
+			_outerContainer = outerContainer;
+			UIPanel container = new UIPanel();
+			container.Width.Set(0f, 1f);
+			container.Height.Set(-110f, 1f);
+			container.BackgroundColor = new Color(33, 43, 79) * 0.8f;
+			container.SetPadding(8f);
+			_container = container;
+			outerContainer.Append(container);
 			float accumulatedHeight = 0f;
-			AddWorldHeader(uIPanel, ref accumulatedHeight);
-			AddDescriptionPanel(uIPanel, ref accumulatedHeight);
-			MakeBackAndInviteButtons(uIElement);
-			Append(uIElement);
+			AddWorldHeader(container, ref accumulatedHeight);
+			AddDescriptionPanel(container, ref accumulatedHeight);
+			MakeBackAndInviteButtons(outerContainer);
+			Append(outerContainer);
 		}
 
 		protected List<Asset<Texture2D>> GetIcons()
@@ -583,17 +583,17 @@ namespace Terraria.GameContent.UI.States
 
 		private static Asset<Texture2D> GetSeedIcon(string seed, bool hardmodeVariants = true, bool evilVariants = true)
 		{
-			string text = "Images/UI/Icon";
+			string assetName = "Images/UI/Icon";
 			if (hardmodeVariants)
 			{
-				text += (Main.hardMode ? "Hallow" : "");
+				assetName += (Main.hardMode ? "Hallow" : "");
 			}
 			if (evilVariants)
 			{
-				text += (WorldGen.crimson ? "Crimson" : "Corruption");
+				assetName += (WorldGen.crimson ? "Crimson" : "Corruption");
 			}
-			text += seed;
-			return Main.Assets.Request<Texture2D>(text, AssetRequestMode.ImmediateLoad);
+			assetName += seed;
+			return Main.Assets.Request<Texture2D>(assetName, AssetRequestMode.ImmediateLoad);
 		}
 
 		protected UIElement GetIconElement(float accumulatedHeight)
@@ -601,13 +601,13 @@ namespace Terraria.GameContent.UI.States
 			if (Main.zenithWorld)
 			{
 				Asset<Texture2D> asset = Main.Assets.Request<Texture2D>("Images/UI/IconEverythingAnimated", AssetRequestMode.ImmediateLoad);
-				UIImageFramed uIImageFramed = new UIImageFramed(asset, asset.Frame(7, 16))
+				UIImageFramed animatedIcon = new UIImageFramed(asset, asset.Frame(7, 16))
 				{
 					Top = new StyleDimension(accumulatedHeight + 8f, 0f),
 					Left = new StyleDimension(8f, 0f)
 				};
-				uIImageFramed.OnUpdate += UpdateGlitchAnimation;
-				return uIImageFramed;
+				animatedIcon.OnUpdate += UpdateGlitchAnimation;
+				return animatedIcon;
 			}
 			return new UICyclingImage(GetIcons())
 			{
@@ -717,7 +717,7 @@ namespace Terraria.GameContent.UI.States
 
 		private void AddDescriptionPanel(UIElement container, ref float accumulatedHeight)
 		{
-			UISlicedImage uISlicedImage = new UISlicedImage(Main.Assets.Request<Texture2D>("Images/UI/CharCreation/CategoryPanelHighlight", AssetRequestMode.ImmediateLoad))
+			UISlicedImage frame = new UISlicedImage(Main.Assets.Request<Texture2D>("Images/UI/CharCreation/CategoryPanelHighlight", AssetRequestMode.ImmediateLoad))
 			{
 				HAlign = 0.5f,
 				VAlign = 1f,
@@ -725,11 +725,11 @@ namespace Terraria.GameContent.UI.States
 				Left = StyleDimension.FromPixels(0f),
 				Height = StyleDimension.FromPixelsAndPercent(-4f - accumulatedHeight, 1f)
 			};
-			UISlicedImage uISlicedImage2 = (_frame = uISlicedImage);
-			uISlicedImage2.SetSliceDepths(10);
-			uISlicedImage2.Color = Color.LightGray * 0.7f;
-			container.Append(uISlicedImage2);
-			UIText uIText = new UIText(Language.GetText("UI.WorldDescriptionDefault"), 0.82f)
+			_frame = frame;
+			frame.SetSliceDepths(10);
+			frame.Color = Color.LightGray * 0.7f;
+			container.Append(frame);
+			UIText descriptionText = new UIText(Language.GetText("UI.WorldDescriptionDefault"), 0.82f)
 			{
 				HAlign = 0f,
 				VAlign = 0f,
@@ -737,32 +737,32 @@ namespace Terraria.GameContent.UI.States
 				Height = StyleDimension.FromPixelsAndPercent(-10f, 1f),
 				Top = StyleDimension.FromPixelsAndPercent(5f, 0f)
 			};
-			uIText.IsWrapped = true;
-			uIText.PaddingLeft = 8f;
-			uIText.PaddingRight = 8f;
-			uIText.PaddingTop = 6f;
-			uISlicedImage2.Append(uIText);
-			_descriptionText = uIText;
-			UIColoredImageButton uIColoredImageButton = new UIColoredImageButton(Main.Assets.Request<Texture2D>("Images/UI/CharCreation/Copy", AssetRequestMode.ImmediateLoad), true)
+			descriptionText.IsWrapped = true;
+			descriptionText.PaddingLeft = 8f;
+			descriptionText.PaddingRight = 8f;
+			descriptionText.PaddingTop = 6f;
+			frame.Append(descriptionText);
+			_descriptionText = descriptionText;
+			UIColoredImageButton copyButton = new UIColoredImageButton(Main.Assets.Request<Texture2D>("Images/UI/CharCreation/Copy", AssetRequestMode.ImmediateLoad), true)
 			{
 				VAlign = 1f,
 				HAlign = 1f
 			};
-			uIColoredImageButton.Left = StyleDimension.FromPixelsAndPercent(-8f, 0f);
-			uIColoredImageButton.Top = StyleDimension.FromPixelsAndPercent(-8f, 0f);
-			uIColoredImageButton.OnLeftMouseDown += new MouseEvent(CopyButton_OnLeftMouseDown);
-			uISlicedImage2.Append(uIColoredImageButton);
-			_copyButton = uIColoredImageButton;
-			UIColoredImageButton uIColoredImageButton2 = new UIColoredImageButton(Main.Assets.Request<Texture2D>("Images/Inventory_Tick_On", AssetRequestMode.ImmediateLoad), true)
+			copyButton.Left = StyleDimension.FromPixelsAndPercent(-8f, 0f);
+			copyButton.Top = StyleDimension.FromPixelsAndPercent(-8f, 0f);
+			copyButton.OnLeftMouseDown += new MouseEvent(CopyButton_OnLeftMouseDown);
+			frame.Append(copyButton);
+			_copyButton = copyButton;
+			UIColoredImageButton visButton = new UIColoredImageButton(Main.Assets.Request<Texture2D>("Images/Inventory_Tick_On", AssetRequestMode.ImmediateLoad), true)
 			{
 				VAlign = 1f,
 				HAlign = 1f
 			};
-			uIColoredImageButton2.Left = StyleDimension.FromPixelsAndPercent(-44f, 0f);
-			uIColoredImageButton2.Top = StyleDimension.FromPixelsAndPercent(-8f, 0f);
-			uIColoredImageButton2.OnLeftMouseDown += new MouseEvent(VisButton_OnLeftMouseDown);
-			uISlicedImage2.Append(uIColoredImageButton2);
-			_visButton = uIColoredImageButton2;
+			visButton.Left = StyleDimension.FromPixelsAndPercent(-44f, 0f);
+			visButton.Top = StyleDimension.FromPixelsAndPercent(-8f, 0f);
+			visButton.OnLeftMouseDown += new MouseEvent(VisButton_OnLeftMouseDown);
+			frame.Append(visButton);
+			_visButton = visButton;
 		}
 
 		private void CopyButton_OnLeftMouseDown(UIMouseEvent evt, UIElement listeningElement)
@@ -818,10 +818,10 @@ namespace Terraria.GameContent.UI.States
 		public override void Draw(SpriteBatch spriteBatch)
 		{
 			base.Draw(spriteBatch);
-			string text = null;
+			string tooltip = null;
 			if (HasServerInfo && _copyButton.IsMouseHovering)
 			{
-				text = Language.GetTextValue("Crossplay.CopyInviteToClipboard");
+				tooltip = Language.GetTextValue("Crossplay.CopyInviteToClipboard");
 			}
 			if (HasServerInfo || Main.ServerHasPassword)
 			{
@@ -829,24 +829,24 @@ namespace Terraria.GameContent.UI.States
 				// hovering.
 				if (Main.HidePassword && _visButton.IsMouseHovering)
 				{
-					text = ((!ShowIPs) ? Language.GetTextValue("Crossplay.ShowSessionInfo") : Language.GetTextValue("Crossplay.HideSessionInfo"));
+					tooltip = ((!ShowIPs) ? Language.GetTextValue("Crossplay.ShowSessionInfo") : Language.GetTextValue("Crossplay.HideSessionInfo"));
 				}
 			}
-			if (text != null)
+			if (tooltip != null)
 			{
-				float x = FontAssets.MouseText.Value.MeasureString(text).X;
-				Vector2 vector = new Vector2(Main.mouseX, Main.mouseY) + new Vector2(16f);
+				float x = FontAssets.MouseText.Value.MeasureString(tooltip).X;
+				Vector2 position = new Vector2(Main.mouseX, Main.mouseY) + new Vector2(16f);
 				// Keeps the tooltip on screen: at least 30 px above the bottom edge, and its full
 				// measured width inside the right edge.
-				if (vector.Y > (float)(Main.screenHeight - 30))
+				if (position.Y > (float)(Main.screenHeight - 30))
 				{
-					vector.Y = Main.screenHeight - 30;
+					position.Y = Main.screenHeight - 30;
 				}
-				if (vector.X > (float)Main.screenWidth - x)
+				if (position.X > (float)Main.screenWidth - x)
 				{
-					vector.X = Main.screenWidth - x;
+					position.X = Main.screenWidth - x;
 				}
-				Utils.DrawBorderStringFourWay(spriteBatch, FontAssets.MouseText.Value, text, vector.X, vector.Y, new Color(Main.mouseTextColor, Main.mouseTextColor, Main.mouseTextColor, Main.mouseTextColor), Color.Black, Vector2.Zero);
+				Utils.DrawBorderStringFourWay(spriteBatch, FontAssets.MouseText.Value, tooltip, position.X, position.Y, new Color(Main.mouseTextColor, Main.mouseTextColor, Main.mouseTextColor, Main.mouseTextColor), Color.Black, Vector2.Zero);
 			}
 			SetupGamepadPoints(spriteBatch);
 		}
@@ -854,19 +854,19 @@ namespace Terraria.GameContent.UI.States
 		private void SetupGamepadPoints(SpriteBatch spriteBatch)
 		{
 			UILinkPointNavigator.Shortcuts.BackButtonCommand = 7;
-			int num = InviteButtonIndex;
+			int fallbackPoint = InviteButtonIndex;
 			bool canInvite = CanInvite;
 			bool hasServerInfo = HasServerInfo;
-			bool flag = Main.HidePassword && (hasServerInfo || Main.ServerHasPassword);
+			bool showVisibilityButton = Main.HidePassword && (hasServerInfo || Main.ServerHasPassword);
 			if (!canInvite)
 			{
-				num = BackButtonIndex;
+				fallbackPoint = BackButtonIndex;
 			}
 			// If the cursor is on a button that is no longer shown, it is moved to a fallback
 			// point before the links are rebuilt.
-			if ((UILinkPointNavigator.CurrentPoint == InviteButtonIndex && !canInvite) || (UILinkPointNavigator.CurrentPoint == CopyButtonIndex && !hasServerInfo) || (UILinkPointNavigator.CurrentPoint == ShowButtonIndex && !flag))
+			if ((UILinkPointNavigator.CurrentPoint == InviteButtonIndex && !canInvite) || (UILinkPointNavigator.CurrentPoint == CopyButtonIndex && !hasServerInfo) || (UILinkPointNavigator.CurrentPoint == ShowButtonIndex && !showVisibilityButton))
 			{
-				UILinkPointNavigator.ChangePoint(num);
+				UILinkPointNavigator.ChangePoint(fallbackPoint);
 			}
 			UILinkPointNavigator.SetPosition(BackButtonIndex, _backButton.GetDimensions().ToRectangle().Center.ToVector2());
 			if (canInvite)
@@ -877,18 +877,18 @@ namespace Terraria.GameContent.UI.States
 			{
 				UILinkPointNavigator.SetPosition(CopyButtonIndex, _copyButton.GetDimensions().ToRectangle().Center.ToVector2());
 			}
-			if (flag)
+			if (showVisibilityButton)
 			{
 				UILinkPointNavigator.SetPosition(ShowButtonIndex, _visButton.GetDimensions().ToRectangle().Center.ToVector2());
 			}
 			// Links are rebuilt on every draw from the current flags, so navigation follows
 			// buttons as they appear and disappear. Down from the bottom row reaches Copy first,
 			// then Show.
-			int down = (hasServerInfo ? CopyButtonIndex : (flag ? ShowButtonIndex : (-1)));
+			int down = (hasServerInfo ? CopyButtonIndex : (showVisibilityButton ? ShowButtonIndex : (-1)));
 			int right = (canInvite ? InviteButtonIndex : BackButtonIndex);
 			UILinkPointNavigator.Points[BackButtonIndex].SetLinks(-3, canInvite ? InviteButtonIndex : (-4), down, -2);
 			UILinkPointNavigator.Points[InviteButtonIndex].SetLinks(BackButtonIndex, -4, down, -2);
-			UILinkPointNavigator.Points[CopyButtonIndex].SetLinks(flag ? ShowButtonIndex : (-3), -4, -1, right);
+			UILinkPointNavigator.Points[CopyButtonIndex].SetLinks(showVisibilityButton ? ShowButtonIndex : (-3), -4, -1, right);
 			UILinkPointNavigator.Points[ShowButtonIndex].SetLinks(-3, hasServerInfo ? CopyButtonIndex : (-4), -1, right);
 		}
 
