@@ -138,21 +138,21 @@ namespace Terraria.GameContent.UI.States
                     s = Language.GetTextValue("UI.ServerHeaderLAN");
                 if (this._data.Collapsed)
                 {
-                    int num = 0;
+                    int count = 0;
                     if (this._data.TypeId == UIMultiplayerLobby.ServerInformation.EntryType.DedicatedHeader)
                     {
                         for (int index = 0; index < 10; ++index)
                         {
                             if (!string.IsNullOrEmpty(Main.RecentServer[index].World))
-                                ++num;
+                                ++count;
                         }
                     }
                     else if (this._data.TypeId == UIMultiplayerLobby.ServerInformation.EntryType.LANHeader)
-                        num = ServerAutoFinder.Results.Count;
+                        count = ServerAutoFinder.Results.Count;
                     else if (this._data.TypeId == UIMultiplayerLobby.ServerInformation.EntryType.FriendHeader)
-                        num = ServerAutoFinder.DisplayFriendResults.Count;
-                    if(num > 0){
-                    s += string.Format(" ({0})", num);
+                        count = ServerAutoFinder.DisplayFriendResults.Count;
+                    if(count > 0){
+                    s += string.Format(" ({0})", count);
                     }
                 }
 
@@ -197,28 +197,28 @@ namespace Terraria.GameContent.UI.States
                         : Language.GetTextValue("UI.LANOccupied");
                 else if (this._data.TypeId == UIMultiplayerLobby.ServerInformation.EntryType.DedicatedMissing)
                     s = Language.GetTextValue("UI.DedicatedMissing");
-                int num1 = 3;
-                int num2 = 19;
-                int frameY = UIMultiplayerLobby._frame % (num1 * num2) / num1;
+                int ticksPerFrame = 3;
+                int frameCount = 19;
+                int frameY = UIMultiplayerLobby._frame % (ticksPerFrame * frameCount) / ticksPerFrame;
                 Texture2D verticalFramingTexture = TextureAssets.LoadingSunflower.Value;
-                Rectangle rectangle = verticalFramingTexture.Frame(1, num2, 0, (frameY + 10) % num2);
+                Rectangle rectangle = verticalFramingTexture.Frame(1, frameCount, 0, (frameY + 10) % frameCount);
                 float scale = 0.5f;
                 float width = FontAssets.MouseText.Value.MeasureString(s).X;
-                float num3 = 0.0f;
+                float textOffset = 0.0f;
                 if (this._data.TypeId != UIMultiplayerLobby.ServerInformation.EntryType.DedicatedMissing)
                 {
-                    num3 = (float) rectangle.Width * scale + 4f;
-                    width += num3;
+                    textOffset = (float) rectangle.Width * scale + 4f;
+                    width += textOffset;
                 }
                 float x = innerDimensions.X + innerDimensions.Width / 2f;
-                float num4 = width / 2f;
+                float halfWidth = width / 2f;
                 Vector2 zero = Vector2.Zero;
                 if (this._data.TypeId != UIMultiplayerLobby.ServerInformation.EntryType.DedicatedMissing)
                 {
                     Utils.DrawBorderString(spriteBatch, s
-                      , new Vector2(x - num4 + num3, innerDimensions.Y + innerDimensions.Height / 2f - 10f), Color.White);
+                      , new Vector2(x - halfWidth + textOffset, innerDimensions.Y + innerDimensions.Height / 2f - 10f), Color.White);
                 }
-                spriteBatch.Draw(verticalFramingTexture, new Vector2(x - num4, innerDimensions.Y + innerDimensions.Height / 2f - 14f),
+                spriteBatch.Draw(verticalFramingTexture, new Vector2(x - halfWidth, innerDimensions.Y + innerDimensions.Height / 2f - 14f),
                   new Rectangle?(rectangle), Color.White, 0.0f, zero, scale, SpriteEffects.None, 0.0f);
             }
         }
@@ -345,45 +345,45 @@ namespace Terraria.GameContent.UI.States
                 this._worldIcon.Left = new StyleDimension(4f, 0.0f);
                 this._worldIcon.OnLeftDoubleClick += this.PlayGame;
                 Append(this._worldIcon);
-                float num = 4f;
+                float left = 4f;
                 var playButton = new UIImageButton(_buttonPlayTexture);
                 playButton.VAlign = 1f;
-                playButton.Left.Set(num, 0.0f);
+                playButton.Left.Set(left, 0.0f);
                 playButton.OnLeftClick += this.PlayGame;
                 this.OnLeftDoubleClick += this.PlayGame;
                 playButton.OnMouseOver += this.PlayMouseOver;
                 playButton.OnMouseOut += this.ButtonMouseOut;
                 playButton.SetSnapPoint("Play", 0);
                 this.Append(playButton);
-                num += 24f;
+                left += 24f;
                 if (_data.TypeId == ServerInformation.EntryType.DedicatedGame)
                 {
                     this._favoriteButton = new UIImageButton(
                         data.Favorite ? _buttonFavoriteActiveTexture : _buttonFavoriteInactiveTexture);
                     this._favoriteButton.VAlign = 1f;
-                    this._favoriteButton.Left.Set(num, 0.0f);
+                    this._favoriteButton.Left.Set(left, 0.0f);
                     this._favoriteButton.OnLeftClick += new UIElement.MouseEvent(this.FavoriteButtonClick);
                     this._favoriteButton.OnMouseOver += new UIElement.MouseEvent(this.FavoriteMouseOver);
                     this._favoriteButton.OnMouseOut += new UIElement.MouseEvent(this.ButtonMouseOut);
                     this._favoriteButton.SetVisibility(1f, (data.Favorite ? 0.8f : 0.4f));
                     this._favoriteButton.SetSnapPoint("Favorite", 0);
                     Append(this._favoriteButton);
-                    num += 24f;
+                    left += 24f;
                     var renameButton = new UIImageButton(this._buttonRenameTexture);
                     renameButton.VAlign = 1f;
-                    renameButton.Left.Set(num, 0.0f);
+                    renameButton.Left.Set(left, 0.0f);
                     renameButton.OnLeftClick += new UIElement.MouseEvent(this.RenameButtonClick);
                     renameButton.OnMouseOver += new UIElement.MouseEvent(this.RenameMouseOver);
                     renameButton.OnMouseOut += new UIElement.MouseEvent(this.ButtonMouseOut);
                     renameButton.SetSnapPoint("Rename", 0);
                     this.Append(renameButton);
-                    num += 24f;
-                    var newButton = new IxbeLia.Menu.PeekJoinButton(num);
+                    left += 24f;
+                    var newButton = new IxbeLia.Menu.PeekJoinButton(left);
                     newButton.OnLeftClick += new UIElement.MouseEvent(this.PeekGame);
                     newButton.OnMouseOver += new UIElement.MouseEvent(this.PeekMouseOver);
                     newButton.OnMouseOut += new UIElement.MouseEvent(this.ButtonMouseOut);
                     this.Append(newButton);
-                    num += 24f;
+                    left += 24f;
                     this._deleteButton = new UIImageButton(this._buttonDeleteTexture);
                     this._deleteButton.VAlign = 1f;
                     this._deleteButton.HAlign = 1f;
@@ -398,7 +398,7 @@ namespace Terraria.GameContent.UI.States
                 {
                     this._friend1 = new UIImageButton(this._buttonFriendTexture);
                     this._friend1.VAlign = 1f;
-                    this._friend1.Left.Set(num, 0.0f);
+                    this._friend1.Left.Set(left, 0.0f);
                     this._friend1.OnLeftClick += new UIElement.MouseEvent(this.FriendButtonClick);
                     this._friend1.OnMouseOver += new UIElement.MouseEvent(this.FriendMouseOver);
                     this._friend1.OnMouseOut += new UIElement.MouseEvent(this.ButtonMouseOut);
@@ -413,10 +413,10 @@ namespace Terraria.GameContent.UI.States
                     this._friend1Image.Left.Set(0.5f, 0.0f);
                     this._friend1Image.IgnoresMouseInteraction = true;
                     this._friend1.Append(this._friend1Image);
-                    num += 24f;
+                    left += 24f;
                     this._friend2 = new UIImageButton(this._buttonFriendTexture);
                     this._friend2.VAlign = 1f;
-                    this._friend2.Left.Set(num, 0.0f);
+                    this._friend2.Left.Set(left, 0.0f);
                     this._friend2.OnLeftClick += new UIElement.MouseEvent(this.FriendButtonClick);
                     this._friend2.OnMouseOver += new UIElement.MouseEvent(this.FriendMouseOver);
                     this._friend2.OnMouseOut += new UIElement.MouseEvent(this.ButtonMouseOut);
@@ -431,10 +431,10 @@ namespace Terraria.GameContent.UI.States
                     this._friend2Image.Left.Set(0.5f, 0.0f);
                     this._friend2Image.IgnoresMouseInteraction = true;
                     this._friend2.Append(this._friend2Image);
-                    num += 24f;
+                    left += 24f;
                     this._friend3 = new UIImageButton(this._buttonFriendTexture);
                     this._friend3.VAlign = 1f;
-                    this._friend3.Left.Set(num, 0.0f);
+                    this._friend3.Left.Set(left, 0.0f);
                     this._friend3.OnLeftClick += new UIElement.MouseEvent(this.FriendButtonClick);
                     this._friend3.OnMouseOver += new UIElement.MouseEvent(this.FriendMouseOver);
                     this._friend3.OnMouseOut += new UIElement.MouseEvent(this.ButtonMouseOut);
@@ -449,10 +449,10 @@ namespace Terraria.GameContent.UI.States
                     this._friend3Image.Left.Set(0.5f, 0.0f);
                     this._friend3Image.IgnoresMouseInteraction = true;
                     this._friend3.Append(this._friend3Image);
-                    num += 24f;
+                    left += 24f;
                     this._friend4 = new UIImageButton(this._buttonFriendTexture);
                     this._friend4.VAlign = 1f;
-                    this._friend4.Left.Set(num, 0.0f);
+                    this._friend4.Left.Set(left, 0.0f);
                     this._friend4.OnLeftClick += new UIElement.MouseEvent(this.FriendButtonClick);
                     this._friend4.OnMouseOver += new UIElement.MouseEvent(this.FriendMouseOver);
                     this._friend4.OnMouseOut += new UIElement.MouseEvent(this.ButtonMouseOut);
@@ -467,14 +467,14 @@ namespace Terraria.GameContent.UI.States
                     this._friend4Image.Left.Set(0.5f, 0.0f);
                     this._friend4Image.IgnoresMouseInteraction = true;
                     this._friend4.Append(this._friend4Image);
-                    num -= 72f;
+                    left -= 72f;
                 }
 
 
-                num += 4f;
+                left += 4f;
                 this._buttonLabel = new UIText("");
                 this._buttonLabel.VAlign = 1f;
-                this._buttonLabel.Left.Set(num, 0.0f);
+                this._buttonLabel.Left.Set(left, 0.0f);
                 this._buttonLabel.Top.Set(-3f, 0.0f);
                 this.Append(this._buttonLabel);
                 if (_data.TypeId == ServerInformation.EntryType.DedicatedGame)
@@ -715,118 +715,117 @@ namespace Terraria.GameContent.UI.States
                 base.DrawSelf(spriteBatch);
                 CalculatedStyle innerDimensions = this.GetInnerDimensions();
                 CalculatedStyle dimensions = this._worldIcon.GetDimensions();
-                float num = dimensions.X + dimensions.Width;
+                float textLeft = dimensions.X + dimensions.Width;
                 Color color = Color.White;
-                string text = "";
+                string worldText = "";
                 if (this._data.TypeId == ServerInformation.EntryType.DedicatedGame)
                 {
                     if (this._data.WorldWidth == 0)
                     {
-                        text = Language.GetTextValue("Crossplay.NewServerEntryWorldName");
+                        worldText = Language.GetTextValue("Crossplay.NewServerEntryWorldName");
                         color = new Color(155, 155, 155, 255);
                     }
                     else
                     {
-                        text = this._data.WorldName;
+                        worldText = this._data.WorldName;
                     }
                 }
                 else
                 {
-                    text = this._data.WorldName + " (" + this._data.CurrentPlayers + "/" + this._data.MaxPlayers + ")";
+                    worldText = this._data.WorldName + " (" + this._data.CurrentPlayers + "/" + this._data.MaxPlayers + ")";
                 }
                 
-                Utils.DrawBorderString(spriteBatch, text, new Vector2(num + 6f, dimensions.Y - 2f),
+                Utils.DrawBorderString(spriteBatch, worldText, new Vector2(textLeft + 6f, dimensions.Y - 2f),
                     color, 1f, 0.0f, 0.0f, -1);
                 
-                spriteBatch.Draw(this._dividerTexture.Value, new Vector2(num, innerDimensions.Y + 21f),
-                    new Rectangle?(), Color.White, 0.0f, Vector2.Zero, new Vector2(((int) GetDimensions().X + (int) GetDimensions().Width - num) / 8f, 1f), SpriteEffects.None, 0.0f);
+                spriteBatch.Draw(this._dividerTexture.Value, new Vector2(textLeft, innerDimensions.Y + 21f),
+                    new Rectangle?(), Color.White, 0.0f, Vector2.Zero, new Vector2(((int) GetDimensions().X + (int) GetDimensions().Width - textLeft) / 8f, 1f), SpriteEffects.None, 0.0f);
                 
-                var panelB = new Vector2(num + 6f, innerDimensions.Y + 29f);
+                var panelB = new Vector2(textLeft + 6f, innerDimensions.Y + 29f);
                 
-                float num4 = this.GetDimensions().X + this.GetDimensions().Width - num - 133f;
-                num4 -= 125f;
-                num4 -= 5f;
+                float hostPanelWidth = this.GetDimensions().X + this.GetDimensions().Width - textLeft - 133f;
+                hostPanelWidth -= 125f;
+                hostPanelWidth -= 5f;
                 
                 float width = 120f;
-                float num5 = width - 6f;
+                float modeTextMaxWidth = width - 6f;
                 DrawPanel(spriteBatch, panelB, width);
-                string text2 = "";
+                string modeText = "";
                 Color color2 = Color.White;
                 if (this._data.TypeId == ServerInformation.EntryType.DedicatedGame && this._data.WorldWidth == 0)
                 {
-                    text2 = "?";
+                    modeText = "?";
                     color2 = new Color(155, 155, 155, 255);
                 }
                 else if (this._data.GameMode == 3)
                 {
-                    text2 = Language.GetTextValue("UI.Creative");
+                    modeText = Language.GetTextValue("UI.Creative");
                     color2 = new Color(255, 131, 193);
                 }
                 else if (this._data.GameMode == 2)
                 {
-                    text2 = Language.GetTextValue("UI.Master");
+                    modeText = Language.GetTextValue("UI.Master");
                     color2 = new Color(255, 38, 26);
                 }
                 else if (this._data.GameMode == 1)
                 {
-                    text2 = Language.GetTextValue("UI.Expert");
+                    modeText = Language.GetTextValue("UI.Expert");
                     color2 = new Color(255, 153, 0);
                 }
                 else
                 {
-                    text2 = Language.GetTextValue("UI.Normal");
+                    modeText = Language.GetTextValue("UI.Normal");
                 }
 
-                float num6 = ChatManager.GetStringSize(FontAssets.MouseText.Value, text2, Vector2.One).X;
-                float num7 = num6 > num5 ? num5 / num6 : 1f;
-                float num8 = (float) ((double) width * 0.5 - (double) num6 * (double) num7 * 0.5);
-                Utils.DrawBorderString(spriteBatch, text2,
-                    panelB + new Vector2(num8, 3f),
-                    color2, num7, 0f, 0f, -1);
+                float modeTextWidth = ChatManager.GetStringSize(FontAssets.MouseText.Value, modeText, Vector2.One).X;
+                float modeTextScale = modeTextWidth > modeTextMaxWidth ? modeTextMaxWidth / modeTextWidth : 1f;
+                float modeTextX = (float) ((double) width * 0.5 - (double) modeTextWidth * (double) modeTextScale * 0.5);
+                Utils.DrawBorderString(spriteBatch, modeText,
+                    panelB + new Vector2(modeTextX, 3f),
+                    color2, modeTextScale, 0f, 0f, -1);
                 panelB.X += width + 5f;
                 float width2 = 120f;
                 DrawPanel(spriteBatch, panelB, width2);
-                string text3 = this._data.WorldSize;
+                string sizeText = this._data.WorldSize;
                 Color color3 = Color.White;
                 if (this._data.TypeId == ServerInformation.EntryType.DedicatedGame && this._data.WorldWidth == 0)
                 {
-                    text3 = "?";
+                    sizeText = "?";
                     color3 = new Color(155, 155, 155, 255);
                 }
 
-                float num9 = FontAssets.MouseText.Value.MeasureString(text3).X;
-                float num10 = (float) ((double) width2 * 0.5 - (double) num9 * 0.5);
-                Utils.DrawBorderString(spriteBatch, text3,
-                    panelB + new Vector2(num10, 3f),
+                float sizeTextWidth = FontAssets.MouseText.Value.MeasureString(sizeText).X;
+                float sizeTextX = (float) ((double) width2 * 0.5 - (double) sizeTextWidth * 0.5);
+                Utils.DrawBorderString(spriteBatch, sizeText,
+                    panelB + new Vector2(sizeTextX, 3f),
                     color3, 1f, 0.0f, 0.0f, -1);
                 panelB.X += width2 + 5f;
-                float num11 = num4;
-                DrawPanel(spriteBatch, panelB, num11);
-                string text4 = string.Empty;
+                DrawPanel(spriteBatch, panelB, hostPanelWidth);
+                string hostText = string.Empty;
                 if (this._data.TypeId == ServerInformation.EntryType.DedicatedGame)
-                    text4 = this._data.DisplayHostName + ":" + this._data.DisplayServerPort;
+                    hostText = this._data.DisplayHostName + ":" + this._data.DisplayServerPort;
                 else if (this._data.TypeId == ServerInformation.EntryType.LANGame)
-                    text4 = this._data.HostName + ":" + this._data.ServerPort;
+                    hostText = this._data.HostName + ":" + this._data.ServerPort;
                 else
-                    text4 = this._data.HostName;
-                float num12 = FontAssets.MouseText.Value.MeasureString(text4).X;
-                if ((double) num12 > (double) num4 - 8.0)
+                    hostText = this._data.HostName;
+                float hostTextWidth = FontAssets.MouseText.Value.MeasureString(hostText).X;
+                if ((double) hostTextWidth > (double) hostPanelWidth - 8.0)
                 {
                     string str = "...";
                     int lineAmount;
-                    text4 = Utils.WordwrapString(text4, FontAssets.MouseText.Value, (int) (num4 - 8f -
+                    hostText = Utils.WordwrapString(hostText, FontAssets.MouseText.Value, (int) (hostPanelWidth - 8f -
                                                                                      FontAssets.MouseText.Value
                                                                                          .MeasureString(str).X), 1,
                         out lineAmount)[0];
-                    text4 += str;
-                    num12 = FontAssets.MouseText.Value.MeasureString(text4).X;
+                    hostText += str;
+                    hostTextWidth = FontAssets.MouseText.Value.MeasureString(hostText).X;
                 }
 
-                float num13 = (float) ((double) num11 * 0.5 - (double) num12 * 0.5);
-                Utils.DrawBorderString(spriteBatch, text4,
-                    panelB + new Vector2(num13, 3f),
+                float hostTextX = (float) ((double) hostPanelWidth * 0.5 - (double) hostTextWidth * 0.5);
+                Utils.DrawBorderString(spriteBatch, hostText,
+                    panelB + new Vector2(hostTextX, 3f),
                     Color.White, 1f, 0.0f, 0.0f, -1);
-                panelB.X += num11 + 5f;
+                panelB.X += hostPanelWidth + 5f;
             }
         }
 
@@ -1195,18 +1194,18 @@ namespace Terraria.GameContent.UI.States
         {
             avaiableList.AddRange(ServerGames);
             ServerGames.Clear();
-            bool flag = false;
+            bool anySavedServer = false;
             for (int index = 0; index < 10; ++index)
             {
                 if (!string.IsNullOrEmpty(Main.RecentServer[index].World))
                 {
-                    flag = true;
+                    anySavedServer = true;
                     break;
                 }
             }
 
             
-            if (!flag)
+            if (!anySavedServer)
                 return;
             if (ServerHeader == null)
             {
@@ -1217,12 +1216,12 @@ namespace Terraria.GameContent.UI.States
             serverList.Add(ServerHeader);
             if (ServerHeader.Collapsed)
                 return;
-            bool flag2 = false;
+            bool addedSavedServer = false;
             for (int index = 0; index < 10; ++index)
             {
                 if (!string.IsNullOrEmpty(Main.RecentServer[index].World))
                 {
-                    flag2 = true;
+                    addedSavedServer = true;
                     ServerInformation recentServerInformation = NewServerInformation(
                         Main.RecentServer[index].World,
                         Main.RecentServer[index].IP,
@@ -1246,7 +1245,7 @@ namespace Terraria.GameContent.UI.States
                 }
             }
 
-            if (!flag2)
+            if (!addedSavedServer)
             {
                 serverList.Add(ServerNoGames);
             }
@@ -1588,15 +1587,15 @@ namespace Terraria.GameContent.UI.States
 
             if (this._scrollbar != null)
             {
-                bool flag = this._scrollbar.CanScroll &&
+                bool showServerScrollbar = this._scrollbar.CanScroll &&
                             this._selectedCategory == CatergorySelection.Join;
-                if (this._isScrollbarAttached && !flag)
+                if (this._isScrollbarAttached && !showServerScrollbar)
                 {
                     this._containerPanel.RemoveChild(this._scrollbar);
                     this._isScrollbarAttached = false;
                     this._contentList.Width.Set(0f, 1f);
                 }
-                else if (!this._isScrollbarAttached & flag)
+                else if (!this._isScrollbarAttached & showServerScrollbar)
                 {
                     this._containerPanel.Append(this._scrollbar);
                     this._isScrollbarAttached = true;
@@ -1606,9 +1605,9 @@ namespace Terraria.GameContent.UI.States
 
             if (this._scrollbar2 == null)
                 return;
-            bool flag2 = this._scrollbar2.CanScroll &&
+            bool showWorldScrollbar = this._scrollbar2.CanScroll &&
                          this._selectedCategory == CatergorySelection.Host;
-            if (this._isScrollbarAttached2 && !flag2)
+            if (this._isScrollbarAttached2 && !showWorldScrollbar)
             {
                 this._containerPanel.RemoveChild(this._scrollbar2);
                 this._isScrollbarAttached2 = false;
@@ -1616,7 +1615,7 @@ namespace Terraria.GameContent.UI.States
             }
             else
             {
-                if (this._isScrollbarAttached2 || !flag2)
+                if (this._isScrollbarAttached2 || !showWorldScrollbar)
                     return;
                 this._containerPanel.Append(this._scrollbar2);
                 this._isScrollbarAttached2 = true;
@@ -1669,9 +1668,9 @@ namespace Terraria.GameContent.UI.States
 
         private static bool CanWorldBeJoinedByActivePlayer(WorldFileData file)
         {
-            bool flag1 = Main.ActivePlayerFileData.Player.difficulty == (byte) 3;
-            bool flag2 = file.GameMode == (byte) 3;
-            return flag1 == flag2;
+            bool playerIsJourney = Main.ActivePlayerFileData.Player.difficulty == (byte) 3;
+            bool worldIsJourney = file.GameMode == (byte) 3;
+            return playerIsJourney == worldIsJourney;
         }
 
         private static bool HasWorldBeenPlayedByActivePlayer(WorldFileData file)
@@ -1697,18 +1696,18 @@ namespace Terraria.GameContent.UI.States
         private void SetupGamepadPoints(SpriteBatch spriteBatch)
         {
             UILinkPointNavigator.Shortcuts.BackButtonCommand = 7;
-            int num;
+            int categoryPoint;
             if (this._selectedCategory == CatergorySelection.Join)
             {
                 UILinkPointNavigator.SetPosition(3003,
                     this._connectButton.GetInnerDimensions().ToRectangle().Center.ToVector2());
-                num = 3000;
+                categoryPoint = 3000;
             }
             else
             {
                 UILinkPointNavigator.SetPosition(3003,
                     this._newbutton.GetInnerDimensions().ToRectangle().Center.ToVector2());
-                num = 3001;
+                categoryPoint = 3001;
             }
 
             UILinkPointNavigator.SetPosition(3002,
@@ -1717,24 +1716,24 @@ namespace Terraria.GameContent.UI.States
                 this._categoryButtons[0].GetDimensions().ToRectangle().Center.ToVector2());
             UILinkPointNavigator.SetPosition(3001,
                 this._categoryButtons[1].GetDimensions().ToRectangle().Center.ToVector2());
-            float num1 = 1f / Main.UIScale;
+            float inverseScale = 1f / Main.UIScale;
             Rectangle rectangle = this._containerPanel.GetClippingRectangle(spriteBatch);
-            Vector2 vector2_1 = rectangle.TopLeft() * num1;
-            Vector2 vector2_2 = rectangle.BottomRight() * num1;
+            Vector2 clipTopLeft = rectangle.TopLeft() * inverseScale;
+            Vector2 clipBottomRight = rectangle.BottomRight() * inverseScale;
             List<SnapPoint> snapPoints = this._outerContainer.GetSnapPoints();
             for (int index = 0; index < snapPoints.Count; ++index)
             {
-                if (!snapPoints[index].Position.Between(vector2_1, vector2_2))
+                if (!snapPoints[index].Position.Between(clipTopLeft, clipBottomRight))
                 {
                     snapPoints.Remove(snapPoints[index]);
                     --index;
                 }
             }
 
-            int id = this._visualCategory == CatergorySelection.Join
+            int rowCount = this._visualCategory == CatergorySelection.Join
                 ? this.serverList.Count
                 : this._worldList.Count;
-            SnapPoint[,] snapArray = new SnapPoint[id, 6];
+            SnapPoint[,] snapArray = new SnapPoint[rowCount, 6];
             foreach (SnapPoint snapPoint in snapPoints.Where((a => a.Name == "Play")))
                 snapArray[snapPoint.Id, 0] = snapPoint;
             foreach (SnapPoint snapPoint in snapPoints.Where((a => a.Name == "Favorite")))
@@ -1747,86 +1746,86 @@ namespace Terraria.GameContent.UI.States
                 snapArray[snapPoint.Id, 4] = snapPoint;
             foreach (SnapPoint snapPoint in snapPoints.Where((a => a.Name == "Delete")))
                 snapArray[snapPoint.Id, 5] = snapPoint;
-            int num2 = int.MaxValue;
-            int val1 = -1;
-            for (int index = 0; index < id; ++index)
+            int firstRow = int.MaxValue;
+            int endRow = -1;
+            for (int index = 0; index < rowCount; ++index)
             {
                 if (snapArray[index, 0] != null)
                 {
-                    num2 = Math.Min(num2, index);
-                    val1 = Math.Max(val1, index + 1);
+                    firstRow = Math.Min(firstRow, index);
+                    endRow = Math.Max(endRow, index + 1);
                 }
             }
 
-            for (int index1 = num2; index1 < val1; ++index1)
+            for (int listRow = firstRow; listRow < endRow; ++listRow)
             {
-                int index2 = index1 - num2;
-                int val2_1 = index2 * 6 + 3004;
-                int index3 = index2 - 1;
-                int index4 = index2 + 1;
-                if (this._visualCategory == CatergorySelection.Join && index3 >= 0)
+                int shownRow = listRow - firstRow;
+                int rowPoint = shownRow * 6 + 3004;
+                int rowAbove = shownRow - 1;
+                int rowBelow = shownRow + 1;
+                if (this._visualCategory == CatergorySelection.Join && rowAbove >= 0)
                 {
-                    if (this.serverList[index3].TypeId == ServerInformation.EntryType.LANSearching ||
-                        this.serverList[index3].TypeId == ServerInformation.EntryType.FriendSearching)
-                        --index3;
+                    if (this.serverList[rowAbove].TypeId == ServerInformation.EntryType.LANSearching ||
+                        this.serverList[rowAbove].TypeId == ServerInformation.EntryType.FriendSearching)
+                        --rowAbove;
                 }
 
-                if (this._visualCategory == CatergorySelection.Join && index4 < val1)
+                if (this._visualCategory == CatergorySelection.Join && rowBelow < endRow)
                 {
-                    if (this.serverList[index4].TypeId == ServerInformation.EntryType.LANSearching ||
-                        this.serverList[index4].TypeId == ServerInformation.EntryType.FriendSearching)
-                        ++index4;
+                    if (this.serverList[rowBelow].TypeId == ServerInformation.EntryType.LANSearching ||
+                        this.serverList[rowBelow].TypeId == ServerInformation.EntryType.FriendSearching)
+                        ++rowBelow;
                 }
 
-                int val2_2 = index2 == 0 ? num : index3 * 6 + 3004;
-                int val2_3 = index4 >= val1 ? 3003 : index4 * 6 + 3004;
-                int Down = -3;
-                for (int index5 = 0; index5 < 6; ++index5)
+                int upPoint = shownRow == 0 ? categoryPoint : rowAbove * 6 + 3004;
+                int downPoint = rowBelow >= endRow ? 3003 : rowBelow * 6 + 3004;
+                int leftPoint = -3;
+                for (int slot = 0; slot < 6; ++slot)
                 {
-                    if (snapArray[index1, index5] != null)
+                    if (snapArray[listRow, slot] != null)
                     {
-                        UILinkPointNavigator.SetPosition(val2_1 + index5, snapArray[index1, index5].Position);
-                        int val2_4 = -4;
-                        for (int index6 = index5 + 1; index6 < 6; ++index6)
+                        UILinkPointNavigator.SetPosition(rowPoint + slot, snapArray[listRow, slot].Position);
+                        int rightPoint = -4;
+                        for (int nextSlot = slot + 1; nextSlot < 6; ++nextSlot)
                         {
-                            if (snapArray[index1, index6] != null)
+                            if (snapArray[listRow, nextSlot] != null)
                             {
-                                val2_4 = val2_1 + index6;
+                                rightPoint = rowPoint + nextSlot;
                                 break;
                             }
                         }
 
-                        int Up = val2_2;
-                        int Down1 = val2_3;
-                        if (index1 > 0 && snapArray[index1 - 1, index5] != null)
-                            Up += index5;
-                        if (index1 < val1 - 1 && snapArray[index1 + 1, index5] != null)
-                            Down1 += index5;
-                        UILinkPointNavigator.Points[val2_1 + index5].SetLinks(Down, val2_4, Up, Down1);
-                        Down = val2_1 + index5;
+                        int upLink = upPoint;
+                        int downLink = downPoint;
+                        if (listRow > 0 && snapArray[listRow - 1, slot] != null)
+                            upLink += slot;
+                        if (listRow < endRow - 1 && snapArray[listRow + 1, slot] != null)
+                            downLink += slot;
+                        UILinkPointNavigator.Points[rowPoint + slot].SetLinks(leftPoint, rightPoint, upLink, downLink);
+                        leftPoint = rowPoint + slot;
                     }
                 }
             }
 
             if (UILinkPointNavigator.CurrentPoint >= 3004)
             {
-                if (num2 != int.MaxValue)
+                if (firstRow != int.MaxValue)
                 {
-                    int num3 = (UILinkPointNavigator.CurrentPoint - 3004) / 6 + num2;
-                    int num4 = (UILinkPointNavigator.CurrentPoint - 3004) % 6;
-                    int num5 = num3;
-                    int num6 = num4;
-                    if (num5 < num2)
-                        num5 = num2;
-                    else if (num5 >= val1)
-                        num5 = val1 - 1;
-                    for (; num6 > 0 && snapArray[num5, num6] == null; --num6)
+                    int focusRow = (UILinkPointNavigator.CurrentPoint - 3004) / 6 + firstRow;
+                    int focusColumn = (UILinkPointNavigator.CurrentPoint - 3004) % 6;
+                    int row = focusRow;
+                    int column = focusColumn;
+                    if (row < firstRow)
+                        row = firstRow;
+                    else if (row >= endRow)
+                        row = endRow - 1;
+                    for (; column > 0 && snapArray[row, column] == null; --column)
                     {
                     }
 
-                    bool flag = num5 == num3 && num4 == num6;
-                    if (!flag)
-                        UILinkPointNavigator.ChangePoint(3004 + (num5 - num2) * 6 + num6);
+                    bool unchanged = row == focusRow && focusColumn == column;
+                    if (!unchanged)
+                        UILinkPointNavigator.ChangePoint(3004 + (row - firstRow) * 6 + column);
                 }
                 else
                 {
@@ -1835,13 +1834,13 @@ namespace Terraria.GameContent.UI.States
             }
 
             UILinkPointNavigator.Points[3002].SetLinks(-3, 3003,
-                id <= 0 ? num : 3004 + (val1 - 1 - num2) * 6,
+                rowCount <= 0 ? categoryPoint : 3004 + (endRow - 1 - firstRow) * 6,
                 -2);
             UILinkPointNavigator.Points[3003].SetLinks(3002, -4,
-                id <= 0 ? num : 3004 + (val1 - 1 - num2) * 6,
+                rowCount <= 0 ? categoryPoint : 3004 + (endRow - 1 - firstRow) * 6,
                 -2);
-            UILinkPointNavigator.Points[3000].SetLinks(-3, 3001, -1, id <= 0 ? 3003 : 3004);
-            UILinkPointNavigator.Points[3001].SetLinks(3000, -4, -1, id <= 0 ? 3003 : 3004);
+            UILinkPointNavigator.Points[3000].SetLinks(-3, 3001, -1, rowCount <= 0 ? 3003 : 3004);
+            UILinkPointNavigator.Points[3001].SetLinks(3000, -4, -1, rowCount <= 0 ? 3003 : 3004);
         }
 
         public override void OnDeactivate()
