@@ -110,13 +110,13 @@ namespace Terraria.GameContent.Generation.Dungeon.Features
 				bool crimson = dungeonStyle == DungeonGenerationStyles.DungeonStyle.Crimson;
 
 				// Each corrupt or crimson section separately aims for numAltars altars.
-				int numStatuesCrimson = numAltars;
+				int altarsLeft = numAltars;
 
-				int crimsonAttemptOutage = 1000;
-				while (numStatuesCrimson > 0) // corruption
+				int attemptsLeft = 1000;
+				while (altarsLeft > 0) // corruption
 				{
-					crimsonAttemptOutage -= 1;
-					if (crimsonAttemptOutage <= 0)
+					attemptsLeft -= 1;
+					if (attemptsLeft <= 0)
 						break;
 
 					int i2 = path.Left + rand.Next(path.Width);
@@ -149,7 +149,7 @@ namespace Terraria.GameContent.Generation.Dungeon.Features
 								// Failed placements just use up one of the 1000 attempts, and any
 								// shortfall is accepted.
 								if (tile.active() && tile.type == TileID.DemonAltar)
-									numStatuesCrimson -= 1;
+									altarsLeft -= 1;
 							}
 						}
 					}
