@@ -34,27 +34,26 @@ namespace Terraria.ALREDOR.Map
             {
                 WorldGen.genRand = new Random((int)DateTime.Now.Ticks);
             }
-            for (int num = j; num < Main.maxTilesY; num++)
+            for (int y = j; y < Main.maxTilesY; y++)
             {
-                if (WorldGen.SolidTile(i, num))
+                if (WorldGen.SolidTile(i, y))
                 {
-                    int j2 = num;
-                    int num2 = 0;
+                    int chestStyle = 0;
 
                     if (Style >= 0)
                     {
-                        num2 = Style;
+                        chestStyle = Style;
                     }
-                    int num3 = WorldGen.PlaceChest(i - 1, j2 - 1, 21, notNearOtherChests, num2);
-                    if (num3 >= 0)
+                    int chestIndex = WorldGen.PlaceChest(i - 1, y - 1, 21, notNearOtherChests, chestStyle);
+                    if (chestIndex >= 0)
                     {
 
                         int rarity = 0;
-                        if (j2 < Main.maxTilesY / 2)
+                        if (y < Main.maxTilesY / 2)
                         {
                             rarity = 0;
                         }
-                        else if (j2 < Main.maxTilesY * 5 / 6)
+                        else if (y < Main.maxTilesY * 5 / 6)
                         {
                             rarity = 1;
                         }
@@ -64,14 +63,14 @@ namespace Terraria.ALREDOR.Map
                         }
 
                         if (type == WorldType.Forest)
-                            RollBasicChest(num3, 0, rarity);
+                            RollBasicChest(chestIndex, 0, rarity);
                         if (type == WorldType.Tundra)
-                            RollBorealChest(num3, 0, rarity);
+                            RollBorealChest(chestIndex, 0, rarity);
                         if (type == WorldType.Crimson)
                             if (Style == 20)
-                                RollCrimsonChest(num3, 0, rarity);
+                                RollCrimsonChest(chestIndex, 0, rarity);
                             else
-                                RollShadewoodChest(num3, 0, rarity);
+                                RollShadewoodChest(chestIndex, 0, rarity);
                         return true;
                     }
                     return false;
