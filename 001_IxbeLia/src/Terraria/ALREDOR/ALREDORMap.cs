@@ -2082,34 +2082,34 @@ namespace Terraria.ALREDOR
                 return;
             }
 
-            bool flag = false;
-            int num = 0;
+            bool broken = false;
+            int style = 0;
             int num2 = Main.tile[x, y].frameY / 18;
-            num = Main.tile[x, y].frameX / 36;
+            style = Main.tile[x, y].frameX / 36;
 
-            int num3 = y - num2;
-            int num4 = x - Main.tile[x, y].frameX / 18 % 2;
-            num2 = num * 36;
+            int top = y - num2;
+            int left = x - Main.tile[x, y].frameX / 18 % 2;
+            num2 = style * 36;
 
-            for (int i = num4; i < num4 + 2; i++)
+            for (int i = left; i < left + 2; i++)
             {
-                for (int j = num3; j < num3 + 4; j++)
+                for (int j = top; j < top + 4; j++)
                 {
-                    if (Main.tile[i, j].type != type || !Main.tile[i, j].active() || Main.tile[i, j].wall <= 0 || Main.tile[i, j].frameY != (j - num3) * 18 || Main.tile[i, j].frameX != num2 + (i - num4) * 18)
+                    if (Main.tile[i, j].type != type || !Main.tile[i, j].active() || Main.tile[i, j].wall <= 0 || Main.tile[i, j].frameY != (j - top) * 18 || Main.tile[i, j].frameX != num2 + (i - left) * 18)
                     {
-                        flag = true;
+                        broken = true;
                         break;
                     }
                 }
             }
 
-            if (flag)
+            if (broken)
             {
                 WorldGen.destroyObject = true;
 
-                for (int k = num4; k < num4 + 2; k++)
+                for (int k = left; k < left + 2; k++)
                 {
-                    for (int l = num3; l < num3 + 4; l++)
+                    for (int l = top; l < top + 4; l++)
                     {
                         if (Main.tile[k, l].type == type && Main.tile[k, l].active())
                         {
@@ -2118,7 +2118,7 @@ namespace Terraria.ALREDOR
                     }
                 }
 
-                if (type == 507 && num == 0)
+                if (type == 507 && style == 0)
                 {
                     Item.NewItem(x * 16, y * 16, 32, 32, 4176, 1, false, 0, false, false);
                 }
