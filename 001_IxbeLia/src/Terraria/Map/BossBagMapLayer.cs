@@ -10,7 +10,7 @@ namespace Terraria.Map
 		public void Draw(ref MapOverlayDrawContext context, ref string text)
 		{
 			// Scans all 400 world item slots each draw.
-			for (int i = 0; i < 400; i++)
+			for (int i = 0; i < Main.maxItems; i++)
 			{
 				WorldItem worldItem = Main.item[i];
 				if (worldItem != null && worldItem.active && ItemID.Sets.BossBag[worldItem.type])

@@ -11,7 +11,7 @@ namespace Terraria.Map
 		public void Draw(ref MapOverlayDrawContext context, ref string text)
 		{
 			Player localPlayer = Main.LocalPlayer;
-			for (int i = 0; i < 1000; i++)
+			for (int i = 0; i < Main.maxProjectiles; i++)
 			{
 				Projectile projectile = Main.projectile[i];
 				if (projectile.active && projectile.owner == localPlayer.whoAmI && (projectile.type == 1098 || projectile.type == 1123))

@@ -474,7 +474,7 @@ namespace Terraria.GameContent.UI.States
 		{
 			int count = 0;
 			// Scans all 255 player slots and skips null entries.
-			for (int i = 0; i < 255; i++)
+			for (int i = 0; i < Main.maxPlayers; i++)
 			{
 				if (Main.player[i] != null && Main.player[i].active)
 				{
