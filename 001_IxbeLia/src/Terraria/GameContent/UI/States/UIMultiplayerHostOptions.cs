@@ -50,8 +50,7 @@ namespace Terraria.GameContent.UI.States
 		protected int _glitchFrame;
 		protected int _glitchVariation;
 		/// <summary>
-		/// Gamepad link point ids. SetupGamepadPoints and OnActivate use the literal values, so
-		/// they must stay in step with these.
+		/// Gamepad link point ids.
 		/// </summary>
 		private const int PlatformMPButtonIndex = 3000;
 		private const int AllowedUsersButtonIndex = 3001;
@@ -87,18 +86,18 @@ namespace Terraria.GameContent.UI.States
 			this._container.Append(this._worldSizeBacking);
 			// Matches the accumulatedHeight left by AddWorldHeader (12 + backing height + 4). Rows
 			// are then stacked 44 px apart, whatever layout OnInitialize gave them.
-			float num = 12f + this._worldBacking.Height.Pixels + 4f;
+			float top = 12f + this._worldBacking.Height.Pixels + 4f;
 			for (int i = 0; i < this.panelOptions.Count; i++)
 			{
-				this.panelOptions[i].Top = StyleDimension.FromPixels(num);
+				this.panelOptions[i].Top = StyleDimension.FromPixels(top);
 				this._container.Append(this.panelOptions[i]);
-				num += 44f;
+				top += 44f;
 			}
 			this._container.Recalculate();
 			// The outer height is derived from the rows. For example, a 64 px backing with two
-			// rows gives num = 12 + 64 + 4 + 88 = 168, so the outer element is 290 px. The inner
+			// rows gives top = 12 + 64 + 4 + 88 = 168, so the outer element is 290 px. The inner
 			// panel is 110 px shorter, which leaves room for the back and play buttons.
-			this._outerContainer.Height.Pixels = 122f + num;
+			this._outerContainer.Height.Pixels = 122f + top;
 			this._outerContainer.Recalculate();
 		}
 
@@ -113,19 +112,19 @@ namespace Terraria.GameContent.UI.States
 			}
 			else
 			{
-				bool flag = (Main.MenuServerMode & ServerMode.Lobby) != 0;
-				this._steamNeworkingButton.SetContents(this.GetEnabledString(flag));
+				bool lobbyEnabled = (Main.MenuServerMode & ServerMode.Lobby) != 0;
+				this._steamNeworkingButton.SetContents(this.GetEnabledString(lobbyEnabled));
 				this.refreshPanelOptions.Add(this._steamNeworkingButton);
-				if (flag)
+				if (lobbyEnabled)
 				{
 					// True means invite-only. The same flag also switches the third row's title
 					// between "friends can invite" and "friends of friends".
-					bool num = (Main.MenuServerMode & ServerMode.FriendsCanJoin) == 0;
-					this._inviteOnlyButton.SetContents(Language.GetTextValue(num ? "UI.HostOptionsAllowedUsers_InviteOnly" : "UI.HostOptionsAllowedUsers_Friends"));
+					bool inviteOnly = (Main.MenuServerMode & ServerMode.FriendsCanJoin) == 0;
+					this._inviteOnlyButton.SetContents(Language.GetTextValue(inviteOnly ? "UI.HostOptionsAllowedUsers_InviteOnly" : "UI.HostOptionsAllowedUsers_Friends"));
 					this.refreshPanelOptions.Add(this._inviteOnlyButton);
-					this._friendOfFirendsButton.TitleValue.SetText(Language.GetTextValue(num ? "UI.HostOptionsFriendsCanInvite" : "UI.HostOptionsFriendsOfFriends"));
-					bool flag2 = (Main.MenuServerMode & ServerMode.FriendsOfFriends) != 0;
-					this._friendOfFirendsButton.SetContents(this.GetEnabledString(flag2));
+					this._friendOfFirendsButton.TitleValue.SetText(Language.GetTextValue(inviteOnly ? "UI.HostOptionsFriendsCanInvite" : "UI.HostOptionsFriendsOfFriends"));
+					bool friendsOfFriends = (Main.MenuServerMode & ServerMode.FriendsOfFriends) != 0;
+					this._friendOfFirendsButton.SetContents(this.GetEnabledString(friendsOfFriends));
 					this.refreshPanelOptions.Add(this._friendOfFirendsButton);
 				}
 				this.refreshPanelOptions.Add(this._passwordButton);
@@ -214,17 +213,17 @@ namespace Terraria.GameContent.UI.States
 		/// </summary>
 		private static Asset<Texture2D> GetSeedIcon(string seed, bool hardmodeVariants = true, bool evilVariants = true)
 		{
-			string text = "Images/UI/Icon";
+			string assetName = "Images/UI/Icon";
 			if (hardmodeVariants)
 			{
-				text += (Main.ActiveWorldFileData.IsHardMode ? "Hallow" : "");
+				assetName += (Main.ActiveWorldFileData.IsHardMode ? "Hallow" : "");
 			}
 			if (evilVariants)
 			{
-				text += (Main.ActiveWorldFileData.HasCorruption ? "Corruption" : "Crimson");
+				assetName += (Main.ActiveWorldFileData.HasCorruption ? "Corruption" : "Crimson");
 			}
-			text += seed;
-			return Main.Assets.Request<Texture2D>(text, AssetRequestMode.ImmediateLoad);
+			assetName += seed;
+			return Main.Assets.Request<Texture2D>(assetName, AssetRequestMode.ImmediateLoad);
 		}
 
 		/// <summary>
@@ -233,17 +232,17 @@ namespace Terraria.GameContent.UI.States
 		/// </summary>
 		private void UpdateGlitchAnimation(UIElement affectedElement)
 		{
-			int next = 3;
-			int next2 = 3;
+			int minWait = 3;
+			int maxWait = 3;
 			if (_glitchFrame == 0)
 			{
-				next = 15;
-				next2 = 120;
+				minWait = 15;
+				maxWait = 120;
 			}
 			// The threshold is drawn again on every tick rather than once per frame, so the hold
 			// on frame 0 is usually shorter than a single 15–120 draw would suggest. Next's upper
 			// bound is exclusive, hence the + 1.
-			if (++_glitchFrameCounter >= Main.rand.Next(next, next2 + 1))
+			if (++_glitchFrameCounter >= Main.rand.Next(minWait, maxWait + 1))
 			{
 				_glitchFrameCounter = 0;
 				_glitchFrame = (_glitchFrame + 1) % 16;
@@ -266,11 +265,11 @@ namespace Terraria.GameContent.UI.States
 			if (Main.ActiveWorldFileData.ZenithWorld)
 			{
 				Asset<Texture2D> texture = Main.Assets.Request<Texture2D>("Images/UI/IconEverythingAnimated", AssetRequestMode.ImmediateLoad);
-				UIImageFramed uIImageFramed = new UIImageFramed(texture, texture.Frame(7, 16));
-				uIImageFramed.Top = new StyleDimension(accumulatedHeight + 8f, 0f);
-				uIImageFramed.Left = new StyleDimension(8f, 0f);
-				uIImageFramed.OnUpdate += UpdateGlitchAnimation;
-				return uIImageFramed;
+				UIImageFramed animatedIcon = new UIImageFramed(texture, texture.Frame(7, 16));
+				animatedIcon.Top = new StyleDimension(accumulatedHeight + 8f, 0f);
+				animatedIcon.Left = new StyleDimension(8f, 0f);
+				animatedIcon.OnUpdate += UpdateGlitchAnimation;
+				return animatedIcon;
 			}
 			return new UICyclingImage(GetIcons())
 			{
@@ -301,93 +300,93 @@ namespace Terraria.GameContent.UI.States
 		private void AddWorldHeader(UIElement container, ref float accumulatedHeight)
 		{
 			this._worldIconHeight = accumulatedHeight;
-			UIElement uIElement = this.GetIconElement(accumulatedHeight);
+			UIElement icon = this.GetIconElement(accumulatedHeight);
 			// The backing wraps the icon with an 8 px margin above and below (top − 8, height +
 			// 16).
-			UIPanel uIPanel = new UIPanel
+			UIPanel backing = new UIPanel
 			{
 				HAlign = 0.5f,
 				VAlign = 0f,
 				Width = StyleDimension.FromPixelsAndPercent(0f, 1f),
-				Top = StyleDimension.FromPixels(uIElement.Top.Pixels - 8f),
-				Height = StyleDimension.FromPixelsAndPercent(uIElement.Height.Pixels + 16f, 0f),
+				Top = StyleDimension.FromPixels(icon.Top.Pixels - 8f),
+				Height = StyleDimension.FromPixelsAndPercent(icon.Height.Pixels + 16f, 0f),
 				IgnoresMouseInteraction = true
 			};
 			// The divider starts right of the icon, is centred on the icon's mid-height and
 			// stretches to 2 px short of the right edge.
-			UIImage uIImage = new UIImage(this._dividerTexture)
+			UIImage divider = new UIImage(this._dividerTexture)
 			{
 				ScaleToFit = true,
 				HAlign = 0f,
 				VAlign = 0f,
-				Left = StyleDimension.FromPixelsAndPercent(uIElement.Width.Pixels + uIElement.Left.Pixels, 0f),
-				Width = StyleDimension.FromPixelsAndPercent((0f - uIElement.Width.Pixels) - uIElement.Left.Pixels - 2f, 1f),
-				Top = StyleDimension.FromPixels(uIElement.Top.Pixels + uIElement.Height.Pixels / 2f - 2f),
+				Left = StyleDimension.FromPixelsAndPercent(icon.Width.Pixels + icon.Left.Pixels, 0f),
+				Width = StyleDimension.FromPixelsAndPercent((0f - icon.Width.Pixels) - icon.Left.Pixels - 2f, 1f),
+				Top = StyleDimension.FromPixels(icon.Top.Pixels + icon.Height.Pixels / 2f - 2f),
 				Height = StyleDimension.FromPixels(4f)
 			};
-			UIText uIText = new UIText(string.Empty)
+			UIText nameText = new UIText(string.Empty)
 			{
 				HAlign = 0f,
 				VAlign = 0f,
-				Width = uIImage.Width,
+				Width = divider.Width,
 				Height = StyleDimension.FromPixelsAndPercent(64f, 0f),
-				Top = StyleDimension.FromPixelsAndPercent(uIElement.Top.Pixels + 4f, 0f),
-				Left = StyleDimension.FromPixelsAndPercent(uIElement.Width.Pixels + uIElement.Left.Pixels + 8f, 0f)
+				Top = StyleDimension.FromPixelsAndPercent(icon.Top.Pixels + 4f, 0f),
+				Left = StyleDimension.FromPixelsAndPercent(icon.Width.Pixels + icon.Left.Pixels + 8f, 0f)
 			};
-			uIText.TextOriginX = 0f;
+			nameText.TextOriginX = 0f;
 			// The difficulty box and the size box sit side by side, 8 px below the divider. Each
 			// is 140 px wide and half the icon height minus 8 tall.
-			UIPanel uIPanel2 = new UIPanel(this._innerPanelTexture, null, 6, 12)
+			UIPanel modeBacking = new UIPanel(this._innerPanelTexture, null, 6, 12)
 			{
 				HAlign = 0f,
 				VAlign = 0f,
-				Top = StyleDimension.FromPixelsAndPercent(uIImage.Top.Pixels + 8f, 0f),
-				Left = StyleDimension.FromPixelsAndPercent(uIElement.Width.Pixels + uIElement.Left.Pixels + 8f, 0f),
+				Top = StyleDimension.FromPixelsAndPercent(divider.Top.Pixels + 8f, 0f),
+				Left = StyleDimension.FromPixelsAndPercent(icon.Width.Pixels + icon.Left.Pixels + 8f, 0f),
 				Width = StyleDimension.FromPixels(140f),
-				Height = StyleDimension.FromPixels(uIElement.Height.Pixels / 2f - 8f)
+				Height = StyleDimension.FromPixels(icon.Height.Pixels / 2f - 8f)
 			};
-			UIText uIText2 = new UIText("", 0.82f)
+			UIText modeText = new UIText("", 0.82f)
 			{
 				HAlign = 0.5f,
 				VAlign = 0.5f,
 				Width = StyleDimension.FromPercent(1f),
 				Height = StyleDimension.FromPercent(1f)
 			};
-			uIText2.TextOriginY = 0.5f;
-			uIPanel2.Append(uIText2);
-			UIPanel uIPanel3 = new UIPanel(this._innerPanelTexture, null, 6, 12)
+			modeText.TextOriginY = 0.5f;
+			modeBacking.Append(modeText);
+			UIPanel sizeBacking = new UIPanel(this._innerPanelTexture, null, 6, 12)
 			{
 				HAlign = 0f,
 				VAlign = 0f,
-				Top = StyleDimension.FromPixelsAndPercent(uIImage.Top.Pixels + 8f, 0f),
-				Left = StyleDimension.FromPixelsAndPercent(uIPanel2.Width.Pixels + uIPanel2.Left.Pixels + 8f, 0f),
+				Top = StyleDimension.FromPixelsAndPercent(divider.Top.Pixels + 8f, 0f),
+				Left = StyleDimension.FromPixelsAndPercent(modeBacking.Width.Pixels + modeBacking.Left.Pixels + 8f, 0f),
 				Width = StyleDimension.FromPixels(140f),
-				Height = StyleDimension.FromPixels(uIElement.Height.Pixels / 2f - 8f)
+				Height = StyleDimension.FromPixels(icon.Height.Pixels / 2f - 8f)
 			};
-			UIText uIText3 = new UIText("", 0.82f)
+			UIText sizeText = new UIText("", 0.82f)
 			{
 				HAlign = 0.5f,
 				VAlign = 0.5f,
 				Width = StyleDimension.FromPercent(1f),
 				Height = StyleDimension.FromPercent(1f)
 			};
-			uIText3.TextOriginY = 0.5f;
-			uIPanel3.Append(uIText3);
-			container.Append(uIPanel);
-			container.Append(uIElement);
-			container.Append(uIImage);
-			container.Append(uIText);
-			container.Append(uIPanel2);
-			container.Append(uIPanel3);
-			accumulatedHeight += uIPanel.Height.Pixels + 4f;
-			this._worldBacking = uIPanel;
-			this._worldIcon = uIElement;
-			this._worldDivider = uIImage;
-			this._worldName = uIText;
-			this._worldModeBacking = uIPanel2;
-			this._worldSizeBacking = uIPanel3;
-			this._worldSize = uIText3;
-			this._worldMode = uIText2;
+			sizeText.TextOriginY = 0.5f;
+			sizeBacking.Append(sizeText);
+			container.Append(backing);
+			container.Append(icon);
+			container.Append(divider);
+			container.Append(nameText);
+			container.Append(modeBacking);
+			container.Append(sizeBacking);
+			accumulatedHeight += backing.Height.Pixels + 4f;
+			this._worldBacking = backing;
+			this._worldIcon = icon;
+			this._worldDivider = divider;
+			this._worldName = nameText;
+			this._worldModeBacking = modeBacking;
+			this._worldSizeBacking = sizeBacking;
+			this._worldSize = sizeText;
+			this._worldMode = modeText;
 		}
 
 		public override void OnInitialize()
@@ -396,78 +395,78 @@ namespace Terraria.GameContent.UI.States
 			this._innerPanelTexture = Main.Assets.Request<Texture2D>("Images/UI/InnerPanelBackground", AssetRequestMode.ImmediateLoad);
 			// The outer element is 500×326 and starts 220 px down. Its height is replaced by
 			// UpdatePanelOptionsPositioning once rows are laid out.
-			UIElement uIElement = new UIElement();
-			uIElement.Width = StyleDimension.FromPixels(500f);
-			uIElement.Top.Set(220f, 0f);
-			uIElement.Height.Set(326f, 0f);
-			uIElement.HAlign = 0.5f;
-			this._outerContainer = uIElement;
-			UIPanel uIPanel = new UIPanel();
-			uIPanel.Width.Set(0f, 1f);
-			uIPanel.Height.Set(-110f, 1f);
-			uIPanel.BackgroundColor = new Color(33, 43, 79) * 0.8f;
-			uIPanel.SetPadding(8f);
-			this._container = uIPanel;
-			uIElement.Append(uIPanel);
-			UITextPanel<LocalizedText> uITextPanel = new UITextPanel<LocalizedText>(Language.GetText("UI.HostOptionsTitle"), 0.8f, large: true);
-			uITextPanel.HAlign = 0.5f;
+			UIElement outerContainer = new UIElement();
+			outerContainer.Width = StyleDimension.FromPixels(500f);
+			outerContainer.Top.Set(220f, 0f);
+			outerContainer.Height.Set(326f, 0f);
+			outerContainer.HAlign = 0.5f;
+			this._outerContainer = outerContainer;
+			UIPanel container = new UIPanel();
+			container.Width.Set(0f, 1f);
+			container.Height.Set(-110f, 1f);
+			container.BackgroundColor = new Color(33, 43, 79) * 0.8f;
+			container.SetPadding(8f);
+			this._container = container;
+			outerContainer.Append(container);
+			UITextPanel<LocalizedText> title = new UITextPanel<LocalizedText>(Language.GetText("UI.HostOptionsTitle"), 0.8f, large: true);
+			title.HAlign = 0.5f;
 			// A negative top places the title above the container.
-			uITextPanel.Top.Set(-40f, 0f);
-			uITextPanel.SetPadding(15f);
-			uITextPanel.BackgroundColor = new Color(73, 94, 171);
-			this._title = uITextPanel;
-			uIElement.Append(uITextPanel);
+			title.Top.Set(-40f, 0f);
+			title.SetPadding(15f);
+			title.BackgroundColor = new Color(73, 94, 171);
+			this._title = title;
+			outerContainer.Append(title);
 			float accumulatedHeight = 12f;
 			this.AddWorldHeader(this._container, ref accumulatedHeight);
 			// The four option buttons are created here but not appended. RefreshOptions decides
 			// which ones are shown, and UpdatePanelOptionsPositioning resets their Top.
-			UICharacterNameButton uICharacterNameButton = new UICharacterNameButton(Language.GetText("UI.HostOptionsSteamMultiplayer"), Language.GetText("UI.ConnectionPasswordEmpty"));
-			uICharacterNameButton.Width = StyleDimension.FromPixelsAndPercent(0f, 1f);
-			uICharacterNameButton.HAlign = 0.5f;
-			uICharacterNameButton.Top = StyleDimension.FromPixels(accumulatedHeight);
-			uICharacterNameButton.OnLeftMouseDown += Click_Steam;
-			uICharacterNameButton.TextValue.TextOriginX = 1f;
-			uICharacterNameButton.TextValue.Width = StyleDimension.FromPixelsAndPercent((0f - uICharacterNameButton.TextValue.Left.Pixels) - 12f, 1f);
-			uICharacterNameButton.SetContents(GetEnabledString(enabled: true));
-			uICharacterNameButton.SetSnapPoint("IP", 0);
-			accumulatedHeight += uICharacterNameButton.Height.Pixels + 8f;
-			this._steamNeworkingButton = uICharacterNameButton;
-			UICharacterNameButton uICharacterNameButton2 = new UICharacterNameButton(Language.GetText("UI.HostOptionsAllowedUsers"), Language.GetText("UI.ConnectionPasswordEmpty"));
-			uICharacterNameButton2.Width = StyleDimension.FromPixelsAndPercent(0f, 1f);
-			uICharacterNameButton2.HAlign = 0.5f;
-			uICharacterNameButton2.Top = StyleDimension.FromPixels(accumulatedHeight);
-			uICharacterNameButton2.OnLeftMouseDown += Click_InviteOnly;
-			uICharacterNameButton2.TextValue.TextOriginX = 1f;
-			uICharacterNameButton2.TextValue.Width = StyleDimension.FromPixelsAndPercent((0f - uICharacterNameButton2.TextValue.Left.Pixels) - 12f, 1f);
-			uICharacterNameButton2.SetContents(string.Empty);
-			uICharacterNameButton2.SetSnapPoint("Port", 0);
-			accumulatedHeight += uICharacterNameButton2.Height.Pixels + 8f;
-			this._inviteOnlyButton = uICharacterNameButton2;
-			UICharacterNameButton uICharacterNameButton3 = new UICharacterNameButton(Language.GetText("UI.HostOptionsFriendsOfFriends"), Language.GetText("UI.ConnectionPasswordEmpty"));
-			uICharacterNameButton3.Width = StyleDimension.FromPixelsAndPercent(0f, 1f);
-			uICharacterNameButton3.HAlign = 0.5f;
-			uICharacterNameButton3.Top = StyleDimension.FromPixels(accumulatedHeight);
-			uICharacterNameButton3.OnLeftMouseDown += Click_FriendsOfFriends;
-			uICharacterNameButton3.TextValue.TextOriginX = 1f;
-			uICharacterNameButton3.TextValue.Width = StyleDimension.FromPixelsAndPercent((0f - uICharacterNameButton3.TextValue.Left.Pixels) - 12f, 1f);
-			uICharacterNameButton3.SetContents(string.Empty);
+			UICharacterNameButton steamNetworkingButton = new UICharacterNameButton(Language.GetText("UI.HostOptionsSteamMultiplayer"), Language.GetText("UI.ConnectionPasswordEmpty"));
+			steamNetworkingButton.Width = StyleDimension.FromPixelsAndPercent(0f, 1f);
+			steamNetworkingButton.HAlign = 0.5f;
+			steamNetworkingButton.Top = StyleDimension.FromPixels(accumulatedHeight);
+			steamNetworkingButton.OnLeftMouseDown += Click_Steam;
+			steamNetworkingButton.TextValue.TextOriginX = 1f;
+			steamNetworkingButton.TextValue.Width = StyleDimension.FromPixelsAndPercent((0f - steamNetworkingButton.TextValue.Left.Pixels) - 12f, 1f);
+			steamNetworkingButton.SetContents(GetEnabledString(enabled: true));
+			steamNetworkingButton.SetSnapPoint("IP", 0);
+			accumulatedHeight += steamNetworkingButton.Height.Pixels + 8f;
+			this._steamNeworkingButton = steamNetworkingButton;
+			UICharacterNameButton inviteOnlyButton = new UICharacterNameButton(Language.GetText("UI.HostOptionsAllowedUsers"), Language.GetText("UI.ConnectionPasswordEmpty"));
+			inviteOnlyButton.Width = StyleDimension.FromPixelsAndPercent(0f, 1f);
+			inviteOnlyButton.HAlign = 0.5f;
+			inviteOnlyButton.Top = StyleDimension.FromPixels(accumulatedHeight);
+			inviteOnlyButton.OnLeftMouseDown += Click_InviteOnly;
+			inviteOnlyButton.TextValue.TextOriginX = 1f;
+			inviteOnlyButton.TextValue.Width = StyleDimension.FromPixelsAndPercent((0f - inviteOnlyButton.TextValue.Left.Pixels) - 12f, 1f);
+			inviteOnlyButton.SetContents(string.Empty);
+			inviteOnlyButton.SetSnapPoint("Port", 0);
+			accumulatedHeight += inviteOnlyButton.Height.Pixels + 8f;
+			this._inviteOnlyButton = inviteOnlyButton;
+			UICharacterNameButton friendsOfFriendsButton = new UICharacterNameButton(Language.GetText("UI.HostOptionsFriendsOfFriends"), Language.GetText("UI.ConnectionPasswordEmpty"));
+			friendsOfFriendsButton.Width = StyleDimension.FromPixelsAndPercent(0f, 1f);
+			friendsOfFriendsButton.HAlign = 0.5f;
+			friendsOfFriendsButton.Top = StyleDimension.FromPixels(accumulatedHeight);
+			friendsOfFriendsButton.OnLeftMouseDown += Click_FriendsOfFriends;
+			friendsOfFriendsButton.TextValue.TextOriginX = 1f;
+			friendsOfFriendsButton.TextValue.Width = StyleDimension.FromPixelsAndPercent((0f - friendsOfFriendsButton.TextValue.Left.Pixels) - 12f, 1f);
+			friendsOfFriendsButton.SetContents(string.Empty);
 			// Shares the "Port" snap point with the allowed-users button.
-			uICharacterNameButton3.SetSnapPoint("Port", 0);
-			accumulatedHeight += uICharacterNameButton3.Height.Pixels + 8f;
-			this._friendOfFirendsButton = uICharacterNameButton3;
-			UICharacterNameButton uICharacterNameButton4 = new UICharacterNameButton(Language.GetText("UI.ConnectionPassword"), Language.GetText("UI.ConnectionPasswordEmpty"));
-			uICharacterNameButton4.Width = StyleDimension.FromPixelsAndPercent(0f, 1f);
-			uICharacterNameButton4.HAlign = 0.5f;
-			uICharacterNameButton4.Top = StyleDimension.FromPixels(accumulatedHeight);
-			uICharacterNameButton4.OnLeftMouseDown += Click_Password;
-			uICharacterNameButton4.SetContents(Netplay.ServerPassword);
-			uICharacterNameButton4.TextValue.TextOriginX = 1f;
-			uICharacterNameButton4.TextValue.Width = StyleDimension.FromPixelsAndPercent((0f - uICharacterNameButton4.TextValue.Left.Pixels) - 12f, 1f);
-			uICharacterNameButton4.SetSnapPoint("Password", 0);
-			accumulatedHeight += uICharacterNameButton4.Height.Pixels + 8f;
-			this._passwordButton = uICharacterNameButton4;
-			this.MakeBackAndHostButtons(uIElement);
-			Append(uIElement);
+			friendsOfFriendsButton.SetSnapPoint("Port", 0);
+			accumulatedHeight += friendsOfFriendsButton.Height.Pixels + 8f;
+			this._friendOfFirendsButton = friendsOfFriendsButton;
+			UICharacterNameButton passwordButton = new UICharacterNameButton(Language.GetText("UI.ConnectionPassword"), Language.GetText("UI.ConnectionPasswordEmpty"));
+			passwordButton.Width = StyleDimension.FromPixelsAndPercent(0f, 1f);
+			passwordButton.HAlign = 0.5f;
+			passwordButton.Top = StyleDimension.FromPixels(accumulatedHeight);
+			passwordButton.OnLeftMouseDown += Click_Password;
+			passwordButton.SetContents(Netplay.ServerPassword);
+			passwordButton.TextValue.TextOriginX = 1f;
+			passwordButton.TextValue.Width = StyleDimension.FromPixelsAndPercent((0f - passwordButton.TextValue.Left.Pixels) - 12f, 1f);
+			passwordButton.SetSnapPoint("Password", 0);
+			accumulatedHeight += passwordButton.Height.Pixels + 8f;
+			this._passwordButton = passwordButton;
+			this.MakeBackAndHostButtons(outerContainer);
+			Append(outerContainer);
 		}
 
 		public override void PreUpdate()
@@ -475,7 +474,7 @@ namespace Terraria.GameContent.UI.States
 			this.RefreshOptions();
 			this._worldName.SetText(Main.ActiveWorldFileData.GetWorldName());
 			string worldSizeName = Main.ActiveWorldFileData.WorldSizeName;
-			string text = "";
+			string modeText = "";
 			Color textColor = Color.White;
 			// Mode 3 is creative. Modes 0/1/2 map to levels 1/2/3, and ForTheWorthy raises the
 			// level by one. For example, master with ForTheWorthy gives 4 (legendary) and normal
@@ -483,45 +482,45 @@ namespace Terraria.GameContent.UI.States
 			int gameMode = Main.ActiveWorldFileData.GameMode;
 			if (gameMode == 3)
 			{
-				text = Language.GetTextValue("UI.Creative");
+				modeText = Language.GetTextValue("UI.Creative");
 				textColor = new Color(255, 131, 193);
 			}
 			else
 			{
-				int num = 1;
+				int level = 1;
 				switch (gameMode)
 				{
 				case 1:
-					num = 2;
+					level = 2;
 					break;
 				case 2:
-					num = 3;
+					level = 3;
 					break;
 				}
 				if (Main.ActiveWorldFileData.ForTheWorthy)
 				{
-					num++;
+					level++;
 				}
-				switch (num)
+				switch (level)
 				{
 				case 2:
-					text = Language.GetTextValue("UI.Expert");
+					modeText = Language.GetTextValue("UI.Expert");
 					textColor = new Color(255, 153, 0);
 					break;
 				case 4:
-					text = Language.GetTextValue("UI.Legendary");
+					modeText = Language.GetTextValue("UI.Legendary");
 					textColor = new Color(50, 205, 50);
 					break;
 				case 3:
-					text = Language.GetTextValue("UI.Master");
+					modeText = Language.GetTextValue("UI.Master");
 					textColor = new Color(255, 38, 26);
 					break;
 				default:
-					text = Language.GetTextValue("UI.Normal");
+					modeText = Language.GetTextValue("UI.Normal");
 					break;
 				}
 			}
-			this._worldMode.SetText(text);
+			this._worldMode.SetText(modeText);
 			this._worldMode.TextColor = textColor;
 			this._worldSize.SetText(worldSizeName);
 			base.PreUpdate();
@@ -540,25 +539,25 @@ namespace Terraria.GameContent.UI.States
 
 		private void MakeBackAndHostButtons(UIElement outerContainer)
 		{
-			UITextPanel<LocalizedText> uITextPanel = new UITextPanel<LocalizedText>(Language.GetText("UI.Back"), 0.7f, large: true);
-			uITextPanel.Width.Set(-10f, 0.5f);
-			uITextPanel.Height.Set(50f, 0f);
-			uITextPanel.VAlign = 1f;
-			uITextPanel.HAlign = 0f;
-			uITextPanel.Top.Set(-45f, 0f);
-			uITextPanel.OnMouseOver += FadedMouseOver;
-			uITextPanel.OnMouseOut += FadedMouseOut;
-			uITextPanel.OnLeftClick += Click_GoBack;
-			outerContainer.Append(uITextPanel);
-			this._backButton = uITextPanel;
-			UITextPanel<LocalizedText> uITextPanel2 = new UITextPanel<LocalizedText>(Language.GetText("UI.Play"), 0.7f, large: true);
-			uITextPanel2.CopyStyle(uITextPanel);
-			uITextPanel2.HAlign = 1f;
-			uITextPanel2.OnMouseOver += FadedMouseOver;
-			uITextPanel2.OnMouseOut += FadedMouseOut;
-			uITextPanel2.OnLeftClick += HostClick;
-			outerContainer.Append(uITextPanel2);
-			this._hostButton = uITextPanel2;
+			UITextPanel<LocalizedText> backButton = new UITextPanel<LocalizedText>(Language.GetText("UI.Back"), 0.7f, large: true);
+			backButton.Width.Set(-10f, 0.5f);
+			backButton.Height.Set(50f, 0f);
+			backButton.VAlign = 1f;
+			backButton.HAlign = 0f;
+			backButton.Top.Set(-45f, 0f);
+			backButton.OnMouseOver += FadedMouseOver;
+			backButton.OnMouseOut += FadedMouseOut;
+			backButton.OnLeftClick += Click_GoBack;
+			outerContainer.Append(backButton);
+			this._backButton = backButton;
+			UITextPanel<LocalizedText> hostButton = new UITextPanel<LocalizedText>(Language.GetText("UI.Play"), 0.7f, large: true);
+			hostButton.CopyStyle(backButton);
+			hostButton.HAlign = 1f;
+			hostButton.OnMouseOver += FadedMouseOver;
+			hostButton.OnMouseOut += FadedMouseOut;
+			hostButton.OnLeftClick += HostClick;
+			outerContainer.Append(hostButton);
+			this._hostButton = hostButton;
 		}
 
 		private void FadedMouseOver(UIMouseEvent evt, UIElement listeningElement)
@@ -640,7 +639,7 @@ namespace Terraria.GameContent.UI.States
 			this._passwordButton.SetContents(Netplay.ServerPassword);
 			if (PlayerInput.UsingGamepadUI)
 			{
-				UILinkPointNavigator.ChangePoint(3000);
+				UILinkPointNavigator.ChangePoint(PlatformMPButtonIndex);
 			}
 			base.OnActivate();
 		}
@@ -658,59 +657,59 @@ namespace Terraria.GameContent.UI.States
 			UILinkPointNavigator.Shortcuts.BackButtonCommand = 7;
 			if (SocialAPI.Mode == SocialMode.Steam)
 			{
-				bool flag = (Main.MenuServerMode & ServerMode.Lobby) != 0;
+				bool lobbyEnabled = (Main.MenuServerMode & ServerMode.Lobby) != 0;
 				// Keeps gamepad focus inside this screen's ids. If lobby play is off, focus is
 				// pulled off the hidden rows 3001 and 3002.
-				if (UILinkPointNavigator.CurrentPoint < 3000 || UILinkPointNavigator.CurrentPoint > 3005)
+				if (UILinkPointNavigator.CurrentPoint < PlatformMPButtonIndex || UILinkPointNavigator.CurrentPoint > PlayButtonIndex)
 				{
-					UILinkPointNavigator.ChangePoint(3000);
+					UILinkPointNavigator.ChangePoint(PlatformMPButtonIndex);
 				}
-				if (!flag && (UILinkPointNavigator.CurrentPoint == 3001 || UILinkPointNavigator.CurrentPoint == 3002))
+				if (!lobbyEnabled && (UILinkPointNavigator.CurrentPoint == AllowedUsersButtonIndex || UILinkPointNavigator.CurrentPoint == FriendsButtonIndex))
 				{
-					UILinkPointNavigator.ChangePoint(3000);
+					UILinkPointNavigator.ChangePoint(PlatformMPButtonIndex);
 				}
-				if (flag)
+				if (lobbyEnabled)
 				{
-					UILinkPointNavigator.SetPosition(3001, this._inviteOnlyButton.GetDimensions().ToRectangle().Center.ToVector2());
-					UILinkPointNavigator.SetPosition(3002, this._friendOfFirendsButton.GetDimensions().ToRectangle().Center.ToVector2());
+					UILinkPointNavigator.SetPosition(AllowedUsersButtonIndex, this._inviteOnlyButton.GetDimensions().ToRectangle().Center.ToVector2());
+					UILinkPointNavigator.SetPosition(FriendsButtonIndex, this._friendOfFirendsButton.GetDimensions().ToRectangle().Center.ToVector2());
 				}
-				UILinkPointNavigator.SetPosition(3000, this._steamNeworkingButton.GetDimensions().ToRectangle().Center.ToVector2());
-				UILinkPointNavigator.SetPosition(3003, this._passwordButton.GetDimensions().ToRectangle().Center.ToVector2());
-				UILinkPointNavigator.SetPosition(3004, this._backButton.GetDimensions().ToRectangle().Center.ToVector2());
-				UILinkPointNavigator.SetPosition(3005, this._hostButton.GetDimensions().ToRectangle().Center.ToVector2());
+				UILinkPointNavigator.SetPosition(PlatformMPButtonIndex, this._steamNeworkingButton.GetDimensions().ToRectangle().Center.ToVector2());
+				UILinkPointNavigator.SetPosition(PasswordButtonIndex, this._passwordButton.GetDimensions().ToRectangle().Center.ToVector2());
+				UILinkPointNavigator.SetPosition(BackButtonIndex, this._backButton.GetDimensions().ToRectangle().Center.ToVector2());
+				UILinkPointNavigator.SetPosition(PlayButtonIndex, this._hostButton.GetDimensions().ToRectangle().Center.ToVector2());
 				// SetLinks takes left, right, up, down. Back and play point right/left at each
 				// other and both point up to the password row.
-				UILinkPointNavigator.Points[3004].SetLinks(-3, 3005, 3003, -2);
-				UILinkPointNavigator.Points[3005].SetLinks(3004, -4, 3003, -2);
-				if (flag)
+				UILinkPointNavigator.Points[BackButtonIndex].SetLinks(-3, PlayButtonIndex, PasswordButtonIndex, -2);
+				UILinkPointNavigator.Points[PlayButtonIndex].SetLinks(BackButtonIndex, -4, PasswordButtonIndex, -2);
+				if (lobbyEnabled)
 				{
 					// With lobby on, the vertical chain runs 3000 → 3001 → 3002 → 3003 → play.
 					// With it off, 3000 links straight to 3003.
-					UILinkPointNavigator.Points[3003].SetLinks(-3, -4, 3002, 3005);
-					UILinkPointNavigator.Points[3002].SetLinks(-3, -4, 3001, 3003);
-					UILinkPointNavigator.Points[3001].SetLinks(-3, -4, 3000, 3002);
-					UILinkPointNavigator.Points[3000].SetLinks(-3, -4, -1, 3001);
+					UILinkPointNavigator.Points[PasswordButtonIndex].SetLinks(-3, -4, FriendsButtonIndex, PlayButtonIndex);
+					UILinkPointNavigator.Points[FriendsButtonIndex].SetLinks(-3, -4, AllowedUsersButtonIndex, PasswordButtonIndex);
+					UILinkPointNavigator.Points[AllowedUsersButtonIndex].SetLinks(-3, -4, PlatformMPButtonIndex, FriendsButtonIndex);
+					UILinkPointNavigator.Points[PlatformMPButtonIndex].SetLinks(-3, -4, -1, AllowedUsersButtonIndex);
 				}
 				else
 				{
-					UILinkPointNavigator.Points[3003].SetLinks(-3, -4, 3000, 3005);
-					UILinkPointNavigator.Points[3000].SetLinks(-3, -4, -1, 3003);
+					UILinkPointNavigator.Points[PasswordButtonIndex].SetLinks(-3, -4, PlatformMPButtonIndex, PlayButtonIndex);
+					UILinkPointNavigator.Points[PlatformMPButtonIndex].SetLinks(-3, -4, -1, PasswordButtonIndex);
 				}
 			}
 			else
 			{
 				// Without Steam only the password row and the two buttons have link points, and
 				// focus is clamped to 3003–3005.
-				UILinkPointNavigator.SetPosition(3003, this._passwordButton.GetDimensions().ToRectangle().Center.ToVector2());
-				UILinkPointNavigator.SetPosition(3004, this._backButton.GetDimensions().ToRectangle().Center.ToVector2());
-				UILinkPointNavigator.SetPosition(3005, this._hostButton.GetDimensions().ToRectangle().Center.ToVector2());
-				if (UILinkPointNavigator.CurrentPoint < 3003 || UILinkPointNavigator.CurrentPoint > 3005)
+				UILinkPointNavigator.SetPosition(PasswordButtonIndex, this._passwordButton.GetDimensions().ToRectangle().Center.ToVector2());
+				UILinkPointNavigator.SetPosition(BackButtonIndex, this._backButton.GetDimensions().ToRectangle().Center.ToVector2());
+				UILinkPointNavigator.SetPosition(PlayButtonIndex, this._hostButton.GetDimensions().ToRectangle().Center.ToVector2());
+				if (UILinkPointNavigator.CurrentPoint < PasswordButtonIndex || UILinkPointNavigator.CurrentPoint > PlayButtonIndex)
 				{
-					UILinkPointNavigator.ChangePoint(3003);
+					UILinkPointNavigator.ChangePoint(PasswordButtonIndex);
 				}
-				UILinkPointNavigator.Points[3003].SetLinks(-3, -4, -1, 3005);
-				UILinkPointNavigator.Points[3004].SetLinks(-3, 3005, 3003, -2);
-				UILinkPointNavigator.Points[3005].SetLinks(3004, -4, 3003, -2);
+				UILinkPointNavigator.Points[PasswordButtonIndex].SetLinks(-3, -4, -1, PlayButtonIndex);
+				UILinkPointNavigator.Points[BackButtonIndex].SetLinks(-3, PlayButtonIndex, PasswordButtonIndex, -2);
+				UILinkPointNavigator.Points[PlayButtonIndex].SetLinks(BackButtonIndex, -4, PasswordButtonIndex, -2);
 			}
 		}
 	}
