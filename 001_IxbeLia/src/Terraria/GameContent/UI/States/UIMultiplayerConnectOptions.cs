@@ -55,7 +55,7 @@ public class UIMultiplayerConnectOptions : UIState, IHaveBackButtonCommand
     private bool forceServerinput;
 
     /// <summary>
-    /// Gamepad link point IDs. SetupGamepadPoints and OnActivate use the same numbers as literals.
+    /// Gamepad link point IDs.
     /// </summary>
     private const int AddressButtonIndex = 3000;
     private const int PortButtonIndex = 3001;
@@ -66,34 +66,34 @@ public class UIMultiplayerConnectOptions : UIState, IHaveBackButtonCommand
 
     public override void OnInitialize()
     {
-        UIElement uIElement = new UIElement();
-        uIElement.Width = StyleDimension.FromPixels(500f);
-        uIElement.Top.Set(220f, 0f);
-        uIElement.Height.Set(278f, 0f);
-        uIElement.HAlign = 0.5f;
-        _outerContainer = uIElement;
-        UIPanel uIPanel = new UIPanel();
-        uIPanel.Width.Set(0f, 1f);
+        UIElement outerContainer = new UIElement();
+        outerContainer.Width = StyleDimension.FromPixels(500f);
+        outerContainer.Top.Set(220f, 0f);
+        outerContainer.Height.Set(278f, 0f);
+        outerContainer.HAlign = 0.5f;
+        _outerContainer = outerContainer;
+        UIPanel container = new UIPanel();
+        container.Width.Set(0f, 1f);
         // The panel leaves 110px of the 278px box for the buttons below it.
-        uIPanel.Height.Set(-110f, 1f);
-        uIPanel.BackgroundColor = new Color(33, 43, 79) * 0.8f;
-        uIPanel.SetPadding(8f);
-        _container = uIPanel;
-        uIElement.Append(uIPanel);
-        UITextPanel<LocalizedText> uITextPanel = new UITextPanel<LocalizedText>(Language.GetText("Crossplay.AddServerTitle"), 0.8f, large: true);
-        uITextPanel.HAlign = 0.5f;
-        uITextPanel.Top.Set(-40f, 0f);
-        uITextPanel.SetPadding(15f);
-        uITextPanel.BackgroundColor = new Color(73, 94, 171);
-        _title = uITextPanel;
-        uIElement.Append(uITextPanel);
+        container.Height.Set(-110f, 1f);
+        container.BackgroundColor = new Color(33, 43, 79) * 0.8f;
+        container.SetPadding(8f);
+        _container = container;
+        outerContainer.Append(container);
+        UITextPanel<LocalizedText> title = new UITextPanel<LocalizedText>(Language.GetText("Crossplay.AddServerTitle"), 0.8f, large: true);
+        title.HAlign = 0.5f;
+        title.Top.Set(-40f, 0f);
+        title.SetPadding(15f);
+        title.BackgroundColor = new Color(73, 94, 171);
+        _title = title;
+        outerContainer.Append(title);
         // Running top offset. Each row adds the plate height plus an 8px gap.
-        float num = 16f;
+        float top = 16f;
         _ipPlate = new UICharacterNameButton(Language.GetText("UI.ConnectionServerIP"), Language.GetText("UI.ConnectionEnterServerIP"));
         _ipPlate.Width = StyleDimension.FromPixelsAndPercent(-42f, 1f);
         _ipPlate.Left = StyleDimension.FromPixelsAndPercent(-21f, 0f);
         _ipPlate.HAlign = 0.5f;
-        _ipPlate.Top = StyleDimension.FromPixels(num);
+        _ipPlate.Top = StyleDimension.FromPixels(top);
         _ipPlate.OnLeftMouseDown += Click_IP;
         _ipPlate.TextValue.TextOriginX = 1f;
         // The value's width is reduced by its own left offset plus a 12px margin, so right-aligned
@@ -109,14 +109,14 @@ public class UIMultiplayerConnectOptions : UIState, IHaveBackButtonCommand
         _ipvisButton.Height = StyleDimension.FromPixels(40f);
         _ipvisButton.RescaleToSize = true;
         _ipvisButton.Left = StyleDimension.FromPixelsAndPercent(0f, 0f);
-        _ipvisButton.Top = StyleDimension.FromPixels(num);
+        _ipvisButton.Top = StyleDimension.FromPixels(top);
         _ipvisButton.OnLeftMouseDown += _ipvisButton_OnLeftMouseDown;
-        num += _ipPlate.Height.Pixels + 8f;
+        top += _ipPlate.Height.Pixels + 8f;
         _portPlate = new UICharacterNameButton(Language.GetText("UI.ConnectionServerPort"), Language.GetText("UI.ConnectionEnterServerPort"));
         _portPlate.Width = StyleDimension.FromPixelsAndPercent(-42f, 1f);
         _portPlate.Left = StyleDimension.FromPixelsAndPercent(-21f, 0f);
         _portPlate.HAlign = 0.5f;
-        _portPlate.Top = StyleDimension.FromPixels(num);
+        _portPlate.Top = StyleDimension.FromPixels(top);
         _portPlate.OnLeftMouseDown += Click_Port;
         _portPlate.TextValue.TextOriginX = 1f;
         _portPlate.TextValue.Width = StyleDimension.FromPixelsAndPercent(0f - _portPlate.TextValue.Left.Pixels - 12f, 1f);
@@ -130,14 +130,14 @@ public class UIMultiplayerConnectOptions : UIState, IHaveBackButtonCommand
         _portvisButton.Height = StyleDimension.FromPixels(40f);
         _portvisButton.RescaleToSize = true;
         _portvisButton.Left = StyleDimension.FromPixelsAndPercent(0f, 0f);
-        _portvisButton.Top = StyleDimension.FromPixels(num);
+        _portvisButton.Top = StyleDimension.FromPixels(top);
         _portvisButton.OnLeftMouseDown += _portvisButton_OnLeftMouseDown;
-        num += _portPlate.Height.Pixels + 8f;
+        top += _portPlate.Height.Pixels + 8f;
         _passwordPlate = new UICharacterNameButton(Language.GetText("UI.ConnectionPassword"), Language.GetText("UI.ConnectionPasswordEmpty"));
         _passwordPlate.Width = StyleDimension.FromPixelsAndPercent(-42f, 1f);
         _passwordPlate.Left = StyleDimension.FromPixelsAndPercent(-21f, 0f);
         _passwordPlate.HAlign = 0.5f;
-        _passwordPlate.Top = StyleDimension.FromPixels(num);
+        _passwordPlate.Top = StyleDimension.FromPixels(top);
         _passwordPlate.OnLeftMouseDown += Click_Password;
         _passwordPlate.SetContents(MaskString(Netplay.ServerPassword, showPassword));
         _passwordPlate.TextValue.TextOriginX = 1f;
@@ -151,17 +151,17 @@ public class UIMultiplayerConnectOptions : UIState, IHaveBackButtonCommand
         _passwordvisButton.Height = StyleDimension.FromPixels(40f);
         _passwordvisButton.RescaleToSize = true;
         _passwordvisButton.Left = StyleDimension.FromPixelsAndPercent(0f, 0f);
-        _passwordvisButton.Top = StyleDimension.FromPixels(num);
+        _passwordvisButton.Top = StyleDimension.FromPixels(top);
         _passwordvisButton.OnLeftMouseDown += _passwordvisButton_OnLeftMouseDown;
-        num += _passwordPlate.Height.Pixels + 8f;
-        uIPanel.Append(_ipPlate);
-        uIPanel.Append(_ipvisButton);
-        uIPanel.Append(_portPlate);
-        uIPanel.Append(_portvisButton);
-        uIPanel.Append(_passwordPlate);
-        uIPanel.Append(_passwordvisButton);
-        MakeBackAndJoinbuttons(uIElement);
-        Append(uIElement);
+        top += _passwordPlate.Height.Pixels + 8f;
+        container.Append(_ipPlate);
+        container.Append(_ipvisButton);
+        container.Append(_portPlate);
+        container.Append(_portvisButton);
+        container.Append(_passwordPlate);
+        container.Append(_passwordvisButton);
+        MakeBackAndJoinbuttons(outerContainer);
+        Append(outerContainer);
     }
 
     private void _ipvisButton_OnLeftMouseDown(UIMouseEvent evt, UIElement listeningElement)
@@ -271,7 +271,7 @@ public class UIMultiplayerConnectOptions : UIState, IHaveBackButtonCommand
         // Gamepad focus starts on the IP plate.
         if (PlayerInput.UsingGamepadUI)
         {
-            UILinkPointNavigator.ChangePoint(3000);
+            UILinkPointNavigator.ChangePoint(AddressButtonIndex);
         }
         base.OnActivate();
     }
@@ -434,10 +434,10 @@ public class UIMultiplayerConnectOptions : UIState, IHaveBackButtonCommand
         Main.clrInput();
         // An empty address is accepted here and caught later by ConnectClick. The address allows
         // up to 200 characters, and the port and password allow 20.
-        UIVirtualKeyboard uIVirtualKeyboard = new UIVirtualKeyboard(Lang.menu[89].Value, Main.getIP, OnFinishedIP, OnCanceledInput, 0, allowEmpty: true, 200);
+        UIVirtualKeyboard keyboard = new UIVirtualKeyboard(Lang.menu[89].Value, Main.getIP, OnFinishedIP, OnCanceledInput, 0, allowEmpty: true, 200);
         // The keyboard masks input whenever HidePassword is on, even if this field is revealed.
-        uIVirtualKeyboard.HideContents = Main.HidePassword;
-        Main.MenuUI.SetState(uIVirtualKeyboard);
+        keyboard.HideContents = Main.HidePassword;
+        Main.MenuUI.SetState(keyboard);
     }
 
     private void OnFinishedIP(string ip)
@@ -478,18 +478,18 @@ public class UIMultiplayerConnectOptions : UIState, IHaveBackButtonCommand
     {
         forceServerinput = true;
         Main.clrInput();
-        UIVirtualKeyboard uIVirtualKeyboard = new UIVirtualKeyboard(Lang.menu[89].Value, Main.getIP, OnFinishedIP, OnCanceledInput, 0, allowEmpty: true, 200);
-        uIVirtualKeyboard.HideContents = Main.HidePassword;
-        Main.MenuUI.SetState(uIVirtualKeyboard);
+        UIVirtualKeyboard keyboard = new UIVirtualKeyboard(Lang.menu[89].Value, Main.getIP, OnFinishedIP, OnCanceledInput, 0, allowEmpty: true, 200);
+        keyboard.HideContents = Main.HidePassword;
+        Main.MenuUI.SetState(keyboard);
     }
 
     private void Click_Port(UIMouseEvent evt, UIElement listeningElement)
     {
         SoundEngine.PlaySound(SoundID.MenuOpen);
         Main.clrInput();
-        UIVirtualKeyboard uIVirtualKeyboard = new UIVirtualKeyboard(Lang.menu[90].Value, Main.getPort, OnFinishedPort, OnCanceledInput, 0, allowEmpty: true, 20);
-        uIVirtualKeyboard.HideContents = Main.HidePassword;
-        Main.MenuUI.SetState(uIVirtualKeyboard);
+        UIVirtualKeyboard keyboard = new UIVirtualKeyboard(Lang.menu[90].Value, Main.getPort, OnFinishedPort, OnCanceledInput, 0, allowEmpty: true, 20);
+        keyboard.HideContents = Main.HidePassword;
+        Main.MenuUI.SetState(keyboard);
     }
 
     private void OnFinishedPort(string port)
@@ -508,9 +508,9 @@ public class UIMultiplayerConnectOptions : UIState, IHaveBackButtonCommand
     {
         SoundEngine.PlaySound(SoundID.MenuOpen);
         Main.clrInput();
-        UIVirtualKeyboard uIVirtualKeyboard = new UIVirtualKeyboard(Lang.menu[7].Value, Netplay.ServerPassword, OnFinishedPassword, OnCanceledInput, 0, allowEmpty: true, 20);
-        uIVirtualKeyboard.HideContents = Main.HidePassword;
-        Main.MenuUI.SetState(uIVirtualKeyboard);
+        UIVirtualKeyboard keyboard = new UIVirtualKeyboard(Lang.menu[7].Value, Netplay.ServerPassword, OnFinishedPassword, OnCanceledInput, 0, allowEmpty: true, 20);
+        keyboard.HideContents = Main.HidePassword;
+        Main.MenuUI.SetState(keyboard);
     }
 
     private void OnFinishedPassword(string password)
@@ -531,20 +531,20 @@ public class UIMultiplayerConnectOptions : UIState, IHaveBackButtonCommand
         UILinkPointNavigator.Shortcuts.BackButtonCommand = 7;
         // Runs on every Draw. Focus outside 3000 to 3004 is pulled back to the IP plate, and the
         // positions follow the current layout.
-        if (UILinkPointNavigator.CurrentPoint < 3000 || UILinkPointNavigator.CurrentPoint > 3004)
-            UILinkPointNavigator.ChangePoint(3000);
-        UILinkPointNavigator.SetPosition(3003, _backButton.GetDimensions().ToRectangle().Center.ToVector2());
-        UILinkPointNavigator.SetPosition(3004, _connectButton.GetDimensions().ToRectangle().Center.ToVector2());
-        UILinkPointNavigator.SetPosition(3000, _ipPlate.GetDimensions().ToRectangle().Center.ToVector2());
-        UILinkPointNavigator.SetPosition(3001, _portPlate.GetDimensions().ToRectangle().Center.ToVector2());
-        UILinkPointNavigator.SetPosition(3002, _passwordPlate.GetDimensions().ToRectangle().Center.ToVector2());
+        if (UILinkPointNavigator.CurrentPoint < AddressButtonIndex || UILinkPointNavigator.CurrentPoint > AddButtonIndex)
+            UILinkPointNavigator.ChangePoint(AddressButtonIndex);
+        UILinkPointNavigator.SetPosition(BackButtonIndex, _backButton.GetDimensions().ToRectangle().Center.ToVector2());
+        UILinkPointNavigator.SetPosition(AddButtonIndex, _connectButton.GetDimensions().ToRectangle().Center.ToVector2());
+        UILinkPointNavigator.SetPosition(AddressButtonIndex, _ipPlate.GetDimensions().ToRectangle().Center.ToVector2());
+        UILinkPointNavigator.SetPosition(PortButtonIndex, _portPlate.GetDimensions().ToRectangle().Center.ToVector2());
+        UILinkPointNavigator.SetPosition(PasswordButtonIndex, _passwordPlate.GetDimensions().ToRectangle().Center.ToVector2());
         // The plates are linked in a chain (IP, port, password) down to the buttons. The back and
         // connect buttons link to each other and up to the password plate. The IDs match the
         // *ButtonIndex constants.
-        UILinkPointNavigator.Points[3003].SetLinks(-3, 3004, 3002, -2);
-        UILinkPointNavigator.Points[3004].SetLinks(3003, -4, 3002, -2);
-        UILinkPointNavigator.Points[3002].SetLinks(-3, -4, 3001, 3004);
-        UILinkPointNavigator.Points[3001].SetLinks(-3, -4, 3000, 3002);
-        UILinkPointNavigator.Points[3000].SetLinks(-3, -4, -1, 3001);
+        UILinkPointNavigator.Points[BackButtonIndex].SetLinks(-3, AddButtonIndex, PasswordButtonIndex, -2);
+        UILinkPointNavigator.Points[AddButtonIndex].SetLinks(BackButtonIndex, -4, PasswordButtonIndex, -2);
+        UILinkPointNavigator.Points[PasswordButtonIndex].SetLinks(-3, -4, PortButtonIndex, AddButtonIndex);
+        UILinkPointNavigator.Points[PortButtonIndex].SetLinks(-3, -4, AddressButtonIndex, PasswordButtonIndex);
+        UILinkPointNavigator.Points[AddressButtonIndex].SetLinks(-3, -4, -1, PortButtonIndex);
     }
 }
