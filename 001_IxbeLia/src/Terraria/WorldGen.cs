@@ -1,3 +1,5 @@
+using Terraria.ID;
+
 namespace Terraria
 {
 	public partial class WorldGen
@@ -29,116 +31,116 @@ namespace Terraria
 			{
 				return true;
 			}
-			int num = -1;
+			int aboveType = -1;
 			if (tile.nactive() && !tile.bottomSlope())
 			{
-				num = (int)tile.type;
+				aboveType = tile.type;
 			}
-			if (type == num)
+			if (type == aboveType)
 			{
 				return true;
 			}
-			bool flag = false;
-			bool flag2 = false;
-			bool flag3 = false;
-			if (num == 60 || num == 226 || num == 62)
+			bool underJungle = false;
+			bool underHallow = false;
+			bool underCorruption = false;
+			if (aboveType == 60 || aboveType == TileID.LihzahrdBrick || aboveType == 62)
 			{
-				flag = true;
+				underJungle = true;
 			}
-			if (num == 109 || num == 492 || num == 115)
+			if (aboveType == 109 || aboveType == 492 || aboveType == 115)
 			{
-				flag2 = true;
+				underHallow = true;
 			}
-			if (num == 23 || num == 661 || num == 636)
+			if (aboveType == 23 || aboveType == 661 || aboveType == 636)
 			{
-				flag3 = true;
+				underCorruption = true;
 			}
-			bool flag4 = false;
-			bool flag5 = false;
-			if (num == 199 || num == 662 || num == 205)
+			bool underCrimson = false;
+			bool underGrass = false;
+			if (aboveType == 199 || aboveType == 662 || aboveType == 205)
 			{
-				flag4 = true;
+				underCrimson = true;
 			}
-			if (num == 2 || num == 477 || num == 52)
+			if (aboveType == 2 || aboveType == 477 || aboveType == 52)
 			{
-				flag5 = true;
+				underGrass = true;
 			}
-			bool flag6 = num == 382;
-			bool flag7 = num == 70 || num == 528;
-			bool flag8 = num == 633 || num == 638;
-			ushort num2 = 0;
-			if (flag8)
+			bool underFlowerVine = aboveType == 382;
+			bool underMushroom = aboveType == 70 || aboveType == 528;
+			bool underAsh = aboveType == 633 || aboveType == 638;
+			ushort newVineType = 0;
+			if (underAsh)
 			{
-				num2 = 638;
+				newVineType = 638;
 			}
-			if (flag7)
+			if (underMushroom)
 			{
-				num2 = 528;
+				newVineType = 528;
 			}
-			if (flag2)
+			if (underHallow)
 			{
-				num2 = 115;
+				newVineType = 115;
 			}
-			if (flag)
+			if (underJungle)
 			{
-				num2 = 62;
+				newVineType = 62;
 			}
-			if (flag3)
+			if (underCorruption)
 			{
-				num2 = 636;
+				newVineType = 636;
 			}
-			if (flag4)
+			if (underCrimson)
 			{
-				num2 = 205;
+				newVineType = 205;
 			}
-			if (flag5 && type != 382)
+			if (underGrass && type != 382)
 			{
-				num2 = 52;
+				newVineType = 52;
 			}
-			if (flag6)
+			if (underFlowerVine)
 			{
-				num2 = 382;
+				newVineType = 382;
 			}
-			if (num2 != 0 && (int)num2 != type)
+			if (newVineType != 0 && newVineType != type)
 			{
-				tileCache.type = num2;
+				tileCache.type = newVineType;
 				WorldGen.SquareTileFrame(i, j, true);
 				return false;
 			}
-			bool flag9 = false;
-			if (num == -1)
+			bool unsupported = false;
+			if (aboveType == -1)
 			{
-				flag9 = true;
+				unsupported = true;
 			}
-			if ((type == 52 || type == 382) && num != 2 && num != 477 && num != 192)
+			if ((type == 52 || type == 382) && aboveType != 2 && aboveType != 477 && aboveType != 192)
 			{
-				flag9 = true;
+				unsupported = true;
 			}
-			if (type == 62 && num != 60 && num != 384 && num != 226)
+			if (type == 62 && aboveType != 60 && aboveType != 384 && aboveType != 226)
 			{
-				flag9 = true;
+				unsupported = true;
 			}
-			if (type == 115 && num != 109 && num != 492)
+			if (type == 115 && aboveType != 109 && aboveType != 492)
 			{
-				flag9 = true;
+				unsupported = true;
 			}
-			if (type == 528 && num != 70)
+			if (type == 528 && aboveType != 70)
 			{
-				flag9 = true;
+				unsupported = true;
 			}
-			if (type == 636 && num != 23 && num != 661)
+			if (type == 636 && aboveType != 23 && aboveType != 661)
 			{
-				flag9 = true;
+				unsupported = true;
 			}
-			if (type == 205 && num != 199 && num != 662)
+			if (type == 205 && aboveType != 199 && aboveType != 662)
 			{
-				flag9 = true;
+				unsupported = true;
 			}
-			if (type == 638 && num != 633)
+			if (type == 638 && aboveType != 633)
 			{
-				flag9 = true;
+				unsupported = true;
 			}
-			if (flag9)
+			if (unsupported)
 			{
 				WorldGen.KillTile(i, j, false, false, false);
 				return false;
