@@ -41,8 +41,7 @@ namespace Terraria.Net.Sockets
 			// then throws instead of hanging.
 			this.Connected = false;
 			this.ConnectionFinished.Set();
-			object obj = this.socketState;
-			lock (obj)
+			lock (this.socketState)
 			{
 				if (this.ListenPortHandle != 0U)
 				{
@@ -84,8 +83,7 @@ namespace Terraria.Net.Sockets
 				ipaddress = tcpAddress.Address;
 				port = tcpAddress.Port;
 			}
-			object obj = this.socketState;
-			lock (obj)
+			lock (this.socketState)
 			{
 				this.ConnectionHandle = GNS_API.ConnectString(string.Format("{0}:{1}", ipaddress.ToString(), port));
 				if (this.ConnectionHandle == 0U)
@@ -164,8 +162,7 @@ namespace Terraria.Net.Sockets
 				callback(state);
 				return;
 			}
-			object obj = this.socketState;
-			lock (obj)
+			lock (this.socketState)
 			{
 				if (this.ConnectionHandle == 0U || !this.Connected)
 				{
@@ -253,8 +250,7 @@ namespace Terraria.Net.Sockets
 
 		bool ISocket.StartListening(SocketConnectionAccepted callback)
 		{
-			object obj = this.socketState;
-			lock (obj)
+			lock (this.socketState)
 			{
 				this.SetupBuffers();
 				this.ListenPortHandle = GNS_API.Listen(Netplay.ListenPort);
@@ -270,8 +266,7 @@ namespace Terraria.Net.Sockets
 
 		void ISocket.StopListening()
 		{
-			object obj = this.socketState;
-			lock (obj)
+			lock (this.socketState)
 			{
 				if (this.ListenPortHandle != 0U)
 				{
