@@ -112,16 +112,16 @@ namespace Terraria
                 }
                 else
                 {
-                    double num = Math.Acos((double)Vector2.Dot(from, to));
-                    flag = (num == 0.0);
+                    double angle = Math.Acos((double)Vector2.Dot(from, to));
+                    flag = (angle == 0.0);
                     if (flag)
                     {
                         result = to;
                     }
                     else
                     {
-                        double num2 = Math.Sin(num);
-                        result = ((float)(Math.Sin((1f - step) * num) / num2) * from + (float)(Math.Sin(step * num) / num2) * to);
+                        double sinAngle = Math.Sin(angle);
+                        result = ((float)(Math.Sin((1f - step) * angle) / sinAngle) * from + (float)(Math.Sin(step * angle) / sinAngle) * to);
                     }
                 }
             }
@@ -130,35 +130,35 @@ namespace Terraria
 
         public static double PlayerSpeed()
         {
-            int num = (int)(1f + Main.player[Main.myPlayer].velocity.Length() * 6f);
-            bool flag = num > Main.player[Main.myPlayer].speedSlice.Length;
-            if (flag)
+            int samples = (int)(1f + Main.player[Main.myPlayer].velocity.Length() * 6f);
+            bool tooMany = samples > Main.player[Main.myPlayer].speedSlice.Length;
+            if (tooMany)
             {
-                num = Main.player[Main.myPlayer].speedSlice.Length;
+                samples = Main.player[Main.myPlayer].speedSlice.Length;
             }
-            float num2 = 0f;
-            for (int i = num - 1; i > 0; i--)
+            float averageSpeed = 0f;
+            for (int i = samples - 1; i > 0; i--)
             {
                 Main.player[Main.myPlayer].speedSlice[i] = Main.player[Main.myPlayer].speedSlice[i - 1];
             }
             Main.player[Main.myPlayer].speedSlice[0] = Main.player[Main.myPlayer].velocity.Length();
             for (int j = 0; j < Main.player[Main.myPlayer].speedSlice.Length; j++)
             {
-                bool flag2 = j < num;
-                if (flag2)
+                bool inSample = j < samples;
+                if (inSample)
                 {
-                    num2 += Main.player[Main.myPlayer].speedSlice[j];
+                    averageSpeed += Main.player[Main.myPlayer].speedSlice[j];
                 }
                 else
                 {
-                    Main.player[Main.myPlayer].speedSlice[j] = num2 / (float)num;
+                    Main.player[Main.myPlayer].speedSlice[j] = averageSpeed / (float)samples;
                 }
             }
-            num2 /= (float)num;
-            int num3 = 42240;
-            int num4 = 216000;
-            float num5 = num2 * (float)num4 / (float)num3;
-            return (double)num5;
+            averageSpeed /= (float)samples;
+            int pixelsPerMile = 42240;
+            int ticksPerHour = 216000;
+            float milesPerHour = averageSpeed * (float)ticksPerHour / (float)pixelsPerMile;
+            return (double)milesPerHour;
         }
 
         private static bool LineIntersectsRect(Point p1, Point p2, Rectangle r)
@@ -171,19 +171,19 @@ namespace Terraria
         {
             float d1 = (l1p1.Y - l2p1.Y) * (l2p2.X - l2p1.X) - (l1p1.X - l2p1.X) * (l2p2.Y - l2p1.Y);
             float d2 = (l1p2.X - l1p1.X) * (l2p2.Y - l2p1.Y) - (l1p2.Y - l1p1.Y) * (l2p2.X - l2p1.X);
-            bool flag = d2 == 0f;
+            bool outside = d2 == 0f;
             bool result;
-            if (flag)
+            if (outside)
             {
                 result = false;
             }
             else
             {
-                float num = d1 / d2;
+                float t1 = d1 / d2;
                 d1 = (l1p1.Y - l2p1.Y) * (l1p2.X - l1p1.X) - (l1p1.X - l2p1.X) * (l1p2.Y - l1p1.Y);
-                float num2 = d1 / d2;
-                flag = (num < 0f || num > 1f || num2 < 0f || num2 > 1f);
-                if (flag)
+                float t2 = d1 / d2;
+                outside = (t1 < 0f || t1 > 1f || t2 < 0f || t2 > 1f);
+                if (outside)
                 {
                     result = false;
                 }
@@ -197,12 +197,12 @@ namespace Terraria
 
         private static void DoArcHit(int n, float ratio, Projectile projectile)
         {
-            bool flag = Main.rand.Next(1, 101) <= Main.player[projectile.owner].magicCrit;
+            bool crit = Main.rand.Next(1, 101) <= Main.player[projectile.owner].magicCrit;
             int damage = projectile.damage;
             damage = (int)((float)damage * ratio);
-            Main.npc[n].StrikeNPC(damage, 0f, 0, flag, true, false);
-            bool flag2 = Main.npc[n].life > 0;
-            if (flag2)
+            Main.npc[n].StrikeNPC(damage, 0f, 0, crit, true, false);
+            bool check = Main.npc[n].life > 0;
+            if (check)
             {
                 Main.PlaySound(3, Main.npc[n].Center, Main.npc[n].soundHit);
             }
@@ -210,37 +210,37 @@ namespace Terraria
             {
                 Main.PlaySound(3, Main.npc[n].Center, Main.npc[n].soundKilled);
             }
-            flag2 = (Main.npc[n].knockBackResist > 0f);
-            if (flag2)
+            check = (Main.npc[n].knockBackResist > 0f);
+            if (check)
             {
-                float num = 2f * Main.npc[n].knockBackResist;
-                num *= ((float)projectile.soundDelay + 7f) / 7f * ratio;
-                num = ((num > 8f) ? 8f : (flag ? (num * 1.4f) : num));
-                Vector2 vector = Main.npc[n].position - projectile.position;
-                flag2 = (Main.player[projectile.owner].position.X < Main.npc[n].position.X - (float)Main.npc[n].height);
-                if (flag2)
+                float knockback = 2f * Main.npc[n].knockBackResist;
+                knockback *= ((float)projectile.soundDelay + 7f) / 7f * ratio;
+                knockback = ((knockback > 8f) ? 8f : (crit ? (knockback * 1.4f) : knockback));
+                Vector2 push = Main.npc[n].position - projectile.position;
+                check = (Main.player[projectile.owner].position.X < Main.npc[n].position.X - (float)Main.npc[n].height);
+                if (check)
                 {
-                    vector.Y = vector.Y - 8f;
+                    push.Y = push.Y - 8f;
                 }
                 else
                 {
-                    flag2 = (projectile.position.X < Main.npc[n].position.X);
-                    if (flag2)
+                    check = (projectile.position.X < Main.npc[n].position.X);
+                    if (check)
                     {
-                        vector.X = vector.X + 6f;
+                        push.X = push.X + 6f;
                     }
                     else
                     {
-                        vector.X = vector.X - 6f;
+                        push.X = push.X - 6f;
                     }
                 }
-                vector.Normalize();
-                vector *= num;
+                push.Normalize();
+                push *= knockback;
                 ref Vector2 ptr = ref Main.npc[n].velocity;
-                ptr.X += vector.X;
-                vector.Y *= (Main.npc[n].noGravity ? 0.5f : 0.75f);
+                ptr.X += push.X;
+                push.Y *= (Main.npc[n].noGravity ? 0.5f : 0.75f);
                 ref Vector2 ptr2 = ref Main.npc[n].velocity;
-                ptr2.Y += vector.Y;
+                ptr2.Y += push.Y;
             }
             Main.npc[n].immune[projectile.owner] = 1;
         }
