@@ -269,135 +269,135 @@ namespace Terraria
             {
                 if (p.ai[0] == 0f)
                 {
-                    int num = 0;
-                    int num2 = 0;
-                    int num3 = 400;
-                    bool flag = false;
+                    int waterX = 0;
+                    int waterY = 0;
+                    int target = 400;
+                    bool hitWater = false;
                     p.dest = new Vector2(Main.mouseX + Main.screenPosition.X, Main.mouseY + Main.screenPosition.Y);
-                    int num4 = (int)(Vector2.Distance(Main.player[Main.myPlayer].Center, p.dest) / 34f);
-                    int num5 = num4 - 11;
-                    if (num4 < 4)
-                        num4 = 4;
-                    if (num5 < 4)
-                        num5 = 4;
-                    p.mainArc = new Vector2[num4];
-                    p.secondaryArc = new Vector2[num5][];
+                    int pointCount = (int)(Vector2.Distance(Main.player[Main.myPlayer].Center, p.dest) / 34f);
+                    int branchCount = pointCount - 11;
+                    if (pointCount < 4)
+                        pointCount = 4;
+                    if (branchCount < 4)
+                        branchCount = 4;
+                    p.mainArc = new Vector2[pointCount];
+                    p.secondaryArc = new Vector2[branchCount][];
                     for (int i = 0; i < p.secondaryArc.Length; i++)
                         p.secondaryArc[i] = new Vector2[8];
                     p.velocity = Vector2.Zero;
-                    Vector2 vector = p.dest;
-                    float num6 = 220f;
-                    float num7 = num6;
-                    float num8 = num7;
-                    int num9 = num3;
+                    Vector2 aim = p.dest;
+                    float searchRadius = 220f;
+                    float nearest = searchRadius;
+                    float lastNearest = nearest;
+                    int lastTarget = target;
                     for (int i = 0; i < Main.npc.Length; i++)
                     {
-                        if (!Main.npc[i].friendly && Vector2.Distance(p.dest, Main.npc[i].Center) < num6)
+                        if (!Main.npc[i].friendly && Vector2.Distance(p.dest, Main.npc[i].Center) < searchRadius)
                         {
-                            num8 = num7;
-                            num9 = num3;
-                            Vector2 value = new Vector2(Main.npc[i].position.X, Main.npc[i].position.Y);
-                            Vector2 value2 = value - vector;
-                            float num10;
-                            if ((num10 = value2.Length()) <= num6 && num10 < num7)
+                            lastNearest = nearest;
+                            lastTarget = target;
+                            Vector2 corner = new Vector2(Main.npc[i].position.X, Main.npc[i].position.Y);
+                            Vector2 offset = corner - aim;
+                            float distance;
+                            if ((distance = offset.Length()) <= searchRadius && distance < nearest)
                             {
-                                num7 = num10;
-                                num3 = i;
+                                nearest = distance;
+                                target = i;
                             }
-                            value.Y += Main.npc[i].height;
-                            value2 = value - vector;
-                            if ((num10 = value2.Length()) <= num6 && num10 < num7)
+                            corner.Y += Main.npc[i].height;
+                            offset = corner - aim;
+                            if ((distance = offset.Length()) <= searchRadius && distance < nearest)
                             {
-                                num7 = num10;
-                                num3 = i;
+                                nearest = distance;
+                                target = i;
                             }
-                            value.X += Main.npc[i].width;
-                            value2 = value - vector;
-                            if ((num10 = value2.Length()) <= num6 && num10 < num7)
+                            corner.X += Main.npc[i].width;
+                            offset = corner - aim;
+                            if ((distance = offset.Length()) <= searchRadius && distance < nearest)
                             {
-                                num7 = num10;
-                                num3 = i;
+                                nearest = distance;
+                                target = i;
                             }
-                            value.Y -= Main.npc[i].height;
-                            value2 = value - vector;
-                            if ((num10 = value2.Length()) <= num6 && num10 < num7)
+                            corner.Y -= Main.npc[i].height;
+                            offset = corner - aim;
+                            if ((distance = offset.Length()) <= searchRadius && distance < nearest)
                             {
-                                num7 = num10;
-                                num3 = i;
+                                nearest = distance;
+                                target = i;
                             }
                         }
                     }
-                    if (num3 < Main.npc.Length && Main.npc[num3].active)
+                    if (target < Main.npc.Length && Main.npc[target].active)
                     {
-                        vector.X = Main.npc[num3].position.X + (Main.npc[num3].width >> 1) - p.position.X + (p.width >> 1);
-                        vector.Y = Main.npc[num3].position.Y + (Main.npc[num3].height >> 1) - p.position.Y + (p.height >> 1);
+                        aim.X = Main.npc[target].position.X + (Main.npc[target].width >> 1) - p.position.X + (p.width >> 1);
+                        aim.Y = Main.npc[target].position.Y + (Main.npc[target].height >> 1) - p.position.Y + (p.height >> 1);
                     }
                     else
                     {
-                        num3 = Main.npc.Length + 1;
-                        vector.X = p.dest.X - p.position.X + (p.width >> 1);
-                        vector.Y = p.dest.Y - p.position.Y + (p.height >> 1);
+                        target = Main.npc.Length + 1;
+                        aim.X = p.dest.X - p.position.X + (p.width >> 1);
+                        aim.Y = p.dest.Y - p.position.Y + (p.height >> 1);
                     }
-                    Vector2 value3 = Vector2.Normalize(vector);
-                    Vector2 value4 = Vector2.Normalize(Vector2.Normalize(new Vector2((float)Main.rand.Next(-100, 100) / 100f, (float)Main.rand.Next(-100, 100) / 100f)) / 6f + value3);
-                    float num11 = vector.Length() / 3f;
+                    Vector2 direction = Vector2.Normalize(aim);
+                    Vector2 step = Vector2.Normalize(Vector2.Normalize(new Vector2((float)Main.rand.Next(-100, 100) / 100f, (float)Main.rand.Next(-100, 100) / 100f)) / 6f + direction);
+                    float arcLength = aim.Length() / 3f;
                     p.mainArc[0] = new Vector2(p.position.X + (p.height >> 1), p.position.Y + (p.width >> 1));
                     for (int i = 1; i < p.mainArc.Length; i++)
                     {
-                        value4 = Vector2.Normalize(value4 + value3);
-                        p.mainArc[i] = Vector2.Normalize(value4 + Vector2.Normalize(new Vector2(Main.rand.Next(-100, 100) / 120f, Main.rand.Next(-100, 100) / 120f)) * 0.35f) * (num11 / (float)i + 1f) + p.mainArc[i - 1];
+                        step = Vector2.Normalize(step + direction);
+                        p.mainArc[i] = Vector2.Normalize(step + Vector2.Normalize(new Vector2(Main.rand.Next(-100, 100) / 120f, Main.rand.Next(-100, 100) / 120f)) * 0.35f) * (arcLength / (float)i + 1f) + p.mainArc[i - 1];
                     }
-                    p.mainArc[p.mainArc.Length - 1] = vector + p.position;
+                    p.mainArc[p.mainArc.Length - 1] = aim + p.position;
                     for (int i = 0; i < p.mainArc.Length - 1; i++)
                     {
-                        bool flag2 = false;
-                        value4 = p.mainArc[i + 1] - p.mainArc[i];
-                        float num12 = value4.Length();
-                        value4.Normalize();
-                        float num13 = 0f;
-                        int num14 = (int)p.mainArc[i].X >> 4;
-                        int num15 = (int)p.mainArc[i].Y >> 4;
-                        while (num13 < num12 && !flag2)
+                        bool blocked = false;
+                        step = p.mainArc[i + 1] - p.mainArc[i];
+                        float segmentLength = step.Length();
+                        step.Normalize();
+                        float travelled = 0f;
+                        int startTileX = (int)p.mainArc[i].X >> 4;
+                        int startTileY = (int)p.mainArc[i].Y >> 4;
+                        while (travelled < segmentLength && !blocked)
                         {
-                            num13 += 16f;
-                            int num16 = (int)(value4.X * num13 / 16f) + num14;
-                            int num17 = (int)(value4.Y * num13 / 16f) + num15;
-                            if (!flag && Main.tile[num16, num17] != null && Main.tile[num16, num17].liquid > 0 && !Main.tile[num16, num17].lava())
+                            travelled += 16f;
+                            int tileX = (int)(step.X * travelled / 16f) + startTileX;
+                            int tileY = (int)(step.Y * travelled / 16f) + startTileY;
+                            if (!hitWater && Main.tile[tileX, tileY] != null && Main.tile[tileX, tileY].liquid > 0 && !Main.tile[tileX, tileY].lava())
                             {
-                                flag = true;
-                                num = num16;
-                                num2 = num17;
+                                hitWater = true;
+                                waterX = tileX;
+                                waterY = tileY;
                             }
-                            if (Main.tile[num16, num17] != null && Main.tile[num16, num17].active() && Main.tileSolid[(int)Main.tile[num16, num17].type] && !Main.tileSolidTop[(int)Main.tile[num16, num17].type])
+                            if (Main.tile[tileX, tileY] != null && Main.tile[tileX, tileY].active() && Main.tileSolid[(int)Main.tile[tileX, tileY].type] && !Main.tileSolidTop[(int)Main.tile[tileX, tileY].type])
                             {
-                                p.mainArc[i + 1].X = num16 * 16 + 8;
-                                p.mainArc[i + 1].Y = num17 * 16 + 8;
-                                flag2 = true;
+                                p.mainArc[i + 1].X = tileX * 16 + 8;
+                                p.mainArc[i + 1].Y = tileY * 16 + 8;
+                                blocked = true;
                             }
-                            if (flag2)
+                            if (blocked)
                             {
-                                num3 = Main.npc.Length + 1;
+                                target = Main.npc.Length + 1;
                                 for (int j = i + 2; j < p.mainArc.Length - 1; j++)
                                     p.mainArc[j] = default(Vector2);
                             }
                         }
                     }
-                    num11 *= 0.45f;
+                    arcLength *= 0.45f;
                     for (int i = 0; i < p.secondaryArc.Length; )
                     {
                         for (int j = 1; j < p.mainArc.Length - 1; j++)
                         {
                             if (i < p.secondaryArc.Length && Main.rand.Next(j) > 0)
                             {
-                                Vector2 vector2_4 = p.mainArc[j];
-                                if (vector2_4 != default(Vector2))
+                                Vector2 branchStart = p.mainArc[j];
+                                if (branchStart != default(Vector2))
                                 {
                                     p.secondaryArc[i][0] = p.mainArc[j];
-                                    value4 = Vector2.Normalize(Vector2.Normalize(Vector2.Normalize(new Vector2((float)Main.rand.Next(-100, 100) / 100f, (float)Main.rand.Next(-100, 100) / 100f))) + value3);
+                                    step = Vector2.Normalize(Vector2.Normalize(Vector2.Normalize(new Vector2((float)Main.rand.Next(-100, 100) / 100f, (float)Main.rand.Next(-100, 100) / 100f))) + direction);
                                     for (int k = 1; k < p.secondaryArc[i].Length; k++)
                                     {
-                                        value4 = Vector2.Normalize(value4 + value3 / 2f);
-                                        p.secondaryArc[i][k] = Vector2.Normalize(value4 + Vector2.Normalize(Vector2.Normalize(Vector2.Normalize(new Vector2((float)Main.rand.Next(-100, 100) / 100f, (float)Main.rand.Next(-100, 100) / 100f))))) * (num11 / (float)k + 1.25f) + p.secondaryArc[i][k - 1];
+                                        step = Vector2.Normalize(step + direction / 2f);
+                                        p.secondaryArc[i][k] = Vector2.Normalize(step + Vector2.Normalize(Vector2.Normalize(Vector2.Normalize(new Vector2((float)Main.rand.Next(-100, 100) / 100f, (float)Main.rand.Next(-100, 100) / 100f))))) * (arcLength / (float)k + 1.25f) + p.secondaryArc[i][k - 1];
                                     }
                                 }
                                 i++;
@@ -408,25 +408,25 @@ namespace Terraria
                     {
                         for (int j = 0; j < p.secondaryArc[i].Length - 1; j++)
                         {
-                            bool flag2 = false;
-                            value4 = p.secondaryArc[i][j + 1] - p.secondaryArc[i][j];
-                            float num12 = value4.Length();
-                            value4.Normalize();
-                            float num13 = 0f;
-                            int num14 = (int)p.secondaryArc[i][j].X >> 4;
-                            int num15 = (int)p.secondaryArc[i][j].Y >> 4;
-                            while (num13 < num12 && !flag2)
+                            bool blocked = false;
+                            step = p.secondaryArc[i][j + 1] - p.secondaryArc[i][j];
+                            float segmentLength = step.Length();
+                            step.Normalize();
+                            float travelled = 0f;
+                            int startTileX = (int)p.secondaryArc[i][j].X >> 4;
+                            int startTileY = (int)p.secondaryArc[i][j].Y >> 4;
+                            while (travelled < segmentLength && !blocked)
                             {
-                                num13 += 16f;
-                                int num16 = (int)(value4.X * num13 / 16f) + num14;
-                                int num17 = (int)(value4.Y * num13 / 16f) + num15;
-                                if (Main.tile[num16, num17] != null && Main.tile[num16, num17].active() && Main.tileSolid[(int)Main.tile[num16, num17].type] && !Main.tileSolidTop[(int)Main.tile[num16, num17].type])
+                                travelled += 16f;
+                                int tileX = (int)(step.X * travelled / 16f) + startTileX;
+                                int tileY = (int)(step.Y * travelled / 16f) + startTileY;
+                                if (Main.tile[tileX, tileY] != null && Main.tile[tileX, tileY].active() && Main.tileSolid[(int)Main.tile[tileX, tileY].type] && !Main.tileSolidTop[(int)Main.tile[tileX, tileY].type])
                                 {
-                                    p.secondaryArc[i][j + 1].X = num16 * 16 + 8;
-                                    p.secondaryArc[i][j + 1].Y = num17 * 16 + 8;
-                                    flag2 = true;
+                                    p.secondaryArc[i][j + 1].X = tileX * 16 + 8;
+                                    p.secondaryArc[i][j + 1].Y = tileY * 16 + 8;
+                                    blocked = true;
                                 }
-                                if (flag2)
+                                if (blocked)
                                 {
                                     for (int k = j + 2; k < p.secondaryArc[i].Length - 1; k++)
                                         p.secondaryArc[i][k] = default(Vector2);
@@ -447,7 +447,7 @@ namespace Terraria
                                     Rectangle targetRectangle = new Rectangle((int)Main.npc[j].position.X, (int)Main.npc[j].position.Y, Main.npc[j].width, Main.npc[j].height);
                                     if (LineIntersectsRect(point, point2, targetRectangle))
                                     {
-                                        if (j == num3 && num3 < Main.npc.Length)
+                                        if (j == target && target < Main.npc.Length)
                                             DoArcHit(j, 1f, p);
                                         else
                                             DoArcHit(j, 0.75f, p);
@@ -476,35 +476,35 @@ namespace Terraria
                             }
                         }
                     }
-                    if (flag)
+                    if (hitWater)
                     {
-                        int num18 = 512 + (p.soundDelay << 2);
-                        float num19 = (float)(num << 4) + 8f;
-                        float num20 = (float)(num2 << 4) + 8f;
-                        Rectangle rectangle = new Rectangle((int)num19 - (num18 >> 1), (int)num20 - (num18 >> 1), num18, num18);
+                        int shockSize = 512 + (p.soundDelay << 2);
+                        float shockX = (float)(waterX << 4) + 8f;
+                        float shockY = (float)(waterY << 4) + 8f;
+                        Rectangle rectangle = new Rectangle((int)shockX - (shockSize >> 1), (int)shockY - (shockSize >> 1), shockSize, shockSize);
                         for (int k = 0; k < Main.npc.Length; k++)
                         {
-                            if (!Main.npc[k].friendly && (Main.npc[k].wet && !Main.npc[k].lavaWet && rectangle.Intersects(new Rectangle((int)Main.npc[k].position.X, (int)Main.npc[k].position.Y, Main.npc[k].width, Main.npc[k].height))) && Collision.CanHit(new Vector2(num19, num20), 1, 1, Main.npc[k].position, Main.npc[k].width, Main.npc[k].height))
+                            if (!Main.npc[k].friendly && (Main.npc[k].wet && !Main.npc[k].lavaWet && rectangle.Intersects(new Rectangle((int)Main.npc[k].position.X, (int)Main.npc[k].position.Y, Main.npc[k].width, Main.npc[k].height))) && Collision.CanHit(new Vector2(shockX, shockY), 1, 1, Main.npc[k].position, Main.npc[k].width, Main.npc[k].height))
                             {
-                                bool flag3 = Main.rand.Next(1, 101) <= Main.player[p.owner].magicCrit;
-                                float num21 = 15 + p.soundDelay + Main.rand.Next(p.timeLeft);
-                                float num22 = num18;
-                                Vector2 vector3 = Main.npc[k].position - new Vector2(num19, num20);
-                                int num23 = Main.DamageVar(num21 * ((num22 - vector3.Length()) / (float)num18));
-                                Main.npc[k].StrikeNPC(num23, 0f, 0, flag3, true, false);
+                                bool crit = Main.rand.Next(1, 101) <= Main.player[p.owner].magicCrit;
+                                float baseDamage = 15 + p.soundDelay + Main.rand.Next(p.timeLeft);
+                                float shockReach = shockSize;
+                                Vector2 fromShock = Main.npc[k].position - new Vector2(shockX, shockY);
+                                int damage = Main.DamageVar(baseDamage * ((shockReach - fromShock.Length()) / (float)shockSize));
+                                Main.npc[k].StrikeNPC(damage, 0f, 0, crit, true, false);
                                 Main.npc[k].immune[p.owner] = Main.rand.Next(5, 10);
                             }
                         }
-                        if (Main.myPlayer == Main.player[p.owner].whoAmI && !Main.player[p.owner].immune && Main.player[p.owner].wet && !Main.player[p.owner].lavaWet && rectangle.Intersects(new Rectangle((int)Main.player[p.owner].position.X, (int)Main.player[p.owner].position.Y, Main.player[p.owner].width, Main.player[p.owner].height)) && Collision.CanHit(new Vector2(num19, num20), 1, 1, Main.player[p.owner].position, Main.player[p.owner].width, Main.player[p.owner].height))
+                        if (Main.myPlayer == Main.player[p.owner].whoAmI && !Main.player[p.owner].immune && Main.player[p.owner].wet && !Main.player[p.owner].lavaWet && rectangle.Intersects(new Rectangle((int)Main.player[p.owner].position.X, (int)Main.player[p.owner].position.Y, Main.player[p.owner].width, Main.player[p.owner].height)) && Collision.CanHit(new Vector2(shockX, shockY), 1, 1, Main.player[p.owner].position, Main.player[p.owner].width, Main.player[p.owner].height))
                         {
-                            bool flag3 = Main.rand.Next(1, 101) <= Main.player[p.owner].magicCrit;
-                            float num21 = 15 + p.soundDelay + Main.rand.Next(p.timeLeft);
-                            float num22 = num18;
-                            Vector2 vector3 = Main.player[p.owner].position - new Vector2(num19, num20);
-                            int num23 = Main.DamageVar(num21 * ((num22 - vector3.Length()) / (float)num18));
+                            bool crit = Main.rand.Next(1, 101) <= Main.player[p.owner].magicCrit;
+                            float baseDamage = 15 + p.soundDelay + Main.rand.Next(p.timeLeft);
+                            float shockReach = shockSize;
+                            Vector2 fromShock = Main.player[p.owner].position - new Vector2(shockX, shockY);
+                            int damage = Main.DamageVar(baseDamage * ((shockReach - fromShock.Length()) / (float)shockSize));
                             bool noKnockback = Main.player[p.owner].noKnockback;
                             Main.player[p.owner].noKnockback = true;
-                            Main.player[p.owner].Hurt(num23, Main.player[p.owner].direction, false, false, " electrocuted themself...", flag3, -1);
+                            Main.player[p.owner].Hurt(damage, Main.player[p.owner].direction, false, false, " electrocuted themself...", crit, -1);
                             Main.player[p.owner].immuneTime = Main.rand.Next(5, 10);
                             Main.player[p.owner].noKnockback = noKnockback;
                         }
