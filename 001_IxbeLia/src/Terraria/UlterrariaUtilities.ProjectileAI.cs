@@ -60,32 +60,32 @@ namespace Terraria
                     {
                         float x = p.velocity.X / 3f * i;
                         float y = p.velocity.Y / 3f * i;
-                        int num = 4;
-                        int num2 = Dust.NewDust(new Vector2(p.position.X + num, p.position.Y + num), p.width - num * 2, p.height - num * 2, 180, 0f, 0f, 100, default(Color), 1.2f);
-                        Main.dust[num2].noGravity = true;
-                        Main.dust[num2].velocity *= 0.1f;
-                        Main.dust[num2].velocity += p.velocity * 0.1f;
-                        Main.dust[num2].position.X -= x;
-                        Main.dust[num2].position.Y -= y;
+                        int inset = 4;
+                        int dust = Dust.NewDust(new Vector2(p.position.X + inset, p.position.Y + inset), p.width - inset * 2, p.height - inset * 2, 180, 0f, 0f, 100, default(Color), 1.2f);
+                        Main.dust[dust].noGravity = true;
+                        Main.dust[dust].velocity *= 0.1f;
+                        Main.dust[dust].velocity += p.velocity * 0.1f;
+                        Main.dust[dust].position.X -= x;
+                        Main.dust[dust].position.Y -= y;
                     }
                     if (Main.rand.Next(5) == 0)
                     {
-                        int num4 = 4;
-                        int num3 = Dust.NewDust(new Vector2(p.position.X + num4, p.position.Y + num4), p.width - num4 * 2, p.height - num4 * 2, 180, 0f, 0f, 100, default(Color), 0.6f);
-                        Main.dust[num3].velocity *= 0.25f;
-                        Main.dust[num3].velocity += p.velocity * 0.5f;
+                        int sparkInset = 4;
+                        int spark = Dust.NewDust(new Vector2(p.position.X + sparkInset, p.position.Y + sparkInset), p.width - sparkInset * 2, p.height - sparkInset * 2, 180, 0f, 0f, 100, default(Color), 0.6f);
+                        Main.dust[spark].velocity *= 0.25f;
+                        Main.dust[spark].velocity += p.velocity * 0.5f;
                     }
                     p.ai[0]++;
                     if (p.ai[0] < 90f)
                     {
-                        float num5 = 8f;
-                        Vector2 vector = Main.player[Main.myPlayer].Center - p.Center;
-                        float num6 = (float)Math.Sqrt(vector.X * vector.X + vector.Y * vector.Y);
-                        if (num6 > num5)
+                        float maxSpeed = 8f;
+                        Vector2 toPlayer = Main.player[Main.myPlayer].Center - p.Center;
+                        float distance = (float)Math.Sqrt(toPlayer.X * toPlayer.X + toPlayer.Y * toPlayer.Y);
+                        if (distance > maxSpeed)
                         {
-                            vector *= num5 / num6;
+                            toPlayer *= maxSpeed / distance;
                         }
-                        p.velocity = vector;
+                        p.velocity = toPlayer;
                     }
                     else
                     {
@@ -247,22 +247,22 @@ namespace Terraria
                     if (Main.projectile[i].type == 690 && i != p.whoAmI)
                         Main.projectile[i].Kill();
                 }
-                int num = p.type == 686 ? 120 : p.type == 690 ? 45 : 90;
-                float num1 = (float)(6.283185307179586 / (double)num);
-                float num2 = 40f;
-                p.circularAngle += num1;
-                p.position.X = (float)Math.Cos((double)p.circularAngle) * num2 + Main.player[p.owner].Center.X - 10f;
-                p.position.Y = (float)Math.Sin((double)p.circularAngle) * num2 + Main.player[p.owner].Center.Y - 10f;
+                int periodTicks = p.type == 686 ? 120 : p.type == 690 ? 45 : 90;
+                float angleStep = (float)(6.283185307179586 / (double)periodTicks);
+                float radius = 40f;
+                p.circularAngle += angleStep;
+                p.position.X = (float)Math.Cos((double)p.circularAngle) * radius + Main.player[p.owner].Center.X - 10f;
+                p.position.Y = (float)Math.Sin((double)p.circularAngle) * radius + Main.player[p.owner].Center.Y - 10f;
                 for (int j = 0; j < 8; j++)
                 {
-                    int num3 = 0;
+                    int dust = 0;
                     if (p.type == 686)
-                        num3 = Dust.NewDust(p.position, 16, 16, 6, 0f, 0f, 0, default(Color), 1f);
+                        dust = Dust.NewDust(p.position, 16, 16, 6, 0f, 0f, 0, default(Color), 1f);
                     else if (p.type == 687)
-                        num3 = Dust.NewDust(p.position, 16, 16, 135, 0f, 0f, 0, default(Color), 1f);
+                        dust = Dust.NewDust(p.position, 16, 16, 135, 0f, 0f, 0, default(Color), 1f);
                     else if (p.type == 690)
-                        num3 = Dust.NewDust(p.position, 16, 16, 227, 0f, 0f, 0, default(Color), 1f);
-                    Main.dust[num3].noGravity = true;
+                        dust = Dust.NewDust(p.position, 16, 16, 227, 0f, 0f, 0, default(Color), 1f);
+                    Main.dust[dust].noGravity = true;
                 }
             }
             else if (aiStyle == 130)
