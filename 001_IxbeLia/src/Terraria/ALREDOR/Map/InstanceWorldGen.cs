@@ -880,8 +880,8 @@ namespace Terraria.ALREDOR.Map {
 						}
 					}
 				}
-				float num1255 = Main.maxTilesX / 4200f;
-				for (int num1256 = 0; (double)num1256 < 5.0 * num1255; num1256++) {
+				float worldScale = Main.maxTilesX / 4200f;
+				for (int cave = 0; (double)cave < 5.0 * worldScale; cave++) {
 					try {
 						WorldGen.Caverer(WorldGen.genRand.Next(100, Main.maxTilesX - 100),
 							WorldGen.genRand.Next((int)Main.rockLayer, Main.maxTilesY - 400));
