@@ -749,8 +749,8 @@ namespace Terraria
 			{
 				float life = npc.life;
 				float lifeMax = npc.lifeMax;
-				double num = life / lifeMax * 400f;
-				Rectangle destinationRectangle = new Rectangle(0, 0, (int)num, 20);
+				double barWidth = life / lifeMax * 400f;
+				Rectangle destinationRectangle = new Rectangle(0, 0, (int)barWidth, 20);
 				sb.End();
 				sb.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 				Color color = Color.White;
@@ -763,17 +763,17 @@ namespace Terraria
 				sb.Draw(Main.BossHealth[0], new Vector2((float)(Main.screenWidth / 2 - 200), (float)(Main.screenHeight - 50)), new Rectangle?(destinationRectangle), color);
 				sb.Draw(Main.BossHealthContainer[0], new Vector2((float)(Main.screenWidth / 2 - 204), (float)(Main.screenHeight - 50)), color);
 				Vector2 vector = Main.fontCombatText[0].MeasureString(npc.displayName);
-				Vector2 vector2 = Main.fontItemStack.MeasureString(npc.life + " / " + npc.lifeMax);
+				Vector2 textSize = Main.fontItemStack.MeasureString(npc.life + " / " + npc.lifeMax);
 				sb.DrawString(Main.fontCombatText[0], Lang.npcName(npc.type, false), new Vector2((float)(Main.screenWidth / 2) - vector.X / 2f + 1f, (float)(Main.screenHeight - 74 + 1)), color2);
 				sb.DrawString(Main.fontCombatText[0], Lang.npcName(npc.type, false), new Vector2((float)(Main.screenWidth / 2) - vector.X / 2f - 1f, (float)(Main.screenHeight - 74 + 1)), color2);
 				sb.DrawString(Main.fontCombatText[0], Lang.npcName(npc.type, false), new Vector2((float)(Main.screenWidth / 2) - vector.X / 2f + 1f, (float)(Main.screenHeight - 74 - 1)), color2);
 				sb.DrawString(Main.fontCombatText[0], Lang.npcName(npc.type, false), new Vector2((float)(Main.screenWidth / 2) - vector.X / 2f - 1f, (float)(Main.screenHeight - 74 - 1)), color2);
 				sb.DrawString(Main.fontCombatText[0], Lang.npcName(npc.type, false), new Vector2((float)(Main.screenWidth / 2) - vector.X / 2f, (float)(Main.screenHeight - 74)), color);
-				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - vector2.X / 2f + 1f, (float)(Main.screenHeight - 50 + 1)), color2);
-				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - vector2.X / 2f - 1f, (float)(Main.screenHeight - 50 + 1)), color2);
-				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - vector2.X / 2f + 1f, (float)(Main.screenHeight - 50 - 1)), color2);
-				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - vector2.X / 2f - 1f, (float)(Main.screenHeight - 50 - 1)), color2);
-				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - vector2.X / 2f, (float)(Main.screenHeight - 50)), color);
+				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - textSize.X / 2f + 1f, (float)(Main.screenHeight - 50 + 1)), color2);
+				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - textSize.X / 2f - 1f, (float)(Main.screenHeight - 50 + 1)), color2);
+				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - textSize.X / 2f + 1f, (float)(Main.screenHeight - 50 - 1)), color2);
+				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - textSize.X / 2f - 1f, (float)(Main.screenHeight - 50 - 1)), color2);
+				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - textSize.X / 2f, (float)(Main.screenHeight - 50)), color);
 				sb.End();
 				sb.Begin();
 			}
