@@ -13,8 +13,8 @@ namespace Terraria
         /// <param name="npc">NPC field</param>
         /// <param name="height">frame height</param>
         /// <param name="type">npc type</param>
-        /// <param name="num2">animation speed-up level</param>
-        public static void NPCFrame(NPC npc, int height, int type, int num2)
+        /// <param name="speedUpLevel">animation speed-up level</param>
+        public static void NPCFrame(NPC npc, int height, int type, int speedUpLevel)
         {
             if (type == 551)
             {
@@ -261,11 +261,11 @@ namespace Terraria
                         npc.frameCounter = 0.0;
                     }
                     npc.frameCounter += 1.0;
-                    if (num2 > 0)
+                    if (speedUpLevel > 0)
                     {
                         npc.frameCounter += 1.0;
                     }
-                    if (num2 == 4)
+                    if (speedUpLevel == 4)
                     {
                         npc.frameCounter += 1.0;
                     }
