@@ -1280,35 +1280,35 @@ namespace Terraria.ALREDOR
         public static void Place2x2Wall(int x, int y, ushort type, int style)
         {
             int placeStyle = style * 36;
-            int num = x - 1;
-            bool flag = true;
+            int left = x - 1;
+            bool canPlace = true;
 
-            for (int i = num; i < num + 2; i++)
+            for (int i = left; i < left + 2; i++)
             {
                 for (int j = y; j < y + 2; j++)
                 {
                     if (Main.tile[i, j].active() || Main.tile[i, j].wall == 0)
                     {
-                        flag = false;
+                        canPlace = false;
                         break;
                     }
                 }
             }
 
-            if (flag)
+            if (canPlace)
             {
-                int num2 = 0;
+                int frameXOffset = 0;
 
-                for (int k = num; k < num + 2; k++)
+                for (int k = left; k < left + 2; k++)
                 {
-                    int num3 = y;
-                    while (num3 < y + 2)
+                    int row = y;
+                    while (row < y + 2)
                     {
-                        Main.tile[k, num3].active(true);
-                        Main.tile[k, num3].type = type;
-                        Main.tile[k, num3].frameX = (short)(num2 + 18 * (k - num));
-                        Main.tile[k, num3].frameY = (short)(placeStyle + 18 * (num3 - y));
-                        num3++;
+                        Main.tile[k, row].active(true);
+                        Main.tile[k, row].type = type;
+                        Main.tile[k, row].frameX = (short)(frameXOffset + 18 * (k - left));
+                        Main.tile[k, row].frameY = (short)(placeStyle + 18 * (row - y));
+                        row++;
                     }
                 }
             }
@@ -1316,36 +1316,36 @@ namespace Terraria.ALREDOR
 
         public static void Place2x4Wall(int x, int y, ushort type, int style)
         {
-            int num = y - 1;
-            bool flag = true;
+            int top = y - 1;
+            bool canPlace = true;
 
             for (int i = x; i < x + 2; i++)
             {
-                for (int j = num; j < num + 4; j++)
+                for (int j = top; j < top + 4; j++)
                 {
                     if (Main.tile[i, j].active() || Main.tile[i, j].wall == 0)
                     {
-                        flag = false;
+                        canPlace = false;
                         break;
                     }
                 }
             }
 
-            if (flag)
+            if (canPlace)
             {
                 int placeStyle = style * 36;
-                int num2 = 0;
+                int frameYOffset = 0;
 
                 for (int k = x; k < x + 2; k++)
                 {
-                    int num3 = num;
-                    while (num3 < num + 4)
+                    int row = top;
+                    while (row < top + 4)
                     {
-                        Main.tile[k, num3].active(true);
-                        Main.tile[k, num3].type = type;
-                        Main.tile[k, num3].frameX = (short)(placeStyle + 18 * (k - x));
-                        Main.tile[k, num3].frameY = (short)(num2 + 18 * (num3 - num));
-                        num3++;
+                        Main.tile[k, row].active(true);
+                        Main.tile[k, row].type = type;
+                        Main.tile[k, row].frameX = (short)(placeStyle + 18 * (k - x));
+                        Main.tile[k, row].frameY = (short)(frameYOffset + 18 * (row - top));
+                        row++;
                     }
                 }
             }
@@ -1358,7 +1358,7 @@ namespace Terraria.ALREDOR
                 return;
             }
 
-            bool flag = true;
+            bool canPlace = true;
 
             for (int i = x - 1; i < x + 3; i++)
             {
@@ -1371,7 +1371,7 @@ namespace Terraria.ALREDOR
 
                     if (Main.tile[i, j].active())
                     {
-                        flag = false;
+                        canPlace = false;
                     }
                 }
 
@@ -1382,53 +1382,53 @@ namespace Terraria.ALREDOR
 
                 if (!Main.tile[i, y - 2].nactive() || !Main.tileSolid[(int)Main.tile[i, y - 2].type] || Main.tileSolidTop[(int)Main.tile[i, y - 2].type])
                 {
-                    flag = false;
+                    canPlace = false;
                 }
             }
 
-            short num = 0;
+            short directionFrameX = 0;
 
             if (direction == 1)
             {
-                num = 72;
+                directionFrameX = 72;
             }
 
-            int num2 = 36 * style;
+            int styleFrameY = 36 * style;
 
 
-            if (flag)
+            if (canPlace)
             {
                 Main.tile[x - 1, y - 1].active(true);
-                Main.tile[x - 1, y - 1].frameY = (short)num2;
-                Main.tile[x - 1, y - 1].frameX = num;
+                Main.tile[x - 1, y - 1].frameY = (short)styleFrameY;
+                Main.tile[x - 1, y - 1].frameX = directionFrameX;
                 Main.tile[x - 1, y - 1].type = type;
                 Main.tile[x, y - 1].active(true);
-                Main.tile[x, y - 1].frameY = (short)num2;
-                Main.tile[x, y - 1].frameX = (short)(18 + num);
+                Main.tile[x, y - 1].frameY = (short)styleFrameY;
+                Main.tile[x, y - 1].frameX = (short)(18 + directionFrameX);
                 Main.tile[x, y - 1].type = type;
                 Main.tile[x + 1, y - 1].active(true);
-                Main.tile[x + 1, y - 1].frameY = (short)num2;
-                Main.tile[x + 1, y - 1].frameX = (short)(36 + num);
+                Main.tile[x + 1, y - 1].frameY = (short)styleFrameY;
+                Main.tile[x + 1, y - 1].frameX = (short)(36 + directionFrameX);
                 Main.tile[x + 1, y - 1].type = type;
                 Main.tile[x + 2, y - 1].active(true);
-                Main.tile[x + 2, y - 1].frameY = (short)num2;
-                Main.tile[x + 2, y - 1].frameX = (short)(54 + num);
+                Main.tile[x + 2, y - 1].frameY = (short)styleFrameY;
+                Main.tile[x + 2, y - 1].frameX = (short)(54 + directionFrameX);
                 Main.tile[x + 2, y - 1].type = type;
                 Main.tile[x - 1, y].active(true);
-                Main.tile[x - 1, y].frameY = (short)(num2 + 18);
-                Main.tile[x - 1, y].frameX = num;
+                Main.tile[x - 1, y].frameY = (short)(styleFrameY + 18);
+                Main.tile[x - 1, y].frameX = directionFrameX;
                 Main.tile[x - 1, y].type = type;
                 Main.tile[x, y].active(true);
-                Main.tile[x, y].frameY = (short)(num2 + 18);
-                Main.tile[x, y].frameX = (short)(18 + num);
+                Main.tile[x, y].frameY = (short)(styleFrameY + 18);
+                Main.tile[x, y].frameX = (short)(18 + directionFrameX);
                 Main.tile[x, y].type = type;
                 Main.tile[x + 1, y].active(true);
-                Main.tile[x + 1, y].frameY = (short)(num2 + 18);
-                Main.tile[x + 1, y].frameX = (short)(36 + num);
+                Main.tile[x + 1, y].frameY = (short)(styleFrameY + 18);
+                Main.tile[x + 1, y].frameX = (short)(36 + directionFrameX);
                 Main.tile[x + 1, y].type = type;
                 Main.tile[x + 2, y].active(true);
-                Main.tile[x + 2, y].frameY = (short)(num2 + 18);
-                Main.tile[x + 2, y].frameX = (short)(54 + num);
+                Main.tile[x + 2, y].frameY = (short)(styleFrameY + 18);
+                Main.tile[x + 2, y].frameX = (short)(54 + directionFrameX);
                 Main.tile[x + 2, y].type = type;
             }
         }
