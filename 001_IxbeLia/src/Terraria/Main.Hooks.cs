@@ -115,7 +115,7 @@ namespace Terraria
 
 		// "Who they are reserved for": the player's name after the item's.
 		static partial void OnItemMouseText(WorldItem item, ref string text) =>
-			text += IxbeLia.Rendering.InfoOverlays.ShowItemOwner && item.playerIndexTheItemIsReservedFor < 255 ? " (" + player[item.playerIndexTheItemIsReservedFor].name + ")" : "";
+			text += IxbeLia.Rendering.InfoOverlays.ShowItemOwner && item.playerIndexTheItemIsReservedFor < maxPlayers ? " (" + player[item.playerIndexTheItemIsReservedFor].name + ")" : "";
 
 		static partial void OnTileMouseText(Tile tile, ref string text)
 		{
