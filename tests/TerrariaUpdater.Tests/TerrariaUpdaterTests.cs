@@ -58,9 +58,12 @@ namespace TerrariaUpdater.Tests
             using( var process = Process.Start( start ) )
             {
                 process.StandardInput.Close();
-                string output = process.StandardOutput.ReadToEnd();
-                Assert.True( process.WaitForExit( 30000 ), "the updater did not end" );
-                return output;
+                var output = process.StandardOutput.ReadToEndAsync();
+                bool ended = process.WaitForExit( 30000 );
+                if( !ended )
+                    process.Kill();
+                Assert.True( ended, "the updater did not end" );
+                return output.Result;
             }
         }
 
@@ -82,6 +85,29 @@ namespace TerrariaUpdater.Tests
             while( !File.Exists( Path.Combine( game, "game-started.txt" ) ) && DateTime.Now < end )
                 Thread.Sleep( 50 );
             Assert.True( File.Exists( Path.Combine( game, "game-started.txt" ) ), "the new game exe was not started" );
+        }
+
+        [Fact]
+        public void EqualVersionStartsTheGameAndEnds()
+        {
+            ServeUpdater( "1.3.0.6 Рус RC12", "changes.txt" );
+            File.Copy( Path.Combine( data, "updater", "Terraria.exe" ), Path.Combine( game, "Terraria.exe" ) );
+            RunUpdater();
+            var end = DateTime.Now.AddSeconds( 20 );
+            while( !File.Exists( Path.Combine( game, "game-started.txt" ) ) && DateTime.Now < end )
+                Thread.Sleep( 50 );
+            Assert.True( File.Exists( Path.Combine( game, "game-started.txt" ) ), "the game was not started again" );
+        }
+
+        [Fact]
+        public void AFailedDownloadKeepsTheOldGameExe()
+        {
+            ServeUpdater( "1.3.0.6 Рус RC13", "changes.txt" );
+            File.Delete( Path.Combine( data, "updater", "Terraria.exe" ) );
+            File.Copy( Path.Combine( bin, "Terraria.exe" ), Path.Combine( game, "Terraria.exe" ) );
+            Assert.Contains( "Ошибка обнонвления...", RunUpdater() );
+            Assert.Equal( File.ReadAllBytes( Path.Combine( bin, "Terraria.exe" ) ), File.ReadAllBytes( Path.Combine( game, "Terraria.exe" ) ) );
+            Assert.False( File.Exists( Path.Combine( game, "Terraria_new.exe" ) ) );
         }
 
         [Fact]
