@@ -146,6 +146,24 @@ namespace TerrariaRusUpdate.Tests
         }
 
         [Fact]
+        public void AFailedDownloadIsShownAndNotReportedAsInstalled()
+        {
+            string served = Path.Combine( Files, "versions", "1.4.0.5-1", "Steam", "Terraria.exe" );
+            File.Move( served, served + ".away" );
+            Click( "radioButtonSteam" );
+            Choose( "comboBoxGameVer", "Любая" );
+            Choose( "comboBoxRusVer", "1.4.0.5-1" );
+            try
+            {
+                Assert.Contains( "404", Install() );
+            }
+            finally
+            {
+                File.Move( served + ".away", served );
+            }
+        }
+
+        [Fact]
         public void InstallRefusesAFileOutsideTheGameFolder()
         {
             Delete( "Terraria.exe" );
