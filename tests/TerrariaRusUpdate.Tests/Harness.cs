@@ -55,6 +55,7 @@ namespace TerrariaRusUpdate.Tests
                     ["Steam"] = new[] { "Terraria.exe" },
                     ["GOG"] = new[] { "../outside.txt", "Terraria.exe" },
                 }),
+                ["1.2.0.5-1"] = ("1.2.0.5", new Dictionary<string, string[]>()),
             };
             var json = new Newtonsoft.Json.Linq.JObject();
             foreach( var v in versions )

@@ -123,6 +123,15 @@ namespace TerrariaRusUpdate.Tests
         }
 
         [Fact]
+        public void AGameVersionWithoutTranslationsLeavesTheListEmpty()
+        {
+            Click( "radioButtonSteam" );
+            Updater.GetLastVersions( "Steam", "1.3.5.3-1", false );
+            Choose( "comboBoxGameVer", "1.2.0.5" );
+            Assert.Empty( Items( "comboBoxRusVer" ) );
+        }
+
+        [Fact]
         public void InstallDownloadsTheChosenTranslationIntoTheGameFolder()
         {
             Delete( "Terraria.exe", "TerrariaServer.exe", "Content" );
