@@ -91,7 +91,7 @@ namespace NorteVioModules.Tests
 			Run("@mouse 100 200", "@key LeftShift+C");
 			Assert.Equal(cursor, me.position);
 			Assert.Equal(Vector2.Zero, me.velocity);
-			Assert.Equal((int)me.position.Y, me.fallStart);
+			Assert.Equal((int)(me.position.Y / 16f), me.fallStart);
 
 			Run(".tp FRIEND");
 			Assert.Equal(Main.player[1].position, me.position);
