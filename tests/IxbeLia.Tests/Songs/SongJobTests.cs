@@ -71,6 +71,40 @@ namespace IxbeLia.Tests.Songs
             finally { SongStudio.Close(); }
         }
 
+        /// <summary>A new track starts with nothing selected, so Ctrl+C there copies nothing and does not fail.</summary>
+        [Fact]
+        public void CopyOnANewTrackCopiesNothing()
+        {
+            SongsPlay.Chat(".studio ode to joy");
+            try
+            {
+                SongsPlay.Key(Keys.LeftControl, Keys.A);
+                Games.Play.Click("+ Track");
+                SongsPlay.Key(Keys.LeftControl, Keys.C);
+                Assert.Empty(SongStudio.Working.Tracks.Last().Notes);
+            }
+            finally
+            {
+                // Closing saves the changed copy: it goes again, so the other Studio test saves its own.
+                SongStudio.Close();
+                SongLibrary.Delete(SongLibrary.Find("Ode to Joy (my version)"));
+            }
+        }
+
+        /// <summary>.song studio opens the song loaded in the player.</summary>
+        [Fact]
+        public void SongStudioOpensTheLoadedSong()
+        {
+            SongsPlay.Chat(".song ode to joy");
+            try
+            {
+                SongsPlay.Chat(".song studio");
+                Assert.True(SongStudio.IsOpen);
+                Assert.Equal(SongLibrary.Find("Ode to Joy").Song.NoteCount, SongStudio.Working.NoteCount);
+            }
+            finally { SongStudio.Close(); SongPlayer.Stop(); }
+        }
+
         /// <summary>A dropped song file opens its dialog; Keep adds it to your songs.</summary>
         [Fact]
         public void ASongFileOpensAndIsKept()
