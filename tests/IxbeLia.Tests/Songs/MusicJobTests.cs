@@ -140,6 +140,25 @@ namespace IxbeLia.Tests.Songs
             }
         }
 
+        /// <summary>A library file that cannot be read is kept as it is, not saved over with the songs found beside it.</summary>
+        [Fact]
+        public void AnUnreadableLibraryIsNotSavedOver()
+        {
+            string save = Path.Combine(HeadlessRun.Root, "music-" + System.Guid.NewGuid().ToString("N"));
+            string library = Path.Combine(save, "IxbeLia", "Music", "library.json");
+            SongsPlay.Wav(Path.Combine(save, "IxbeLia", "Music", "Songs", "Loose Song.wav"), 1, 440);
+            File.WriteAllText(library, "{ \"abc\": { \"Title\": ");
+            using (var client = Building.Build.Client(save, "{}", ""))
+            {
+                client.StandardInput.WriteLine("@world");
+                client.StandardInput.WriteLine(".musicui");
+                client.StandardInput.WriteLine("@wait 120");
+                client.StandardInput.Close();
+                if (!client.WaitForExit(120000)) client.Kill();
+            }
+            Assert.Equal("{ \"abc\": { \"Title\": ", File.ReadAllText(library));
+        }
+
         [Fact]
         public void MuteTurnsTheGameSoundOffAndBack()
         {
