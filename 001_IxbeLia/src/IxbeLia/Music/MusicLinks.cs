@@ -50,16 +50,16 @@ namespace IxbeLia.Music
             if (!Uri.TryCreate(text, UriKind.Absolute, out Uri uri)) return text;
 
             string host = uri.Host.ToLowerInvariant();
-            var query2 = ParseQuery(uri.Query).Where(p => !TrackingParameters.Contains(p.Key) && !p.Key.StartsWith("utm_")).ToList();
+            var parameters = ParseQuery(uri.Query).Where(p => !TrackingParameters.Contains(p.Key) && !p.Key.StartsWith("utm_")).ToList();
             if (host == "youtu.be" && uri.AbsolutePath.Length > 1)
             {
                 // youtu.be/ID?t=5 is the watch page of ID.
-                query2.Insert(0, new KeyValuePair<string, string>("v", uri.AbsolutePath.Substring(1)));
-                return Build("https://www.youtube.com/watch", query2);
+                parameters.Insert(0, new KeyValuePair<string, string>("v", uri.AbsolutePath.Substring(1)));
+                return Build("https://www.youtube.com/watch", parameters);
             }
             if (host == "m.youtube.com" || host == "music.youtube.com" || host == "youtube.com")
-                return Build("https://www.youtube.com" + uri.AbsolutePath, query2);
-            return Build(uri.GetLeftPart(UriPartial.Path), query2);
+                return Build("https://www.youtube.com" + uri.AbsolutePath, parameters);
+            return Build(uri.GetLeftPart(UriPartial.Path), parameters);
         }
 
         /// <summary>An http(s) address, or text that reads as one without its scheme ("www.", "youtu.be/").</summary>

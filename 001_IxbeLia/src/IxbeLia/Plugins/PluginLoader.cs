@@ -408,19 +408,19 @@ namespace IxbeLia.Plugins
                 // Compiled is a subfolder, so Scan never lists these files.
                 var fileName = (entry.Kind == PluginKind.Converted ? Path.GetFileNameWithoutExtension(entry.File)
                     : entry.Key + (entry.Kind == PluginKind.Fork ? ".Fork.TAPlugin" : ".Source.TAPlugin")) + ".dll";
-                var built2 = Path.Combine(CompiledFolder, fileName);
+                var compiledPath = Path.Combine(CompiledFolder, fileName);
                 try
                 {
-                    File.WriteAllBytes(built2, result.Assembly);
+                    File.WriteAllBytes(compiledPath, result.Assembly);
                 }
-                catch { built2 = null; }
+                catch { compiledPath = null; }
                 try
                 {
-                    if (built2 != null) File.WriteAllBytes(Path.ChangeExtension(built2, ".pdb"), result.Symbols);
+                    if (compiledPath != null) File.WriteAllBytes(Path.ChangeExtension(compiledPath, ".pdb"), result.Symbols);
                 }
                 catch { /* inspection only */ }
 
-                LoadAssembly(entry, result.Assembly, result.Symbols, built2);
+                LoadAssembly(entry, result.Assembly, result.Symbols, compiledPath);
 
                 // With the fork loaded, the enabled plugins that failed get another try
                 if (entry.Kind == PluginKind.Fork && entry.Loaded)

@@ -360,14 +360,14 @@ namespace IxbeLia.Sharing
 
                 string dir = Path.Combine(ClientSettings.IxbeLiaFolder, "Shared", "Characters");
                 Directory.CreateDirectory(dir);
-                string base0 = copy.name;
+                string safeName = copy.name;
                 // Invalid file-name characters become '_'. A name left blank falls back to
                 // "Character", and the time stamp gives each send its own file down to the second.
                 foreach (char bad in Path.GetInvalidFileNameChars())
                 {
-                    base0 = base0.Replace(bad, '_');
+                    safeName = safeName.Replace(bad, '_');
                 }
-                string path = Path.Combine(dir, (string.IsNullOrWhiteSpace(base0) ? "Character" : base0) + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".plr");
+                string path = Path.Combine(dir, (string.IsNullOrWhiteSpace(safeName) ? "Character" : safeName) + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".plr");
                 // The character is linked only if the file was written. It is passed as the clone,
                 // so the file isn't read back.
                 return CharacterPresets.WriteFile(copy, path) && LinkCharacter(path, copy);

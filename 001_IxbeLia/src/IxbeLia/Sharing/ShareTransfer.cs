@@ -302,9 +302,9 @@ namespace IxbeLia.Sharing
             int at = 0;
             foreach (byte[] p in t.Received)
             {
-                int len2 = Math.Min(p.Length, total - at);
-                Array.Copy(p, 0, bytes, at, len2);
-                at += len2;
+                int length = Math.Min(p.Length, total - at);
+                Array.Copy(p, 0, bytes, at, length);
+                at += length;
             }
             if (at != total || CodeOf(bytes) != code) { t.Received = null; t.Done = 0; t.Failed = true; return; }
             t.Bytes = bytes;

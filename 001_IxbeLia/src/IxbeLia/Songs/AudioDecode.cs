@@ -83,7 +83,7 @@ namespace IxbeLia.Songs
                 string extension=Path.GetExtension(path);
                 // Ogg goes through NVorbis here, which decodes the whole file and only then trims
                 // and resamples it.
-                if(extension.Equals(".ogg",StringComparison.OrdinalIgnoreCase)) { int r0; return Resample(Vorbis(path, out r0), r0, targetRate, startSeconds, durationSeconds); }
+                if(extension.Equals(".ogg",StringComparison.OrdinalIgnoreCase)) { int rate; return Resample(Vorbis(path, out rate), rate, targetRate, startSeconds, durationSeconds); }
                 return DecodeFfmpeg(path, targetRate, startSeconds, durationSeconds, cancel, progress);
             }
             float[] result=null;

@@ -950,8 +950,8 @@ namespace IxbeLia.Songs {
                 MusicDrawing.Fill(sb, new Rectangle(XOf(t), _grid.Y, 1, _grid.Height), new Color(80, 92, 150) * 0.85f);
 
             // Past the end of the song the grid is darkened.
-            var end2 = XOf(Working.LengthTicks);
-            if (end2 < _grid.Right) MusicDrawing.Fill(sb, new Rectangle(Math.Max(_grid.X, end2), _grid.Y, _grid.Right - Math.Max(_grid.X, end2), _grid.Height), Color.Black * 0.25f);
+            var songEnd = XOf(Working.LengthTicks);
+            if (songEnd < _grid.Right) MusicDrawing.Fill(sb, new Rectangle(Math.Max(_grid.X, songEnd), _grid.Y, _grid.Right - Math.Max(_grid.X, songEnd), _grid.Height), Color.Black * 0.25f);
             if (_loopEnd > _loopStart && _loop) {
                 var x1 = Math.Max(_grid.X, XOf(_loopStart));
                 var x2 = Math.Min(_grid.Right, XOf(_loopEnd));

@@ -116,9 +116,9 @@ public static class CodeCompiler
 
         // Sorted, so the text does not depend on plugin order. Anything starting
         // "TerraAngel.Plugin" is left out, which includes "TerraAngel.Plugins".
-        foreach (string ns2 in from n in published.OrderBy((string n) => n) where !n.StartsWith("TerraAngel.Plugin", StringComparison.Ordinal) select n)
+        foreach (string ns in from n in published.OrderBy((string n) => n) where !n.StartsWith("TerraAngel.Plugin", StringComparison.Ordinal) select n)
         {
-            usings.Append("global using ").Append(ns2).Append(";\n");
+            usings.Append("global using ").Append(ns).Append(";\n");
         }
 
         // Microsoft.Xna.Framework and TerraAngel.Compat are both imported and both could supply
@@ -151,9 +151,9 @@ public static class CodeCompiler
                 AddLoaded(list, name);
             }
 
-            foreach (string name2 in Facades)
+            foreach (string facade in Facades)
             {
-                AddLoaded(list, name2);
+                AddLoaded(list, facade);
             }
 
             list.Add(MetadataReference.CreateFromFile(typeof(Terraria.Main).Assembly.Location));
