@@ -77,15 +77,15 @@ namespace Terraria_NorteVio.Modules
                 case "maxduplicates":
                 case "md":
                     {
-                        var num = new ParseableInt();
+                        var limit = new ParseableInt();
                         // With no value, the literal 10 is parsed, which restores the starting
                         // limit. An unparsable value breaks out without changing anything, but the
                         // command still counts as handled.
-                        if (args.Length < 2) num.TryParse("10", -1);
-                        else if (!num.TryParse(args[1], 2)) break;
-                        MaxDuplicates = (int)num.Value;
+                        if (args.Length < 2) limit.TryParse("10", -1);
+                        else if (!limit.TryParse(args[1], 2)) break;
+                        MaxDuplicates = (int)limit.Value;
 
-                        Utils.ChatMessage($"Set max duplicate item stacks to {num.Value}!");
+                        Utils.ChatMessage($"Set max duplicate item stacks to {limit.Value}!");
                         break;
                     }
 
@@ -138,16 +138,16 @@ namespace Terraria_NorteVio.Modules
                 return true;
             }
 
-            foreach (var itm in items)
+            foreach (var stored in items)
             {
-                if (itm.IsTheSameAs(item))
+                if (stored.IsTheSameAs(item))
                 {
                     // Moves as much as fits. With 990 of 999 stored and 30 incoming, 9 move and 21
                     // remain for the next matching stack or a new entry.
-                    var space = itm.maxStack - itm.stack;
+                    var space = stored.maxStack - stored.stack;
                     if (space > item.stack) space = item.stack;
 
-                    itm.stack += space;
+                    stored.stack += space;
                     item.stack -= space;
                 }
                 if (item.stack < 1) break;
@@ -166,21 +166,21 @@ namespace Terraria_NorteVio.Modules
         {
             var inv = Main.LocalPlayer.inventory;
 
-            Item itm = items[index];
+            Item stored = items[index];
             // The query is lazy and covers the whole inventory array, not only slots 10 to 49, so
             // matching stacks anywhere are topped up first.
-            var itms = inv.Where(i => i.IsTheSameAs(itm));
+            var same = inv.Where(i => i.IsTheSameAs(stored));
 
-            foreach (var itm2 in itms)
+            foreach (var held in same)
             {
-                var space = itm2.maxStack - itm2.stack;
-                if (space > itm.stack) space = itm.stack;
+                var space = held.maxStack - held.stack;
+                if (space > stored.stack) space = stored.stack;
 
-                itm2.stack += space;
-                itm.stack -= space;
-                if (itm.stack < 1)
+                held.stack += space;
+                stored.stack -= space;
+                if (stored.stack < 1)
                 {
-                    itm.TurnToAir(false);
+                    stored.TurnToAir(false);
                     items.RemoveAt(index);
                     return;
                 }
@@ -191,7 +191,7 @@ namespace Terraria_NorteVio.Modules
             {
                 if (inv[i].IsAir)
                 {
-                    inv[i] = itm;
+                    inv[i] = stored;
                     items.RemoveAt(index);
                     break;
                 }
