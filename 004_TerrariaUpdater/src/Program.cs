@@ -36,13 +36,13 @@ namespace TerrariaUpdater
 
             {
 
-                Process[] jProcess = Process.GetProcessesByName("Terraria");
+                Process[] processes = Process.GetProcessesByName("Terraria");
 
-                foreach (Process jProc in jProcess)
+                foreach (Process process in processes)
 
                 {
 
-                    jProc.Kill();
+                    process.Kill();
 
                 }
 
