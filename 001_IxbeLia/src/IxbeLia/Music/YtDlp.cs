@@ -264,15 +264,15 @@ namespace IxbeLia.Music
             }
             full.AddRange(arguments);
 
-            var arg_string = new StringBuilder();
+            var commandLine = new StringBuilder();
             foreach (string a in full)
-                arg_string.Append(Quote(a)).Append(' ');
+                commandLine.Append(Quote(a)).Append(' ');
             // Extra arguments go in front raw and unquoted, so one string can hold several
             // switches. They are added only together with the common options.
             if (addCommon && !string.IsNullOrWhiteSpace(MusicPlayer.ExtraYtDlpArguments))
-                arg_string.Insert(0, MusicPlayer.ExtraYtDlpArguments.Trim() + " ");
+                commandLine.Insert(0, MusicPlayer.ExtraYtDlpArguments.Trim() + " ");
 
-            var start = new ProcessStartInfo(MusicPlayer.YtDlpPath, arg_string.ToString())
+            var start = new ProcessStartInfo(MusicPlayer.YtDlpPath, commandLine.ToString())
             {
                 UseShellExecute = false,
                 CreateNoWindow = true,

@@ -582,12 +582,12 @@ namespace IxbeLia.Sharing
                         {
                             return null;
                         }
-                        string wpaste = hex.Substring(0, 16);
+                        string pasteCode = hex.Substring(0, 16);
                         // Four hex digits give 0 to 65535. "ffff" reads as 65535.
                         int width = Convert.ToInt32(hex.Substring(16, 4), 16);
                         int height = Convert.ToInt32(hex.Substring(20, 4), 16);
-                        string wname = ShareKinds.NameFromHex(hex.Substring(24));
-                        SchematicShare.Entry schematic = SchematicShare.Seen(wpaste, width, height, wname);
+                        string schematicName = ShareKinds.NameFromHex(hex.Substring(24));
+                        SchematicShare.Entry schematic = SchematicShare.Seen(pasteCode, width, height, schematicName);
                         ShareInbox.Item schemItem = ShareInbox.Remember(schematic.Code, ShareKind.Schematic, schematic.Name, false, null, schematic);
                         return new ShareCard(ShareKind.Schematic, schemItem);
                     default:

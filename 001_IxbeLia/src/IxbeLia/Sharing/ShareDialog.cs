@@ -85,15 +85,15 @@ namespace IxbeLia.Sharing
 			if (look == null) { Close(); return; }
 			var box = Frame(sb, screenW, screenH, "Character style", 290);
 			// The character wearing the look, with its name, hairstyle and color swatches next to it.
-			var framen = new Rectangle(box.X + 24, box.Y + 56, 96, 110);
-			UiKit.Portrait(sb, _item.Mannequin, framen, 1.4f, new Color(20, 26, 50) * 0.9f);
-			float tx = framen.Right + 16;
+			var portrait = new Rectangle(box.X + 24, box.Y + 56, 96, 110);
+			UiKit.Portrait(sb, _item.Mannequin, portrait, 1.4f, new Color(20, 26, 50) * 0.9f);
+			float tx = portrait.Right + 16;
 			float tw = box.Right - 20 - tx;
 			// A blank name, or the name "Style", gets the plain title rather than "Style's style".
 			string title = string.IsNullOrWhiteSpace(look.Name) || look.Name == "Style" ? L10n.T("Character style") : L10n.F("{0}'s style", look.Name);
-			UiKit.Text(sb, title, tx, framen.Y + 14, Color.White, 1f, tw);
+			UiKit.Text(sb, title, tx, portrait.Y + 14, Color.White, 1f, tw);
 			// Hairstyle and clothing style are shown counting from 1.
-			UiKit.Text(sb, "[c/9AA7BE:" + L10n.F("Hairstyle {0}, clothing style {1}", look.Hair + 1, look.SkinVariant + 1) + "]", tx, framen.Y + 40, Color.White, 0.75f, tw);
+			UiKit.Text(sb, "[c/9AA7BE:" + L10n.F("Hairstyle {0}, clothing style {1}", look.Hair + 1, look.SkinVariant + 1) + "]", tx, portrait.Y + 40, Color.White, 0.75f, tw);
 			// The colors as swatches, with their hex under the tooltip: a style is a recipe, so the colors matter.
 			var swatches = new[] { look.HairColor, look.EyeColor, look.SkinColor, look.ShirtColor, look.UnderShirtColor, look.PantsColor, look.ShoeColor };
 			string[] swatchNames = { "Hair", "Eyes", "Skin", "Shirt", "Undershirt", "Pants", "Shoes" };
@@ -101,18 +101,18 @@ namespace IxbeLia.Sharing
 			for (int i = 0; i < swatches.Length; i++)
 			{
 				// Seven 22 px swatches 6 px apart span 7 × 28 − 6 = 190 px.
-				var rect = new Rectangle((int)tx + i * (swatch + 6), framen.Y + 60, swatch, swatch);
+				var rect = new Rectangle((int)tx + i * (swatch + 6), portrait.Y + 60, swatch, swatch);
 				Utils.DrawInvBG(sb, rect, new Color(20, 26, 50) * 0.9f);
 				sb.Draw(TextureAssets.MagicPixel.Value, new Rectangle(rect.X + 4, rect.Y + 4, rect.Width - 8, rect.Height - 8), new Rectangle(0, 0, 1, 1), swatches[i]);
 				// The hex leaves alpha out: R 255, G 128, B 0 reads "#FF8000".
 				if (rect.Contains(UiKit.Mouse)) Main.instance.MouseText(L10n.T(swatchNames[i]) + "  #" + swatches[i].R.ToString("X2") + swatches[i].G.ToString("X2") + swatches[i].B.ToString("X2"), 0);
 			}
-			UiKit.Text(sb, "[c/9AA7BE:" + L10n.T("Only the look: your items, stats and name stay yours.") + "]", tx, framen.Y + 98, Color.White, 0.7f, tw);
+			UiKit.Text(sb, "[c/9AA7BE:" + L10n.T("Only the look: your items, stats and name stay yours.") + "]", tx, portrait.Y + 98, Color.White, 0.7f, tw);
 
 			// Two button columns with 24 px margins and a 10 px gap. A 520 px box gives (520 − 58)
 			// / 2 = 231 px each, and the second column starts at 24 + 231 + 10.
 			int innerW = (box.Width - 48 - 10) / 2;
-			int by = framen.Bottom + 18;
+			int by = portrait.Bottom + 18;
 			bool inStyles = StyleLibrary.Has(look);
 			if (UiKit.Button(sb, new Rectangle(box.X + 24, by, innerW, 38), "Try it on", UiKit.Green, enabled: !Main.gameMenu, tooltip: "Puts this hair, clothes and colors on you.\nRestore My Character (your Player List row, or .wear restore) brings yours back."))
 			{
@@ -147,9 +147,9 @@ namespace IxbeLia.Sharing
 			var box = Frame(sb, screenW, screenH, "Schematic", 312);
 			// The map drawing fits the box whatever size the capture was, so a schematic the size of the Dungeon
 			// still reads at a glance before you decide to bring it in.
-			var framen = new Rectangle(box.X + 24, box.Y + 56, 200, 132);
-			Utils.DrawInvBG(sb, framen, new Color(20, 26, 50) * 0.9f);
-			var inner = new Rectangle(framen.X + 6, framen.Y + 6, framen.Width - 12, framen.Height - 12);
+			var picture = new Rectangle(box.X + 24, box.Y + 56, 200, 132);
+			Utils.DrawInvBG(sb, picture, new Color(20, 26, 50) * 0.9f);
+			var inner = new Rectangle(picture.X + 6, picture.Y + 6, picture.Width - 12, picture.Height - 12);
 			sb.Draw(TextureAssets.MagicPixel.Value, inner, new Rectangle(0, 0, 1, 1), new Color(10, 14, 28));
 			var preview = SchematicShare.PreviewOf(entry);
 			if (preview != null)
@@ -162,12 +162,12 @@ namespace IxbeLia.Sharing
 				sb.Draw(preview, new Rectangle(inner.Center.X - dw / 2, inner.Center.Y - dh / 2, dw, dh), Color.White);
 			}
 			else UiKit.Text(sb, "[c/9AA7BE:" + L10n.T(entry.Ready ? "Drawing..." : "Not here yet") + "]", inner.Center.X, inner.Center.Y, Color.White, 0.75f, inner.Width, centered: true);
-			float tx = framen.Right + 16;
+			float tx = picture.Right + 16;
 			float tw = box.Right - 20 - tx;
-			UiKit.Text(sb, string.IsNullOrWhiteSpace(entry.Name) ? L10n.T("Schematic") : entry.Name, tx, framen.Y + 14, Color.White, 1f, tw);
-			UiKit.Text(sb, L10n.F("{0} x {1} tiles", entry.Width, entry.Height), tx, framen.Y + 40, Color.White, 0.85f, tw);
+			UiKit.Text(sb, string.IsNullOrWhiteSpace(entry.Name) ? L10n.T("Schematic") : entry.Name, tx, picture.Y + 14, Color.White, 1f, tw);
+			UiKit.Text(sb, L10n.F("{0} x {1} tiles", entry.Width, entry.Height), tx, picture.Y + 40, Color.White, 0.85f, tw);
 			// The inbox item's sender wins over the one stored on the entry.
-			if (!string.IsNullOrEmpty(entry.From) || !string.IsNullOrEmpty(_item.From)) UiKit.Text(sb, "[c/9AA7BE:" + L10n.F("From {0}", string.IsNullOrEmpty(_item.From) ? entry.From : _item.From) + "]", tx, framen.Y + 64, Color.White, 0.75f, tw);
+			if (!string.IsNullOrEmpty(entry.From) || !string.IsNullOrEmpty(_item.From)) UiKit.Text(sb, "[c/9AA7BE:" + L10n.F("From {0}", string.IsNullOrEmpty(_item.From) ? entry.From : _item.From) + "]", tx, picture.Y + 64, Color.White, 0.75f, tw);
 			string state;
 			// The order matters: uploading, then ready, then failed. Anything else is still
 			// arriving.
@@ -184,11 +184,11 @@ namespace IxbeLia.Sharing
 				// reads as receiving.
 				state = L10n.T(entry.Status == "Waiting for archive.org" && moved <= 0f ? "Waiting for archive.org" : "Receiving") + " " + ((int)(moved * 100)) + "%";
 			}
-			UiKit.Text(sb, state, tx, framen.Y + 90, Color.White, 0.75f, tw);
-			UiKit.Text(sb, "[c/9AA7BE:" + L10n.T("Pasting works like dropping the file on the game.") + "]", tx, framen.Y + 114, Color.White, 0.7f, tw);
+			UiKit.Text(sb, state, tx, picture.Y + 90, Color.White, 0.75f, tw);
+			UiKit.Text(sb, "[c/9AA7BE:" + L10n.T("Pasting works like dropping the file on the game.") + "]", tx, picture.Y + 114, Color.White, 0.7f, tw);
 
 			int innerW = (box.Width - 48 - 10) / 2;
-			int by = framen.Bottom + 18;
+			int by = picture.Bottom + 18;
 			// Pasting and sending need the entry ready and a world open; saving a copy needs only
 			// ready.
 			if (UiKit.Button(sb, new Rectangle(box.X + 24, by, innerW, 38), "Paste it", UiKit.Green, enabled: entry.Ready && !Main.gameMenu, tooltip: "Loads it to paste, like dropping the file on the game."))

@@ -116,9 +116,9 @@ namespace IxbeLia.Plugins.DevTools
                         return new PEFile(plugin, PEStreamOptions.PrefetchEntireImage);
 
                     // XNA names are served from the embedded FNA.
-                    byte[] warehouse = CodeCompiler.Embedded(IxbeLia.Core.XnaRetarget.IsXnaName(reference.Name) ? "FNA" : reference.Name);
-                    if (warehouse != null)
-                        return new PEFile(reference.Name + ".dll", new MemoryStream(warehouse), PEStreamOptions.Default);
+                    byte[] embedded = CodeCompiler.Embedded(IxbeLia.Core.XnaRetarget.IsXnaName(reference.Name) ? "FNA" : reference.Name);
+                    if (embedded != null)
+                        return new PEFile(reference.Name + ".dll", new MemoryStream(embedded), PEStreamOptions.Default);
 
                     // The framework's facades (a .NET 10 build's System.Runtime, where RuntimeHelpers is,
                     // so array initializers decompile): Mono keeps them beside mscorlib, out of the GAC.
