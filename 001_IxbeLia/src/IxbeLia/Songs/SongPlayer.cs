@@ -190,9 +190,9 @@ public static class SongPlayer
             // at the song length.
             for (int rep = lo / span; rep * span < hi && rep * span < length; rep++)
             {
-                int from2 = Math.Max(lo - rep * span, 0);
-                int to2 = Math.Min(hi - rep * span, span);
-                Collect(track, from2, to2, ref hits);
+                int repLo = Math.Max(lo - rep * span, 0);
+                int repHi = Math.Min(hi - rep * span, span);
+                Collect(track, repLo, repHi, ref hits);
             }
         }
         // Null means no note fell in the window, and the performer frame is then never opened.
