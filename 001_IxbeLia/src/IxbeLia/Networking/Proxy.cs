@@ -356,15 +356,15 @@ namespace IxbeLia.Networking
         //   .proxy refresh               download the lists again now
         //   .proxy direct                toggle connecting directly when no proxy works
         //   .proxy status
-        public static bool HandleCommand(string text, string chatText, string[] array)
+        public static bool HandleCommand(string name, string chatText, string[] parts)
         {
-            if (text != "proxy" && text != "vpn") return false;
+            if (name != "proxy" && name != "vpn") return false;
             EnsureLoaded();
 
             // Without a subcommand the menu opens. If it can't, the status and usage go to chat.
-            if (array.Length < 2) { if (!Menu.ProxyMenu.OpenFromCommand()) { Say("Proxy: " + StatusLine + ". " + ProxyPool.WorkingCount + " working proxies."); ClientChat.Notice("  .proxy on | off | fastest | country <code or name> | add <ip:port> | refresh | direct"); } return true; }
-            string sub = array[1].ToLowerInvariant();
-            string rest = array.Length > 2 ? string.Join(" ", array.Skip(2)) : "";
+            if (parts.Length < 2) { if (!Menu.ProxyMenu.OpenFromCommand()) { Say("Proxy: " + StatusLine + ". " + ProxyPool.WorkingCount + " working proxies."); ClientChat.Notice("  .proxy on | off | fastest | country <code or name> | add <ip:port> | refresh | direct"); } return true; }
+            string sub = parts[1].ToLowerInvariant();
+            string rest = parts.Length > 2 ? string.Join(" ", parts.Skip(2)) : "";
 
             switch (sub)
             {
