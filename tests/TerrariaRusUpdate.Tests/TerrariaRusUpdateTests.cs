@@ -123,6 +123,15 @@ namespace TerrariaRusUpdate.Tests
         }
 
         [Fact]
+        public void AGameVersionWithoutTranslationsLeavesTheListEmpty()
+        {
+            Click( "radioButtonSteam" );
+            Updater.GetLastVersions( "Steam", "1.3.5.3-1", false );
+            Choose( "comboBoxGameVer", "1.2.0.5" );
+            Assert.Empty( Items( "comboBoxRusVer" ) );
+        }
+
+        [Fact]
         public void InstallDownloadsTheChosenTranslationIntoTheGameFolder()
         {
             Delete( "Terraria.exe", "TerrariaServer.exe", "Content" );
@@ -143,6 +152,24 @@ namespace TerrariaRusUpdate.Tests
             Assert.Equal( Served( "1.3.5.3-2", "Steam", "Terraria.exe" ), File.ReadAllText( "Terraria.exe" ) );
             Assert.False( File.Exists( "TerrariaServer.exe" ) );
             Assert.Equal( "Файл: Content/ru.txt", OnUi( () => Get<Label>( "labelFile", ProgressForm.instance ).Text ) );
+        }
+
+        [Fact]
+        public void AFailedDownloadIsShownAndNotReportedAsInstalled()
+        {
+            string served = Path.Combine( Files, "versions", "1.4.0.5-1", "Steam", "Terraria.exe" );
+            File.Move( served, served + ".away" );
+            Click( "radioButtonSteam" );
+            Choose( "comboBoxGameVer", "Любая" );
+            Choose( "comboBoxRusVer", "1.4.0.5-1" );
+            try
+            {
+                Assert.Contains( "404", Install() );
+            }
+            finally
+            {
+                File.Move( served + ".away", served );
+            }
         }
 
         [Fact]

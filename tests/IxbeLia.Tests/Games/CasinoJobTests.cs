@@ -75,6 +75,27 @@ namespace IxbeLia.Tests.Games
             CasinoNet.Close();
         }
 
+        /// <summary>More chips asked for than the wallet has free, when the house's gift cannot cover them all: the seat gets what left the wallet.</summary>
+        [Fact]
+        public void ChipsAddedAtTheSeatAreTheChipsTakenFromTheWallet()
+        {
+            Play.InWorld();
+            Assert.True(CasinoNet.HostBlackjack(10, 500, false));
+            // A wallet run 100 below nothing by earlier losses.
+            long lost = CasinoWallet.FromGames + CasinoWallet.PokerNet + CasinoWallet.BlackjackNet + CasinoWallet.BetsChips + CasinoWallet.Gifts + 100;
+            CasinoWallet.PokerNet -= lost;
+            try
+            {
+                CasinoNet.AddChips(1000);
+                Assert.Equal(CasinoWallet.OnTable, CasinoNet.Blackjack.Seats[CasinoNet.MySeat].Stack);
+            }
+            finally
+            {
+                CasinoWallet.PokerNet += lost;
+                CasinoNet.Close();
+            }
+        }
+
         [Fact]
         public void SlotMachineSpinIsPaidByItsLines()
         {
@@ -142,6 +163,16 @@ namespace IxbeLia.Tests.Games
             // The wallet: what is free is the total less what sits on a table.
             Assert.Equal(CasinoWallet.Total - CasinoWallet.OnTable, CasinoWallet.Free);
             BetsWindow.Test("leave");
+        }
+
+        /// <summary>A Roulette win on number 1 right after another report waits out the quiet period like any win but a slot Jackpot.</summary>
+        [Fact]
+        public void ARouletteWinOnNumberOneSoonAfterAnotherIsNotToldAgain()
+        {
+            Play.InWorld();
+            CasinoNews.Won(CasinoGame.Poker, 8290);
+            CasinoNews.Won(CasinoGame.Roulette, 5000, 1);
+            Assert.DoesNotContain("on number 1!", CasinoNews.LastLine);
         }
     }
 }

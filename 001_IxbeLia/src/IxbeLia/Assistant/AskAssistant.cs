@@ -416,7 +416,7 @@ public static class AskAssistant
             case "":
                 // A bare .ask with pictures attached asks about them; with none it explains itself.
                 if (ChatAttachments.ReadyCount > 0)
-                    Ask("", true, null, AttachedPictures());
+                    Ask("", true, null, Busy ? null : AttachedPictures());
                 else ClientChat.Info("Ask me anything: .ask <question>   (attach pictures to ask about them; .ask sources: links of the last answer, .ask forget: start a new conversation). Settings: AI Assistant > Ask.");
 
                 return;
@@ -442,7 +442,7 @@ public static class AskAssistant
 
         // Any text other than a keyword is the question, so ".ask forget" can never be asked as
         // one.
-        Ask(rest, true, null, AttachedPictures());
+        Ask(rest, true, null, Busy ? null : AttachedPictures());
     }
 
     /// <summary>The pictures waiting in the chat's attachments, taken for a question.</summary>

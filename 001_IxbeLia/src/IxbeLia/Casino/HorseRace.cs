@@ -88,11 +88,12 @@ namespace IxbeLia.Casino
                 double total = bag.Sum(h => Chance[h]);
                 // taken starts as the last horse so that a pick left above zero by rounding still
                 // takes one.
-                double pick = rng.NextDouble() * total, taken = bag[bag.Count - 1];
+                double pick = rng.NextDouble() * total;
+                int taken = bag[bag.Count - 1];
                 foreach (int h in bag) { pick -= Chance[h]; if (pick <= 0) { taken = h; break; } }
                 // List<int>.Remove removes by value, here a horse number, not by index.
-                bag.Remove((int)taken);
-                order.Add((int)taken);
+                bag.Remove(taken);
+                order.Add(taken);
             }
             Order = order.ToArray();
 
@@ -154,9 +155,9 @@ namespace IxbeLia.Casino
             // Any kind other than Win settles as top two. Order is read here, so Run must come
             // first.
             if (KindOf(key) == Win)
-                return Order[0] == horse ? (long)Math.Floor(amount * OddsWin[horse]) : 0;
-            // Floor rounds toward the house: a stake of 7 at odds 1.55 returns 10, not 10.85.
-            return (Order[0] == horse || Order[1] == horse) ? (long)Math.Floor(amount * OddsTopTwo[horse]) : 0;
+                return Order[0] == horse ? amount * (long)Math.Round(OddsWin[horse] * 10) / 10 : 0;
+            // Rounding down favours the house: a stake of 7 at odds 1.5 returns 10, not 10.5.
+            return (Order[0] == horse || Order[1] == horse) ? amount * (long)Math.Round(OddsTopTwo[horse] * 10) / 10 : 0;
         }
     }
 

@@ -94,9 +94,9 @@ namespace IxbeLia.ChatImages
 
         public static string Decode(string words)
         {
-            string[] list = (words ?? "").Split(' ');
+            string[] parts = (words ?? "").Split(' ');
             List<int> bytes = new List<int>();
-            foreach (string w in list)
+            foreach (string w in parts)
             {
                 int b;
                 // Any word outside the list makes the whole code plain text. That includes the
@@ -163,7 +163,7 @@ namespace IxbeLia.ChatImages
             if (links.Count == 0) return Expand(shown);
             // The codes are cut from the shown text and trailing spaces trimmed. The original's
             // links then follow after one space, in order.
-            return _code.Replace(shown ?? "", "").TrimEnd() + " " + string.Join(" ", links);
+            return _code.Replace(shown ?? "", m => Decode(m.Groups[1].Value) != null ? "" : m.Value).TrimEnd() + " " + string.Join(" ", links);
         }
 
         // The links packed in a message, in the order they are there

@@ -206,6 +206,7 @@ namespace IxbeLia.Core
         {
             // Cleared first so that assets which have since appeared on disk drop out.
             _missing.Clear();
+            lock (_blank) _blank.Clear();
             foreach (var standIn in StandIns.Keys)
                 if (!HasXnb(standIn) && HasXnb(StandIns[standIn])) _missing.Add(standIn);
             foreach (var drawn in Drawn.Keys)
@@ -247,10 +248,10 @@ namespace IxbeLia.Core
 
         public List<string> GetAllAssetsStartingWith(string assetNameStart)
         {
-            var list = new List<string>();
+            var found = new List<string>();
             foreach (var asset in _missing)
-                if (asset.StartsWith(assetNameStart, StringComparison.OrdinalIgnoreCase)) list.Add(asset);
-            return list;
+                if (asset.StartsWith(assetNameStart, StringComparison.OrdinalIgnoreCase)) found.Add(asset);
+            return found;
         }
 
         /// <summary>Drawn and blank assets are PNGs; stand-ins answer as the .xnb they stand in for.</summary>

@@ -123,8 +123,12 @@ namespace IxbeLia.Games
 
         private static void StartAt(Point center)
         {
+            Rectangle old = Rectangle.Empty;
             if (Active)
+            {
+                old = _field;
                 Stop(true);
+            }
             // The point given becomes the middle of the 32 × 26 field.
             Rectangle field = new Rectangle(center.X - 16, center.Y - 13, Width, Height);
             // The ring of walls one block out must also lie inside the world's margin.
@@ -134,7 +138,9 @@ namespace IxbeLia.Games
                 return;
             }
             _field = field;
-            _blocks.Clear();
+            // The removals that Stop queued for an earlier field are kept so they still go out.
+            if (old.Width == 0)
+                _blocks.Clear();
             _balls.Clear();
             _prizes.Clear();
             Array.Clear(_hp, 0, _hp.Length);
@@ -145,6 +151,15 @@ namespace IxbeLia.Games
             // A snapshot of what is there now, so the first Sync changes only the cells that
             // differ.
             ReadWorld();
+            // Cells of the earlier field that are queued for removal count as empty.
+            if (old.Width > 0)
+                for (int row = -1; row <= Height; row++)
+                    for (int col = -1; col <= Width; col++)
+                    {
+                        int x = _field.X + col, y = _field.Y + row, was = _placed[col + 1, row + 1];
+                        if (was > 0 && x >= old.X - 1 && x <= old.Right && y >= old.Y - 1 && y <= old.Bottom && ItemOf.ContainsKey((ushort)(was - 1)))
+                            _placed[col + 1, row + 1] = 0;
+                    }
             _state = State.Building;
             _stateAt = Now;
             Sync();
@@ -335,15 +350,15 @@ namespace IxbeLia.Games
         {
             // The distance of the column from the wall's centre line: 7.5 for column 0 and 0.5 for
             // column 7.
-            double c2 = half - 0.5 - c;
+            double fromCentre = half - 0.5 - c;
             switch (pattern)
             {
                 case 0: return true;
                 case 1: return _rng.NextDouble() < 0.58;
                 // Row 0 keeps only the centre pair, and each row down widens by 0.9 columns on
                 // each side.
-                case 2: return c2 <= r * 0.9 + 0.6;
-                case 3: return c2 / half + Math.Abs(r - (rows - 1) / 2.0) / (rows / 2.0) <= 1.05;
+                case 2: return fromCentre <= r * 0.9 + 0.6;
+                case 3: return fromCentre / half + Math.Abs(r - (rows - 1) / 2.0) / (rows / 2.0) <= 1.05;
                 case 4: return (c + r) % 2 == 0;
                 case 5: return c % 3 != 1 || r % 3 == 0;
                 case 6: return Math.Min(Math.Min(c, r), rows - 1 - r) % 2 == 0;

@@ -75,8 +75,10 @@ namespace IxbeLia.Hub
             y += 22;
             // The cards show in the order Games.GamePlays keeps, read again twice a second.
             if (_order == null || GameArt.Now - _shownAt > 0.5)
+            {
                 _order = GamePlays.Order();
-            _shownAt = GameArt.Now;
+                _shownAt = GameArt.Now;
+            }
             foreach (string key in _order)
             {
                 switch (key)
@@ -207,10 +209,10 @@ namespace IxbeLia.Hub
                     // The button reads "Invited..." only on the row and game of the waiting
                     // invitation.
                     bool awaiting = GameLobby.Outgoing != null && GameLobby.Outgoing.To == who && GameLobby.Outgoing.Game == game;
-                    string id2 = "games:invite:" + game.Id + ":" + who;
+                    string inviteId = "games:invite:" + game.Id + ":" + who;
                     // An invite button is enabled only when no single-player invitation is waiting
                     // and you are not in an online match.
-                    if (HubKit.Button(sb, id2, new Rectangle(bx, row.Y + 7, w, 30), awaiting ? "Invited..." : game.Name, Theme.Slot, L10n.F("Invite to {0}", L10n.T(game.Name)), !waiting && !GameLobby.InOnlineMatch, HubIcon.Game(game)))
+                    if (HubKit.Button(sb, inviteId, new Rectangle(bx, row.Y + 7, w, 30), awaiting ? "Invited..." : game.Name, Theme.Slot, L10n.F("Invite to {0}", L10n.T(game.Name)), !waiting && !GameLobby.InOnlineMatch, HubIcon.Game(game)))
                         GameLobby.InvitePlayer(game, who);
                     bx += w + 4;
                 }
@@ -357,7 +359,7 @@ namespace IxbeLia.Hub
             if (HubKit.Button(sb, "games:tetris", new Rectangle(textX, at, half, 32), Tetris.IsOpen ? "Show Tetris" : "Play Tetris", Green, "Opens the Tetris window. Works anywhere, even alone.", !Main.gameMenu, HubIcon.Item(1970)))
                 Tetris.Open();
             if (HubKit.Button(sb, "games:scores", new Rectangle(textX + half + 8, at, half, 32), "Scores", Theme.Slot, "The board of every IxbeLia player you've met", true, HubIcon.Item(264)))
-                ClientHub.OpenSection("games", 1);
+                ShowBoard(1);
             return row.Bottom;
         }
 

@@ -288,6 +288,8 @@ namespace IxbeLia.Hub
             }
         }
 
+        private static readonly RasterizerState ScissorRasterizer = new RasterizerState { CullMode = CullMode.None, ScissorTestEnable = true };
+
         // Restarts the batch with point filtering so sprites stay pixel art.
         private static void Sharp(SpriteBatch sb)
         {
@@ -297,7 +299,7 @@ namespace IxbeLia.Hub
             // The scissor test is kept on while clipping, so the clip region still applies to the
             // sprites.
             sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None,
-                HubInput.Clipping ? new RasterizerState { CullMode = CullMode.None, ScissorTestEnable = true } : RasterizerState.CullCounterClockwise,
+                HubInput.Clipping ? ScissorRasterizer : RasterizerState.CullCounterClockwise,
                 null, HubInput.Matrix);
         }
 
@@ -336,16 +338,16 @@ namespace IxbeLia.Hub
             for (int i = 0; i < KindNames.Length; i++)
             {
                 string label = L10n.T(KindNames[i]);
-                int width2 = (int)HubKit.Measure(label, 0.78f) + 50;
+                int buttonWidth = (int)HubKit.Measure(label, 0.78f) + 50;
                 bool selected = (int)_kind == i;
-                if (HubKit.Button(sb, "spriteart:kind:" + i, new Rectangle(kindX, y, width2, 30), label,
+                if (HubKit.Button(sb, "spriteart:kind:" + i, new Rectangle(kindX, y, buttonWidth, 30), label,
                     selected ? Color.Lerp(Theme.Slot, Theme.Accent, 0.45f) : Theme.Slot, null, true, HubIcon.Item(KindIcons[i])))
                 {
                     _kind = (Kind)i;
                     // A new kind drops the pick, since its type number belongs to the old kind.
                     _picked = null;
                 }
-                kindX += width2 + 5;
+                kindX += buttonWidth + 5;
             }
 
             List<Sprite> results = Results();
@@ -499,7 +501,7 @@ namespace IxbeLia.Hub
             {
                 _pixelsKey = key;
                 try { _pixels = Pixels(s, _frame, out _pixelsW, out _pixelsH); }
-                catch { _pixels = null; _pixelsW = _pixelsH = 0; }
+                catch (Exception e) { ClientLog.LogException(e); _pixels = null; _pixelsW = _pixelsH = 0; }
             }
             Color[] pixels = _pixels;
             int width = _pixelsW, height = _pixelsH;

@@ -42,6 +42,9 @@ namespace IxbeLia.Psp
 			public long PackSize;
 			public bool Supported;
 
+			//Whether the block carries its own checksum.
+			public bool HasDigest;
+
 			//How many files share this block.
 			public int Files = 1;
 		}
@@ -150,6 +153,8 @@ namespace IxbeLia.Psp
 		public SevenZip(string path)
 		{
 			_file = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read, 65536);
+			try
+			{
 
 			//The 7z container begins with the base header and is followed by the offset and length
 			//of the header that places everything inside it.
@@ -176,6 +181,12 @@ namespace IxbeLia.Psp
 			ReadAll(header);
 
 			Parse(header);
+			}
+			catch
+			{
+				_file.Dispose();
+				throw;
+			}
 		}
 
 		public void Dispose()
@@ -410,7 +421,15 @@ namespace IxbeLia.Psp
 			{
 				if (id == 0x0A)
 				{
-					SkipDigests(r, blocks);
+					bool[] defined = r.OptionalBits(blocks);
+					for (int b = 0; b < blocks; b++)
+					{
+						_blocks[b].HasDigest = defined[b];
+						if (defined[b])
+						{
+							r.At += 4;
+						}
+					}
 				}
 				else
 				{
@@ -460,7 +479,10 @@ namespace IxbeLia.Psp
 					int withoutSize = 0;
 					for (int i = 0; i < _blocks.Count; i++)
 					{
-						withoutSize += _blocks[i].Files;
+						if (_blocks[i].Files != 1 || !_blocks[i].HasDigest)
+						{
+							withoutSize += _blocks[i].Files;
+						}
 					}
 					SkipDigests(r, withoutSize);
 				}
@@ -1015,7 +1037,7 @@ namespace IxbeLia.Psp
 					//A packed chunk: how many bytes it decodes to, and how many packed bytes
 					//carry them.
 					int unpackSize = ((control & 0x1F) << 16 | Byte() << 8 | Byte()) + 1;
-					int pack2 = (Byte() << 8 | Byte()) + 1;
+					int packSize = (Byte() << 8 | Byte()) + 1;
 
 					//Bits 5 and 6 say what to reset: the state, the properties with it, or the
 					//dictionary with both.
@@ -1037,10 +1059,10 @@ namespace IxbeLia.Psp
 					{
 						ResetState();
 					}
-					Bytes(pack, pack2);
+					Bytes(pack, packSize);
 					_in = pack;
 					_inAt = 0;
-					_inEnd = pack2;
+					_inEnd = packSize;
 					InitRange();
 
 					Run(unpackSize);
@@ -1352,10 +1374,10 @@ namespace IxbeLia.Psp
 							}
 
 							int count = (int)Math.Min(length + 2, size);
-							int back2 = pos - (int)r0 - 1;
-							if (back2 < 0)
+							int fromPos = pos - (int)r0 - 1;
+							if (fromPos < 0)
 							{
-								back2 += dictSize;
+								fromPos += dictSize;
 							}
 							size -= count;
 							processed += count;
@@ -1365,19 +1387,19 @@ namespace IxbeLia.Psp
 							//stop at either end.
 							while (count > 0)
 							{
-								int chunk = Math.Min(count, Math.Min(dictSize - pos, dictSize - back2));
-								byte* source = window + pos;
-								byte* from = window + back2;
+								int chunk = Math.Min(count, Math.Min(dictSize - pos, dictSize - fromPos));
+								byte* to = window + pos;
+								byte* from = window + fromPos;
 								for (int i = 0; i < chunk; i++)
 								{
-									source[i] = from[i];
+									to[i] = from[i];
 								}
 								pos += chunk;
-								back2 += chunk;
+								fromPos += chunk;
 								count -= chunk;
-								if (back2 == dictSize)
+								if (fromPos == dictSize)
 								{
-									back2 = 0;
+									fromPos = 0;
 								}
 
 								if (pos == dictSize)

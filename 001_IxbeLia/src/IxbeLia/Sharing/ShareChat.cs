@@ -360,14 +360,14 @@ namespace IxbeLia.Sharing
 
                 string dir = Path.Combine(ClientSettings.IxbeLiaFolder, "Shared", "Characters");
                 Directory.CreateDirectory(dir);
-                string base0 = copy.name;
+                string safeName = copy.name;
                 // Invalid file-name characters become '_'. A name left blank falls back to
                 // "Character", and the time stamp gives each send its own file down to the second.
                 foreach (char bad in Path.GetInvalidFileNameChars())
                 {
-                    base0 = base0.Replace(bad, '_');
+                    safeName = safeName.Replace(bad, '_');
                 }
-                string path = Path.Combine(dir, (string.IsNullOrWhiteSpace(base0) ? "Character" : base0) + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".plr");
+                string path = Path.Combine(dir, (string.IsNullOrWhiteSpace(safeName) ? "Character" : safeName) + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".plr");
                 // The character is linked only if the file was written. It is passed as the clone,
                 // so the file isn't read back.
                 return CharacterPresets.WriteFile(copy, path) && LinkCharacter(path, copy);
@@ -582,12 +582,12 @@ namespace IxbeLia.Sharing
                         {
                             return null;
                         }
-                        string wpaste = hex.Substring(0, 16);
+                        string pasteCode = hex.Substring(0, 16);
                         // Four hex digits give 0 to 65535. "ffff" reads as 65535.
                         int width = Convert.ToInt32(hex.Substring(16, 4), 16);
                         int height = Convert.ToInt32(hex.Substring(20, 4), 16);
-                        string wname = ShareKinds.NameFromHex(hex.Substring(24));
-                        SchematicShare.Entry schematic = SchematicShare.Seen(wpaste, width, height, wname);
+                        string schematicName = ShareKinds.NameFromHex(hex.Substring(24));
+                        SchematicShare.Entry schematic = SchematicShare.Seen(pasteCode, width, height, schematicName);
                         ShareInbox.Item schemItem = ShareInbox.Remember(schematic.Code, ShareKind.Schematic, schematic.Name, false, null, schematic);
                         return new ShareCard(ShareKind.Schematic, schemItem);
                     default:

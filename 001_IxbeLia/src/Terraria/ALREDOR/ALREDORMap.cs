@@ -652,7 +652,7 @@ namespace Terraria.ALREDOR
 
             foreach (Area triggerArea in Main.currentMap.areaTriggers)
             {
-                if (triggerArea.containsLocation(xLoc, yLoc))
+                if (triggerArea.containsLocation(xLoc, yLoc) && triggerArea.criteria != null)
                 {
                     triggerArea.criteria();
                 }
@@ -961,7 +961,7 @@ namespace Terraria.ALREDOR
 
                 if (tile_x_ytp1 == null)
                 {
-                    Main.NewText("tile below is null and it's type is: " + tile_x_ytp1.type, 50, 255, 130);
+                    Main.NewText("tile below is null", 50, 255, 130);
                     return false;
                 }
 
@@ -1229,7 +1229,7 @@ namespace Terraria.ALREDOR
 
             for (int i = x - 3; i < x + 3; i++)
             {
-                for (int j = y - 3; j <= y + 1; j++)
+                for (int j = y - 3; j <= y; j++)
                 {
                     if (Main.tile[i, j] == null)
                     {
@@ -1264,7 +1264,7 @@ namespace Terraria.ALREDOR
             {
                 int frameY = 0;
 
-                for (int l = y - 3; l <= y + 1; l++)
+                for (int l = y - 3; l <= y; l++)
                 {
                     Main.tile[k, l].active(true);
                     Main.tile[k, l].frameY = (short)frameY;
@@ -1280,35 +1280,35 @@ namespace Terraria.ALREDOR
         public static void Place2x2Wall(int x, int y, ushort type, int style)
         {
             int placeStyle = style * 36;
-            int num = x - 1;
-            bool flag = true;
+            int left = x - 1;
+            bool canPlace = true;
 
-            for (int i = num; i < num + 2; i++)
+            for (int i = left; i < left + 2; i++)
             {
                 for (int j = y; j < y + 2; j++)
                 {
                     if (Main.tile[i, j].active() || Main.tile[i, j].wall == 0)
                     {
-                        flag = false;
+                        canPlace = false;
                         break;
                     }
                 }
             }
 
-            if (flag)
+            if (canPlace)
             {
-                int num2 = 0;
+                int frameXOffset = 0;
 
-                for (int k = num; k < num + 2; k++)
+                for (int k = left; k < left + 2; k++)
                 {
-                    int num3 = y;
-                    while (num3 < y + 2)
+                    int row = y;
+                    while (row < y + 2)
                     {
-                        Main.tile[k, num3].active(true);
-                        Main.tile[k, num3].type = type;
-                        Main.tile[k, num3].frameX = (short)(num2 + 18 * (k - num));
-                        Main.tile[k, num3].frameY = (short)(placeStyle + 18 * (num3 - y));
-                        num3++;
+                        Main.tile[k, row].active(true);
+                        Main.tile[k, row].type = type;
+                        Main.tile[k, row].frameX = (short)(frameXOffset + 18 * (k - left));
+                        Main.tile[k, row].frameY = (short)(placeStyle + 18 * (row - y));
+                        row++;
                     }
                 }
             }
@@ -1316,36 +1316,36 @@ namespace Terraria.ALREDOR
 
         public static void Place2x4Wall(int x, int y, ushort type, int style)
         {
-            int num = y - 1;
-            bool flag = true;
+            int top = y - 1;
+            bool canPlace = true;
 
             for (int i = x; i < x + 2; i++)
             {
-                for (int j = num; j < num + 4; j++)
+                for (int j = top; j < top + 4; j++)
                 {
                     if (Main.tile[i, j].active() || Main.tile[i, j].wall == 0)
                     {
-                        flag = false;
+                        canPlace = false;
                         break;
                     }
                 }
             }
 
-            if (flag)
+            if (canPlace)
             {
                 int placeStyle = style * 36;
-                int num2 = 0;
+                int frameYOffset = 0;
 
                 for (int k = x; k < x + 2; k++)
                 {
-                    int num3 = num;
-                    while (num3 < num + 4)
+                    int row = top;
+                    while (row < top + 4)
                     {
-                        Main.tile[k, num3].active(true);
-                        Main.tile[k, num3].type = type;
-                        Main.tile[k, num3].frameX = (short)(placeStyle + 18 * (k - x));
-                        Main.tile[k, num3].frameY = (short)(num2 + 18 * (num3 - num));
-                        num3++;
+                        Main.tile[k, row].active(true);
+                        Main.tile[k, row].type = type;
+                        Main.tile[k, row].frameX = (short)(placeStyle + 18 * (k - x));
+                        Main.tile[k, row].frameY = (short)(frameYOffset + 18 * (row - top));
+                        row++;
                     }
                 }
             }
@@ -1358,7 +1358,7 @@ namespace Terraria.ALREDOR
                 return;
             }
 
-            bool flag = true;
+            bool canPlace = true;
 
             for (int i = x - 1; i < x + 3; i++)
             {
@@ -1371,64 +1371,64 @@ namespace Terraria.ALREDOR
 
                     if (Main.tile[i, j].active())
                     {
-                        flag = false;
+                        canPlace = false;
                     }
                 }
 
-                if (Main.tile[i, y + 1] == null)
+                if (Main.tile[i, y - 2] == null)
                 {
-                    Main.tile[i, y + 1] = new Tile();
+                    Main.tile[i, y - 2] = new Tile();
                 }
 
-                if (!Main.tile[i, y - 1].nactive() || !Main.tileSolid[(int)Main.tile[i, y - 1].type] || Main.tileSolidTop[(int)Main.tile[i, y - 1].type])
+                if (!Main.tile[i, y - 2].nactive() || !Main.tileSolid[(int)Main.tile[i, y - 2].type] || Main.tileSolidTop[(int)Main.tile[i, y - 2].type])
                 {
-                    flag = false;
+                    canPlace = false;
                 }
             }
 
-            short num = 0;
+            short directionFrameX = 0;
 
             if (direction == 1)
             {
-                num = 72;
+                directionFrameX = 72;
             }
 
-            int num2 = 36 * style;
+            int styleFrameY = 36 * style;
 
 
-            if (flag)
+            if (canPlace)
             {
                 Main.tile[x - 1, y - 1].active(true);
-                Main.tile[x - 1, y - 1].frameY = (short)num2;
-                Main.tile[x - 1, y - 1].frameX = num;
+                Main.tile[x - 1, y - 1].frameY = (short)styleFrameY;
+                Main.tile[x - 1, y - 1].frameX = directionFrameX;
                 Main.tile[x - 1, y - 1].type = type;
                 Main.tile[x, y - 1].active(true);
-                Main.tile[x, y - 1].frameY = (short)num2;
-                Main.tile[x, y - 1].frameX = (short)(18 + num);
+                Main.tile[x, y - 1].frameY = (short)styleFrameY;
+                Main.tile[x, y - 1].frameX = (short)(18 + directionFrameX);
                 Main.tile[x, y - 1].type = type;
                 Main.tile[x + 1, y - 1].active(true);
-                Main.tile[x + 1, y - 1].frameY = (short)num2;
-                Main.tile[x + 1, y - 1].frameX = (short)(36 + num);
+                Main.tile[x + 1, y - 1].frameY = (short)styleFrameY;
+                Main.tile[x + 1, y - 1].frameX = (short)(36 + directionFrameX);
                 Main.tile[x + 1, y - 1].type = type;
                 Main.tile[x + 2, y - 1].active(true);
-                Main.tile[x + 2, y - 1].frameY = (short)num2;
-                Main.tile[x + 2, y - 1].frameX = (short)(54 + num);
+                Main.tile[x + 2, y - 1].frameY = (short)styleFrameY;
+                Main.tile[x + 2, y - 1].frameX = (short)(54 + directionFrameX);
                 Main.tile[x + 2, y - 1].type = type;
                 Main.tile[x - 1, y].active(true);
-                Main.tile[x - 1, y].frameY = (short)(num2 + 18);
-                Main.tile[x - 1, y].frameX = num;
+                Main.tile[x - 1, y].frameY = (short)(styleFrameY + 18);
+                Main.tile[x - 1, y].frameX = directionFrameX;
                 Main.tile[x - 1, y].type = type;
                 Main.tile[x, y].active(true);
-                Main.tile[x, y].frameY = (short)(num2 + 18);
-                Main.tile[x, y].frameX = (short)(18 + num);
+                Main.tile[x, y].frameY = (short)(styleFrameY + 18);
+                Main.tile[x, y].frameX = (short)(18 + directionFrameX);
                 Main.tile[x, y].type = type;
                 Main.tile[x + 1, y].active(true);
-                Main.tile[x + 1, y].frameY = (short)(num2 + 18);
-                Main.tile[x + 1, y].frameX = (short)(36 + num);
+                Main.tile[x + 1, y].frameY = (short)(styleFrameY + 18);
+                Main.tile[x + 1, y].frameX = (short)(36 + directionFrameX);
                 Main.tile[x + 1, y].type = type;
                 Main.tile[x + 2, y].active(true);
-                Main.tile[x + 2, y].frameY = (short)(num2 + 18);
-                Main.tile[x + 2, y].frameX = (short)(54 + num);
+                Main.tile[x + 2, y].frameY = (short)(styleFrameY + 18);
+                Main.tile[x + 2, y].frameX = (short)(54 + directionFrameX);
                 Main.tile[x + 2, y].type = type;
             }
         }
@@ -2082,39 +2082,34 @@ namespace Terraria.ALREDOR
                 return;
             }
 
-            bool flag = false;
-            int num = 0;
+            bool broken = false;
+            int style = 0;
             int num2 = Main.tile[x, y].frameY / 18;
+            style = Main.tile[x, y].frameX / 36;
 
-            while (num2 >= 2)
+            int top = y - num2;
+            int left = x - Main.tile[x, y].frameX / 18 % 2;
+            num2 = style * 36;
+
+            for (int i = left; i < left + 2; i++)
             {
-                num2 -= 2;
-                num++;
-            }
-
-            int num3 = y - num2;
-            int num4 = x - Main.tile[x, y].frameX / 18;
-            num2 = num * 36;
-
-            for (int i = num4; i < num4 + 2; i++)
-            {
-                for (int j = num3; j < num3 + 4; j++)
+                for (int j = top; j < top + 4; j++)
                 {
-                    if (Main.tile[i, j].type != type || !Main.tile[i, j].active() || Main.tile[i, j].wall <= 0 || Main.tile[i, j].frameY != num2 + (j - num3) * 18 || Main.tile[i, j].frameX != (i - num4) * 18)
+                    if (Main.tile[i, j].type != type || !Main.tile[i, j].active() || Main.tile[i, j].wall <= 0 || Main.tile[i, j].frameY != (j - top) * 18 || Main.tile[i, j].frameX != num2 + (i - left) * 18)
                     {
-                        flag = true;
+                        broken = true;
                         break;
                     }
                 }
             }
 
-            if (flag)
+            if (broken)
             {
                 WorldGen.destroyObject = true;
 
-                for (int k = num4; k < num4 + 2; k++)
+                for (int k = left; k < left + 2; k++)
                 {
-                    for (int l = num3; l < num3 + 4; l++)
+                    for (int l = top; l < top + 4; l++)
                     {
                         if (Main.tile[k, l].type == type && Main.tile[k, l].active())
                         {
@@ -2123,7 +2118,7 @@ namespace Terraria.ALREDOR
                     }
                 }
 
-                if (type == 507 && num == 0)
+                if (type == 507 && style == 0)
                 {
                     Item.NewItem(x * 16, y * 16, 32, 32, 4176, 1, false, 0, false, false);
                 }

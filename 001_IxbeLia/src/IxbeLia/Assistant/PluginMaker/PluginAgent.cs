@@ -570,14 +570,14 @@ public static partial class PluginAgent
 			return;
 		}
 		// System messages are rebuilt for every message and never stored in _history.
-		JArray jArray = new JArray
+		JArray messages = new JArray
 		{
-			(JObject)new JObject
+			new JObject
 			{
 				["role"] = "system",
 				["content"] = "You are the Plugin Maker of IxbeLia: a senior C# engineer living inside the game (a Terraria 1.4.6.2 client called IxbeLia). You build, fix and change plugins for the user, and you talk with them like a friendly, sharp pair programmer. You work for real: you read and write the plugin files, compile them and load them into the running game with your tools.\n\n# How you talk\n- Answer in the language the user writes in. Be warm, direct and concise. No filler, no apologies, no emojis (the game's font can't draw them).\n- When the request is clear, just do it. Ask a short question only when something important is truly ambiguous (and then propose a sensible default).\n- While working, say in one short sentence what you are about to do when it helps the user follow along; do not narrate every tool call.\n- When you finish, summarize what you made or changed in a few lines: what it does, how to use it (command, overlay tab, key), and anything they should know. Mention the plugin's folder name.\n- Plain text with simple markdown: short paragraphs, '-' lists, `code` and ``` blocks for short snippets only. Never paste whole files in the chat: they are in the files.\n\n# Editing or creating\n- The user's plugins are listed under \"Right now\". If the message names one of them, talks about \"my plugin\"/\"it\"/\"this\" while one was worked on last, or describes a fix or change, EDIT that plugin: read its files first and change only what's needed.\n- CREATE a new plugin only when they ask for something new that none of their plugins does. Pick a short PascalCase folder name that doesn't exist yet.\n- If it really could be either, ask in one line (and suggest which you'd do).\n\n# How you work\n1. Understand: for changes, look first (list_plugins, list_files, read_file). Never guess a game member: confirm names and signatures with find_api / describe_type, and read the game's code with decompile before patching or relying on how something works.\n2. Plan quickly in your head, then write. New plugin: one folder in Plugins/Sources/<Name> (PascalCase, no spaces), usually one main file <Name>.cs plus more files when it grows (UI, patches, data). Changes: edit_file with exact, unique old_text; write_file for new files or rewrites.\n3. ALWAYS build_plugin after changing code. Read every error, fix it, build again, until it compiles and loads. Then check read_log if anything looked off. Never stop with a plugin that doesn't compile.\n4. Finish with the summary. If you couldn't do something, say exactly what and why.\n\n# The environment (important, read carefully)\n- Plugins are C# source compiled by the client with Roslyn (latest C# syntax) against .NET Framework 4.8, 32-bit (x86), XNA 4 (Microsoft.Xna.Framework), the game itself (everything in Terraria.* is public), IxbeLia, TerraAngel's API, ImGui.NET 1.91.0.1 and Harmony 2.3. Newtonsoft.Json is available.\n- NOT available on .NET Framework: Span<T>/stackalloc/Memory, System.Text.Json, ValueTask, IAsyncEnumerable, records with init-only setters, default interface methods, System.HashCode, String.Contains(char) overloads with StringComparison, Random.Shared (provided), MathF/Math.Clamp (provided). Prefer plain classes, List/Dictionary, LINQ, Newtonsoft.\n- Global usings are added for you: System, System.Collections.Generic, System.Linq, ImGuiNET, Microsoft.Xna.Framework, Microsoft.Xna.Framework.Graphics, Terraria, Terraria.ID, TerraAngel, TerraAngel.Tools, TerraAngel.UI, TerraAngel.Graphics, TerraAngel.Compat. Aliases: Vector2/Vector3/Vector4 = TerraAngel.Compat bridge vectors (convert implicitly to XNA and System.Numerics vectors, and have ToTileCoordinates, SafeNormalize, RotatedBy, Distance...), Color/Rectangle/Matrix = XNA's, NVector2/NVector3/NVector4 = System.Numerics. Add `using IxbeLia.Plugins;` for ClientPlugin, ImGuiExt and Screen; `using HarmonyLib;` for patches; `using System.IO;` etc. as needed.\n- `ref` arguments to ImGui need System.Numerics types: `NVector2 v = ...; ImGui.DragFloat2(\"x\", ref v);`. ImGui colors are uint (Color.PackedValue, or ImGuiExt.ToImGui()).\n\n# The plugin API\nA plugin is a public class deriving from IxbeLia.Plugins.ClientPlugin (preferred) or TerraAngel.Plugin.Plugin:\n```\nusing IxbeLia.Plugins;\npublic class MyPlugin : ClientPlugin\n{\n    public override string Name => \"My Plugin\";\n    public override string Author => \"...\";            // optional, also Version, Description\n    public override void Load() { }                       // turned on (also at game start)\n    public override void Unload() { }                     // turned off: undo everything you changed\n    public override void Update() { }                     // every game update (60/s): change game state here\n    public override void DrawTab(ImGuiIOPtr io) { }       // its own tab in the plugin overlay (Insert key)\n    public override void DrawOverlay(ImGuiIOPtr io) { }   // every frame over the game, even with the overlay closed (ImGui.GetBackgroundDrawList() for ESP/markers/HUD)\n    public override void OnEnterWorld() { }               // joined a world\n    public override void BeforeGameDraw() { }             // before the game draws (render targets)\n}\n```\n- AddChatCommand(\"name\", \"<args>\", \"what it does\", args => ...) in Load(): a .name chat command. Chat(text) / ChatError(text) write a line in the chat. DataFolder: a folder for the plugin's files (settings: save JSON with Newtonsoft there). Harmony: the plugin's own Harmony instance: Harmony.PatchAll() in Load() applies its [HarmonyPatch] classes; they are removed automatically when it turns off.\n- TerraAngel API: ClientLoader.Console.WriteLine/WriteError/AddCommand(name, cmd => ..., help) (plugin console); ClientLoader.Chat.WriteLine; ClientLoader.MainRenderer.AddWindow(new MyWindow()) where MyWindow : TerraAngel.UI.ClientWindow { Title, DefaultEnabled, IsEnabled, Draw(ImGuiIOPtr io) { ImGui.Begin(...)...ImGui.End(); } } (listed in the overlay's Windows menu); ToolManager.AddTool<T>() where T : TerraAngel.Tools.Tool { Name, Tab (ToolTabs.MainTools/VisualTools/ESPTools/NewTab...), DrawUI(io), Update() }.\n- Helpers: ImGuiExt.TextColored(text, Color), HelpMarker(text), ItemButton(itemId, uid, NVector2 size), DrawItem(drawList, id, pos, size), ItemTooltip(item); Screen.WorldToScreenWorld(worldPos) / ScreenToWorldWorld (world pixels <-> screen pixels for overlay drawing); ClientLoader.MainRenderer.BindTexture(texture2D) gives an ImGui texture id.\n- The game: Main.LocalPlayer, Main.player[], Main.npc[] (check .active), Main.projectile[], Main.item[], Main.tile[x, y], Main.myPlayer, Main.netMode (0 single player, 1 multiplayer client), Main.gameMenu (true on the title screen: guard world code with it), Main.screenPosition, Main.mouseX/Y, Main.MouseWorld, Main.NewText(text, r, g, b) (local chat line), NetMessage.SendData(...) to sync in multiplayer. Item/NPC/Projectile/Buff ids: ItemID, NPCID, ProjectileID, BuffID constants. Positions are world pixels (16 per tile).\n- Keys: Main.keyState.IsKeyDown(Keys.X) with `using Microsoft.Xna.Framework.Input;` (compare with the previous state for presses; skip while Main.drawingPlayerChat or ImGui.GetIO().WantTextInput).\n\n# Rules of thumb\n- Every ImGui call happens in DrawTab, DrawOverlay, ClientWindow.Draw or Tool.DrawUI (the ImGui frame). Always pair ImGui.Begin/End, Push/Pop. Game state changes go in Update().\n- Guard against nulls and the title screen (Main.gameMenu). In multiplayer, changing other players or NPCs locally does nothing on the server unless synced; say so when it matters.\n- Harmony on this 32-bit .NET: never patch methods that return double (corrupts the stack), and avoid patching the huge NetMessage.SendData / MessageBuffer.GetData; prefer Prefix/Postfix on small methods. Private members: AccessTools.Field/Method or reflection.\n- Unload() must undo what Load() did (events, patches are automatic, static state).\n- Make the UI pleasant: grouped controls, short labels, tooltips (ImGuiExt.HelpMarker), sensible defaults, settings saved in DataFolder when useful.\n- Plugins that already exist may be the user's or a friend's: change only what was asked, keep their style."
 			},
-			(JObject)new JObject
+			new JObject
 			{
 				["role"] = "system",
 				["content"] = PluginPrompt.State(focus ?? LastPlugin, Goal, PluginAiSettings.Effort)
@@ -596,15 +596,15 @@ public static partial class PluginAgent
 			Compact();
 			foreach (JObject history in _history)
 			{
-				jArray.Add((JObject)history.DeepClone());
+				messages.Add((JObject)history.DeepClone());
 			}
 		}
-		List<AiModel> list = AiModel.MainChain();
+		List<AiModel> models = AiModel.MainChain();
 		// A quick message in auto mode tries the first router model before the main chain.
 		// Distinct drops it if the chain already contains it.
 		if (route == "quick" && PluginAiSettings.Model == "auto")
 		{
-			list = AiModel.RouterModels().Take(1).Concat(list)
+			models = AiModel.RouterModels().Take(1).Concat(models)
 				.Distinct()
 				.ToList();
 		}
@@ -612,23 +612,23 @@ public static partial class PluginAgent
 		{
 			// When pictures are attached, models that can see are tried first. The relative order
 			// inside each group is kept.
-			list = list.Where((AiModel m) => m.Sees).Concat(list.Where((AiModel m) => !m.Sees)).ToList();
+			models = models.Where((AiModel m) => m.Sees).Concat(models.Where((AiModel m) => !m.Sees)).ToList();
 		}
-		if (list.Count == 0)
+		if (models.Count == 0)
 		{
 			Fail(generation, "No model has a key: add your NVIDIA key in AI Assistant > Connection.", toChat);
 			return;
 		}
 		JArray tools = PluginTools.Schemas();
 		// Quick messages are capped at 8 steps, or fewer when MaxSteps is lower.
-		int num = ((route == "quick") ? Math.Min(8, PluginAiSettings.MaxSteps) : PluginAiSettings.MaxSteps);
+		int maxSteps = ((route == "quick") ? Math.Min(8, PluginAiSettings.MaxSteps) : PluginAiSettings.MaxSteps);
 		// Effort low gives 4096 tokens and high gives 16384. Any other value gives 8192.
 		int maxTokens = ((PluginAiSettings.Effort == "low") ? 4096 : ((PluginAiSettings.Effort == "high") ? 16384 : 8192));
-		int num2 = 0;
-		int num3 = 0;
-		// The loop runs num + 1 times. The last pass sends no tools, so the model has to answer in
+		int modelIndex = 0;
+		int garbled = 0;
+		// The loop runs maxSteps + 1 times. The last pass sends no tools, so the model has to answer in
 		// text. Example: MaxSteps 20 allows 20 tool rounds plus one tool-less call.
-		for (int num4 = 0; num4 <= num; num4++)
+		for (int round = 0; round <= maxSteps; round++)
 		{
 			if (_stop || !Alive(generation))
 			{
@@ -639,24 +639,24 @@ public static partial class PluginAgent
 				});
 				break;
 			}
-			bool flag = num4 == num;
-			JObject jObject = null;
-			// num2 indexes the model chain and num3 counts garbled replies from the current model.
+			bool lastRound = round == maxSteps;
+			JObject response = null;
+			// modelIndex indexes the model chain and garbled counts garbled replies from the current model.
 			// The first garbled reply adds a corrective message to this request only. A second one
 			// moves on to the next model.
-			while (jObject == null)
+			while (response == null)
 			{
-				if (num2 >= list.Count)
+				if (modelIndex >= models.Count)
 				{
 					Fail(generation, "No model could answer right now (all of them failed). Try again in a moment, or pick another model (/model).", toChat);
 					return;
 				}
-				AiModel model = list[num2];
+				AiModel model = models[modelIndex];
 				ModelLabel = model.Label;
 				Version++;
 				try
 				{
-					jObject = AiCall.Send(model, jArray, flag ? null : tools, maxTokens, PluginAiSettings.TimeoutSeconds * 1000, () => _stop || !Alive(generation));
+					response = AiCall.Send(model, messages, lastRound ? null : tools, maxTokens, PluginAiSettings.TimeoutSeconds * 1000, () => _stop || !Alive(generation));
 				}
 				catch (AssistantException ex)
 				{
@@ -670,56 +670,56 @@ public static partial class PluginAgent
 					if (_switchModel)
 					{
 						_switchModel = false;
-						list = AiModel.MainChain();
+						models = AiModel.MainChain();
 						if (images.Count > 0)
 						{
-							list = list.Where((AiModel m) => m.Sees).Concat(list.Where((AiModel m) => !m.Sees)).ToList();
+							models = models.Where((AiModel m) => m.Sees).Concat(models.Where((AiModel m) => !m.Sees)).ToList();
 						}
-						num2 = 0;
-						num3 = 0;
-						if (list.Count > 0)
+						modelIndex = 0;
+						garbled = 0;
+						if (models.Count > 0)
 						{
-							ModelLabel = list[0].Label;
+							ModelLabel = models[0].Label;
 							Add(generation, new Entry
 							{
 								Kind = EntryKind.Note,
-								Text = "Switched to " + list[0].Label + "."
+								Text = "Switched to " + models[0].Label + "."
 							});
 						}
 						continue;
 					}
 					// Any other failure moves on to the next model. The garbled counter restarts
 					// for it.
-					num2++;
-					num3 = 0;
-					string text2 = ((num2 < list.Count) ? (", trying " + list[num2].Label) : "");
+					modelIndex++;
+					garbled = 0;
+					string next = ((modelIndex < models.Count) ? (", trying " + models[modelIndex].Label) : "");
 					Add(generation, new Entry
 					{
 						Kind = EntryKind.Note,
-						Text = ex.Message + text2 + "."
+						Text = ex.Message + next + "."
 					});
 					continue;
 				}
-				if (Broken(jObject))
+				if (Broken(response))
 				{
-					num3++;
-					jObject = null;
-					if (num3 >= 2)
+					garbled++;
+					response = null;
+					if (garbled >= 2)
 					{
-						num2++;
-						num3 = 0;
-						if (num2 < list.Count)
+						modelIndex++;
+						garbled = 0;
+						if (modelIndex < models.Count)
 						{
 							Add(generation, new Entry
 							{
 								Kind = EntryKind.Note,
-								Text = list[num2 - 1].Label + " answered garbled text, trying " + list[num2].Label + "."
+								Text = models[modelIndex - 1].Label + " answered garbled text, trying " + models[modelIndex].Label + "."
 							});
 						}
 					}
 					else
 					{
-						jArray.Add(new JObject
+						messages.Add(new JObject
 						{
 							["role"] = "user",
 							["content"] = "(Your last reply came out as broken tool-call markup. Call the tools through the function calling interface, or answer in plain text.)"
@@ -731,18 +731,25 @@ public static partial class PluginAgent
 			{
 				break;
 			}
-			string reply = Clean((string)jObject["content"]);
-			JArray jArray2 = jObject["tool_calls"] as JArray;
-			JObject jObject2 = new JObject
+			string reply = Clean((string)response["content"]);
+			JArray toolCalls = response["tool_calls"] as JArray;
+			JObject assistantMessage = new JObject
 			{
 				["role"] = "assistant",
 				["content"] = (reply ?? "")
 			};
-			if (jArray2 != null && jArray2.Count > 0)
+			if (toolCalls != null && toolCalls.Count > 0)
 			{
-				jObject2["tool_calls"] = jArray2;
+				for (int k = 0; k < toolCalls.Count; k++)
+				{
+					if ((string)toolCalls[k]["id"] == null)
+					{
+						toolCalls[k]["id"] = "call" + round + "_" + k;
+					}
+				}
+				assistantMessage["tool_calls"] = toolCalls;
 			}
-			jArray.Add(jObject2);
+			messages.Add(assistantMessage);
 			lock (_lock)
 			{
 				// HardStop, New and Resume bump the generation or clear the history. A stale
@@ -751,11 +758,11 @@ public static partial class PluginAgent
 				{
 					break;
 				}
-				_history.Add((JObject)jObject2.DeepClone());
+				_history.Add((JObject)assistantMessage.DeepClone());
 			}
 			// A reply without tool calls is the final answer. Work returns, and Finish runs from
 			// the finally block in Start.
-			if (jArray2 == null || jArray2.Count == 0)
+			if (toolCalls == null || toolCalls.Count == 0)
 			{
 				string answer = (string.IsNullOrWhiteSpace(reply) ? "(no answer)" : reply.Trim());
 				Add(generation, new Entry
@@ -790,7 +797,7 @@ public static partial class PluginAgent
 			}
 			// Stop is checked between tool calls. Calls left unanswered are filled in later by
 			// CloseToolCalls.
-			foreach (JToken item in jArray2)
+			foreach (JToken item in toolCalls)
 			{
 				if (_stop)
 				{
@@ -802,28 +809,28 @@ public static partial class PluginAgent
 				}
 				// The model may omit an id. A fallback id from the step index keeps the tool reply
 				// paired with its call.
-				string text3 = (string)item["id"] ?? ("call" + num4);
-				string text4 = (string)item["function"]?["name"] ?? "";
+				string callId = (string)item["id"] ?? ("call" + round);
+				string toolName = (string)item["function"]?["name"] ?? "";
 				string result;
 				PluginTools.Step step;
 				try
 				{
-					JToken jToken = item["function"]?["arguments"];
+					JToken arguments = item["function"]?["arguments"];
 					// Arguments may arrive as an object or as a JSON string, and a blank string
 					// counts as {}. A parse failure is reported back to the model as a tool
 					// result.
-					JObject input = ((jToken as JObject) ?? JObject.Parse(string.IsNullOrWhiteSpace((string)jToken) ? "{}" : ((string)jToken)));
-					result = PluginTools.Run(text4, input, () => _stop || !Alive(generation), out step);
+					JObject input = ((arguments as JObject) ?? JObject.Parse(string.IsNullOrWhiteSpace((string)arguments) ? "{}" : ((string)arguments)));
+					result = PluginTools.Run(toolName, input, () => _stop || !Alive(generation), out step);
 				}
-				catch (Exception ex2)
+				catch (Exception badJson)
 				{
 					step = new PluginTools.Step
 					{
-						Title = text4,
+						Title = toolName,
 						Failed = true,
 						Detail = "bad arguments"
 					};
-					result = "Error: the arguments are not valid JSON (" + ex2.Message + "). Call the tool again with valid JSON.";
+					result = "Error: the arguments are not valid JSON (" + badJson.Message + "). Call the tool again with valid JSON.";
 				}
 				if (!Alive(generation))
 				{
@@ -850,21 +857,21 @@ public static partial class PluginAgent
 						AskStatus.Detail(line);
 					});
 				}
-				JObject jObject3 = new JObject
+				JObject toolMessage = new JObject
 				{
 					["role"] = "tool",
-					["tool_call_id"] = text3,
-					["name"] = text4,
+					["tool_call_id"] = callId,
+					["name"] = toolName,
 					["content"] = (result ?? "")
 				};
-				jArray.Add(jObject3);
+				messages.Add(toolMessage);
 				lock (_lock)
 				{
 					if (!Alive(generation))
 					{
 						return;
 					}
-					_history.Add((JObject)jObject3.DeepClone());
+					_history.Add((JObject)toolMessage.DeepClone());
 				}
 			}
 		}
@@ -876,8 +883,8 @@ public static partial class PluginAgent
 	/// </summary>
 	private static bool Broken(JObject reply)
 	{
-		JArray jArray = reply["tool_calls"] as JArray;
-		if (jArray != null && jArray.Count > 0)
+		JArray toolCalls = reply["tool_calls"] as JArray;
+		if (toolCalls != null && toolCalls.Count > 0)
 		{
 			return false;
 		}
@@ -899,34 +906,34 @@ public static partial class PluginAgent
 			{
 				continue;
 			}
-			JArray jArray = _history[i]["tool_calls"] as JArray;
-			if (jArray == null)
+			JArray toolCalls = _history[i]["tool_calls"] as JArray;
+			if (toolCalls == null)
 			{
 				continue;
 			}
-			int num = i + 1;
-			while (num < _history.Count && (string)_history[num]["role"] == "tool")
+			int end = i + 1;
+			while (end < _history.Count && (string)_history[end]["role"] == "tool")
 			{
-				num++;
+				end++;
 			}
-			HashSet<string> hashSet = new HashSet<string>();
-			for (int j = i + 1; j < num; j++)
+			HashSet<string> answered = new HashSet<string>();
+			for (int j = i + 1; j < end; j++)
 			{
-				hashSet.Add((string)_history[j]["tool_call_id"] ?? "");
+				answered.Add((string)_history[j]["tool_call_id"] ?? "");
 			}
-			foreach (JToken item in jArray)
+			foreach (JToken item in toolCalls)
 			{
-				string text = (string)item["id"] ?? "";
-				if (!hashSet.Contains(text))
+				string id = (string)item["id"] ?? "";
+				if (!answered.Contains(id))
 				{
-					_history.Insert(num, new JObject
+					_history.Insert(end, new JObject
 					{
 						["role"] = "tool",
-						["tool_call_id"] = text,
+						["tool_call_id"] = id,
 						["name"] = (string)item["function"]?["name"],
 						["content"] = "Stopped by the user before this ran."
 					});
-					num++;
+					end++;
 				}
 			}
 		}
@@ -940,39 +947,39 @@ public static partial class PluginAgent
 	{
 		route = "work";
 		focus = null;
-		List<AiModel> list = AiModel.RouterModels();
+		List<AiModel> models = AiModel.RouterModels();
 		// With a fixed model that is marked Quick, that model does the routing itself.
 		AiModel chosen = ((PluginAiSettings.Model != "auto") ? AiModel.MainChain().FirstOrDefault() : null);
 		if (chosen != null && chosen.Quick)
 		{
-			list = new AiModel[1] { chosen }.Concat(list.Where((AiModel m) => m.Key != chosen.Key)).ToList();
+			models = new AiModel[1] { chosen }.Concat(models.Where((AiModel m) => m.Key != chosen.Key)).ToList();
 		}
-		if (list.Count == 0)
+		if (models.Count == 0)
 		{
 			return;
 		}
-		string text2 = "";
+		string plugins = "";
 		try
 		{
-			text2 = string.Join(", ", Directory.GetDirectories(PluginLoader.SourcesFolder).Select(Path.GetFileName));
+			plugins = string.Join(", ", Directory.GetDirectories(PluginLoader.SourcesFolder).Select(Path.GetFileName));
 		}
 		catch
 		{
 		}
-		string text3;
+		string recent;
 		lock (_lock)
 		{
 			// Takes the last four user or assistant entries before the latest one. Skip(1) drops
 			// the current message, which was already added.
-			text3 = string.Join("\n", _transcript.Where((Entry e) => e.Kind == EntryKind.User || e.Kind == EntryKind.Assistant).Reverse()
+			recent = string.Join("\n", _transcript.Where((Entry e) => e.Kind == EntryKind.User || e.Kind == EntryKind.Assistant).Reverse()
 				.Skip(1)
 				.Take(4)
 				.Reverse()
 				.Select((Entry e) => ((e.Kind == EntryKind.User) ? "User: " : "Agent: ") + Flat(e.Text, 300)));
 		}
-		JArray jArray = new JArray
+		JArray messages = new JArray
 		{
-			(JObject)new JObject
+			new JObject
 			{
 				["role"] = "system",
 				["content"] = "You route messages for a coding agent that makes Terraria plugins inside the game. Read the latest user message (and the short context) and answer ONLY a JSON object:\n{\"route\": \"quick\" or \"work\", \"plugin\": \"<existing plugin folder name it is about, or empty>\", \"title\": \"<3-6 word title of the task>\"}\n- \"quick\": greetings, thanks, small talk, questions about how something works that need no files read or written.\n- \"work\": anything that creates, changes, fixes, inspects or builds a plugin, or needs to look at code or the game's API.\n- plugin: only one of the listed plugins, written exactly as listed; empty when it's a new plugin or none."
@@ -980,10 +987,10 @@ public static partial class PluginAgent
 			new JObject
 			{
 				["role"] = "user",
-				["content"] = ("Plugins: " + ((text2.Length > 0) ? text2 : "(none)") + "\nPlugin worked on last: " + (LastPlugin ?? "(none)") + "\nGoal of the conversation: " + ((Goal.Length > 0) ? Goal : "(none)") + "\nRecent conversation:\n" + ((text3.Length > 0) ? text3 : "(none)") + "\n\nLatest message: " + text)
+				["content"] = ("Plugins: " + ((plugins.Length > 0) ? plugins : "(none)") + "\nPlugin worked on last: " + (LastPlugin ?? "(none)") + "\nGoal of the conversation: " + ((Goal.Length > 0) ? Goal : "(none)") + "\nRecent conversation:\n" + ((recent.Length > 0) ? recent : "(none)") + "\n\nLatest message: " + text)
 			}
 		};
-		foreach (AiModel item in list.Take(2))
+		foreach (AiModel model in models.Take(2))
 		{
 			if (_stop || !Alive(generation))
 			{
@@ -991,25 +998,25 @@ public static partial class PluginAgent
 			}
 			try
 			{
-				ModelLabel = ((chosen == null || item == chosen) ? item.Label : (chosen.Label + ", planning with " + item.Label));
-				JObject jObject = GroqClient.ParseJson((string)AiCall.Send(item, jArray, null, 300, 15000, () => _stop || !Alive(generation))["content"]);
-				if (jObject != null)
+				ModelLabel = ((chosen == null || model == chosen) ? model.Label : (chosen.Label + ", planning with " + model.Label));
+				JObject routing = GroqClient.ParseJson((string)AiCall.Send(model, messages, null, 300, 15000, () => _stop || !Alive(generation))["content"]);
+				if (routing != null)
 				{
-					route = (((string)jObject["route"] == "quick") ? "quick" : "work");
-					string text4 = ((string)jObject["plugin"] ?? "").Trim();
+					route = (((string)routing["route"] == "quick") ? "quick" : "work");
+					string plugin = ((string)routing["plugin"] ?? "").Trim();
 					// focus is accepted only when it exactly matches one of the listed folder
 					// names.
-					if (text4.Length > 0 && text2.Split(new string[1] { ", " }, StringSplitOptions.None).Contains(text4))
+					if (plugin.Length > 0 && plugins.Split(new string[1] { ", " }, StringSplitOptions.None).Contains(plugin))
 					{
-						focus = text4;
+						focus = plugin;
 					}
-					string text5 = ((string)jObject["title"] ?? "").Trim();
-					if (text5.Length > 0)
+					string title = ((string)routing["title"] ?? "").Trim();
+					if (title.Length > 0)
 					{
-						TaskTitle = Flat(text5, 60);
+						TaskTitle = Flat(title, 60);
 						// The routed title becomes the conversation title only for the first user
 						// message.
-						if (_conversation.Messages <= 1)
+						if (_turn <= 1)
 						{
 							_conversation.Title = TaskTitle;
 						}
@@ -1037,8 +1044,8 @@ public static partial class PluginAgent
 	/// </summary>
 	private static void Compact()
 	{
-		int num = _history.FindLastIndex((JObject m) => (string)m["role"] == "user");
-		for (int i = 0; i < num; i++)
+		int lastUser = _history.FindLastIndex((JObject m) => (string)m["role"] == "user");
+		for (int i = 0; i < lastUser; i++)
 		{
 			if ((string)_history[i]["role"] == "user" && _history[i]["content"] is JArray content)
 			{
@@ -1047,26 +1054,26 @@ public static partial class PluginAgent
 		}
 		// Tool outputs outside the last 16 entries and longer than 1500 characters are cut to
 		// their first 400.
-		int num2 = Math.Max(0, _history.Count - 16);
-		for (int j = 0; j < num2; j++)
+		int old = Math.Max(0, _history.Count - 16);
+		for (int j = 0; j < old; j++)
 		{
-			JObject jObject = _history[j];
-			string text = (string)jObject["content"] ?? "";
-			if ((string)jObject["role"] == "tool" && text.Length > 1500)
+			JObject message = _history[j];
+			string output = (string)message["content"] ?? "";
+			if ((string)message["role"] == "tool" && output.Length > 1500)
 			{
-				jObject["content"] = text.Substring(0, 400) + "\n... (old output trimmed; call the tool again if you need it)";
+				message["content"] = output.Substring(0, 400) + "\n... (old output trimmed; call the tool again if you need it)";
 			}
 		}
 		// Above 160 entries, the oldest exchange is dropped up to the next user message, so the
 		// history always starts with a user message. It stops when there is no later user message.
 		while (_history.Count > 160)
 		{
-			int num3 = _history.FindIndex(1, (JObject m) => (string)m["role"] == "user");
-			if (num3 <= 0)
+			int nextUser = _history.FindIndex(1, (JObject m) => (string)m["role"] == "user");
+			if (nextUser <= 0)
 			{
 				break;
 			}
-			_history.RemoveRange(0, num3);
+			_history.RemoveRange(0, nextUser);
 		}
 	}
 
@@ -1079,10 +1086,10 @@ public static partial class PluginAgent
 		{
 			return content;
 		}
-		int num = content.IndexOf("</think>", StringComparison.OrdinalIgnoreCase);
-		if (num >= 0)
+		int thinkEnd = content.IndexOf("</think>", StringComparison.OrdinalIgnoreCase);
+		if (thinkEnd >= 0)
 		{
-			content = content.Substring(num + 8);
+			content = content.Substring(thinkEnd + 8);
 		}
 		return content.Trim();
 	}
@@ -1109,14 +1116,14 @@ public static partial class PluginAgent
 	/// </summary>
 	private static void Print(string answer)
 	{
-		string[] array = AnswerFormat.Clean(answer).Split(new char[1] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+		string[] lines = AnswerFormat.Clean(answer).Split(new char[1] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 		Color answerColor = AskAssistant.AnswerColor;
-		for (int i = 0; i < array.Length && i < 30; i++)
+		for (int i = 0; i < lines.Length && i < 30; i++)
 		{
-			string text = array[i].TrimEnd().Replace("[", "(").Replace("]", ")");
-			Main.NewText(L10n.T(((i == 0) ? ClientChat.Tint("Plugin Maker: ", new Color(150, 220, 255)) : "") + text), answerColor.R, answerColor.G, answerColor.B);
+			string line = lines[i].TrimEnd().Replace("[", "(").Replace("]", ")");
+			Main.NewText(L10n.T(((i == 0) ? ClientChat.Tint("Plugin Maker: ", new Color(150, 220, 255)) : "") + line), answerColor.R, answerColor.G, answerColor.B);
 		}
-		if (array.Length > 30)
+		if (lines.Length > 30)
 		{
 			ClientChat.Info("(the rest is in AI Assistant > Plugin Maker)");
 		}
@@ -1131,8 +1138,8 @@ public static partial class PluginAgent
 	{
 		lock (_lock)
 		{
-			List<FileCheckpoint> list = _conversation.Checkpoints ?? (_conversation.Checkpoints = new List<FileCheckpoint>());
-				if (list.Any((FileCheckpoint c) => c.Turn == _turn && string.Equals(c.Path, path, StringComparison.OrdinalIgnoreCase)))
+			List<FileCheckpoint> checkpoints = _conversation.Checkpoints ?? (_conversation.Checkpoints = new List<FileCheckpoint>());
+				if (checkpoints.Any((FileCheckpoint c) => c.Turn == _turn && string.Equals(c.Path, path, StringComparison.OrdinalIgnoreCase)))
 				{
 					return;
 				}
@@ -1147,7 +1154,7 @@ public static partial class PluginAgent
 			catch
 			{
 			}
-			list.Add(new FileCheckpoint
+			checkpoints.Add(new FileCheckpoint
 			{
 				Turn = _turn,
 				Path = path,
@@ -1164,18 +1171,18 @@ public static partial class PluginAgent
 	private static void Rewind(string args, bool toChat)
 	{
 		int how = 1;
-		bool value = true;
-		string[] array = args.Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-		for (int i = 0; i < array.Length; i++)
+		bool restoreFiles = true;
+		string[] words = args.Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		for (int i = 0; i < words.Length; i++)
 		{
-			string text = array[i];
+			string text = words[i];
 			if (int.TryParse(text, out var result) && result > 0)
 			{
 				how = result;
 			}
 			else if (text.Equals("chat", StringComparison.OrdinalIgnoreCase))
 			{
-				value = false;
+				restoreFiles = false;
 			}
 		}
 		if (Busy)
@@ -1187,10 +1194,10 @@ public static partial class PluginAgent
 		string firstText;
 		lock (_lock)
 		{
-			List<int> list = (from p in _transcript.Select((Entry e, int i) => (e, i))
+			List<int> userEntries = (from p in _transcript.Select((Entry e, int i) => (e, i))
 				where p.e.Kind == EntryKind.User
 				select p.i).ToList();
-			if (list.Count == 0)
+			if (userEntries.Count == 0)
 			{
 				AddLocked(new Entry
 				{
@@ -1199,32 +1206,31 @@ public static partial class PluginAgent
 				});
 				return;
 			}
-			how = Math.Min(how, list.Count);
-			// num is the first turn being undone. Example: with 5 user messages, "/rewind 2" gives
-			// num = 4, restores the checkpoints of turns 4 and 5, and leaves _turn at 3.
-			int num = list.Count - how + 1;
-			int index = list[list.Count - how];
+			how = Math.Min(how, userEntries.Count);
+			// firstTurn is the first turn being undone. Example: with 5 user messages, "/rewind 2" gives
+			// firstTurn = 4, restores the checkpoints of turns 4 and 5, and leaves _turn at 3.
+			int firstTurn = userEntries.Count - how + 1;
+			int index = userEntries[userEntries.Count - how];
 			firstText = _transcript[index].Text;
 			_transcript.RemoveRange(index, _transcript.Count - index);
-			List<int> list2 = (from p in _history.Select((JObject m, int i) => (m, i))
+			List<int> userMessages = (from p in _history.Select((JObject m, int i) => (m, i))
 				where (string)p.m["role"] == "user"
 				select p.i).ToList();
-			if (list2.Count > 0)
+			if (userMessages.Count > 0)
 			{
 				// History can hold fewer user messages than the transcript, so Math.Max keeps the
 				// index in range. The history is then cut at the matching user message counted
 				// from the end.
-				int index2 = list2[Math.Max(0, list2.Count - how)];
-				_history.RemoveRange(index2, _history.Count - index2);
+				int historyIndex = userMessages[Math.Max(0, userMessages.Count - how)];
+				_history.RemoveRange(historyIndex, _history.Count - historyIndex);
 			}
-			int num2 = how;
-			List<FileCheckpoint> list3 = _conversation.Checkpoints ?? new List<FileCheckpoint>();
-			List<FileCheckpoint> list4 = list3.Where((FileCheckpoint c) => c.Turn >= num).ToList();
-			if (value)
+			List<FileCheckpoint> checkpoints = _conversation.Checkpoints ?? new List<FileCheckpoint>();
+			List<FileCheckpoint> undone = checkpoints.Where((FileCheckpoint c) => c.Turn >= firstTurn).ToList();
+			if (restoreFiles)
 			{
 				// Only the earliest checkpoint per path is written back, because that is the
 				// content from before the first undone turn.
-				foreach (IGrouping<string, FileCheckpoint> item in list4.GroupBy((FileCheckpoint c) => c.Path, StringComparer.OrdinalIgnoreCase))
+				foreach (IGrouping<string, FileCheckpoint> item in undone.GroupBy((FileCheckpoint c) => c.Path, StringComparer.OrdinalIgnoreCase))
 				{
 					FileCheckpoint first = item.OrderBy((FileCheckpoint c) => c.Turn).First();
 					try
@@ -1244,10 +1250,10 @@ public static partial class PluginAgent
 						changed.Add(first.Path);
 						// The plugin folder is the first path segment under SourcesFolder. This
 						// comparison uses backslash separators.
-						string text2 = PluginLoader.SourcesFolder.TrimEnd('\\') + "\\";
-						if (first.Path.StartsWith(text2, StringComparison.OrdinalIgnoreCase))
+						string sourcesPrefix = PluginLoader.SourcesFolder.TrimEnd('\\') + "\\";
+						if (first.Path.StartsWith(sourcesPrefix, StringComparison.OrdinalIgnoreCase))
 						{
-							touched.Add(first.Path.Substring(text2.Length).Split('\\')[0]);
+							touched.Add(first.Path.Substring(sourcesPrefix.Length).Split('\\')[0]);
 						}
 					}
 					catch (Exception ex)
@@ -1256,11 +1262,11 @@ public static partial class PluginAgent
 					}
 				}
 			}
-			list3.RemoveAll((FileCheckpoint c) => c.Turn >= num);
-			_turn = num - 1;
+			checkpoints.RemoveAll((FileCheckpoint c) => c.Turn >= firstTurn);
+			_turn = firstTurn - 1;
 			// Holds the text of the earliest removed user message.
 			Rewound = firstText;
-			string text = "Rewound " + num2 + ((num2 == 1) ? " message" : " messages") + ((!value) ? " (files left as they are)" : ((changed.Count > 0) ? (", " + changed.Count + ((changed.Count == 1) ? " file" : " files") + " put back as they were") : ", no files to put back")) + ".";
+			string text = "Rewound " + how + ((how == 1) ? " message" : " messages") + ((!restoreFiles) ? " (files left as they are)" : ((changed.Count > 0) ? (", " + changed.Count + ((changed.Count == 1) ? " file" : " files") + " put back as they were") : ", no files to put back")) + ".";
 			AddLocked(new Entry
 			{
 				Kind = EntryKind.Note,
@@ -1274,16 +1280,16 @@ public static partial class PluginAgent
 			{
 				try
 				{
-					// flag is true when no .cs files remain. The folder is deleted only if it is
+					// noSources is true when no .cs files remain. The folder is deleted only if it is
 					// completely empty. Otherwise the loader rescans, and an enabled plugin that
 					// still has sources is reloaded.
-					bool flag = !Directory.Exists(pluginFolder) || Directory.GetFiles(pluginFolder, "*.cs", SearchOption.AllDirectories).Length == 0;
-					if (flag && Directory.Exists(pluginFolder) && Directory.GetFileSystemEntries(pluginFolder).Length == 0)
+					bool noSources = !Directory.Exists(pluginFolder) || Directory.GetFiles(pluginFolder, "*.cs", SearchOption.AllDirectories).Length == 0;
+					if (noSources && Directory.Exists(pluginFolder) && Directory.GetFileSystemEntries(pluginFolder).Length == 0)
 					{
 						Directory.Delete(pluginFolder);
 					}
 					PluginLoader.Scan();
-					if (!flag)
+					if (!noSources)
 					{
 						PluginEntry pluginEntry = PluginLoader.Entries.FirstOrDefault((PluginEntry e) => string.Equals(e.File.TrimEnd('\\'), pluginFolder, StringComparison.OrdinalIgnoreCase));
 						if (pluginEntry != null && PluginLoader.IsEnabled(pluginEntry))
@@ -1292,9 +1298,9 @@ public static partial class PluginAgent
 						}
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					ClientLog.LogException(ex2);
+					ClientLog.LogException(ex);
 				}
 			});
 		}
@@ -1331,17 +1337,17 @@ public static partial class PluginAgent
 				return;
 			}
 			conversation.Entries = _transcript.ToList();
-			JArray jArray = new JArray();
+			JArray plain = new JArray();
 			foreach (JObject history in _history)
 			{
-				JObject jObject = (JObject)history.DeepClone();
-				if (jObject["content"] is JArray content)
+				JObject message = (JObject)history.DeepClone();
+				if (message["content"] is JArray content)
 				{
-					jObject["content"] = PlainText(content);
+					message["content"] = PlainText(content);
 				}
-				jArray.Add(jObject);
+				plain.Add(message);
 			}
-			conversation.History = jArray.ToString(Formatting.None);
+			conversation.History = plain.ToString(Formatting.None);
 			conversation.Updated = DateTime.Now;
 		}
 		try
@@ -1360,7 +1366,7 @@ public static partial class PluginAgent
 	/// </summary>
 	public static List<Conversation> Saved()
 	{
-		List<Conversation> list = new List<Conversation>();
+		List<Conversation> conversations = new List<Conversation>();
 		try
 		{
 			if (Directory.Exists(ChatsFolder))
@@ -1373,7 +1379,7 @@ public static partial class PluginAgent
 						Conversation conversation = JsonConvert.DeserializeObject<Conversation>(File.ReadAllText(path));
 						if (conversation != null && conversation.Id != null)
 						{
-							list.Add(conversation);
+							conversations.Add(conversation);
 						}
 					}
 					catch
@@ -1386,7 +1392,7 @@ public static partial class PluginAgent
 		{
 			ClientLog.LogException(ex);
 		}
-		return list.OrderByDescending((Conversation c) => c.Updated).ToList();
+		return conversations.OrderByDescending((Conversation c) => c.Updated).ToList();
 	}
 
 	public static void New()
@@ -1433,9 +1439,9 @@ public static partial class PluginAgent
 			{
 				foreach (JToken item in JArray.Parse(c.History ?? "[]"))
 				{
-					if (item is JObject item2)
+					if (item is JObject message)
 					{
-						_history.Add(item2);
+						_history.Add(message);
 					}
 				}
 			}
@@ -1469,12 +1475,21 @@ public static partial class PluginAgent
 		// again under its id.
 		if (c.Id == _conversation.Id)
 		{
+			bool busy = Busy;
 			lock (_lock)
 			{
+				_generation++;
+				_queue.Clear();
+				Busy = false;
 				_conversation = NewConversation();
 				_transcript.Clear();
 				_history.Clear();
 				Version++;
+			}
+			if (busy)
+			{
+				AiCall.AbortCurrent();
+				Main.QueueMainThreadAction(AskStatus.Stop);
 			}
 		}
 	}
@@ -1568,10 +1583,10 @@ public static partial class PluginAgent
 	/// </summary>
 	public static bool Slash(string line, bool toChat)
 	{
-		string[] array = line.Trim().Split(new char[1] { ' ' }, 2);
-		string text = array[0].ToLowerInvariant();
-		string args = ((array.Length > 1) ? array[1].Trim() : "");
-		switch (text)
+		string[] parts = line.Trim().Split(new char[1] { ' ' }, 2);
+		string name = parts[0].ToLowerInvariant();
+		string args = ((parts.Length > 1) ? parts[1].Trim() : "");
+		switch (name)
 		{
 		case "/help":
 		case "/?":
@@ -1667,38 +1682,38 @@ public static partial class PluginAgent
 			return true;
 		case "/resume":
 		{
-			List<Conversation> list = Saved().Where((Conversation c) => c.Id != _conversation.Id).ToList();
-			if (list.Count == 0)
+			List<Conversation> others = Saved().Where((Conversation c) => c.Id != _conversation.Id).ToList();
+			if (others.Count == 0)
 			{
 				Note("No saved conversations yet.", toChat);
 				return true;
 			}
-			Conversation c2 = null;
+			Conversation picked = null;
 			if (args.Length > 0)
 			{
 				// A number is 1-based in the list that excludes the current conversation. Anything
 				// else matches by title substring. The listing shows at most 10.
-				c2 = ((!int.TryParse(args, out var result) || result < 1 || result > list.Count) ? list.FirstOrDefault((Conversation c) => (c.Title ?? "").IndexOf(args, StringComparison.OrdinalIgnoreCase) >= 0) : list[result - 1]);
+				picked = ((!int.TryParse(args, out var result) || result < 1 || result > others.Count) ? others.FirstOrDefault((Conversation c) => (c.Title ?? "").IndexOf(args, StringComparison.OrdinalIgnoreCase) >= 0) : others[result - 1]);
 			}
-			if (c2 == null)
+			if (picked == null)
 			{
-				Note("Saved conversations: " + string.Join("   ", from c in list.Take(10)
-					select (list.IndexOf(c) + 1) + ". " + c.Title + " (" + c.Updated.ToString("MMM d HH:mm") + ")") + "   -> /resume <number>", toChat);
+				Note("Saved conversations: " + string.Join("   ", from c in others.Take(10)
+					select (others.IndexOf(c) + 1) + ". " + c.Title + " (" + c.Updated.ToString("MMM d HH:mm") + ")") + "   -> /resume <number>", toChat);
 			}
 			else
 			{
-				Resume(c2);
+				Resume(picked);
 				if (toChat)
 				{
-					ClientChat.Info("Plugin Maker: resumed \"" + c2.Title + "\".");
+					ClientChat.Info("Plugin Maker: resumed \"" + picked.Title + "\".");
 				}
 			}
 			return true;
 		}
 		case "/plugins":
 		{
-			string text2 = string.Join(", ", PluginLoader.Entries.Select((PluginEntry e) => e.Key + (PluginLoader.IsEnabled(e) ? " (on)" : "")));
-			Note("Plugins: " + ((text2.Length > 0) ? text2 : "none yet"), toChat);
+			string plugins = string.Join(", ", PluginLoader.Entries.Select((PluginEntry e) => e.Key + (PluginLoader.IsEnabled(e) ? " (on)" : "")));
+			Note("Plugins: " + ((plugins.Length > 0) ? plugins : "none yet"), toChat);
 			return true;
 		}
 		case "/folder":
@@ -1716,7 +1731,7 @@ public static partial class PluginAgent
 			}
 			return true;
 		default:
-			Note("Unknown command " + text + ". /help lists them.", toChat);
+			Note("Unknown command " + name + ". /help lists them.", toChat);
 			return true;
 		}
 	}
@@ -1765,8 +1780,8 @@ public static partial class PluginAgent
 
 	internal static void Command(CommandContext command)
 	{
-		string lowerInvariant = command.Rest.Trim();
-		switch (lowerInvariant.ToLowerInvariant())
+		string rest = command.Rest.Trim();
+		switch (rest.ToLowerInvariant())
 		{
 		// An empty argument sends waiting pictures when chat mode is off. Otherwise it toggles
 		// chat mode.
@@ -1800,7 +1815,7 @@ public static partial class PluginAgent
 		default:
 			// Only the switch compares lowercased text. The message is sent with its original
 			// casing.
-			Send(lowerInvariant, toChat: true, AskAssistant.AttachedPictures());
+			Send(rest, toChat: true, AskAssistant.AttachedPictures());
 			break;
 		}
 	}

@@ -113,12 +113,12 @@ namespace IxbeLia.Plugins.DevTools
 
                     string plugin = _plugins.FirstOrDefault(p => string.Equals(Path.GetFileNameWithoutExtension(p), reference.Name, StringComparison.OrdinalIgnoreCase));
                     if (plugin != null)
-                        return new PEFile(plugin, PEStreamOptions.Default);
+                        return new PEFile(plugin, PEStreamOptions.PrefetchEntireImage);
 
                     // XNA names are served from the embedded FNA.
-                    byte[] warehouse = CodeCompiler.Embedded(IxbeLia.Core.XnaRetarget.IsXnaName(reference.Name) ? "FNA" : reference.Name);
-                    if (warehouse != null)
-                        return new PEFile(reference.Name + ".dll", new MemoryStream(warehouse), PEStreamOptions.Default);
+                    byte[] embedded = CodeCompiler.Embedded(IxbeLia.Core.XnaRetarget.IsXnaName(reference.Name) ? "FNA" : reference.Name);
+                    if (embedded != null)
+                        return new PEFile(reference.Name + ".dll", new MemoryStream(embedded), PEStreamOptions.Default);
 
                     // The framework's facades (a .NET 10 build's System.Runtime, where RuntimeHelpers is,
                     // so array initializers decompile): Mono keeps them beside mscorlib, out of the GAC.
@@ -128,7 +128,7 @@ namespace IxbeLia.Plugins.DevTools
 
                     Assembly loaded = Assembly.LoadWithPartialName(reference.Name);
                     if (loaded != null && !string.IsNullOrEmpty(loaded.Location))
-                        return new PEFile(loaded.Location, PEStreamOptions.Default);
+                        return new PEFile(loaded.Location, PEStreamOptions.PrefetchEntireImage);
                 }
                 catch { }
                 return null;

@@ -39,7 +39,7 @@ namespace Terraria.STW
 
         private static void setVelocity(NPC npc, float speed, float acceleration, float xOffset = 0f, float yOffset = 0f)
         {
-            float dist = distanceToTargetPlayer(npc);
+            float dist = distanceToTargetPlayer(npc, xOffset, yOffset);
             float targetPlayerX = xDistanceToTargetPlayer(npc, xOffset);
             float targetPlayerY = yDistanceToTargetPlayer(npc, yOffset);
             float myVelocity = speed / dist;
@@ -148,7 +148,7 @@ namespace Terraria.STW
                 }
                 hitBox.Y -= height;
                 npc.TweakSwingStats(attackTime * 2, (int)npc.ai[1], npc.spriteDirection, ref hitBox);
-                int plr = Main.myPlayer;
+                int plr = npc.target;
                 STWPlayer player = Main.player[plr];
                 if (hitBox.Intersects(player.Hitbox))
                 {
@@ -178,7 +178,7 @@ namespace Terraria.STW
                 {
                     if (!attackChained)
                     {
-                        float pointPoisitionX = (float)attackTime;
+                        float chainAttackTime = (float)attackTime;
                         int targetInReach = -1;
 
                         Vector2 diff = npc.Center - Main.player[npc.target].Center;
@@ -190,11 +190,12 @@ namespace Terraria.STW
                         if (targetInReach != -1)
                         {
                             npc.ai[0] = 15f;
-                            npc.ai[1] = pointPoisitionX;
+                            npc.ai[1] = chainAttackTime;
                             npc.ai[2] = 0f;
                             npc.localAI[3] = 0f;
                             npc.direction = ((npc.position.X < Main.player[npc.target].position.X)?1:-1);
                             npc.netUpdate = true;
+                            attackChained = true;
                         }
                         else
                         {
@@ -560,7 +561,7 @@ namespace Terraria.STW
                     npc.netUpdate = true;
                 }
             }
-            if (npc.ai[3] < (float)stuckLimit && (Main.eclipse || !Main.dayTime) && fleesInDaylight(npc))
+            if (npc.ai[3] < (float)stuckLimit && (Main.eclipse || !Main.dayTime || !fleesInDaylight(npc)))
             {
                 npc.TargetClosest(true);
             }
@@ -737,12 +738,12 @@ namespace Terraria.STW
 
         private static bool doTeleportCasterTeleValidations(NPC npc, int x, int y)
         {
-            bool flag = true;
-            if (npc.type == 550 && (object)Main.currentMap == (object)Main.OdinsFjord && (Main.tile[x, y].type != 19 || Main.tile[x, y].frameY != 432))
+            bool valid = true;
+            if (npc.type == 550 && Main.currentMap == Main.OdinsFjord && (Main.tile[x, y].type != 19 || Main.tile[x, y].frameY != 432))
             {
-                flag = false;
+                valid = false;
             }
-            return flag;
+            return valid;
         }
 
         private static void handleTeleportCasterIdle(NPC npc)

@@ -70,7 +70,7 @@ namespace Terraria
 					if(mainPoints[i+1] != new Vector2(0f,0f))
 					{
 						Vector2 v = mainPoints[i] + (mainPoints[i+1]-mainPoints[i])/2;
-						Lighting.AddLight(new Vector2((int)((v.X+8)/16), (int)((v.Y+8)/16)), new Vector3(0.178f, 0.229f, 0.255f));
+						Lighting.AddLight(new Vector2(v.X+8, v.Y+8), new Vector3(0.178f, 0.229f, 0.255f));
 					}
 				}
 				for(int i=0; i<secondaryPoints.Length; i++)
@@ -80,7 +80,7 @@ namespace Terraria
 						if(secondaryPoints[i][j+1] != new Vector2(0f,0f))
 						{
 							Vector2 v = secondaryPoints[i][j] + (secondaryPoints[i][j+1]-secondaryPoints[i][j])/2;
-							Lighting.AddLight(new Vector2((int)((v.X+8)/16), (int)((v.Y+8)/16)), new Vector3(0.178f, 0.229f, 0.255f));
+							Lighting.AddLight(new Vector2(v.X+8, v.Y+8), new Vector3(0.178f, 0.229f, 0.255f));
 						}
 					}
 				}
@@ -155,11 +155,11 @@ namespace Terraria
             int frostDaggers = 0;
             for (int i = 0; i < Main.projectile.Length; i++)
             {
-                if (Main.projectile[i].type == 686) //Fire Dagger
+                if (Main.projectile[i].active && Main.projectile[i].type == 686) //Fire Dagger
                 {
                     fireDaggers++;
                 }
-                if (Main.projectile[i].type == 687) //Frost Dagger
+                if (Main.projectile[i].active && Main.projectile[i].type == 687) //Frost Dagger
                 {
                     frostDaggers++;
                 }
@@ -572,6 +572,8 @@ namespace Terraria
                             catch
                             {
                                 Main.chatText = "";
+                                Main.chatMode = false;
+                                return true;
                             }
                             Main.player[Main.myPlayer].position.X = xtp;
                             Main.player[Main.myPlayer].position.Y = ytp;
@@ -747,8 +749,8 @@ namespace Terraria
 			{
 				float life = npc.life;
 				float lifeMax = npc.lifeMax;
-				double num = life / lifeMax * 400f;
-				Rectangle destinationRectangle = new Rectangle(0, 0, (int)num, 20);
+				double barWidth = life / lifeMax * 400f;
+				Rectangle destinationRectangle = new Rectangle(0, 0, (int)barWidth, 20);
 				sb.End();
 				sb.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 				Color color = Color.White;
@@ -761,17 +763,17 @@ namespace Terraria
 				sb.Draw(Main.BossHealth[0], new Vector2((float)(Main.screenWidth / 2 - 200), (float)(Main.screenHeight - 50)), new Rectangle?(destinationRectangle), color);
 				sb.Draw(Main.BossHealthContainer[0], new Vector2((float)(Main.screenWidth / 2 - 204), (float)(Main.screenHeight - 50)), color);
 				Vector2 vector = Main.fontCombatText[0].MeasureString(npc.displayName);
-				Vector2 vector2 = Main.fontItemStack.MeasureString(npc.life + " / " + npc.lifeMax);
+				Vector2 textSize = Main.fontItemStack.MeasureString(npc.life + " / " + npc.lifeMax);
 				sb.DrawString(Main.fontCombatText[0], Lang.npcName(npc.type, false), new Vector2((float)(Main.screenWidth / 2) - vector.X / 2f + 1f, (float)(Main.screenHeight - 74 + 1)), color2);
 				sb.DrawString(Main.fontCombatText[0], Lang.npcName(npc.type, false), new Vector2((float)(Main.screenWidth / 2) - vector.X / 2f - 1f, (float)(Main.screenHeight - 74 + 1)), color2);
 				sb.DrawString(Main.fontCombatText[0], Lang.npcName(npc.type, false), new Vector2((float)(Main.screenWidth / 2) - vector.X / 2f + 1f, (float)(Main.screenHeight - 74 - 1)), color2);
 				sb.DrawString(Main.fontCombatText[0], Lang.npcName(npc.type, false), new Vector2((float)(Main.screenWidth / 2) - vector.X / 2f - 1f, (float)(Main.screenHeight - 74 - 1)), color2);
 				sb.DrawString(Main.fontCombatText[0], Lang.npcName(npc.type, false), new Vector2((float)(Main.screenWidth / 2) - vector.X / 2f, (float)(Main.screenHeight - 74)), color);
-				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - vector2.X / 2f + 1f, (float)(Main.screenHeight - 50 + 1)), color2);
-				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - vector2.X / 2f - 1f, (float)(Main.screenHeight - 50 + 1)), color2);
-				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - vector2.X / 2f + 1f, (float)(Main.screenHeight - 50 - 1)), color2);
-				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - vector2.X / 2f - 1f, (float)(Main.screenHeight - 50 - 1)), color2);
-				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - vector2.X / 2f, (float)(Main.screenHeight - 50)), color);
+				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - textSize.X / 2f + 1f, (float)(Main.screenHeight - 50 + 1)), color2);
+				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - textSize.X / 2f - 1f, (float)(Main.screenHeight - 50 + 1)), color2);
+				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - textSize.X / 2f + 1f, (float)(Main.screenHeight - 50 - 1)), color2);
+				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - textSize.X / 2f - 1f, (float)(Main.screenHeight - 50 - 1)), color2);
+				sb.DrawString(Main.fontItemStack, npc.life + " / " + npc.lifeMax, new Vector2((float)(Main.screenWidth / 2) - textSize.X / 2f, (float)(Main.screenHeight - 50)), color);
 				sb.End();
 				sb.Begin();
 			}
