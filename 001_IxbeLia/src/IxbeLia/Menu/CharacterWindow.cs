@@ -366,7 +366,7 @@ namespace IxbeLia.Menu
                 //shows a floating copy of it below the feet.
                 p.bellatroAlwaysLit = true;
                 // The held item is swapped for an empty Item only for the length of the draw and
-                // put back right after.
+                // put back in finally, also when the draw throws.
                 slot = p.selectedItem;
                 held = p.inventory[slot];
                 p.inventory[slot] = new Item();
@@ -381,7 +381,6 @@ namespace IxbeLia.Menu
                 // DrawPlayer takes a world position, so screenPosition is added to turn the
                 // on-screen box into world space.
                 Main.PlayerRenderer.DrawPlayer(Main.Camera, p, topLeft + Main.screenPosition, 0f, Vector2.Zero, 0f, 1f);
-                p.inventory[slot] = held;
             }
             catch (Exception ex)
             {
