@@ -67,6 +67,15 @@ namespace TerrariaUpdater.Tests
             }
         }
 
+        // The stand-in game exe writes game-started.txt when it runs; it is given up to 20 s.
+        void AssertGameStarted( string message )
+        {
+            var end = DateTime.Now.AddSeconds( 20 );
+            while( !File.Exists( Path.Combine( game, "game-started.txt" ) ) && DateTime.Now < end )
+                Thread.Sleep( 50 );
+            Assert.True( File.Exists( Path.Combine( game, "game-started.txt" ) ), message );
+        }
+
         [Fact]
         public void NewerVersionDownloadsTheLogAndExeSwapsTheExeAndStartsIt()
         {
@@ -81,10 +90,7 @@ namespace TerrariaUpdater.Tests
             Assert.Equal( "old game", File.ReadAllText( Path.Combine( game, "Terraria_old.exe" ) ) );
             Assert.Equal( File.ReadAllBytes( Path.Combine( data, "updater", "Terraria.exe" ) ), File.ReadAllBytes( Path.Combine( game, "Terraria.exe" ) ) );
             Assert.False( File.Exists( Path.Combine( game, "Terraria_new.exe" ) ) );
-            var end = DateTime.Now.AddSeconds( 20 );
-            while( !File.Exists( Path.Combine( game, "game-started.txt" ) ) && DateTime.Now < end )
-                Thread.Sleep( 50 );
-            Assert.True( File.Exists( Path.Combine( game, "game-started.txt" ) ), "the new game exe was not started" );
+            AssertGameStarted( "the new game exe was not started" );
         }
 
         [Fact]
@@ -93,10 +99,7 @@ namespace TerrariaUpdater.Tests
             ServeUpdater( "1.3.0.6 Рус RC12", "changes.txt" );
             File.Copy( Path.Combine( data, "updater", "Terraria.exe" ), Path.Combine( game, "Terraria.exe" ) );
             RunUpdater();
-            var end = DateTime.Now.AddSeconds( 20 );
-            while( !File.Exists( Path.Combine( game, "game-started.txt" ) ) && DateTime.Now < end )
-                Thread.Sleep( 50 );
-            Assert.True( File.Exists( Path.Combine( game, "game-started.txt" ) ), "the game was not started again" );
+            AssertGameStarted( "the game was not started again" );
         }
 
         [Fact]
