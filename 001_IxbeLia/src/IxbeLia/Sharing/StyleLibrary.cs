@@ -22,9 +22,11 @@ namespace IxbeLia.Sharing
         static bool _loadFailed;
         static string FilePath { get { return Path.Combine(ClientSettings.IxbeLiaFolder, "Styles.json"); } }
 
-        static void Load()
+        // A failed load is tried again only before a change is saved, not on every read (the
+        // Hub reads the styles each frame).
+        static void Load(bool retryFailed = false)
         {
-            if (_styles != null && !_loadFailed) { return; }
+            if (_styles != null && !(retryFailed && _loadFailed)) { return; }
             List<StyleLook> added = _styles ?? new List<StyleLook>();
             _styles = new List<StyleLook>();
             _loadFailed = false;
@@ -39,7 +41,7 @@ namespace IxbeLia.Sharing
                     }
                 }
             }
-            catch (Exception ex) { _loadFailed = true; ClientLog.LogOnce(ex); }
+            catch (Exception ex) { _loadFailed = true; ClientLog.LogException(ex); }
             _styles.InsertRange(0, added.Where(a => !_styles.Any(s => s.Hex() == a.Hex())).ToList());
         }
 
@@ -61,7 +63,7 @@ namespace IxbeLia.Sharing
 
         public static void Add(StyleLook look)
         {
-            Load();
+            Load(true);
             if (look == null || Has(look)) { return; }
             _styles.Insert(0, look);
             Save();
@@ -69,7 +71,7 @@ namespace IxbeLia.Sharing
 
         public static void Remove(StyleLook look)
         {
-            Load();
+            Load(true);
             string hex = look.Hex();
             _styles.RemoveAll(s => s.Hex() == hex && s.Name == look.Name);
             Save();
