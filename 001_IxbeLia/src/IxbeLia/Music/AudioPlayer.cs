@@ -45,9 +45,9 @@ namespace IxbeLia.Music
 
         /// <summary>
         /// The layout follows the native PROPVARIANT: the type tag at offset 0 and the 64-bit value
-        /// at offset 8, 16 bytes in all.
+        /// at offset 8, 24 bytes in all, its size in a 64-bit process (16 in a 32-bit one).
         /// </summary>
-        [StructLayout(LayoutKind.Explicit, Size = 16)]
+        [StructLayout(LayoutKind.Explicit, Size = 24)]
         struct PropVariant
         {
             [FieldOffset(0)] public ushort Vt;

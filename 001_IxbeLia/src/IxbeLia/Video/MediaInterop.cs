@@ -96,9 +96,10 @@ namespace IxbeLia.Video
         }
 
         /// <summary>
-        /// PROPVARIANT as far as a 64-bit value goes: the type (VT_I8 is 20) at 0 and the value at 8.
+        /// PROPVARIANT as far as a 64-bit value goes: the type (VT_I8 is 20) at 0 and the value at 8;
+        /// 24 bytes, its size in a 64-bit process.
         /// </summary>
-        [StructLayout(LayoutKind.Explicit, Size = 16)]
+        [StructLayout(LayoutKind.Explicit, Size = 24)]
         public struct PropVariant
         {
             [FieldOffset(0)] public ushort Vt;
