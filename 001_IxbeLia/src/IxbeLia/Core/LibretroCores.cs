@@ -40,9 +40,9 @@ namespace IxbeLia.Core
 
         public static string Url(string core)
         {
-            // Any Arm64 Linux process maps to the linux/armhf folder. On Windows, pointer size
+            // An Arm64 Linux process takes the linux/aarch64 folder. On Windows, pointer size
             // picks 64-bit or 32-bit.
-            var host = HostOS.Kind == HostKind.Linux ? (IsArm64 ? "linux/armhf" : "linux/x86_64")
+            var host = HostOS.Kind == HostKind.Linux ? (IsArm64 ? "linux/aarch64" : "linux/x86_64")
                      : HostOS.Kind == HostKind.Mac ? (IsArm64 ? "apple/osx/arm64" : "apple/osx/x86_64")
                      : IntPtr.Size == 8 ? "windows/x86_64" : "windows/x86";
             return Server + "/nightly/" + host + "/latest/" + FileName(core) + ".zip";
