@@ -406,7 +406,7 @@ namespace Terraria.ALREDOR.Map
             {
                 ALREDORMap.OpenLargeDoor(3571, 377, -1);
                 short status = Main.player[Main.myPlayer].questStatusMap[ALREDORQuestID.TutorialTroubles];
-                if (status < 7)
+                if (status == 6)
                 {
                     ++status;
                     Main.player[Main.myPlayer].updateQuestData(ALREDORQuestID.TutorialTroubles, status);
