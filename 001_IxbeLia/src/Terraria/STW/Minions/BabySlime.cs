@@ -137,6 +137,8 @@ namespace Terraria.STW.Minions
             }
             else
             {
+                Gravity(minion);
+                minion.tileCollide = true;
                 bool hasTarget = false;
                 Vector2 toTarget = Vector2.Zero;
                 int slotDistance = 40 * minion.minionPos;
@@ -267,6 +269,19 @@ namespace Terraria.STW.Minions
                     {
                         minion.friendly = false;
                     }
+                }
+                // Walks the way chosen above, at WalkAround's default pace.
+                if (moveLeft)
+                {
+                    minion.velocity.X = Math.Max(minion.velocity.X - 0.08f, -6.5f);
+                }
+                else if (moveRight)
+                {
+                    minion.velocity.X = Math.Min(minion.velocity.X + 0.08f, 6.5f);
+                }
+                else
+                {
+                    minion.velocity.X = minion.velocity.X * 0.9f;
                 }
             }
             UpdateFrames(minion);
