@@ -1082,7 +1082,7 @@ namespace Terraria.STW
 			if (proj.ranged) {
 				return Skill.Range;
 			}
-			if (proj.minion || Main.projectile[proj.owner].minion) {//Owning Player's minion check
+			if (proj.minion) {//Owning Player's minion check
 				return Skill.Summoning;
 			}
 			return Skill.Combat;
