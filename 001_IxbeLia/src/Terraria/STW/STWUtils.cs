@@ -258,11 +258,19 @@ namespace Terraria.STW
 
   internal class PlayerJsonConverter : JsonConverter
   {
+    // Set while FromObject writes the value itself, so that the serializer doesn't hand it back here.
+    [ThreadStatic] private static bool writing;
+
+    public override bool CanWrite { get { return !writing; } }
+
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
       Type type = value.GetType();
       if (type == (Type)null) Console.WriteLine("NULL!");
-      JObject jobject = (JObject)JToken.FromObject(value, serializer);
+      JObject jobject;
+      writing = true;
+      try { jobject = (JObject)JToken.FromObject(value, serializer); }
+      finally { writing = false; }
 
       if (value.GetType() == typeof(STWPlayer))
       {
