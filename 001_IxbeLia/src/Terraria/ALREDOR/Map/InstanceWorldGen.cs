@@ -1406,7 +1406,7 @@ namespace Terraria.ALREDOR.Map {
 		#region Plants
 		private void LivingTrees() {
 			AddGenerationPass("Living Trees", (GenerationProgress progress) => {
-				float scale = Main.maxTilesX / 4200;
+				float scale = Main.maxTilesX / 4200f;
 				int maxTrees = WorldGen.genRand.Next(0, (int)(3 * scale));
 				int maxTries = 0;
 				while (maxTries < maxTrees) {
