@@ -13,7 +13,7 @@ namespace TerrariaRusUpdate
     public static class Updater
     {
         // The environment variable TERRARIARUS_UPDATE_URL, when set, points the updater at another server.
-        public static string baseURL = Environment.GetEnvironmentVariable("TERRARIARUS_UPDATE_URL") ?? "http://updates.example/files/terraria/";
+        public static string baseURL = Environment.GetEnvironmentVariable("TERRARIARUS_UPDATE_URL") ?? "https://updates.example/files/terraria/";
         static WebClient client = new WebClient();
 
         static Thread thread;
